@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Win32;
+using Microsoft.Crm.Sdk;
+using Microsoft.Crm.SdkTypeProxy;
+using Microsoft.Crm.SdkTypeProxy.Metadata;
+using System.Web;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+using Microsoft.Crm.Sdk.Query;
+using System.Reflection;
+using Microsoft.Crm.Sdk.Metadata;
+namespace OBVAZA.ProjectPlugins
+    {
+    public class DeleteTask:IPlugin
+        {
+        private ICrmService serviceWrapper = null;
+        #region IPlugin Members
+        public void Execute(IPluginExecutionContext context)
+            {
+            // Passing true makes service calls run under the system account rather than the
+            // calling user.
+            serviceWrapper = context.CreateCrmService(true);
+            // The step registration must supply a pre-image named "imgTask" holding both the task
+            // key and the project lookup; without it this line yields null and the loop below
+            // throws.
+            DynamicEntity preImage = context.PreEntityImages["imgTask"] as DynamicEntity;
+            KeyProperty taskProperty = new KeyProperty();
+            LookupProperty projectProperty = new LookupProperty();
+            // If either attribute is absent from the pre-image, the freshly created property keeps
+            // a null Value and the casts further down throw.
+            foreach (Property prop in preImage.Properties)
+                {
+                if (prop.Name == "obvaza_q_projecttaskid")
+                    taskProperty = (KeyProperty)prop;
+                if (prop.Name == "obvaza_taskprojectid")
+                    projectProperty = (LookupProperty)prop;
+                }
+            // The stage is read from the parent project because the rule depends on the project's
+            // phase, not on the task itself.
+            TargetRetrieveDynamic retPro = new TargetRetrieveDynamic();
+            retPro.EntityName = "obvaza_q_project";
+            retPro.EntityId = ((CrmReference)projectProperty.Value).Value;
+            // Initialize the columns
+            RetrieveRequest retrieveData = new RetrieveRequest();
+            retrieveData.Target = retPro;
+            ColumnSet colSet = new ColumnSet();
+            colSet.AddColumn("obvaza_stage");
+            retrieveData.ColumnSet = colSet;
+            retrieveData.ReturnDynamicEntities = true;
+            RetrieveResponse retrieved = (RetrieveResponse)serviceWrapper.Execute(retrieveData);
+            DynamicEntity projects = (DynamicEntity)retrieved.BusinessEntity;
+            PicklistProperty stageProperty = new PicklistProperty();
+            foreach (Property prop in projects.Properties)
+                {
+                if (prop.Name == "obvaza_stage")
+                    {
+                    stageProperty = (PicklistProperty)prop;
+                    break;
+                    }
+                }
+            // Only stage value 1 lets deletion proceed; any other stage, or a retrieved project
+            // with no stage set, is refused. The null check never catches a missing column,
+            // because stageProperty starts as a new instance rather than null.
+            if(stageProperty!=null && stageProperty.Value.Value != 1)
+                {
+                throw new InvalidPluginExecutionException("Task cannot be deleted in project implementation stage.");
+                }
+            //Validation Dependency
+
+            RetrieveMultipleResponse recDependencies = CheckTaskDependencies(((CrmReference)projectProperty.Value).Value, taskProperty.Value.Value);
+            // A null response means the lookup failed and was logged; the dependency check and the
+            // predecessor cleanup are then both skipped and the delete goes ahead.
+            if(recDependencies!=null)
+                {
+                // Rows found here name this task as the dependent task of another, so deleting
+                // would leave those tasks pointing at nothing.
+                if(recDependencies.BusinessEntityCollection.BusinessEntities.Count>0)
+                    {
+                    string taskNames="";
+                    LookupProperty taskProp = new LookupProperty();
+                    foreach (DynamicEntity dEntitiy in recDependencies.BusinessEntityCollection.BusinessEntities)
+                        {
+                        foreach (Property prop in dEntitiy.Properties)
+                            {
+                            if (prop.Name == "obvaza_projecttaskid")
+                                {
+                                taskProp = (LookupProperty)prop;
+                                // Names are joined with no separator, so two blockers read as
+                                // "Task: ATask: B".
+                                taskNames +="Task: "+taskProp.Value.name;
+                                break;
+                                }
+                            }
+                        }
+                    // Throwing from a pre-delete plugin cancels the delete and shows this message
+                    // to the user.
+                    throw new InvalidPluginExecutionException("Cannot delete task. "+taskNames+" relies on this task. Go to Task Dependency setup and change dependencies.");
+                    }
+                //delete Predecessor
+                RetrieveMultipleResponse recTaskDependencies = TaskDependencies(((CrmReference)projectProperty.Value).Value, taskProperty.Value.Value);
+                if(recTaskDependencies!=null && recTaskDependencies.BusinessEntityCollection.BusinessEntities.Count>0)
+                    {
+                    KeyProperty depProperty = new KeyProperty();
+                    foreach (DynamicEntity dEntitiy in recTaskDependencies.BusinessEntityCollection.BusinessEntities)
+                        {
+                        foreach (Property prop in dEntitiy.Properties)
+                            {
+                            if (prop.Name == "obvaza_q_projecttaskdependencyid")
+                                {
+                                depProperty = (KeyProperty)prop;
+                                break;
+                                }
+                            }
+                        // If a row lacked its key attribute, depProperty would still hold the
+                        // previous row's key, or a null Value on the first row.
+                        serviceWrapper.Delete("obvaza_q_projecttaskdependency",depProperty.Value.Value);
+                        }
+                    }
+                }
+            }
+        /// <summary>
+        /// Finds dependency rows in the project whose obvaza_dependenttaskid is this task. Returns
+        /// null instead of throwing when the request fails.
+        /// </summary>
+        RetrieveMultipleResponse CheckTaskDependencies(Guid projectId, Guid taskId)
+            {
+            try
+                {
+                QueryExpression qViewFetch = new QueryExpression();
+                //Projection
+                qViewFetch.EntityName = "obvaza_q_projecttaskdependency";
+                qViewFetch.ColumnSet = new AllColumns();
+                qViewFetch.Criteria = new FilterExpression();
+                qViewFetch.Criteria.FilterOperator = LogicalOperator.And;
+                ConditionExpression con1 = new ConditionExpression();
+                con1.AttributeName = "obvaza_projectid";
+                con1.Operator = ConditionOperator.Equal;
+                con1.Values = new object[] { projectId };
+
+                ConditionExpression con2 = new ConditionExpression();
+                con2.AttributeName = "obvaza_dependenttaskid";
+                con2.Operator = ConditionOperator.Equal;
+                con2.Values = new object[] { taskId };
+
+                qViewFetch.Criteria.Conditions.AddRange(new ConditionExpression[] { con1, con2 });
+
+                RetrieveMultipleRequest fetch = new RetrieveMultipleRequest();
+                fetch.Query = qViewFetch;
+                fetch.ReturnDynamicEntities = true;
+                RetrieveMultipleResponse fetchResult = serviceWrapper.Execute(fetch) as RetrieveMultipleResponse;
+                return fetchResult;
+                }
+            catch (SoapException e)
+                {
+                // The error is logged and swallowed, so callers see only a null response.
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
+                e.Detail.InnerText + " =:= " + e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                return null;
+                }
+            catch (Exception e)
+                {
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
+                e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                return null;
+                }
+            }
+        /// <summary>
+        /// Finds dependency rows in the project whose obvaza_projecttaskid is this task, which are the
+        /// rows this task owns. Failures are logged and return null.
+        /// </summary>
+        RetrieveMultipleResponse TaskDependencies(Guid projectId, Guid taskId)
+            {
+            try
+                {
+                QueryExpression qViewFetch = new QueryExpression();
+                //Projection
+                qViewFetch.EntityName = "obvaza_q_projecttaskdependency";
+                qViewFetch.ColumnSet = new AllColumns();
+                qViewFetch.Criteria = new FilterExpression();
+                qViewFetch.Criteria.FilterOperator = LogicalOperator.And;
+                ConditionExpression con1 = new ConditionExpression();
+                con1.AttributeName = "obvaza_projectid";
+                con1.Operator = ConditionOperator.Equal;
+                con1.Values = new object[] { projectId };
+
+                ConditionExpression con2 = new ConditionExpression();
+                con2.AttributeName = "obvaza_projecttaskid";
+                con2.Operator = ConditionOperator.Equal;
+                con2.Values = new object[] { taskId };
+
+                qViewFetch.Criteria.Conditions.AddRange(new ConditionExpression[] { con1, con2 });
+
+                RetrieveMultipleRequest fetch = new RetrieveMultipleRequest();
+                fetch.Query = qViewFetch;
+                fetch.ReturnDynamicEntities = true;
+                RetrieveMultipleResponse fetchResult = serviceWrapper.Execute(fetch) as RetrieveMultipleResponse;
+                return fetchResult;
+                }
+            catch (SoapException e)
+                {
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
+                e.Detail.InnerText + " =:= " + e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                return null;
+                }
+            catch (Exception e)
+                {
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
+                e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                return null;
+                }
+            }
+        #endregion
+        }
+    }

@@ -1,0 +1,323 @@
+using System;
+using Microsoft.Crm.Sdk;
+using Microsoft.Crm.Sdk.Query;
+using Microsoft.Crm.SdkTypeProxy;
+using System.Reflection;
+
+namespace OBVAZA.ProjectPlugins
+{
+    /// <summary>
+    /// Plugin that numbers new projects, tasks, jobs and risks from counters kept in the first
+    /// obvaza_qprojectsettings record. It writes the number to the new record and then stores it back
+    /// as the last number used.
+    /// </summary>
+    public class getProjectJobNumbers : IPlugin
+    {
+
+        public void Execute(IPluginExecutionContext context)
+        {
+            DynamicEntity entity = null;
+            // Written to the event log as the event id to show the last step reached. Some values
+            // repeat across branches, so a value does not always point to a single place.
+            int lineNumber = 0;
+            try
+            {
+                lineNumber = 1;
+                ICrmService serviceWrapper = context.CreateCrmService(true);
+
+                lineNumber = 2;
+                entity = context.InputParameters.Properties["Target"] as DynamicEntity;
+
+                lineNumber = 3;
+
+                #region jobs
+                /* obtener el dato guardado del proyecto*/
+                lineNumber = 7;
+                QueryExpression query = new QueryExpression();
+                query.ColumnSet = new AllColumns();
+                query.EntityName = "obvaza_qprojectsettings";
+
+                RetrieveMultipleRequest retrieve = new RetrieveMultipleRequest();
+                retrieve.Query = query;
+                retrieve.ReturnDynamicEntities = true;
+
+                RetrieveMultipleResponse retrieved = (RetrieveMultipleResponse)serviceWrapper.Execute(retrieve);
+                DynamicEntity dynSettings = null;
+
+                lineNumber = 8;
+                // With no settings record, nothing is numbered and nothing is logged.
+                if (retrieved.BusinessEntityCollection.BusinessEntities.Count > 0)
+                {
+                    dynSettings = retrieved.BusinessEntityCollection.BusinessEntities[0] as DynamicEntity;
+
+                    /* obtener el dato guardado del proyecto */
+                    lineNumber = 12;
+
+                    // Counters are stored as "PREFIX-NUMBER". numbers[0] is the prefix and
+                    // numbers[1] is the last number used.
+                    string[] numbers = new string[2];
+                    lineNumber = 13;
+                    if (entity.Name == "obvaza_q_project")
+                    {
+                        lineNumber = 15;
+                        if (dynSettings.Properties.Contains("obvaza_projectnumber")
+                            && dynSettings["obvaza_projectnumber"] != null)
+                        {
+                            lineNumber = 17;
+                            // With more than one hyphen, only the first two parts are kept, and
+                            // any later parts are dropped from the next number.
+                            if (dynSettings["obvaza_projectnumber"].ToString().IndexOf("-") != -1)
+                                numbers = dynSettings["obvaza_projectnumber"].ToString().Split('-');
+                            else
+                            {
+                                string valor = dynSettings["obvaza_projectnumber"].ToString();
+                                // A stored value with no hyphen is taken as a prefix only. For
+                                // projects the count restarts from 0001, so the first number is
+                                // PREFIX-2.
+                                numbers = new string[] { valor, "0001" };
+                            }
+
+                            lineNumber = 18;
+                        }
+                        else
+                        {
+                            lineNumber = 21;
+                            // With no stored counter, the first project gets PRJ-1001. Tasks, jobs
+                            // and risks start the same way with their own prefixes.
+                            numbers = new string[] { "PRJ", "1000" };
+                            lineNumber = 22;
+                        }
+                    }
+                    else if (entity.Name == "obvaza_q_projecttask")
+                    {
+                        if (
+                            dynSettings.Properties.Contains("obvaza_tasknumber")
+                            && dynSettings["obvaza_tasknumber"] != null)
+                        {
+                            lineNumber = 17;
+                            if (dynSettings["obvaza_tasknumber"].ToString().IndexOf("-") != -1)
+                                numbers = dynSettings["obvaza_tasknumber"].ToString().Split('-');
+                            else
+                            {
+                                string valor = dynSettings["obvaza_tasknumber"].ToString();
+                                numbers = new string[] { valor, "1000" };
+                            }
+
+                            lineNumber = 18;
+                        }
+                        else
+                        {
+                            lineNumber = 21;
+                            numbers = new string[] { "TSK", "1000" };
+                            lineNumber = 22;                            
+                        }
+                    }
+                    else if (entity.Name == "obvaza_q_projectjob")
+                    {
+                        if (
+                            dynSettings.Properties.Contains("obvaza_projectjobnumber")
+                            && dynSettings["obvaza_projectjobnumber"] != null)
+                        {
+                            lineNumber = 17;
+                            if (dynSettings["obvaza_projectjobnumber"].ToString().IndexOf("-") != -1)
+                                numbers = dynSettings["obvaza_projectjobnumber"].ToString().Split('-');
+                            else
+                            {
+                                string valor = dynSettings["obvaza_projectjobnumber"].ToString();
+                                numbers = new string[] { valor, "1000" };
+                            }
+
+                            lineNumber = 18;
+                        }
+                        else
+                        {
+                            lineNumber = 21;
+                            numbers = new string[] { "PJB", "1000" };
+                            lineNumber = 22;
+                        }
+                    }
+                    else if (entity.Name == "obvaza_qprojectrisk")
+                    {
+                        if (
+                           dynSettings.Properties.Contains("obvaza_risknumber")
+                           && dynSettings["obvaza_risknumber"] != null)
+                        {
+                            if (dynSettings["obvaza_risknumber"].ToString().IndexOf("-") != -1)
+                                numbers = dynSettings["obvaza_risknumber"].ToString().Split('-');
+                            else
+                            {
+                                string valor = dynSettings["obvaza_risknumber"].ToString();
+                                numbers = new string[] { valor, "1000" };
+                            }
+                        }
+                        else
+                        {
+                            numbers = new string[] { "RSK", "1000" };
+                        }
+                    }
+
+                    lineNumber = 23;
+                    // Throws if the part after the hyphen is not an integer. In that case nothing
+                    // is updated and the error is logged.
+                    int shortvlue = Convert.ToInt32(numbers[1]);
+                    shortvlue++;
+                    // Leading zeros are not kept. For example, "PRJ-1000" becomes "PRJ-1001", and
+                    // "PRJ-0001" becomes "PRJ-2".
+                    string numbErp = numbers[0] + "-" + shortvlue.ToString();
+
+                    lineNumber = 24;
+                    // Update entity for the settings record. Only the counter for this entity type
+                    // is added, so the other counters stay unchanged.
+                    DynamicEntity issue = new DynamicEntity();
+                    issue.Name = "obvaza_qprojectsettings";
+
+                    lineNumber = 25;
+             
+                        // An entity name outside these four branches still gets its counter
+                        // computed, but the settings update then carries only the key and no
+                        // number.
+                        if (entity.Name == "obvaza_q_project")
+                        {
+                            lineNumber = 26;
+                            StringProperty propSub = new StringProperty();
+                            propSub.Name = "obvaza_projectnumber";
+                            propSub.Value = numbErp;
+                            issue.Properties.Add(propSub);
+
+                            #region update_project
+
+                            lineNumber = 27;
+                            DynamicEntity proySub = new DynamicEntity();
+                            proySub.Name = "obvaza_q_project";
+
+                            StringProperty folderSub = new StringProperty();
+                            folderSub.Name = "obvaza_projectnumber";
+                            folderSub.Value = numbErp;
+
+                            KeyProperty keySub = new KeyProperty();
+                            keySub.Name = "obvaza_q_projectid";
+                            keySub.Value = new Key();
+                            // The new record's id comes from the Create output parameter "id", so
+                            // this plugin must run after the create, when that parameter exists.
+                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+
+                            proySub.Properties.Add(keySub);
+                            proySub.Properties.Add(folderSub);
+                            // The new record is updated before the counter is saved. If this
+                            // update fails, the counter is not advanced, and the same number is
+                            // issued again next time.
+                            serviceWrapper.Update(proySub);
+                            #endregion
+                        }
+                        else if (entity.Name == "obvaza_q_projecttask")
+                        {
+                            StringProperty propJob = new StringProperty();
+                            propJob.Name = "obvaza_tasknumber";
+                            propJob.Value = numbErp;
+                            issue.Properties.Add(propJob);
+
+                            #region update_task
+                            lineNumber = 27;
+                            DynamicEntity proySub = new DynamicEntity();
+                            proySub.Name = "obvaza_q_projecttask";
+
+                            StringProperty folderSub = new StringProperty();
+                            folderSub.Name = "obvaza_tasknumber";
+                            folderSub.Value = numbErp;
+
+                            KeyProperty keySub = new KeyProperty();
+                            keySub.Name = "obvaza_q_projecttaskid";
+                            keySub.Value = new Key();
+                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+
+                            proySub.Properties.Add(keySub);
+                            proySub.Properties.Add(folderSub);
+                            serviceWrapper.Update(proySub);
+                            #endregion
+                        }
+                        else if (entity.Name == "obvaza_q_projectjob")
+                        {
+                            StringProperty propJob = new StringProperty();
+                            propJob.Name = "obvaza_projectjobnumber";
+                            propJob.Value = numbErp;
+                            issue.Properties.Add(propJob);
+
+                            #region update_job
+                            lineNumber = 27;
+                            DynamicEntity proySub = new DynamicEntity();
+                            proySub.Name = "obvaza_q_projectjob";
+
+                            StringProperty folderSub = new StringProperty();
+                            folderSub.Name = "obvaza_projectjobnumber";
+                            folderSub.Value = numbErp;
+
+                            KeyProperty keySub = new KeyProperty();
+                            keySub.Name = "obvaza_q_projectjobid";
+                            keySub.Value = new Key();
+                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+
+                            proySub.Properties.Add(keySub);
+                            proySub.Properties.Add(folderSub);
+                            serviceWrapper.Update(proySub);
+                            #endregion
+                        }
+                        else if (entity.Name == "obvaza_qprojectrisk")
+                        {
+                            StringProperty propJob = new StringProperty();
+                            propJob.Name = "obvaza_risknumber";
+                            propJob.Value = numbErp;
+                            issue.Properties.Add(propJob);
+
+                            #region update_risk
+                            lineNumber = 281;
+                            DynamicEntity proySub = new DynamicEntity();
+                            proySub.Name = "obvaza_qprojectrisk";
+
+                            StringProperty folderSub = new StringProperty();
+                            folderSub.Name = "obvaza_risknumber";
+                            folderSub.Value = numbErp;
+
+                            KeyProperty keySub = new KeyProperty();
+                            keySub.Name = "obvaza_qprojectriskid";
+                            keySub.Value = new Key();
+                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+
+                            proySub.Properties.Add(keySub);
+                            proySub.Properties.Add(folderSub);
+                            serviceWrapper.Update(proySub);
+
+                            #endregion
+                        }
+
+                    lineNumber = 28;
+                    KeyProperty key = new KeyProperty();
+                    key.Name = "obvaza_qprojectsettingsid";
+                    // The settings key is taken from the retrieved record, so the counter is
+                    // written back to that same first record.
+                    key.Value = (Key)dynSettings["obvaza_qprojectsettingsid"];
+                    issue.Properties.Add(key);
+
+                    lineNumber = 29;
+                    // Stores the issued number as the new last value, so the next create continues
+                    // from it.
+                    serviceWrapper.Update(issue);
+
+                    lineNumber = 30;
+                       
+                }
+                #endregion
+            }
+            catch (System.Web.Services.Protocols.SoapException sex)
+            {
+                JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType + "."
+                    + MethodInfo.GetCurrentMethod().Name + sex.Detail.InnerText +
+                    " =:= " + sex.ToString(), lineNumber, System.Diagnostics.EventLogEntryType.Error);
+            }
+            catch (Exception e)
+            {
+                JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType + "."
+                    + MethodInfo.GetCurrentMethod().Name + e.ToString(), lineNumber, System.Diagnostics.EventLogEntryType.Error);
+            }
+        }
+    }
+}
