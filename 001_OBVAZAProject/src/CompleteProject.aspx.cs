@@ -7,6 +7,7 @@ using BRIVELIX.WebServiceWrapper.CrmSdk;
 using System.Diagnostics;
 using System.Web.Services;
 using System.Web.Services.Protocols;
+using CrmSdk = BRIVELIX.WebServiceWrapper.CrmSdk;
 
 namespace OBVAZA.Project
 {

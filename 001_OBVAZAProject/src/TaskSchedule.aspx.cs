@@ -8,6 +8,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using BRIVELIX.WebServiceWrapper;
 using BRIVELIX.WebServiceWrapper.CrmSdk;
 using BRIVELIX.WebServiceWrapper.MetadataSdk;
 namespace OBVAZA.Project

@@ -6,6 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using OBVAZA.Project;
+using BRIVELIX.WebServiceWrapper;
 
 
 namespace OBVAZA.Project

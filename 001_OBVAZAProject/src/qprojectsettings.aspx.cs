@@ -8,6 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Diagnostics;
 using System.IO;
+using BRIVELIX.WebServiceWrapper;
 
 namespace OBVAZA.Project
 {

@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using AjaxControlToolkit;
 using System.Globalization;
+using BRIVELIX.WebServiceWrapper;
 using BRIVELIX.WebServiceWrapper.CrmSdk;
 
 namespace OBVAZA.Project
