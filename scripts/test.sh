@@ -5,8 +5,11 @@ cd "$(dirname "$0")/.."
 dotnet build QProject.sln -nologo -v q
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -name xunit.console.exe -path '*net48*' | head -n 1)
 mkdir -p tests/bin
+# The config tool's tests open its WinForms window (an X display; xvfb-run when there is none) and use its
+# backslash paths (MONO_IOMAP=all, as scripts/config-tool.sh).
+x=""; [ -n "${DISPLAY:-}" ] || x="xvfb-run -a"
 set +e
-mono "$runner" tests/bin/Debug/net48/QProject.Tests.dll -noshadow -parallel none -xml tests/bin/results.xml "$@"
+MONO_IOMAP=all $x mono "$runner" tests/bin/Debug/net48/QProject.Tests.dll -noshadow -parallel none -xml tests/bin/results.xml "$@"
 rc=$?
 set -e
 python3 - <<'PY'

@@ -9,7 +9,7 @@ namespace OBVAZA.ProjectPlugins
     public class JobHelper
     {
         /// <summary>
-        /// Returns the first obvaza_customsettings record, creating it if none exists. Returns null on
+        /// Returns the first obvaza_qprojectsettings record, creating it if none exists. Returns null on
         /// any failure.
         /// </summary>
         public static DynamicEntity GetCustomSettings(ICrmService serviceWrapper)
@@ -17,7 +17,8 @@ namespace OBVAZA.ProjectPlugins
             try
             {
                 QueryExpression query = new QueryExpression();
-                query.EntityName = "obvaza_customsettings";
+                // The settings page saves the tax rate and switch on obvaza_qprojectsettings.
+                query.EntityName = "obvaza_qprojectsettings";
                 query.ColumnSet = new AllColumns();
 
                 RetrieveMultipleRequest retrieve = new RetrieveMultipleRequest();
@@ -35,7 +36,7 @@ namespace OBVAZA.ProjectPlugins
                     try
                     {
                         DynamicEntity dynamicCustomSettings = new DynamicEntity();
-                        dynamicCustomSettings.Name = "obvaza_customsettings";
+                        dynamicCustomSettings.Name = "obvaza_qprojectsettings";
 
                         StringProperty strName = new StringProperty();
                         strName.Name = "obvaza_name";

@@ -1,0 +1,2 @@
+<%-- Stand-in for the CRM 4.0 CrmService web service (2007 endpoint) --%>
+<%@ WebService Language="C#" Class="CrmServer.CrmService" %>
