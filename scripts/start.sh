@@ -61,8 +61,7 @@ http {
 EOF
 
 rm -f "$run/fastcgi.sock"
-# MONO_IOMAP=all: the installer asks for the discovery service in lower case (/2007/ad/crmdiscoveryservice.asmx).
-MONO_IOMAP=all fastcgi-mono-server4 --socket=unix --filename="$run/fastcgi.sock" --logfile="$run/fastcgi.log" --loglevels=Standard \
+fastcgi-mono-server4 --socket=unix --filename="$run/fastcgi.sock" --logfile="$run/fastcgi.log" --loglevels=Standard \
   --applications="/MSCRMServices:$root/stubs/CrmServer,/ISV/OBVAZA/BRIVELIX/Project:$root/001_OBVAZAProject/src" &
 mono_pid=$!
 nginx -p "$run" -c "$run/nginx.conf" -e "$run/nginx-error.log" -g 'daemon off;' &
