@@ -61,6 +61,7 @@ http {
 EOF
 
 rm -f "$run/fastcgi.sock"
+export MONO_REGISTRY_PATH=$run/registry
 fastcgi-mono-server4 --socket=unix --filename="$run/fastcgi.sock" --logfile="$run/fastcgi.log" --loglevels=Standard \
   --applications="/MSCRMServices:$root/stubs/CrmServer,/ISV/OBVAZA/BRIVELIX/Project:$root/001_OBVAZAProject/src" &
 mono_pid=$!

@@ -86,7 +86,7 @@ namespace OBVAZA.Project
                         bool custom_License = false;
                         RetrieveEntityRequest req_project = new RetrieveEntityRequest();
                         req_project.RetrieveAsIfPublished = true;
-                        req_project.LogicalName = EntityName.obvaza_project.ToString();
+                        req_project.LogicalName = EntityName.obvaza_q_project.ToString(); // the project entity is obvaza_q_project (obvaza_project is not defined)
                         req_project.EntityItems = EntityItems.EntityOnly;
                         RetrieveEntityResponse res_project = (RetrieveEntityResponse)serviceWrapper.metaService.Execute(req_project);
                         EntityMetadata em = res_project.EntityMetadata;

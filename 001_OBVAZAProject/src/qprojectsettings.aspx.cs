@@ -704,7 +704,7 @@ namespace OBVAZA.Project
             {
                 ctrl.ClearSelection();
                 ctrl.Items.Clear();
-                string basedir = Server.MapPath("/") + "\\ISV\\OBVAZA\\BRIVELIX\\Project\\";
+                string basedir = Server.MapPath("~/");
                 string[] xsltfiles = System.IO.Directory.GetFiles(basedir, "*.xslt");
                 foreach (string file in xsltfiles)
                 {

@@ -29,8 +29,9 @@ namespace QProject.Tests.Support
         public PageClient Post(string button, params string[] values)
         {
             Dictionary<string, string> fields = Fields();
-            if (button != null) fields[Name(button, Regex.Matches(Html, "<input\\b[^>]*>").Cast<Match>().Select(m => Attr(m.Value, "name")))] = "";
-            for (int i = 0; i < values.Length; i += 2) fields[Name(values[i], fields.Keys)] = values[i + 1];
+            string[] names = Regex.Matches(Html, "<(input|select|textarea)\\b[^>]*>").Cast<Match>().Select(m => Attr(m.Value, "name")).ToArray();
+            if (button != null) fields[Name(button, names)] = "";
+            for (int i = 0; i < values.Length; i += 2) fields[Name(values[i], names)] = values[i + 1];
             return Send(string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value))));
         }
 
@@ -67,7 +68,7 @@ namespace QProject.Tests.Support
                 if (m.Groups[1].Value.Contains(" disabled=")) continue;
                 MatchCollection options = Regex.Matches(m.Groups[2].Value, "<option\\b[^>]*>");
                 Match chosen = options.Cast<Match>().FirstOrDefault(o => o.Value.Contains(" selected=")) ?? options.Cast<Match>().FirstOrDefault();
-                fields[Attr(m.Groups[1].Value, "name")] = chosen == null ? "" : Attr(chosen.Value, "value");
+                if (chosen != null) fields[Attr(m.Groups[1].Value, "name")] = Attr(chosen.Value, "value"); // a select without options is not sent
             }
             foreach (Match m in Regex.Matches(Html, "(<textarea\\b[^>]*>)(.*?)</textarea>", RegexOptions.Singleline))
                 if (!m.Groups[1].Value.Contains(" disabled="))
