@@ -62,6 +62,7 @@ EOF
 
 rm -f "$run/fastcgi.sock"
 export MONO_REGISTRY_PATH=$run/registry
+export TMPDIR=$run/tmp   # ASP.NET's compile cache, one per server
 fastcgi-mono-server4 --socket=unix --filename="$run/fastcgi.sock" --logfile="$run/fastcgi.log" --loglevels=Standard \
   --applications="/MSCRMServices:$root/stubs/CrmServer,/ISV/OBVAZA/BRIVELIX/Project:$root/001_OBVAZAProject/src" &
 mono_pid=$!

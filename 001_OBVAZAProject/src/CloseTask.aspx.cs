@@ -449,12 +449,12 @@ namespace OBVAZA.Project
                     obvaza_q_projectjob job = (obvaza_q_projectjob)be;
 
                     ConditionExpression conUser = new ConditionExpression();
-                    conUser.AttributeName = CrmCommon.GetNameFor<obvaza_q_expense>(p => p.obvaza_projectjobid);
+                    conUser.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectexpense>(p => p.obvaza_projectjobid);
                     conUser.Operator = ConditionOperator.Equal;
                     conUser.Values = new object[] { job.obvaza_q_projectjobid.Value };
 
                     ConditionExpression conBill = new ConditionExpression();
-                    conBill.AttributeName = CrmCommon.GetNameFor<obvaza_q_expense>(p => p.obvaza_billed);
+                    conBill.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectexpense>(p => p.obvaza_billed);
                     conBill.Operator = ConditionOperator.NotEqual;
                     conBill.Values = new object[] { true };
 
@@ -471,7 +471,7 @@ namespace OBVAZA.Project
                     QueryExpression queryUser = new QueryExpression();
                     queryUser.ColumnSet = new AllColumns();
                     queryUser.Criteria = filterGuid;
-                    queryUser.EntityName = EntityName.obvaza_q_expense.ToString();
+                    queryUser.EntityName = EntityName.obvaza_q_projectexpense.ToString();
 
                     BusinessEntityCollection colReturn = serviceWrapper.crmService.RetrieveMultiple(queryUser);
 

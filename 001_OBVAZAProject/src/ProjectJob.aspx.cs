@@ -1305,7 +1305,7 @@ namespace OBVAZA.Project
                                 activityParty.partyid = new Lookup();
                                 if (this.txtEquipment1.Value != "")
                                 {
-                                    activityParty.partyid.Value = new Guid(this.txtUser1.Value);
+                                    activityParty.partyid.Value = new Guid(this.txtEquipment1.Value);
                                     activityParty.partyid.type = EntityName.equipment.ToString();
                                     serviceappointment.resources = new activityparty[] { activityParty };
                                     serviceappointment.ownerid = new Owner();
