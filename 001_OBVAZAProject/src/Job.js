@@ -90,13 +90,3 @@ function ValidateLag(t) {
 // ProjectExpenses: opens CRM's note form.
 function popUp(url) { window.open(url, '_blank', 'width=800,height=600,resizable=yes,scrollbars=yes'); }
 
-// Mono writes the page's indentation (tabs) into a multi-line text box's text, and it would be posted back
-// as typed; it is taken out when the page and each partial update load.
-function trimAreas() {
-    var t = document.getElementsByTagName('textarea');
-    for (var i = 0; i < t.length; i++) t[i].value = t[i].value.replace(/^\t+/, '');
-}
-window.addEventListener('load', function () {
-    trimAreas();
-    if (window.Sys && Sys.WebForms) Sys.WebForms.PageRequestManager.getInstance().add_endRequest(trimAreas);
-});
