@@ -86,7 +86,7 @@ namespace OBVAZA.Project
                     cols.Attributes = new string[] { "obvaza_stage", "obvaza_startdate", "obvaza_observebusinessclosuredays", "obvaza_daysinweek" };
 
                     obvaza_q_project objProject = (obvaza_q_project)(serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(),
-                                    objtask.obvaza_tgalmetoid.Value, cols));
+                                    objtask.obvaza_taskprojectid.Value, cols));
 
                     ProjectId = objProject.obvaza_q_projectid.Value;
 

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" ClientIDMode="AutoID" CodeBehind="CloseTask.aspx.cs" Inherits="OBVAZA.Project.CloseTask" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="CloseTask.aspx.cs" Inherits="OBVAZA.Project.CloseTask" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <!DOCTYPE html>
 <html>

@@ -128,12 +128,12 @@ namespace OBVAZA.Project
                     XslTransform xslTrans = null;
                     {
                         string xsltFile = string.Empty;
-                        // An empty template setting falls back to Invoice-Crm.xslt. A custom
+                        // An empty template setting falls back to Invoice-CRM.xslt. A custom
                         // template name is resolved relative to the same Project folder.
                         if (customSettings.obvaza_crminvoicetemplate == null || customSettings.obvaza_crminvoicetemplate == string.Empty)
-                            xsltFile = Server.MapPath("/") + "\\ISV\\OBVAZA\\BRIVELIX\\Project\\Invoice-Crm.xslt";
+                            xsltFile = Server.MapPath("~/Invoice-CRM.xslt");
                         else
-                            xsltFile = Server.MapPath("/") + "\\ISV\\OBVAZA\\BRIVELIX\\Project\\" + customSettings.obvaza_crminvoicetemplate;
+                            xsltFile = Server.MapPath("~/" + customSettings.obvaza_crminvoicetemplate);
 
                         i = 7;
                         xslTrans = new XslTransform();

@@ -252,11 +252,11 @@ namespace OBVAZA.Project
                     string strPath = string.Empty;
                     if (renretro_settings.obvaza_crminvoicetemplate == null || renretro_settings.obvaza_crminvoicetemplate == string.Empty)
                     {
-                        strPath = Server.MapPath("/") + @"\ISV\OBVAZA\BRIVELIX\Project\" + @"Invoice-CRM.xslt";
+                        strPath = Server.MapPath("~/Invoice-CRM.xslt");
                     }
                     else
                     {
-                        strPath = Server.MapPath("/") + @"\ISV\OBVAZA\BRIVELIX\Project\" + renretro_settings.obvaza_crminvoicetemplate;
+                        strPath = Server.MapPath("~/" + renretro_settings.obvaza_crminvoicetemplate);
                     }
                     i = 7;
                     myXslTransform = new XslTransform();

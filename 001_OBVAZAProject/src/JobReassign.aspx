@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" ClientIDMode="AutoID" CodeBehind="JobReassign.aspx.cs" Inherits="OBVAZA.Project.JobReassign" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="JobReassign.aspx.cs" Inherits="OBVAZA.Project.JobReassign" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <%@ Register Src="renretroDateTime.ascx" TagName="renretroDateTime" TagPrefix="uc1" %>
 <!DOCTYPE html>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" ClientIDMode="AutoID" CodeBehind="ProjectExpenses.aspx.cs" Inherits="OBVAZA.Project.ProjectExpenses" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ProjectExpenses.aspx.cs" Inherits="OBVAZA.Project.ProjectExpenses" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <!DOCTYPE html>
 <html>

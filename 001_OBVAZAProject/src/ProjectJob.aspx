@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="~/Job.Master" AutoEventWireup="true" ClientIDMode="AutoID" CodeBehind="ProjectJob.aspx.cs" Inherits="OBVAZA.Project.ProjectJob" Title="Project Job" %>
+<%@ Page Language="C#" MasterPageFile="~/Job.Master" AutoEventWireup="true" CodeBehind="ProjectJob.aspx.cs" Inherits="OBVAZA.Project.ProjectJob" Title="Project Job" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <%@ Register Src="renretroDateTime.ascx" TagName="renretroDateTime" TagPrefix="uc1" %>
 <%@ Register Src="renretroHrsMins.ascx" TagName="renretroHrsMins" TagPrefix="uc1" %>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="~/Job.Master" AutoEventWireup="true" ClientIDMode="AutoID" CodeBehind="TaskDependency.aspx.cs" Inherits="OBVAZA.Project.TaskDependency" Title="Task Dependency" %>
+<%@ Page Language="C#" MasterPageFile="~/Job.Master" AutoEventWireup="true" CodeBehind="TaskDependency.aspx.cs" Inherits="OBVAZA.Project.TaskDependency" Title="Task Dependency" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <%@ Register Src="renretroDateTime.ascx" TagName="renretroDateTime" TagPrefix="uc1" %>
 <asp:Content ID="MainContentPart" ContentPlaceHolderID="MainContent" runat="server">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" ClientIDMode="AutoID" CodeBehind="TaskSchedule.aspx.cs" Inherits="OBVAZA.Project.TaskSchedule" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="TaskSchedule.aspx.cs" Inherits="OBVAZA.Project.TaskSchedule" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <%@ Register Src="renretroDateTime.ascx" TagName="renretroDateTime" TagPrefix="uc1" %>
 <!DOCTYPE html>

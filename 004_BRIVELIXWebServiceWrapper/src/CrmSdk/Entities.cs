@@ -235,7 +235,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
         public CrmDateTime obvaza_taskstartdate { get; set; }
         public string obvaza_tasksummary { get; set; }
         public CrmNumber obvaza_tasktocomplete { get; set; }
-        public Lookup obvaza_tgalmetoid { get; set; }
         public Status statuscode { get; set; }
     }
 

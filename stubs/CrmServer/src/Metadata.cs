@@ -60,10 +60,10 @@ namespace CrmServer
             return Relationships.FirstOrDefault(r => r.GetAttribute("Name") == name);
         }
 
-        /// <summary>Fails as CRM fails for an entity that is neither a system entity nor imported.</summary>
+        /// <summary>Fails as CRM fails for an entity that is neither a system entity, imported, nor the intersect entity of a relationship.</summary>
         public static void Require(string entity)
         {
-            if (entity == null || Entity(entity) == null) throw Store.Fault("The entity with a name = '" + entity + "' was not found in the MetadataCache.");
+            if (entity == null || Entity(entity) == null && !Relationships.Any(r => Text(r, "IntersectEntityName") == entity)) throw Store.Fault("The entity with a name = '" + entity + "' was not found in the MetadataCache.");
         }
 
         public static string PrimaryKey(string entity)

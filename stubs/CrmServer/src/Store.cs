@@ -151,11 +151,15 @@ namespace CrmServer
             return p != null && (bool)p.GetValue(v, null);
         }
 
-        // contact and systemuser keep fullname from the first and last names, as CRM does.
-        static void Names(Rec r)
+        // contact and systemuser keep fullname from the first and last names, and an activity its scheduled
+        // duration from its scheduled start and end, as CRM does.
+        static void Derive(Rec r)
         {
             if ((r.Entity == "contact" || r.Entity == "systemuser") && (r.Get("firstname") != null || r.Get("lastname") != null))
                 r.Set("fullname", (r.Get("firstname") + " " + r.Get("lastname")).Trim());
+            CrmDateTime start = r.Get("scheduledstart") as CrmDateTime, end = r.Get("scheduledend") as CrmDateTime;
+            if (start != null && end != null)
+                r.Set("scheduleddurationminutes", new CrmNumber((int)(end.UserTime - start.UserTime).TotalMinutes));
         }
 
         /// <summary>Adds a record with the system attributes CRM sets: key, created/modified on and by, owner, state and status, bit defaults.</summary>
@@ -176,9 +180,10 @@ namespace CrmServer
             if (!OrgOwned.Contains(r.Entity) && r.Get("ownerid") == null) r.Set("ownerid", new Owner("systemuser", S.UserId));
             r.Set("statecode", pk == "activityid" ? "Open" : "Active");
             if (r.Get("statuscode") == null) r.Set("statuscode", new Status(1));
+            if (r.Entity == "invoice" && r.Get("invoicenumber") == null) r.Set("invoicenumber", "INV-" + (1001 + S.Records.Count(x => x.Entity == "invoice")).ToString("00000") + "-" + r.Id.ToString("N").Substring(0, 6).ToUpperInvariant());
             foreach (string bit in Metadata.AttributesOfType(r.Entity, "bit"))
                 if (r.Get(bit) == null) r.Set(bit, new CrmBoolean(false));
-            Names(r);
+            Derive(r);
             S.Records.Add(r);
             Save();
             return r.Id;
@@ -194,7 +199,7 @@ namespace CrmServer
             foreach (Field f in input.Fields)
                 if (f.Name != pk && f.Name != "statecode" && f.Name != "createdon") r.Set(f.Name, IsNull(f.Value) ? null : f.Value);
             r.Set("modifiedon", new CrmDateTime(DateTime.Now));
-            Names(r);
+            Derive(r);
             Save();
         }
 
