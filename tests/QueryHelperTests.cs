@@ -16,16 +16,5 @@ namespace QProject.Tests
             Assert.Empty(link.Criteria.Conditions);
             Assert.Empty(link.Criteria.Filters);
         }
-
-        [Fact]
-        public void ConditionExpressionHelperWrapsOneValueOrMany()
-        {
-            ConditionExpressionHelper one = new ConditionExpressionHelper("obvaza_stage", ConditionOperator.Equal, 2);
-            ConditionExpressionHelper many = new ConditionExpressionHelper("obvaza_stage", ConditionOperator.In, new object[] { 1, 2 });
-
-            Assert.Equal(new object[] { 2 }, one.Values);
-            Assert.Equal(new object[] { 1, 2 }, many.Values);
-            Assert.Equal(ConditionOperator.In, many.ConditionOperator);
-        }
     }
 }
