@@ -163,6 +163,9 @@ namespace QProject.Tests
 
             Assert.Equal("Completed Sucessfully", Get<Label>(form, "lblImportEntitiesStatus").Text);
             Assert.Equal(10002, Entity("obvaza_q_projecttask").ObjectTypeCode.Value);
+            Assert.Contains(Entity("obvaza_q_project").OneToManyRelationships, r => r.ReferencingEntity == "obvaza_q_projecttask");
+            PicklistAttributeMetadata dependencyType = (PicklistAttributeMetadata)((RetrieveAttributeResponse)crm.metaService.Execute(new RetrieveAttributeRequest { EntityLogicalName = "obvaza_q_projecttaskdependency", LogicalName = "obvaza_dependencytype" })).AttributeMetadata;
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, dependencyType.Options.Select(o => o.Value.Value)); // the types TaskDependency offers
             Assert.Equal(AssociatedMenuBehavior.UseCollectionName, TaskMenu());
             Assert.Contains("CustomizationsBeforeInstall.zip", Backups());
 
