@@ -12,7 +12,7 @@ run=$root/run/$port
 stamp=$root/run/build.stamp
 mkdir -p "$run/tmp" "$run/crm/Server/bin/assembly" "$run/website/ISV/OBVAZA/BRIVELIX"
 
-if [ "${SKIP_BUILD:-}" != 1 ] && { [ ! -f "$stamp" ] || [ -n "$(find stubs 00[1-4]_* \( -name '*.cs' -o -name '*.csproj' \) -newer "$stamp" -not -path '*/obj/*' -print -quit)" ]; }; then
+if [ "${SKIP_BUILD:-}" != 1 ] && { [ ! -f "$stamp" ] || [ -n "$(find stubs 00[1-4]_* \( -name '*.cs' -o -name '*.csproj' -o -name '*.xml' \) -newer "$stamp" -not -path '*/obj/*' -not -path '*/bin/*' -not -path '*/App_Data/*' -print -quit)" ]; }; then
   dotnet build QProject.sln -nologo -v q
   touch "$stamp"
 fi

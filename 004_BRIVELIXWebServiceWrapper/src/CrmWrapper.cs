@@ -15,47 +15,25 @@ namespace BRIVELIX.WebServiceWrapper
     /// </summary>
     public class CrmWrapper
     {
-        private CrmService _crmService;
-        private MetadataService _metaService;
+        public CrmService crmService { get; }
 
-        public CrmService crmService
-        {
-            get { return this._crmService; }
-        }
-
-        public MetadataService metaService
-        {
-            get { return this._metaService; }
-        }
+        public MetadataService metaService { get; }
 
         public BeyondClientService clientService { get; set; }
 
         public CrmWrapper(string orgName)
         {
             string serverUrl = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM").GetValue("ServerUrl").ToString();
-            CrmAuthenticationToken token = new CrmAuthenticationToken();
-            token.AuthenticationType = AuthenticationType.AD;
-            token.OrganizationName = orgName;
-
-            this._crmService = new CrmService();
-            this._crmService.Url = serverUrl + CrmServicePaths.CrmService;
-            this._crmService.CrmAuthenticationTokenValue = token;
-            this._crmService.UseDefaultCredentials = true;
-
-            this._metaService = new MetadataService();
-            this._metaService.Url = serverUrl + CrmServicePaths.MetadataService;
-            this._metaService.CrmAuthenticationTokenValue = token;
-            this._metaService.UseDefaultCredentials = true;
+            CrmAuthenticationToken token = new CrmAuthenticationToken { AuthenticationType = AuthenticationType.AD, OrganizationName = orgName };
+            this.crmService = new CrmService { Url = serverUrl + CrmServicePaths.CrmService, CrmAuthenticationTokenValue = token, UseDefaultCredentials = true };
+            this.metaService = new MetadataService { Url = serverUrl + CrmServicePaths.MetadataService, CrmAuthenticationTokenValue = token, UseDefaultCredentials = true };
         }
 
         /// <summary>The organizations the discovery service at discoveryUrl lists for this user.</summary>
         public static OrganizationDetail[] GetOrgs(string discoveryUrl)
         {
-            CrmDiscoveryService discovery = new CrmDiscoveryService();
-            discovery.Url = discoveryUrl;
-            discovery.UseDefaultCredentials = true;
-            RetrieveOrganizationsResponse response = (RetrieveOrganizationsResponse)discovery.Execute(new RetrieveOrganizationsRequest());
-            return response.OrganizationDetails;
+            CrmDiscoveryService discovery = new CrmDiscoveryService { Url = discoveryUrl, UseDefaultCredentials = true };
+            return ((RetrieveOrganizationsResponse)discovery.Execute(new RetrieveOrganizationsRequest())).OrganizationDetails;
         }
     }
 

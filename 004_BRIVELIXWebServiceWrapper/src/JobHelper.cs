@@ -52,23 +52,16 @@ namespace BRIVELIX.WebServiceWrapper
                 {
                     return (obvaza_qprojectsettings)found[0];
                 }
-                try
-                {
-                    obvaza_qprojectsettings settings = new obvaza_qprojectsettings();
-                    settings.obvaza_projectnumber = "PRJ-1000";
-                    settings.obvaza_tasknumber = "TSK-2000";
-                    settings.obvaza_risknumber = "RSK-3000";
-                    settings.obvaza_projectjobnumber = "PJB-4000";
-                    settings.obvaza_invoicenumber = "INV-6000";
-                    settings.obvaza_usecustomertaxvalue = new CrmBoolean(false);
-                    serviceWrapper.crmService.Create(settings);
-                    // Read it back, so the record carries its id and createdon.
-                    return GetCustomSettings(serviceWrapper);
-                }
-                catch
-                {
-                    return null;
-                }
+                obvaza_qprojectsettings settings = new obvaza_qprojectsettings();
+                settings.obvaza_projectnumber = "PRJ-1000";
+                settings.obvaza_tasknumber = "TSK-2000";
+                settings.obvaza_risknumber = "RSK-3000";
+                settings.obvaza_projectjobnumber = "PJB-4000";
+                settings.obvaza_invoicenumber = "INV-6000";
+                settings.obvaza_usecustomertaxvalue = new CrmBoolean(false);
+                serviceWrapper.crmService.Create(settings);
+                // Read it back, so the record carries its id and createdon.
+                return GetCustomSettings(serviceWrapper);
             }
             catch
             {
@@ -100,7 +93,6 @@ namespace BRIVELIX.WebServiceWrapper
             query.EntityName = EntityName.systemuser.ToString();
             query.ColumnSet = new ColumnSet(new string[] { "systemuserid" });
             query.Criteria = new FilterExpression();
-            query.Criteria.FilterOperator = LogicalOperator.And;
             query.Criteria.Conditions = new ConditionExpression[] {
                 new ConditionExpressionHelper("createdon", ConditionOperator.GreaterEqual, new CrmDateTime(start).Value)._conditionExpression,
                 new ConditionExpressionHelper("createdon", ConditionOperator.LessEqual, new CrmDateTime(end).Value)._conditionExpression };

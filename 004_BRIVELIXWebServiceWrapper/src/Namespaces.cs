@@ -1,5 +1,5 @@
-// Namespaces the pages import: CRM's service paths, attachment attributes, hours/minutes units,
-// the CRM 4.0 attribute type names and the namespace of the DynamicEntity property types.
+// Namespaces the pages import: CRM's service paths, and four namespaces of which no type is used (each holds
+// one empty class, so that it exists).
 
 namespace BRIVELIX.WebServiceWrapper.Common
 {
@@ -8,43 +8,25 @@ namespace BRIVELIX.WebServiceWrapper.Common
     {
         public const string CrmService = "/2007/CrmService.asmx";
         public const string MetadataService = "/2007/MetadataService.asmx";
-        public const string DiscoveryService = "/2007/AD/CrmDiscoveryService.asmx";
     }
 }
 
 namespace BRIVELIX.WebServiceWrapper.AttachmentSdk
 {
-    /// <summary>The annotation attributes that hold a note's attached file.</summary>
-    public static class AnnotationAttributes
-    {
-        public const string DocumentBody = "documentbody", FileName = "filename", MimeType = "mimetype", FileSize = "filesize";
-    }
+    public static class AnnotationAttributes { }
 }
 
 namespace BRIVELIX.WebServiceWrapper.HrMinsControl
 {
-    public static class HrMinsUnits
-    {
-        public const int MinutesPerHour = 60;
-    }
+    public static class HrMinsUnits { }
 }
 
 namespace BRIVELIX.WebServiceWrapper.Metadata.AttributeTypes
 {
-    /// <summary>The attribute type names of CRM 4.0 customizations (&lt;Type&gt;).</summary>
-    public static class AttributeTypeNames
-    {
-        public const string NVarChar = "nvarchar", NText = "ntext", Int = "int", Float = "float", Money = "money", Decimal = "decimal",
-            Bit = "bit", DateTime = "datetime", Lookup = "lookup", Customer = "customer", Owner = "owner", Picklist = "picklist",
-            State = "state", Status = "status", PrimaryKey = "primarykey", UniqueIdentifier = "uniqueidentifier";
-    }
+    public static class AttributeTypeNames { }
 }
 
 namespace BRIVELIX.WebServiceWrapper.Metadata.PropertyTypes
 {
-    /// <summary>The XML namespace of the DynamicEntity property types.</summary>
-    public static class PropertyTypeNamespace
-    {
-        public const string WebServices = "http://schemas.microsoft.com/crm/2006/WebServices";
-    }
+    public static class PropertyTypeNamespace { }
 }

@@ -1,26 +1,21 @@
 // Stands in for the AJAX Control Toolkit's extenders (ExtenderControlBase and the extenders the pages
 // declare): each one, while Enabled, puts plain HTML attributes or inline script on its target
-// instead of the toolkit's client behaviours. Markup attributes that have no effect here are kept
-// through IAttributeAccessor.
+// instead of the toolkit's client behaviours. Markup attributes that have no effect here are taken
+// and dropped through IAttributeAccessor.
 using System;
-using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
-using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
 namespace AjaxControlToolkit
 {
-    public enum CalendarPosition { BottomLeft, BottomRight, TopLeft, TopRight, Right, Left }
+    public enum CalendarPosition { BottomLeft }
 
     [Flags]
-    public enum FilterTypes { Custom = 1, Numbers = 2, UppercaseLetters = 4, LowercaseLetters = 8 }
+    public enum FilterTypes { Custom = 1, Numbers = 2 }
 
     public abstract class ExtenderControlBase : Control, IAttributeAccessor
     {
-        readonly Dictionary<string, string> other = new Dictionary<string, string>();
-
         public string TargetControlID { get { return Get("TargetControlID", ""); } set { ViewState["TargetControlID"] = value; } }
         public bool Enabled { get { return Get("Enabled", true); } set { ViewState["Enabled"] = value; } }
 
@@ -41,7 +36,7 @@ namespace AjaxControlToolkit
 
         protected static string Js(string s) { return HttpUtility.JavaScriptStringEncode(s); }
 
-        protected static AttributeCollection Attrs(Control c) { return (c as WebControl)?.Attributes ?? (c as HtmlControl)?.Attributes; }
+        protected static AttributeCollection Attrs(Control c) { return (c as WebControl)?.Attributes; }
 
         // Attributes are set (or removed) on every request, as they persist in the target's view state.
         protected static void Set(Control c, string name, string value, bool on)
@@ -56,8 +51,6 @@ namespace AjaxControlToolkit
         {
             AttributeCollection a = Attrs(c);
             if (a == null) return;
-            string style = (a["style"] ?? "").Trim();
-            if (style.Length > 0 && !style.EndsWith(";")) a["style"] = style + ";";  // Mono appends to "width:1px" without a separator
             if (show) a.CssStyle.Remove("display"); else a.CssStyle["display"] = "none";
             a.CssStyle["position"] = position;
             a.CssStyle["z-index"] = "100";
@@ -73,8 +66,8 @@ namespace AjaxControlToolkit
 
         protected abstract void Extend(Control target, bool on);
 
-        string IAttributeAccessor.GetAttribute(string key) { string v; return other.TryGetValue(key, out v) ? v : null; }
-        void IAttributeAccessor.SetAttribute(string key, string value) { other[key] = value; }
+        string IAttributeAccessor.GetAttribute(string key) { return null; }
+        void IAttributeAccessor.SetAttribute(string key, string value) { }
     }
 
     public class ConfirmButtonExtender : ExtenderControlBase
@@ -104,66 +97,51 @@ namespace AjaxControlToolkit
         }
     }
 
-    // The mask is not applied in the browser; MaskedEditValidator checks the value on the server.
+    // The mask (markup Mask, MaskType) is not applied; the target stays a plain text box.
     public class MaskedEditExtender : ExtenderControlBase
     {
-        public string Mask { get { return Get("Mask", ""); } set { ViewState["Mask"] = value; } }
-
         protected override void Extend(Control target, bool on) { }
     }
 
+    // Checks on the server that the value is not empty unless IsValidEmpty.
     public class MaskedEditValidator : BaseValidator
     {
         public MaskedEditValidator() { EnableClientScript = false; }
 
         public string ControlExtender { get; set; }
         public bool IsValidEmpty { get { return (bool?)ViewState["IsValidEmpty"] ?? true; } set { ViewState["IsValidEmpty"] = value; } }
-        public string ValidationExpression { get; set; }
-        public string EmptyValueMessage { get; set; }
-        public string InvalidValueMessage { get; set; }
 
         protected override bool EvaluateIsValid()
         {
-            string value = GetControlValidationValue(ControlToValidate) ?? "";
-            bool empty = value.Trim().Length == 0;
-            string message = empty ? EmptyValueMessage : InvalidValueMessage;
-            if (!string.IsNullOrEmpty(message)) ErrorMessage = message;
-            if (empty) return IsValidEmpty;
-            return string.IsNullOrEmpty(ValidationExpression) || Regex.IsMatch(value, "^(?:" + ValidationExpression + ")$");
+            return IsValidEmpty || !string.IsNullOrWhiteSpace(GetControlValidationValue(ControlToValidate));
         }
     }
 
-    // The popup panel stays hidden unless Show() is called for this response; clicking the target shows
-    // it. A popup that is not a server control (a plain element with that id) is hidden by the markup.
-    public class ModalPopupExtender : ExtenderControlBase
+    // The popup control is hidden at first; a click on the target runs the given script on it (p).
+    public abstract class PopupExtenderBase : ExtenderControlBase
     {
-        bool shown;
-
         public string PopupControlID { get { return Get("PopupControlID", ""); } set { ViewState["PopupControlID"] = value; } }
 
-        public void Show() { shown = true; }
-        public void Hide() { shown = false; }
-
-        protected override void Extend(Control target, bool on)
+        protected void Popup(Control target, bool on, string position, string script)
         {
             Control popup = Find(PopupControlID);
-            Display(popup, shown || !on, "fixed");
-            Set(target, "onclick", "document.getElementById('" + (popup == null ? PopupControlID : popup.ClientID) + "').style.display='';return false;", on);
+            Display(popup, !on, position);
+            Set(target, "onclick", "var p=document.getElementById('" + popup.ClientID + "');" + script, on);
         }
     }
 
-    // Clicking the target shows or hides the popup control (hidden at first; a plain element with that
-    // id is hidden by the markup).
-    public class PopupControlExtender : ExtenderControlBase
+    // The click shows the popup above the page; it is hidden again with each response.
+    public class ModalPopupExtender : PopupExtenderBase
     {
-        public string PopupControlID { get { return Get("PopupControlID", ""); } set { ViewState["PopupControlID"] = value; } }
+        public void Hide() { }
 
-        protected override void Extend(Control target, bool on)
-        {
-            Control popup = Find(PopupControlID);
-            Display(popup, !on, "absolute");
-            Set(target, "onclick", "var p=document.getElementById('" + (popup == null ? PopupControlID : popup.ClientID) + "');p.style.display=p.style.display=='none'?'':'none';", on);
-        }
+        protected override void Extend(Control target, bool on) { Popup(target, on, "fixed", "p.style.display='';return false;"); }
+    }
+
+    // The click shows or hides the popup.
+    public class PopupControlExtender : PopupExtenderBase
+    {
+        protected override void Extend(Control target, bool on) { Popup(target, on, "absolute", "p.style.display=p.style.display=='none'?'':'none';"); }
     }
 
     // The target stays a plain text box.
@@ -179,9 +157,7 @@ namespace AjaxControlToolkit
 
         protected override void Extend(Control target, bool on)
         {
-            FilterTypes f = FilterType;
-            string chars = ((f & FilterTypes.Numbers) != 0 ? "0123456789" : "") + ((f & FilterTypes.UppercaseLetters) != 0 ? "ABCDEFGHIJKLMNOPQRSTUVWXYZ" : "")
-                + ((f & FilterTypes.LowercaseLetters) != 0 ? "abcdefghijklmnopqrstuvwxyz" : "") + ((f & FilterTypes.Custom) != 0 ? ValidChars : "");
+            string chars = ((FilterType & FilterTypes.Numbers) != 0 ? "0123456789" : "") + ((FilterType & FilterTypes.Custom) != 0 ? ValidChars : "");
             Set(target, "onkeypress", "var k=event.which;return !k||k<32||'" + Js(chars) + "'.indexOf(String.fromCharCode(k))>=0;", on);
         }
     }

@@ -21,9 +21,8 @@ namespace AjaxControlToolkit
             string ids = string.Join(",", tabs.Select(t => "'" + t.ClientID + "'"));
             w.Write("<input type=\"hidden\" name=\"{0}\" id=\"{1}_ActiveTabIndex\" value=\"{2}\" /><div>", UniqueID, ClientID, ActiveTabIndex);
             for (int i = 0; i < tabs.Length; i++)
-                if (tabs[i].Visible)
-                    w.Write("<a href=\"#\" onclick=\"var t=[{0}];for(var j=0;j<t.length;j++){{var p=document.getElementById(t[j]);if(p)p.style.display=j=={1}?'':'none';}}" +
-                        "document.getElementById('{2}_ActiveTabIndex').value={1};return false;\">{3}</a> ", ids, i, ClientID, HttpUtility.HtmlEncode(tabs[i].HeaderText));
+                w.Write("<a href=\"#\" onclick=\"var t=[{0}];for(var j=0;j<t.length;j++){{document.getElementById(t[j]).style.display=j=={1}?'':'none';}}" +
+                    "document.getElementById('{2}_ActiveTabIndex').value={1};return false;\">{3}</a> ", ids, i, ClientID, HttpUtility.HtmlEncode(tabs[i].HeaderText));
             w.Write("</div>");
             for (int i = 0; i < tabs.Length; i++)
             {

@@ -11,13 +11,14 @@ namespace Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig
         public ConfigurationBoolean PassParameters, ValidForCreate, ValidForUpdate;
         public WindowMode WindowLaunchMode;
 
-        internal virtual XmlElement ToXml(XmlDocument doc)
+        internal virtual XmlElement ToXml(XmlDocument doc) { return Item(doc, "MenuItem", null, null); }
+
+        // The element of a menu item, or of a button with its icon and offline flag.
+        internal XmlElement Item(XmlDocument doc, string name, string icon, string availableOffline)
         {
-            XmlElement e = XmlEdit.Create(doc, "MenuItem", "Url", Url, "PassParams", XmlEdit.Flag(PassParameters),
+            return Element(doc, name, "Text", "Icon", icon, "Url", Url, "PassParams", XmlEdit.Flag(PassParameters),
                 "WinParams", WindowParameters, "WinMode", ((int)WindowLaunchMode).ToString(),
-                "ValidForCreate", XmlEdit.Flag(ValidForCreate), "ValidForUpdate", XmlEdit.Flag(ValidForUpdate));
-            XmlEdit.Labels(e, "Titles", "Title", "Text", Titles);
-            return e;
+                "ValidForCreate", XmlEdit.Flag(ValidForCreate), "ValidForUpdate", XmlEdit.Flag(ValidForUpdate), "AvailableOffline", availableOffline);
         }
     }
 
@@ -31,11 +32,7 @@ namespace Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig
 
         internal override XmlElement ToXml(XmlDocument doc)
         {
-            XmlElement e = XmlEdit.Create(doc, "Button", "Icon", Icon, "Url", Url, "PassParams", XmlEdit.Flag(PassParameters),
-                "WinParams", WindowParameters, "WinMode", ((int)WindowLaunchMode).ToString(),
-                "ValidForCreate", XmlEdit.Flag(ValidForCreate), "ValidForUpdate", XmlEdit.Flag(ValidForUpdate),
-                "AvailableOffline", XmlEdit.Flag(AvailableOffline));
-            XmlEdit.Labels(e, "Titles", "Title", "Text", Titles);
+            XmlElement e = Item(doc, "Button", Icon, XmlEdit.Flag(AvailableOffline));
             XmlEdit.Labels(e, "ToolTips", "ToolTip", "Text", toolTips);
             return e;
         }

@@ -9,24 +9,14 @@ namespace Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap
     {
         public string Id, Icon;
 
-        internal XmlElement ToXml(XmlDocument doc)
-        {
-            XmlElement e = XmlEdit.Create(doc, "Area", "Id", Id, "Icon", Icon);
-            XmlEdit.Labels(e, "Titles", "Title", "Title", Titles);
-            return e;
-        }
+        internal XmlElement ToXml(XmlDocument doc) { return Element(doc, "Area", "Title", "Id", Id, "Icon", Icon); }
     }
 
     public class Group : TitledItem
     {
         public string Id, ResourceId;
 
-        internal XmlElement ToXml(XmlDocument doc)
-        {
-            XmlElement e = XmlEdit.Create(doc, "Group", "Id", Id, "ResourceId", ResourceId);
-            XmlEdit.Labels(e, "Titles", "Title", "Title", Titles);
-            return e;
-        }
+        internal XmlElement ToXml(XmlDocument doc) { return Element(doc, "Group", "Title", "Id", Id, "ResourceId", ResourceId); }
     }
 
     public class SubArea : TitledItem
@@ -42,9 +32,8 @@ namespace Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap
 
         internal XmlElement ToXml(XmlDocument doc)
         {
-            XmlElement e = XmlEdit.Create(doc, "SubArea", "Id", Id, "Entity", Entity, "Url", Url, "Icon", Icon,
+            XmlElement e = Element(doc, "SubArea", "Title", "Id", Id, "Entity", Entity, "Url", Url, "Icon", Icon,
                 "PassParams", PassParams == PassParamsType.None ? null : "1");
-            XmlEdit.Labels(e, "Titles", "Title", "Title", Titles);
             foreach (KeyValuePair<string, PrivilegeTypes> p in privileges)
                 e.AppendChild(XmlEdit.Create(doc, "Privilege", "Entity", p.Key, "Privilege", p.Value.ToString()));
             return e;

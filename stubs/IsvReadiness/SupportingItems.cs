@@ -1,6 +1,7 @@
 // Stand-in for the CRM 4.0 ISV readiness toolkit (Microsoft.Crm.Sdk.IsvReadiness.SupportingItems): the
 // labels and option values of the site map and ISV config items the customizers write.
 using System.Collections.Generic;
+using System.Xml;
 
 namespace Microsoft.Crm.Sdk.IsvReadiness.SupportingItems
 {
@@ -23,8 +24,16 @@ namespace Microsoft.Crm.Sdk.IsvReadiness.SupportingItems
 
     public abstract class TitledItem
     {
-        internal readonly List<LocalizedLabel> Titles = new List<LocalizedLabel>();
+        readonly List<LocalizedLabel> titles = new List<LocalizedLabel>();
 
-        public void AddTitle(string title, int lcid) { Titles.Add(new LocalizedLabel(title, lcid)); }
+        public void AddTitle(string title, int lcid) { titles.Add(new LocalizedLabel(title, lcid)); }
+
+        // The item's element with its attributes and titles (text attribute Title in the site map, Text in the ISV config).
+        internal XmlElement Element(XmlDocument doc, string name, string textAttribute, params string[] attributes)
+        {
+            XmlElement e = XmlEdit.Create(doc, name, attributes);
+            XmlEdit.Labels(e, "Titles", "Title", textAttribute, titles);
+            return e;
+        }
     }
 }

@@ -17,9 +17,7 @@ namespace Microsoft.Crm.Sdk
     [XmlRoot(Namespace = Ns.Core, IsNullable = false)]
     public class CrmAuthenticationToken : SoapHeader
     {
-        public int AuthenticationType { get; set; }
         public string OrganizationName { get; set; }
-        public Guid CallerId { get; set; }
     }
 }
 

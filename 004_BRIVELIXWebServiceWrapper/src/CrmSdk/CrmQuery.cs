@@ -26,7 +26,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     [Serializable]
     public class QueryExpression : QueryBase
     {
-        public bool Distinct { get; set; }
         public FilterExpression Criteria { get; set; }
         public LinkEntity[] LinkEntities { get; set; }
         public OrderExpression[] Orders { get; set; }
@@ -86,7 +85,7 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2006/Query")]
     public enum ConditionOperator
     {
-        Equal, NotEqual, GreaterThan, LessThan, GreaterEqual, LessEqual, Like, NotLike, In, NotIn,
+        Equal, NotEqual, GreaterThan, LessThan, GreaterEqual, LessEqual, Like, In, NotIn,
         Between, NotBetween, Null, NotNull
     }
 
@@ -99,7 +98,7 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2006/Query")]
     public enum JoinOperator
     {
-        Inner, LeftOuter, Natural
+        Inner, LeftOuter
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2006/Query")]
@@ -119,16 +118,11 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     /// <summary>The links of one entity; entityName is the entity they start from.</summary>
     public class LinkEntityHelperCollection : List<LinkEntityHelper>
     {
-        private string _entityName;
-
-        public string EntityName
-        {
-            get { return this._entityName; }
-        }
+        public string EntityName { get; }
 
         public LinkEntityHelperCollection(string entityName)
         {
-            this._entityName = entityName;
+            this.EntityName = entityName;
         }
     }
 }

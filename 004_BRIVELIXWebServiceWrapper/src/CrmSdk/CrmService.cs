@@ -15,7 +15,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public int AuthenticationType { get; set; }
         public string OrganizationName { get; set; }
-        public Guid CallerId { get; set; }
     }
 
     [DesignerCategory("code")]

@@ -22,10 +22,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
         public BusinessEntity[] BusinessEntities { get; set; }
         [XmlAttribute]
         public string EntityName { get; set; }
-        [XmlAttribute]
-        public bool MoreRecords { get; set; }
-        [XmlAttribute]
-        public string PagingCookie { get; set; }
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2006/WebServices")]
@@ -34,12 +30,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public CrmBoolean() { }
         public CrmBoolean(bool value) { this.Value = value; }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
-        [XmlAttribute]
-        public string formattedvalue { get; set; }
         [XmlText]
         public bool Value { get; set; }
     }
@@ -50,12 +40,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public CrmNumber() { }
         public CrmNumber(int value) { this.Value = value; }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
-        [XmlAttribute]
-        public string formattedvalue { get; set; }
         [XmlText]
         public int Value { get; set; }
     }
@@ -82,12 +66,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public CrmMoney() { }
         public CrmMoney(decimal value) { this.Value = value; }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
-        [XmlAttribute]
-        public string formattedvalue { get; set; }
         [XmlText]
         public decimal Value { get; set; }
     }
@@ -98,12 +76,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public CrmDecimal() { }
         public CrmDecimal(decimal value) { this.Value = value; }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
-        [XmlAttribute]
-        public string formattedvalue { get; set; }
         [XmlText]
         public decimal Value { get; set; }
     }
@@ -120,10 +92,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
 
         public CrmDateTime() { }
         public CrmDateTime(DateTime value) { this.Value = value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture); }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
         [XmlAttribute]
         public string date { get; set; }
         [XmlAttribute]
@@ -160,10 +128,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public UniqueIdentifier() { }
         public UniqueIdentifier(Guid value) { this.Value = value; }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
         [XmlText]
         public Guid Value { get; set; }
     }
@@ -184,8 +148,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
         public string type { get; set; }
         [XmlAttribute]
         public string name { get; set; }
-        [XmlAttribute]
-        public string dsc { get; set; }
         [XmlText]
         public Guid Value { get; set; }
     }
@@ -229,10 +191,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
         public Status() { }
         public Status(int value) { this.Value = value; }
         [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
-        [XmlAttribute]
         public string name { get; set; }
         [XmlText]
         public int Value { get; set; }
@@ -244,10 +202,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     {
         public EntityNameReference() { }
         public EntityNameReference(string value) { this.Value = value; }
-        [XmlAttribute]
-        public bool IsNull { get; set; }
-        [XmlIgnore]
-        public bool IsNullSpecified { get; set; }
         [XmlText]
         public string Value { get; set; }
     }

@@ -6,7 +6,7 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     // The typed entity classes of the CrmService proxy with the attributes the callers use, the
     // entity names, and the state types of the Q-Project entities.
 
-    [XmlInclude(typeof(account)), XmlInclude(typeof(activityparty)), XmlInclude(typeof(annotation)), XmlInclude(typeof(calendar)), XmlInclude(typeof(calendarrule)), XmlInclude(typeof(invoice)), XmlInclude(typeof(invoicedetail)), XmlInclude(typeof(obvaza_q_expense))]
+    [XmlInclude(typeof(account)), XmlInclude(typeof(activityparty)), XmlInclude(typeof(annotation)), XmlInclude(typeof(calendar)), XmlInclude(typeof(calendarrule)), XmlInclude(typeof(invoice)), XmlInclude(typeof(invoicedetail))]
     [XmlInclude(typeof(obvaza_q_project)), XmlInclude(typeof(obvaza_q_projectbilling)), XmlInclude(typeof(obvaza_q_projectexpense)), XmlInclude(typeof(obvaza_q_projectjob)), XmlInclude(typeof(obvaza_q_projecttask)), XmlInclude(typeof(obvaza_q_projecttaskdependency)), XmlInclude(typeof(obvaza_qprogressreport)), XmlInclude(typeof(obvaza_qprojectrisk))]
     [XmlInclude(typeof(obvaza_qprojectsettings)), XmlInclude(typeof(organization)), XmlInclude(typeof(pluginassembly)), XmlInclude(typeof(pricelevel)), XmlInclude(typeof(serviceappointment)), XmlInclude(typeof(systemuser)), XmlInclude(typeof(uom)), XmlInclude(typeof(uomschedule))]
     [XmlInclude(typeof(obvaza_customsettings)), XmlInclude(typeof(obvaza_customersatisfactionsurvey)), XmlInclude(typeof(obvaza_courier)), XmlInclude(typeof(obvaza_hwdevice)), XmlInclude(typeof(obvaza_helpdesk))]
@@ -119,14 +119,6 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
         public string productdescription { get; set; }
         public Lookup productid { get; set; }
         public CrmDecimal quantity { get; set; }
-    }
-
-    [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
-    [Serializable]
-    public partial class obvaza_q_expense : BusinessEntity
-    {
-        public CrmBoolean obvaza_billed { get; set; }
-        public Lookup obvaza_projectjobid { get; set; }
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
@@ -397,13 +389,10 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
     public enum EntityName
     {
-        account, annotation, calendar, contact,
-        equipment, invoice, invoicedetail, obvaza_project,
-        obvaza_q_expense, obvaza_q_project, obvaza_q_projectbilling, obvaza_q_projectexpense,
-        obvaza_q_projectjob, obvaza_q_projecttask, obvaza_q_projecttaskdependency, obvaza_qprogressreport,
-        obvaza_qprojectrisk, obvaza_qprojectsettings, organization, pluginassembly,
-        pricelevel, serviceappointment, systemuser, uom,
-        uomschedule
+        account, annotation, calendar, contact, equipment, invoice, invoicedetail,
+        obvaza_q_project, obvaza_q_projectbilling, obvaza_q_projectexpense, obvaza_q_projectjob, obvaza_q_projecttask,
+        obvaza_q_projecttaskdependency, obvaza_qprogressreport, obvaza_qprojectrisk, obvaza_qprojectsettings,
+        organization, pluginassembly, pricelevel, serviceappointment, systemuser, uom, uomschedule
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
@@ -431,17 +420,15 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     public enum OBVAZA_qprojectriskState { Active, Inactive }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
-    public enum SecurityPrincipalType { User, Team }
+    public enum SecurityPrincipalType { User }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
-    public enum ServiceAppointmentState { Open, Closed, Canceled, Scheduled }
+    public enum ServiceAppointmentState { Open, Closed, Scheduled = 3 }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
     [Serializable]
     public partial class OBVAZA_q_projectStateInfo
     {
-        [XmlAttribute]
-        public string formattedvalue { get; set; }
         [XmlText]
         public OBVAZA_q_projectState Value { get; set; }
     }

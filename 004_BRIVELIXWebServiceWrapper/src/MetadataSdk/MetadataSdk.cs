@@ -166,5 +166,5 @@ namespace BRIVELIX.WebServiceWrapper.MetadataSdk
     }
 
     [XmlType(Namespace = MetadataService.MetaNs)]
-    public enum AssociatedMenuBehavior { UseCollectionName, UseLabel, DoNotDisplay }
+    public enum AssociatedMenuBehavior { UseCollectionName, DoNotDisplay }
 }

@@ -57,7 +57,9 @@ namespace CrmServer
 
         public static XmlElement Relationship(string name)
         {
-            return Relationships.FirstOrDefault(r => r.GetAttribute("Name") == name);
+            XmlElement r = Relationships.FirstOrDefault(x => x.GetAttribute("Name") == name);
+            if (r == null) throw Store.Fault("The relationship with a name = '" + name + "' was not found in the MetadataCache.");
+            return r;
         }
 
         /// <summary>Fails as CRM fails for an entity that is neither a system entity, imported, nor the intersect entity of a relationship.</summary>
@@ -112,7 +114,7 @@ namespace CrmServer
             }
             foreach (XmlElement r in Select(d.DocumentElement, "EntityRelationships/EntityRelationship"))
             {
-                XmlElement old = Relationship(r.GetAttribute("Name"));
+                XmlElement old = Relationships.FirstOrDefault(x => x.GetAttribute("Name") == r.GetAttribute("Name"));
                 if (old != null) old.ParentNode.RemoveChild(old);
                 Child(Root, "EntityRelationships").AppendChild(Store.Custom.ImportNode(r, true));
             }
@@ -144,7 +146,7 @@ namespace CrmServer
             using (MemoryStream m = new MemoryStream())
             {
                 using (ZipArchive z = new ZipArchive(m, ZipArchiveMode.Create, true))
-                using (StreamWriter w = new StreamWriter(z.CreateEntry(fileName ?? "customizations.xml").Open()))
+                using (StreamWriter w = new StreamWriter(z.CreateEntry(fileName).Open()))
                     w.Write(Export(null, true, true));
                 return m.ToArray();
             }
@@ -233,7 +235,6 @@ namespace CrmServer
         static void UpdateRelationship(RelationshipMetadata relationship)
         {
             XmlElement r = Relationship(relationship.SchemaName);
-            if (r == null) throw Store.Fault("The relationship with a name = '" + relationship.SchemaName + "' was not found in the MetadataCache.");
             OneToManyMetadata o = relationship as OneToManyMetadata;
             ManyToManyMetadata m = relationship as ManyToManyMetadata;
             if (o != null && o.AssociatedMenuBehavior != null) Child(r, "AssociatedMenuBehavior").InnerText = o.AssociatedMenuBehavior.Value.ToString();

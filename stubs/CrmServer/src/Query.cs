@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using BRIVELIX.WebServiceWrapper.CrmSdk;
 
@@ -67,38 +66,27 @@ namespace CrmServer
             return results.Count == 0 || (filter.FilterOperator == LogicalOperator.Or ? results.Any(b => b) : results.All(b => b));
         }
 
-        // SQL semantics: a condition on an empty attribute holds only for Null (and NotNull fails).
+        // SQL semantics: a condition on an empty attribute does not hold.
         static bool Test(Rec r, ConditionExpression c)
         {
             string v = Norm(r.Get(c.AttributeName));
-            object[] values = c.Values ?? new object[0];
-            if (c.Operator == ConditionOperator.Null || c.Operator == ConditionOperator.NotNull) return (v == null) == (c.Operator == ConditionOperator.Null);
             if (v == null) return false;
             switch (c.Operator)
             {
-                case ConditionOperator.Equal: return Compare(v, values[0]) == 0;
-                case ConditionOperator.NotEqual: return Compare(v, values[0]) != 0;
-                case ConditionOperator.GreaterThan: return Compare(v, values[0]) > 0;
-                case ConditionOperator.LessThan: return Compare(v, values[0]) < 0;
-                case ConditionOperator.GreaterEqual: return Compare(v, values[0]) >= 0;
-                case ConditionOperator.LessEqual: return Compare(v, values[0]) <= 0;
-                case ConditionOperator.In: return values.Any(x => Compare(v, x) == 0);
-                case ConditionOperator.NotIn: return !values.Any(x => Compare(v, x) == 0);
-                case ConditionOperator.Between: return Compare(v, values[0]) >= 0 && Compare(v, values[1]) <= 0;
-                case ConditionOperator.NotBetween: return Compare(v, values[0]) < 0 || Compare(v, values[1]) > 0;
-                default:
-                    bool like = Regex.IsMatch(v, "^" + Regex.Escape(Norm(values[0])).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                    return like == (c.Operator == ConditionOperator.Like);
+                case ConditionOperator.Equal: return Compare(v, c.Values[0]) == 0;
+                case ConditionOperator.NotEqual: return Compare(v, c.Values[0]) != 0;
+                case ConditionOperator.GreaterEqual: return Compare(v, c.Values[0]) >= 0;
+                case ConditionOperator.LessEqual: return Compare(v, c.Values[0]) <= 0;
+                case ConditionOperator.Like: return Regex.IsMatch(v, "^" + Regex.Escape(Norm(c.Values[0])).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                default: throw Store.Fault("The condition operator " + c.Operator + " is not supported.");
             }
         }
 
         /// <summary>A stored or query value as comparable text: the Value of CRM types, guids in one form, booleans as 1/0.</summary>
         static string Norm(object v)
         {
-            if (v == null || v is Rec[]) return null;
-            PropertyInfo isNull = v.GetType().GetProperty("IsNull"), value = v is string ? null : v.GetType().GetProperty("Value");
-            if (isNull != null && (bool)isNull.GetValue(v, null)) return null;
-            if (value != null) v = value.GetValue(v, null);
+            if (v == null || v is Rec[] || Store.IsNull(v)) return null;
+            v = Records.ValueOf(v);
             if (v == null) return null;
             if (v is bool) return (bool)v ? "1" : "0";
             string s = v is IFormattable ? ((IFormattable)v).ToString(null, Inv) : v.ToString();

@@ -13,11 +13,11 @@ namespace CrmServer
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         // The DynamicEntity property class for each value type (strings are StringProperty, statecode StateProperty).
-        static readonly Dictionary<Type, Type> PropertyTypes = typeof(Property).Assembly.GetTypes()
+        public static readonly Dictionary<Type, Type> PropertyTypes = typeof(Property).Assembly.GetTypes()
             .Where(t => t.IsSubclassOf(typeof(Property)) && t != typeof(StateProperty))
             .ToDictionary(t => t.GetProperty("Value").PropertyType);
 
-        static object ValueOf(object o)
+        public static object ValueOf(object o)
         {
             PropertyInfo p = o is string ? null : o.GetType().GetProperty("Value");
             return p == null ? o : p.GetValue(o, null);
@@ -35,9 +35,7 @@ namespace CrmServer
             foreach (PropertyInfo p in e.GetType().GetProperties())
             {
                 object v = p.GetValue(e, null);
-                if (v is BusinessEntity[]) v = ((BusinessEntity[])v).Select(ToRec).ToArray();
-                else if (v != null && p.PropertyType.Name.EndsWith("StateInfo")) v = ValueOf(v).ToString();
-                r.Set(p.Name, v);
+                r.Set(p.Name, v is BusinessEntity[] ? ((BusinessEntity[])v).Select(ToRec).ToArray() : v);
             }
             return r;
         }
@@ -95,7 +93,7 @@ namespace CrmServer
             return o;
         }
 
-        // What CRM fills on a returned value: date and time parts, lookup names, option labels, formatted floats.
+        // What CRM fills on a returned value: date and time parts, lookup names, picklist labels, formatted floats.
         static void Decorate(string entity, Field f)
         {
             CrmDateTime d = f.Value as CrmDateTime;
@@ -110,12 +108,10 @@ namespace CrmServer
             if (target != null)
             {
                 l.type = target.Entity;
-                l.name = (target.Get("name") ?? target.Get("fullname") ?? target.Get("subject") ?? target.Get(target.Entity.Split('_')[0] + "_name")) as string;
+                l.name = (target.Get("name") ?? target.Get("fullname") ?? target.Get(target.Entity.Split('_')[0] + "_name")) as string;
             }
             Picklist p = f.Value as Picklist;
             if (p != null) p.name = Metadata.OptionLabel(entity, f.Name, p.Value);
-            Status s = f.Value as Status;
-            if (s != null) s.name = Metadata.OptionLabel(entity, f.Name, s.Value);
             CrmFloat n = f.Value as CrmFloat;
             if (n != null) n.formattedvalue = n.Value.ToString("N2", Inv);
         }

@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Web.Services;
-using System.Web.Services.Description;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using BRIVELIX.WebServiceWrapper.CrmSdk;
@@ -23,49 +22,42 @@ namespace CrmServer
     }
 
     [WebService(Namespace = Store.Ns)]
-    [WebServiceBinding(Name = "CrmServiceSoap", Namespace = Store.Ns)]
     [XmlInclude(typeof(TargetRetrieveDynamic))]
     public class CrmService : WebService
     {
         public CrmAuthenticationToken CrmAuthenticationTokenValue;
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/Execute", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public Response Execute(Request request)
         {
             return Store.Run(() => Messages.Execute(request));
         }
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/Retrieve", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public BusinessEntity Retrieve(string entityName, Guid id, ColumnSetBase columnSet)
         {
             return Store.Run(() => Records.ToEntity(Store.Find(entityName, id), columnSet, false));
         }
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/RetrieveMultiple", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public BusinessEntityCollection RetrieveMultiple(QueryBase query)
         {
             return Store.Run(() => Query.Run(query, false));
         }
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/Create", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public Guid Create(BusinessEntity entity)
         {
             return Store.Run(() => Store.Create(Records.ToRec(entity)));
         }
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/Update", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public void Update(BusinessEntity entity)
         {
             Store.Run(() => { Store.Update(Records.ToRec(entity)); return 0; });
         }
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/Delete", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public void Delete(string entityName, Guid id)
         {
             Store.Run(() => { Store.Delete(entityName, id); return 0; });
@@ -73,13 +65,11 @@ namespace CrmServer
     }
 
     [WebService(Namespace = Store.Ns)]
-    [WebServiceBinding(Name = "MetadataServiceSoap", Namespace = Store.Ns)]
     public class MetadataService : WebService
     {
         public CrmAuthenticationToken CrmAuthenticationTokenValue;
 
         [WebMethod, SoapHeader("CrmAuthenticationTokenValue")]
-        [SoapDocumentMethod(Store.Ns + "/Execute", RequestNamespace = Store.Ns, ResponseNamespace = Store.Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public MetadataServiceResponse Execute(MetadataServiceRequest request)
         {
             return Store.Run(() => Metadata.Execute(request));
@@ -87,14 +77,12 @@ namespace CrmServer
     }
 
     [WebService(Namespace = Ns)]
-    [WebServiceBinding(Name = "CrmDiscoveryServiceSoap", Namespace = Ns)]
     public class CrmDiscoveryService : WebService
     {
         const string Ns = "http://schemas.microsoft.com/crm/2007/CrmDiscoveryService";
 
         /// <summary>RetrieveOrganizations: the one organization, with its service URLs on this server.</summary>
         [WebMethod]
-        [SoapDocumentMethod(Ns + "/Execute", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public Discovery.Response Execute(Discovery.Request request)
         {
             string url = "http://" + Context.Request.Headers["Host"] + Context.Request.ApplicationPath.TrimEnd('/');
@@ -165,7 +153,6 @@ namespace CrmServer
         static void Associate(AssociateEntitiesRequest request)
         {
             System.Xml.XmlElement r = Metadata.Relationship(request.RelationshipName);
-            if (r == null) throw Store.Fault("The relationship with a name = '" + request.RelationshipName + "' was not found in the MetadataCache.");
             Store.Find(request.Moniker1.Name, request.Moniker1.Id);
             Store.Find(request.Moniker2.Name, request.Moniker2.Id);
             Rec link = Rec.Of(r["IntersectEntityName"].InnerText, Metadata.PrimaryKey(request.Moniker1.Name), new Key(request.Moniker1.Id),
@@ -175,17 +162,13 @@ namespace CrmServer
             Store.Save();
         }
 
-        // SetState<Entity>Request: EntityId, the state enum and the status (-1: the state's default status).
+        // SetState<Entity>Request: EntityId, the state enum and the status.
         static void SetState(Request request)
         {
             PropertyInfo[] p = request.GetType().GetProperties();
-            object state = p.First(x => x.PropertyType.IsEnum).GetValue(request, null);
-            int status = (int)p.First(x => x.Name.EndsWith("Status")).GetValue(request, null);
-            Rec r = Store.Find(EntityOf(request, "SetState", "Request"), EntityId(request));
-            r.Set("statecode", state.ToString());
-            r.Set("statuscode", new Status(status < 0 ? Convert.ToInt32(state) + 1 : status));
-            r.Set("modifiedon", new CrmDateTime(DateTime.Now));
-            Store.Save();
+            string entity = EntityOf(request, "SetState", "Request");
+            Store.Find(entity, EntityId(request)).Set("statecode", p.First(x => x.PropertyType.IsEnum).GetValue(request, null).ToString());
+            Store.Update(Rec.Of(entity, Metadata.PrimaryKey(entity), new Key(EntityId(request)), "statuscode", new Status((int)p.First(x => x.Name.EndsWith("Status")).GetValue(request, null))));
         }
 
         // The assembly, its steps and their images as pluginassembly, sdkmessageprocessingstep(image) records.

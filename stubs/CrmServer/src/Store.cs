@@ -58,12 +58,11 @@ namespace CrmServer
     {
         public const string Ns = "http://schemas.microsoft.com/crm/2007/WebServices";
         static readonly object Lock = new object();
-        static readonly XmlSerializer Serializer = new XmlSerializer(typeof(State), new[] { typeof(CrmBoolean), typeof(CrmNumber),
-            typeof(CrmFloat), typeof(CrmMoney), typeof(CrmDecimal), typeof(CrmDateTime), typeof(Key), typeof(UniqueIdentifier), typeof(Lookup),
-            typeof(Owner), typeof(Customer), typeof(Picklist), typeof(Status), typeof(EntityNameReference), typeof(Rec[]) });
+        static readonly XmlSerializer Serializer = new XmlSerializer(typeof(State),
+            Records.PropertyTypes.Keys.Where(t => t != typeof(string)).Concat(new[] { typeof(Rec[]) }).ToArray());
         // Entities owned by the organization rather than by a user (no ownerid).
-        static readonly string[] OrgOwned = { "organization", "businessunit", "systemuser", "calendar", "pluginassembly",
-            "sdkmessageprocessingstep", "sdkmessageprocessingstepimage", "uom", "uomschedule", "pricelevel", "product", "equipment" };
+        static readonly string[] OrgOwned = { "organization", "systemuser", "calendar", "pluginassembly",
+            "sdkmessageprocessingstep", "sdkmessageprocessingstepimage", "uom", "uomschedule", "pricelevel", "equipment" };
 
         public static State S;
         public static XmlDocument Custom;
@@ -107,7 +106,7 @@ namespace CrmServer
         }
 
         // The saved state, or a new organization: default customizations, the organization with its business
-        // closure calendar, its business unit and the system user who is every caller.
+        // closure calendar and the system user who is every caller.
         static void Open()
         {
             if (S != null) return;
@@ -120,21 +119,15 @@ namespace CrmServer
             }
             using (Stream d = typeof(Store).Assembly.GetManifestResourceStream("Defaults.xml")) Custom.Load(d);
             S = new State { OrganizationId = Guid.NewGuid(), UserId = Guid.NewGuid() };
-            Guid unit = Create(Rec.Of("businessunit", "name", OrgName));
-            Create(Rec.Of("systemuser", "systemuserid", new Key(S.UserId), "firstname", "CRM", "lastname", "Administrator",
-                "domainname", @"CRM\Administrator", "businessunitid", new Lookup("businessunit", unit)));
-            Guid calendar = Create(Rec.Of("calendar", "name", "Business Closure Calendar", "calendarrules", new Rec[0]));
-            Create(Rec.Of("organization", "organizationid", new Key(S.OrganizationId), "name", OrgName,
-                "businessclosurecalendarid", new UniqueIdentifier(calendar), "isvintegrationcode", new Picklist(0)));
+            Create(Rec.Of("systemuser", "systemuserid", new Key(S.UserId), "firstname", "CRM", "lastname", "Administrator"));
+            Guid calendar = Create(Rec.Of("calendar", "calendarrules", new Rec[0]));
+            Create(Rec.Of("organization", "organizationid", new Key(S.OrganizationId), "name", OrgName, "businessclosurecalendarid", new UniqueIdentifier(calendar)));
         }
 
         public static void Save()
         {
             S.Customizations = Custom.OuterXml;
-            string tmp = FilePath + ".tmp";
-            using (Stream f = File.Create(tmp)) Serializer.Serialize(f, S);
-            File.Copy(tmp, FilePath, true);
-            File.Delete(tmp);
+            using (Stream f = File.Create(FilePath)) Serializer.Serialize(f, S);
         }
 
         public static Rec Find(string entity, Guid id)
@@ -145,7 +138,7 @@ namespace CrmServer
             return r;
         }
 
-        static bool IsNull(object v)
+        public static bool IsNull(object v)
         {
             System.Reflection.PropertyInfo p = v.GetType().GetProperty("IsNull");
             return p != null && (bool)p.GetValue(v, null);
