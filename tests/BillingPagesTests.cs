@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -27,10 +26,7 @@ namespace QProject.Tests
         {
             this.server = server;
             crm = new CrmWrapper(CrmServerFixture.OrganizationName).crmService;
-            // The Q-Project customizations, as Import Entities imports them.
-            foreach (string folder in new[] { "_001_q_project_entities", "_001_q_project_entities_a_and_c" })
-                crm.Execute(new ImportAllXmlRequest { CustomizationXml = File.ReadAllText(Path.Combine(server.Root, "002_OBVAZAQProjectConfiguration", "Customizations", folder, "customizations.xml")) });
-            crm.Execute(new PublishAllXmlRequest());
+            server.ImportCustomizations();
             // Settings: 10% tax, the default template.
             obvaza_qprojectsettings settings = JobHelper.GetCustomSettings(new CrmWrapper(CrmServerFixture.OrganizationName));
             crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_taxvalue = new CrmFloat(10), obvaza_taxlabel = "GST", obvaza_businessname = "Q Builders", obvaza_crminvoicetemplate = "" });

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Web.Services.Protocols;
 using Microsoft.Crm.Sdk;
 using Microsoft.Crm.Sdk.Query;
@@ -8,7 +7,6 @@ using OBVAZA.ProjectPlugins;
 using PluginHost;
 using QProject.Tests.Support;
 using Xunit;
-using Wrapper = BRIVELIX.WebServiceWrapper;
 
 namespace QProject.Tests
 {
@@ -20,10 +18,7 @@ namespace QProject.Tests
 
         public PluginTests(CrmServerFixture server)
         {
-            // The Q-Project customizations, as the installer imports them.
-            Wrapper.CrmSdk.CrmService wrapper = new Wrapper.CrmWrapper(CrmServerFixture.OrganizationName).crmService;
-            foreach (string folder in new[] { "_001_q_project_entities", "_001_q_project_entities_a_and_c" })
-                wrapper.Execute(new Wrapper.CrmSdk.ImportAllXmlRequest { CustomizationXml = File.ReadAllText(Path.Combine(server.Root, "002_OBVAZAQProjectConfiguration", "Customizations", folder, "customizations.xml")) });
+            server.ImportCustomizations();
         }
 
         private static DynamicEntity Entity(string name, object[] values)
@@ -40,8 +35,7 @@ namespace QProject.Tests
 
         private DynamicEntity Get(string entity, Guid id)
         {
-            RetrieveRequest request = new RetrieveRequest { Target = new TargetRetrieveDynamic { EntityName = entity, EntityId = id }, ColumnSet = new AllColumns(), ReturnDynamicEntities = true };
-            return (DynamicEntity)((RetrieveResponse)crm.Execute(request)).BusinessEntity;
+            return Program.Retrieve(crm, entity, id);
         }
 
         /// <summary>The first settings record, which the plug-ins read, created when there is none, given the values.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Web;
 using BRIVELIX.WebServiceWrapper;
@@ -23,10 +22,7 @@ namespace QProject.Tests
         public ProjectPagesTests(CrmServerFixture server)
         {
             this.server = server;
-            // The Q-Project customizations, as Import Entities imports and publishes them.
-            foreach (string folder in new[] { "_001_q_project_entities", "_001_q_project_entities_a_and_c" })
-                crm.Execute(new ImportAllXmlRequest { CustomizationXml = File.ReadAllText(Path.Combine(server.Root, "002_OBVAZAQProjectConfiguration", "Customizations", folder, "customizations.xml")) });
-            crm.Execute(new PublishAllXmlRequest());
+            server.ImportCustomizations();
         }
 
         private PageClient Page(string page, Guid id)

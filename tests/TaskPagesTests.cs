@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using BRIVELIX.WebServiceWrapper;
 using BRIVELIX.WebServiceWrapper.CrmSdk;
@@ -20,10 +19,7 @@ namespace QProject.Tests
         public TaskPagesTests(CrmServerFixture server)
         {
             this.server = server;
-            // The Q-Project customizations, as Import Entities imports and publishes them.
-            foreach (string folder in new[] { "_001_q_project_entities", "_001_q_project_entities_a_and_c" })
-                crm.Execute(new ImportAllXmlRequest { CustomizationXml = File.ReadAllText(Path.Combine(server.Root, "002_OBVAZAQProjectConfiguration", "Customizations", folder, "customizations.xml")) });
-            crm.Execute(new PublishAllXmlRequest());
+            server.ImportCustomizations();
             me = ((WhoAmIResponse)crm.Execute(new WhoAmIRequest())).UserId;
             service = crm.Create(new DynamicEntity { Name = "service", Properties = new Property[] { new StringProperty { Name = "name", Value = "Fitting" } } });
         }

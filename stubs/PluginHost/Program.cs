@@ -79,7 +79,7 @@ namespace PluginHost
             return string.Join(Environment.NewLine, record.Properties.Select(p => p.Name + " = " + Text(record[p.Name])));
         }
 
-        private static DynamicEntity Retrieve(ICrmService service, string entityName, Guid id)
+        public static DynamicEntity Retrieve(ICrmService service, string entityName, Guid id)
         {
             RetrieveRequest request = new RetrieveRequest
             {

@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using BRIVELIX.WebServiceWrapper;
+using BRIVELIX.WebServiceWrapper.CrmSdk;
 using Xunit;
 
 namespace QProject.Tests.Support
@@ -62,6 +64,15 @@ namespace QProject.Tests.Support
         public string ServerUrl
         {
             get { return "http://127.0.0.1:" + Port + "/MSCRMServices"; }
+        }
+
+        /// <summary>Imports and publishes the Q-Project customizations, as Import Entities does.</summary>
+        public void ImportCustomizations()
+        {
+            CrmService crm = new CrmWrapper(OrganizationName).crmService;
+            foreach (string folder in new[] { "_001_q_project_entities", "_001_q_project_entities_a_and_c" })
+                crm.Execute(new ImportAllXmlRequest { CustomizationXml = File.ReadAllText(Path.Combine(Root, "002_OBVAZAQProjectConfiguration", "Customizations", folder, "customizations.xml")) });
+            crm.Execute(new PublishAllXmlRequest());
         }
 
         public void Dispose()
