@@ -46,6 +46,8 @@ namespace QProject.Tests
 
         private static Lookup Ref(string entity, Guid id) { return new Lookup(entity, id); }
 
+        private T Read<T>(string entity, Guid id) where T : BusinessEntity { return (T)crm.Retrieve(entity, id, new AllColumns()); }
+
         /// <summary>An account and a project in implementation (stage 2) on it.</summary>
         private Guid Project(out Guid account)
         {
@@ -74,7 +76,7 @@ namespace QProject.Tests
             Guid account, project = Project(out account);
             Guid task = crm.Create(new obvaza_q_projecttask { obvaza_name = "Electrical", obvaza_taskprojectid = Ref("obvaza_q_project", project) });
             Guid job = crm.Create(new obvaza_q_projectjob { obvaza_name = "Wiring", obvaza_description = "Level 1", obvaza_reportedtime = new CrmNumber(90), obvaza_starttime = new CrmDateTime(new DateTime(2024, 3, 4, 9, 0, 0)), obvaza_projecttaskid = Ref("obvaza_q_projecttask", task) });
-            crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Completed, OBVAZA_q_projectjobStatus = 3 });
+            crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active, OBVAZA_q_projectjobStatus = 3 });
             crm.Create(new obvaza_q_projectjob { obvaza_name = "Open job", obvaza_reportedtime = new CrmNumber(30), obvaza_starttime = new CrmDateTime(new DateTime(2024, 3, 5, 9, 0, 0)), obvaza_projecttaskid = Ref("obvaza_q_projecttask", task) });
             Guid expense = crm.Create(new obvaza_q_projectexpense { obvaza_name = "Cable", obvaza_description = "50 m", obvaza_expensetype = new Picklist(2), obvaza_quantity = new CrmFloat(2), obvaza_expensecost = new CrmMoney(10), obvaza_total = new CrmMoney(20), obvaza_projectjobid = Ref("obvaza_q_projectjob", job) });
 
@@ -109,13 +111,14 @@ namespace QProject.Tests
             Guid account, project = Project(out account);
             Guid task = crm.Create(new obvaza_q_projecttask { obvaza_name = "Painting", obvaza_taskprojectid = Ref("obvaza_q_project", project) });
             Guid job = crm.Create(new obvaza_q_projectjob { obvaza_name = "Undercoat", obvaza_reportedtime = new CrmNumber(60), obvaza_starttime = new CrmDateTime(new DateTime(2024, 3, 4, 9, 0, 0)), obvaza_projecttaskid = Ref("obvaza_q_projecttask", task), obvaza_billed = new CrmBoolean(true) });
-            crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Completed, OBVAZA_q_projectjobStatus = 3 });
+            crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active, OBVAZA_q_projectjobStatus = 3 });
             Guid line = Billing(project, "Undercoat", 1, 1, 50, job);
             crm.Update(new obvaza_q_projectbilling { obvaza_q_projectbillingid = new Key(line), obvaza_projecttaskid = Ref("obvaza_q_projecttask", task) });
 
             PageClient page = Page("BillTask.aspx", "&id=" + task).Get();
             Assert.DoesNotContain("Undercoat</span>", page.Html);
             page.Post("btnDelete", "gvItems$ctl02$cbSelect", "on");
+            Assert.Contains("Price ($)", page.Html); // the currency stays in the headers after a postback
 
             Assert.Empty(Find<obvaza_q_projectbilling>("obvaza_q_projectbilling", "obvaza_projecttaskid", task));
             Assert.False(((obvaza_q_projectjob)crm.Retrieve("obvaza_q_projectjob", job, new AllColumns())).obvaza_billed.Value);
@@ -127,29 +130,36 @@ namespace QProject.Tests
         {
             crm.Create(new pricelevel());
             Guid account, project = Project(out account);
-            Guid job = crm.Create(new obvaza_q_projectjob { obvaza_name = "Wiring" });
+            Guid task = crm.Create(new obvaza_q_projecttask { obvaza_name = "Electrical", obvaza_taskprojectid = Ref("obvaza_q_project", project) });
+            Guid job = crm.Create(new obvaza_q_projectjob { obvaza_name = "Wiring", obvaza_projecttaskid = Ref("obvaza_q_projecttask", task), obvaza_starttime = new CrmDateTime(new DateTime(2024, 3, 4, 9, 0, 0)), obvaza_endtime = new CrmDateTime(new DateTime(2024, 3, 4, 17, 0, 0)) });
+            crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active, OBVAZA_q_projectjobStatus = 3 });
             Guid time = Billing(project, "Wiring", 1, 1.5, 40, job), qty = Billing(project, "Cable", 2, 2, 10), left = Billing(project, "Later", 2, 1, 99);
 
             PageClient page = Page("Billings.aspx", "&id=" + project).Get();
             Assert.Equal("01", page.Field("gvItems$ctl02$qHours$txtHours"));
             Assert.Equal("30", page.Field("gvItems$ctl02$qHours$txtMins"));
-            page.Post("btnInvoice", "gvItems$ctl02$cbSelect", "on", "gvItems$ctl03$cbSelect", "on", "gvItems$ctl03$txtDescription", "Cable 2 x 10");
+            page.Post("btnInvoice", "gvItems$ctl02$cbSelect", "on", "gvItems$ctl03$cbSelect", "on", "gvItems$ctl03$txtDescription", "Cable 2 x 12", "gvItems$ctl03$txtPrice", "12");
 
             Assert.Contains("window.close()", page.Html);
             invoice inv = Find<invoice>("invoice", "customerid", account).Single();
             Assert.Matches("^INV-[0-9]{5}$", inv.name);
             Assert.Equal("1 Main St", inv.billto_line1);
             invoicedetail[] lines = Find<invoicedetail>("invoicedetail", "invoiceid", inv.invoiceid.Value).OrderBy(l => l.baseamount.Value).ToArray();
-            Assert.Equal(new[] { 20m, 60m }, lines.Select(l => l.baseamount.Value));
+            Assert.Equal(new[] { 24m, 60m }, lines.Select(l => l.baseamount.Value)); // the re-priced line at its new total
             Assert.Equal(new[] { 2m, 1.5m }, lines.Select(l => l.quantity.Value));
-            Assert.Equal("Cable 2 x 10", lines[0].productdescription);
+            Assert.Equal("Cable 2 x 12", lines[0].productdescription);
             Assert.True(((obvaza_q_projectbilling)crm.Retrieve("obvaza_q_projectbilling", time, new AllColumns())).obvaza_invoiced.Value);
             Assert.True(((obvaza_q_projectbilling)crm.Retrieve("obvaza_q_projectbilling", qty, new AllColumns())).obvaza_invoiced.Value);
             Assert.False(((obvaza_q_projectbilling)crm.Retrieve("obvaza_q_projectbilling", left, new AllColumns())).obvaza_invoiced.Value);
-            Assert.Equal(2, ((obvaza_q_projectjob)crm.Retrieve("obvaza_q_projectjob", job, new AllColumns())).statuscode.Value);
+            Assert.Equal(3, ((obvaza_q_projectjob)crm.Retrieve("obvaza_q_projectjob", job, new AllColumns())).statuscode.Value);
             QueryExpression linked = new QueryExpression { EntityName = "invoice", ColumnSet = new ColumnSet(new[] { "invoiceid" }), LinkEntities = new[] { new LinkEntity { LinkFromEntityName = "invoice", LinkFromAttributeName = "invoiceid", LinkToEntityName = "obvaza_q_project_invoice", LinkToAttributeName = "invoiceid",
                 LinkCriteria = new FilterExpression { Conditions = new[] { new ConditionExpression { AttributeName = "obvaza_q_projectid", Operator = ConditionOperator.Equal, Values = new object[] { project } } } } } } };
             Assert.Equal(inv.invoiceid.Value, ((invoice)crm.RetrieveMultiple(linked).BusinessEntities.Single()).invoiceid.Value);
+            string printed = Page("CreateInvoice.aspx", "&id=" + inv.invoiceid.Value).Get().Html;
+            Assert.Contains(Read<account>("account", account).name + "<br", printed);
+
+            Page("CloseTask.aspx", "&id=" + task).Get().Post("btnYes", "txtSummary", "Done"); // the invoiced job counts as completed and stays
+            Assert.Equal(3, Read<obvaza_q_projectjob>("obvaza_q_projectjob", job).statuscode.Value);
         }
 
         [Fact]
@@ -158,15 +168,18 @@ namespace QProject.Tests
             Guid account, project = Project(out account);
             Billing(project, "Wiring", 1, 1.5, 40);
             Billing(project, "Cable", 2, 2, 10);
+            Guid free = Billing(project, "Advice", 1, 1.5, 40); // non-billable, as BillTask writes it: its price, a total of 0
+            crm.Update(new obvaza_q_projectbilling { obvaza_q_projectbillingid = new Key(free), obvaza_nonbill = new CrmBoolean(true), obvaza_totalamount = new CrmMoney(0) });
 
-            PageClient page = Page("Billings.aspx", "&id=" + project).Get().Post("btnPreview", "gvItems$ctl02$cbSelect", "on", "gvItems$ctl03$cbSelect", "on");
+            PageClient page = Page("Billings.aspx", "&id=" + project).Get().Post("btnPreview", "gvItems$ctl02$cbSelect", "on", "gvItems$ctl03$cbSelect", "on", "gvItems$ctl04$cbSelect", "on");
             string url = Regex.Match(page.Html, "window.open\\('(InvoicePreview.aspx[^']*)'").Groups[1].Value;
             string html = new PageClient("http://127.0.0.1:" + server.Port + "/ISV/OBVAZA/BRIVELIX/Project/" + url).Get().Html;
 
             Assert.Contains("INV-???", html);
             Assert.Contains("01:30", html);
-            Assert.Equal(2, Regex.Matches(html, "<tr class=\"line\">").Count);
+            Assert.Equal(3, Regex.Matches(html, "<tr class=\"line\">").Count);
             Assert.Equal(new[] { 80m }, Amounts(html, "subtotal"));
+            Assert.Equal(0m, Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", free).obvaza_totalamount.Value);
             Assert.Equal(new[] { 8m }, Amounts(html, "tax"));
             Assert.Equal(new[] { 88m }, Amounts(html, "total"));
         }

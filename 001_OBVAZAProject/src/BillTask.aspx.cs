@@ -28,11 +28,17 @@ namespace OBVAZA.Project
         /// before BillJob or btnDelete_Click use it.
         /// </summary>
         Guid ProjectTaskId;
+        string orgname;
+
         /// <summary>
-        /// Set only inside the first-load branch of Page_Load, so it is null when the header
-        /// RowCreated handlers run on a postback.
+        /// Set in the first-load branch of Page_Load and kept in ViewState, as Billings keeps it,
+        /// so the header RowCreated handlers still have it on a postback.
         /// </summary>
-        string currency, orgname;
+        string currency
+        {
+            get { return (string)ViewState["BillTask_currency"]; }
+            set { ViewState["BillTask_currency"] = value; }
+        }
 
         /// <summary>
         /// Kept in ViewState because CreateBill runs on a postback, when the fields set during the

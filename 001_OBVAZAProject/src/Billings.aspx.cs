@@ -431,11 +431,11 @@ namespace OBVAZA.Project
 
                                 if (lblJobId.Text != "")
                                 {
-                                    // The linked job is moved to the Completed state with status
-                                    // code 2.
+                                    // The linked job is marked completed as CloseTask marks it:
+                                    // the Active state with status code Completed.
                                     SetStateOBVAZA_q_projectjobRequest req = new SetStateOBVAZA_q_projectjobRequest();
-                                    req.OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Completed;
-                                    req.OBVAZA_q_projectjobStatus = 2;
+                                    req.OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active;
+                                    req.OBVAZA_q_projectjobStatus = (int)ProjectJobStatus.Completed;
                                     req.EntityId = new Guid(lblJobId.Text);
 
                                     serviceWrapper.crmService.Execute(req);
@@ -816,6 +816,8 @@ namespace OBVAZA.Project
                 updbill.obvaza_price.Value = Decimal.Parse(price);
                 
                 updbill.obvaza_description = desc;
+                // A non-billable line keeps its price, but its total stays 0.
+                bool nonBill = bill.obvaza_nonbill != null && bill.obvaza_nonbill.Value;
 
                 double hours = 0.0;
                 if (type == "1")    // time
@@ -828,7 +830,7 @@ namespace OBVAZA.Project
                     updbill.obvaza_totalamount = new CrmMoney();
                     // The multiplication is done in float and rounded to two places for storage.
                     // The label shows the same value formatted as "0.00".
-                    float totalPrice = (float)hours * float.Parse(price);
+                    float totalPrice = nonBill ? 0 : (float)hours * float.Parse(price);
                     updbill.obvaza_totalamount.Value = (decimal)Math.Round(totalPrice, 2); ;
 
                     lblLabel.Text = totalPrice.ToString("0.00");
@@ -842,12 +844,12 @@ namespace OBVAZA.Project
                     updbill.obvaza_quantity.Value = Double.Parse(qty);
 
                     updbill.obvaza_totalamount = new CrmMoney();
-                    decimal totalPrice = Decimal.Parse(price) * Decimal.Parse(qty);
+                    decimal totalPrice = nonBill ? 0 : Decimal.Parse(price) * Decimal.Parse(qty);
                     updbill.obvaza_totalamount.Value = totalPrice;
 
                     // The raw text is copied so that the invoice line later parses exactly what
-                    // was entered. lblTotal is not refreshed for quantity rows, so the line uses
-                    // the total already in the label.
+                    // was entered.
+                    lblLabel.Text = totalPrice.ToString("0.00");
                     lblQtyHour.Text = qty;
                 }
                 serviceWrapper.crmService.Update(updbill);

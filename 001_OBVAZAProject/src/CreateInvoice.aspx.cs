@@ -259,8 +259,15 @@ namespace OBVAZA.Project
                 }
             }
            
-            // Address lines 1 to 3 are left out when null. The other bill-to fields are always
-            // written, as empty text when missing.
+            // The bill-to company and contact (as Billings stores them) and address lines 1 to 3
+            // are left out when null. The other bill-to fields are always written, as empty text
+            // when missing.
+            if (invoice.obvaza_billtocompany != null)
+                xml.Append("<BillToCompany><![CDATA[" + CData(invoice.obvaza_billtocompany) + "]]></BillToCompany>");
+
+            if (invoice.obvaza_billtocontact != null)
+                xml.Append("<BillToContact><![CDATA[" + CData(invoice.obvaza_billtocontact) + "]]></BillToContact>");
+
             if (invoice.billto_line1 != null)
                 xml.Append("<BillToLine1><![CDATA[" + CData(invoice.billto_line1) + "]]></BillToLine1>");
 

@@ -402,7 +402,7 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     public enum OBVAZA_q_projecttaskState { Active, Inactive }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
-    public enum OBVAZA_q_projectjobState { Active, Inactive, Completed }
+    public enum OBVAZA_q_projectjobState { Active, Inactive }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
     public enum OBVAZA_q_projectexpenseState { Active, Inactive, Completed }
