@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BRIVELIX.WebServiceWrapper;
 using BRIVELIX.WebServiceWrapper.CrmSdk;
 using QProject.Tests.Support;
@@ -89,6 +90,11 @@ namespace QProject.Tests
             obvaza_q_projecttask read = Read<obvaza_q_projecttask>("obvaza_q_projecttask", task);
             Assert.Equal(2, read.obvaza_tasktocomplete.Value);
             Assert.Equal("0/1", read.obvaza_activities);
+
+            PageClient again = Open("TaskSchedule", task); // lists the task's job; removing it and saving deletes it
+            Assert.Contains("value=\"Pull cables\"", again.Html);
+            again.Post(null, "__EVENTTARGET", "gvTask$ctl02$btnDelete").Post("btnAdd").Post("btnSave", "gvTask$ctl02$txtActivity", "Test circuits");
+            Assert.Equal("Test circuits", All<obvaza_q_projectjob>("obvaza_q_projectjob", "obvaza_projecttaskid", task).Single().obvaza_name);
         }
 
         [Fact]
@@ -159,19 +165,22 @@ namespace QProject.Tests
         }
 
         [Theory]
-        [InlineData("1", "30", 1.5, 60.0)]
-        [InlineData("2", "75", 3.25, 130.0)] // 75 minutes carry into the hours: 03:15
-        [InlineData("", "45", 0.75, 30.0)]
-        public void TimeExpensesTakeHoursAndMinutesAsHours(string hours, string minutes, double quantity, double total)
+        [InlineData("1", "30", 1.5, 60.0, "01:30")]
+        [InlineData("2", "75", 3.25, 130.0, "03:15")] // 75 minutes carry into the hours
+        [InlineData("", "50", 0.833333, 33.33, "00:50")] // 49.99... minutes before rounding
+        public void TimeExpensesTakeHoursAndMinutesAsHours(string hours, string minutes, double quantity, double total, string shown)
         {
             Guid job = Job(Task(Project(2), "Wiring", 2), 2, 9, 17);
 
-            Open("ProjectJob", job).Post("btnCost").Post("btnCostAdd", "ddlType", "1", "qHours$txtHours", hours, "qHours$txtMins", minutes, "txtCost", "40", "txtDescription", "Travel", "txtNotes", "");
+            PageClient page = Open("ProjectJob", job).Post("btnCost").Attach("UploadFile", "ticket.txt", "Parking")
+                .Post("btnCostAdd", "ddlType", "1", "qHours$txtHours", hours, "qHours$txtMins", minutes, "txtCost", "40", "txtDescription", "Travel", "txtNotes", "").Post("btnCost");
 
             obvaza_q_projectexpense travel = All<obvaza_q_projectexpense>("obvaza_q_projectexpense", "obvaza_projectjobid", job).Single();
             Assert.Equal(1, travel.obvaza_expensetype.Value);
             Assert.Equal(quantity, travel.obvaza_quantity.Value, 6);
-            Assert.Equal((decimal)total, travel.obvaza_total.Value);
+            Assert.Equal(total, (double)travel.obvaza_total.Value, 2);
+            Assert.Contains("<td>" + shown + "</td>", page.Html);
+            Assert.Equal("ticket.txt", All<annotation>("annotation", "objectid", travel.obvaza_q_projectexpenseid.Value).Single().filename); // an attachment without note text
         }
 
         [Fact]
@@ -230,7 +239,7 @@ namespace QProject.Tests
         [Fact]
         public void CloseTaskDeletesOpenJobsAndWritesTheActualsAndSummary()
         {
-            Guid task = Task(Project(2), "Wiring", 3);
+            Guid project = Project(2), task = Task(project, "Wiring", 3);
             Guid early = Job(task, 1, 8, 12, 3), late = Job(task, 2, 9, 17, 3);
             Job(task, 0, 7, 18); // open: deleted
             foreach (Guid done in new[] { early, late }) crm.Update(new obvaza_q_projectjob { obvaza_q_projectjobid = new Key(done), obvaza_billed = new CrmBoolean(true) });
@@ -247,6 +256,11 @@ namespace QProject.Tests
             Assert.Equal(new CrmDateTime(Start.AddDays(1).AddHours(8)).Value, read.obvaza_actualstarttime.Value);
             Assert.Equal(new CrmDateTime(Start.AddDays(2).AddHours(17)).Value, read.obvaza_actualendtime.Value);
             Assert.Equal("All rooms wired", read.obvaza_tasksummary);
+
+            Guid idle = Task(project, "Tidy", 1); // no completed job: the summary is kept all the same
+            Job(idle, 0, 7, 18);
+            Open("CloseTask", idle).Post("btnYes", "txtSummary", "Nothing left to do");
+            Assert.Equal("Nothing left to do", Read<obvaza_q_projecttask>("obvaza_q_projecttask", idle).obvaza_tasksummary);
         }
 
         [Fact]
@@ -255,15 +269,15 @@ namespace QProject.Tests
             Guid project = Project(2);
             Guid wiring = Job(Task(project, "Wiring", 2), 2, 9, 17), travel = Job(Task(project, "Travel", 1), 3, 9, 17);
             Guid cable = crm.Create(new obvaza_q_projectexpense { obvaza_name = "Cable", obvaza_description = "Cable", obvaza_projectjobid = new Lookup("obvaza_q_projectjob", wiring), obvaza_expensetype = new Picklist(2), obvaza_quantity = new CrmFloat(3), obvaza_expensecost = new CrmMoney(12.5m), obvaza_total = new CrmMoney(37.5m) });
-            crm.Create(new obvaza_q_projectexpense { obvaza_name = "Drive", obvaza_description = "Drive", obvaza_projectjobid = new Lookup("obvaza_q_projectjob", travel), obvaza_expensetype = new Picklist(1), obvaza_quantity = new CrmFloat(1.5), obvaza_expensecost = new CrmMoney(40m), obvaza_total = new CrmMoney(60m) });
-            Guid[] notes = new[] { "Receipt", "Invoice" }.Select(s => crm.Create(new annotation { subject = s, objectid = new Lookup("obvaza_q_projectexpense", cable), objecttypecode = new EntityNameReference("obvaza_q_projectexpense") })).ToArray();
+            crm.Create(new obvaza_q_projectexpense { obvaza_name = "Drive", obvaza_description = "Drive", obvaza_projectjobid = new Lookup("obvaza_q_projectjob", travel), obvaza_expensetype = new Picklist(1), obvaza_quantity = new CrmFloat(50 / 60.0), obvaza_expensecost = new CrmMoney(72m), obvaza_total = new CrmMoney(60m) });
+            Guid[] notes = new[] { "Receipt", "Invoice", "Photo" }.Select(s => crm.Create(new annotation { subject = s, objectid = new Lookup("obvaza_q_projectexpense", cable), objecttypecode = new EntityNameReference("obvaza_q_projectexpense") })).ToArray();
 
             string html = Open("ProjectExpenses", project).Html;
 
             Assert.Contains("<td>Cable</td><td>3.00</td><td>12.50</td>", html);
-            Assert.Contains("<td>Drive</td><td>01:30</td><td>40.00</td>", html);
-            foreach (Guid note in notes) Assert.Contains("popUp(\"/" + CrmServerFixture.OrganizationName + "/notes/edit.aspx?id=" + note + "\")", html);
-            Assert.Contains(">97.50</td>", html); // 37.50 + 60.00, the second note's row adding nothing
+            Assert.Contains("<td>Drive</td><td>00:50</td><td>72.00</td>", html); // 50 minutes, not 49
+            foreach (Guid note in notes) Assert.Single(Regex.Matches(html, Regex.Escape("popUp(\"/" + CrmServerFixture.OrganizationName + "/notes/edit.aspx?id=" + note + "\")")).Cast<Match>()); // each note linked once
+            Assert.Contains(">97.50</td>", html); // 37.50 + 60.00, the notes' own rows adding nothing
         }
     }
 }

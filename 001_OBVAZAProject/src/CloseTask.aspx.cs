@@ -257,8 +257,8 @@ namespace OBVAZA.Project
                     // jobs must not count. For example, if a deleted open job started at 07:00 and
                     // the earliest completed job started at 08:30, the actual start must be 08:30.
                     projectJobCol = serviceWrapper.crmService.RetrieveMultiple(projectJobQuery);
-                    // With no jobs left, the update is skipped entirely. The task then keeps its
-                    // existing actual times, and this update does not write the summary either.
+                    // The summary is always written. With no jobs left, the task keeps its
+                    // existing actual times.
                     if (projectJobCol.BusinessEntities.Length > 0)
                     {
                         DateTime dtStart = CalculateActualTime(projectJobCol, "start");
@@ -266,9 +266,8 @@ namespace OBVAZA.Project
 
                         task.obvaza_actualstarttime = new CrmDateTime(dtStart);
                         task.obvaza_actualendtime = new CrmDateTime(dtEnd);
-
-                        serviceWrapper.crmService.Update(task);
                     }
+                    serviceWrapper.crmService.Update(task);
 
                     //Closed task (Completed status reason)
                     SetStateOBVAZA_q_projecttaskRequest statetoRequest = new SetStateOBVAZA_q_projecttaskRequest();

@@ -185,14 +185,13 @@ namespace OBVAZA.Project
                                     {
                                         // Quantity
                                         double minutes = expense.obvaza_quantity.Value * 60;
-                                        // The cast binds before the division, so the minutes are
-                                        // truncated before being split into hours and minutes. For
-                                        // example, a quantity of 1.75 gives 105 minutes and shows
-                                        // as "01:45". A quantity of 1.999 gives 119.94 minutes,
-                                        // which truncates to 119 and shows as "01:59", never
-                                        // rounding up.
-                                        int hours = (int)minutes / 60;
-                                        int mins = (int)minutes % 60;
+                                        // The minutes are rounded to whole minutes before being
+                                        // split into hours and minutes. For example, a quantity of
+                                        // 1.75 gives 105 minutes and shows as "01:45". A quantity
+                                        // of 1.999 gives 119.94 minutes, which rounds to 120 and
+                                        // shows as "02:00".
+                                        int hours = (int)Math.Round(minutes, 0) / 60;
+                                        int mins = (int)Math.Round(minutes, 0) % 60;
 
                                         // The "00" format pads to two digits but does not cap the
                                         // value. A quantity of 125.5 hours shows as "125:30".
@@ -246,8 +245,9 @@ namespace OBVAZA.Project
                                     {
                                         x++;
                                         
-                                        // Get the note id and denote note title
-                                        if (expensenotes.BusinessEntities.Length > 1 && expensenotes.BusinessEntities.Length == x)
+                                        // Every note after the first gets its own row before its
+                                        // fields are set. Get the note id and denote note title
+                                        if (x > 1)
                                         {
                                             drow = datatable.NewRow();
                                         }
@@ -270,10 +270,6 @@ namespace OBVAZA.Project
                                             // grand total once per note.
                                             if (x != 1)
                                             {
-                                                drow = datatable.NewRow();
-                                                drow["NoteId"] = note.annotationid.Value.ToString();
-                                                drow["title"] = "note";
-                                                drow["link"] = "<a href='javascript:popUp(\"/" + EncodeOrgSegment(orgname) + "/notes/edit.aspx?id=" + note.annotationid.Value.ToString() + "\")'>note</a>";
                                                 drow["Resource"] = "";
                                                 drow["Job"] = "";
                                                 drow["JobDescription"] = "";

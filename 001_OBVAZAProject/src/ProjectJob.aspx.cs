@@ -1987,9 +1987,9 @@ namespace OBVAZA.Project
                 //Upload Notes
                 if (expenseid != Guid.Empty)
                 {
-                    // The attached file can only be stored on the note. A file uploaded with empty
-                    // notes text is therefore not saved.
-                    if (txtNotes.Text != "")
+                    // The attached file can only be stored on the note, so the note is made when
+                    // it has text or a file.
+                    if (txtNotes.Text != "" || UploadFile.HasFile)
                     {
                         annotation note = new annotation();
                         // The subject joins the description with the current server time, so
@@ -2146,13 +2146,13 @@ namespace OBVAZA.Project
                         string qty = "";
                         if (expense.obvaza_expensetype.Value == 1)
                         {
-                            // obvaza_quantity holds hours for this type. It is turned into minutes
-                            // and shown as hours and minutes: minutes holds the hour part and
-                            // hours holds the minute part. For example, 1.5 gives 90, shown as
-                            // "01:30".
+                            // obvaza_quantity holds hours for this type. It is turned into minutes,
+                            // rounded to whole minutes, and shown as hours and minutes: minutes
+                            // holds the hour part and hours holds the minute part. For example,
+                            // 1.5 gives 90, shown as "01:30".
                             double mins = expense.obvaza_quantity.Value * 60;
-                            int minutes = (int)mins / 60;
-                            int hours = (int)mins % 60;
+                            int minutes = (int)Math.Round(mins, 0) / 60;
+                            int hours = (int)Math.Round(mins, 0) % 60;
                             qty = minutes.ToString("00") + ":" + hours.ToString("00");
                         }
                         else

@@ -271,6 +271,7 @@ namespace OBVAZA.Project
                             txtEquipmentCode.Value = equipmentcode;
                             txtContactCode.Value = contactcode;
                             txtOrgname.Value = orgname;
+                            BindData();
 
                             ScriptManager.RegisterStartupScript(this, GetType(), "validmsg1", "ResourcePanel();", true);
                         }
@@ -395,8 +396,8 @@ namespace OBVAZA.Project
                             }
                             if (projectjob.obvaza_contactid != null)
                             {
-                                txtContact.Value = projectjob.obvaza_equipmentid.name;
-                                txtContact1.Value = projectjob.obvaza_equipmentid.Value.ToString();
+                                txtContact.Value = projectjob.obvaza_contactid.name;
+                                txtContact1.Value = projectjob.obvaza_contactid.Value.ToString();
                                 pnlContactSelect.Visible = true;
                                 pnlEquipmentSelect.Visible = false;
                             }
@@ -844,7 +845,7 @@ namespace OBVAZA.Project
                             dtCurrentTable.Rows[i - 1]["EndDate"] = lblEndDate.Text;
                             dtCurrentTable.Rows[i - 1]["Duration"] = txtDuration.Text;
                             dtCurrentTable.Rows[i - 1]["SAId"] = lblSAId.Text;
-                            dtCurrentTable.Rows[i - 1]["ProjectJobId"] = lblSAId.Text;
+                            dtCurrentTable.Rows[i - 1]["ProjectJobId"] = lblProjectJobId.Text;
                             rowIndex++;
                         }
                         dtCurrentTable.Rows.Add(drCurrentRow);

@@ -17,13 +17,18 @@ namespace QProject.Tests.Support
     /// </summary>
     public class PageClient
     {
+        private string[] file; // field, file name, content: sent with the next Post as multipart/form-data
+
         public PageClient(string url) { Url = url; }
+
+        /// <summary>Uploads a text file in the file field with the next Post.</summary>
+        public PageClient Attach(string name, string fileName, string content) { file = new[] { name, fileName, content }; return this; }
 
         public string Url { get; private set; }
         public string Html { get; private set; }
         public string Location { get; private set; }
 
-        public PageClient Get() { return Send(null); }
+        public PageClient Get() { return Send(null, null); }
 
         /// <summary>Posts the form; button is the submit's name or its end (null: none), then name, value pairs.</summary>
         public PageClient Post(string button, params string[] values)
@@ -32,7 +37,11 @@ namespace QProject.Tests.Support
             string[] names = Regex.Matches(Html, "<(input|select|textarea)\\b[^>]*>").Cast<Match>().Select(m => Attr(m.Value, "name")).ToArray();
             if (button != null) fields[Name(button, names)] = "";
             for (int i = 0; i < values.Length; i += 2) fields[Name(values[i], names)] = values[i + 1];
-            return Send(string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value))));
+            if (file == null) return Send(string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value))), "application/x-www-form-urlencoded");
+            const string part = "\r\n--qproject\r\nContent-Disposition: form-data; name=\"";
+            string body = string.Concat(fields.Select(f => part + f.Key + "\"\r\n\r\n" + f.Value)) + part + Name(file[0], names) + "\"; filename=\"" + file[1] + "\"\r\nContent-Type: text/plain\r\n\r\n" + file[2] + "\r\n--qproject--\r\n";
+            file = null;
+            return Send(body, "multipart/form-data; boundary=qproject");
         }
 
         /// <summary>The value of a rendered field, by name or the end of its name.</summary>
@@ -76,7 +85,7 @@ namespace QProject.Tests.Support
             return fields;
         }
 
-        private PageClient Send(string form)
+        private PageClient Send(string form, string contentType)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
             request.AllowAutoRedirect = false;
@@ -84,7 +93,7 @@ namespace QProject.Tests.Support
             if (form != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
+                request.ContentType = contentType;
                 byte[] body = Encoding.UTF8.GetBytes(form);
                 using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
             }
