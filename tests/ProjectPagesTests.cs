@@ -212,6 +212,30 @@ namespace QProject.Tests
                 Assert.Equal("190", page.Field("txtHeight")); // 110 + 40 per task
             }
             Assert.Contains("GanttChart.aspx?id=" + project, Page("Chart.aspx", project).Get().Html);
+
+            // A project in implementation that observes closure days; its first task, planned 4-29 March, finished on 4 March.
+            DateTime march4 = new DateTime(2024, 3, 4);
+            Guid org = ((WhoAmIResponse)crm.Execute(new WhoAmIRequest())).OrganizationId;
+            UniqueIdentifier calendar = ((organization)crm.Retrieve("organization", org, new ColumnSet(new[] { "businessclosurecalendarid" }))).businessclosurecalendarid;
+            Guid showDay = crm.Create(new calendar { calendarrules = new[] { new calendarrule { name = "Show day", starttime = new CrmDateTime(march4.AddDays(9)), duration = new CrmNumber(1440) } } });
+            crm.Update(new organization { organizationid = new Key(org), businessclosurecalendarid = new UniqueIdentifier(showDay) });
+            try
+            {
+                Guid early = crm.Create(new obvaza_q_project { obvaza_name = "Fit-out", obvaza_stage = new Picklist(2), obvaza_startdate = new CrmDateTime(march4), obvaza_daysinweek = new CrmNumber(5), obvaza_observebusinessclosuredays = new CrmBoolean(true) });
+                crm.Create(new obvaza_q_projecttask { obvaza_name = "A", obvaza_taskprojectid = new Lookup("obvaza_q_project", early), obvaza_taskstartdate = new CrmDateTime(march4), obvaza_taskenddate = new CrmDateTime(march4.AddDays(25)),
+                    obvaza_actualstarttime = new CrmDateTime(march4.AddHours(9)), obvaza_actualendtime = new CrmDateTime(march4.AddHours(17)) });
+                string format = JobHelper.UserDateFormatString(wrapper), end = march4.AddDays(25).ToString(format, CultureInfo.InvariantCulture);
+                foreach (string chart in new[] { "Chart.aspx", "GanttChart.aspx" })
+                {
+                    string html = HttpUtility.HtmlDecode(Page(chart, early).Get().Html);
+                    Assert.Contains("<category start='" + end + "' end='" + end + "'", html); // the grid runs on to the planned end
+                    Assert.Contains("<line start='" + march4.AddDays(9).ToString(format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='339933'", html); // the closure day
+                }
+            }
+            finally
+            {
+                crm.Update(new organization { organizationid = new Key(org), businessclosurecalendarid = calendar });
+            }
         }
 
         [Fact]

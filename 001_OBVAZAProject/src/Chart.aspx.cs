@@ -210,6 +210,10 @@ namespace OBVAZA.Project
                         {
                             EnableBusinessClosure = false;
                         }
+                        if (EnableBusinessClosure)
+                        {
+                            Closures = ProjectHelper.BusinessClosure(DateTime.ParseExact(ProjectStartDate, this.format, CultureInfo.InvariantCulture), serviceWrapper);
+                        }
 
                         if (baseEntity.obvaza_stage != null)
                         {
@@ -560,20 +564,12 @@ namespace OBVAZA.Project
 
                         DateTime taskStartDate = DateTime.ParseExact(projecttask.startdate, this.format, CultureInfo.InvariantCulture);
                         DateTime taskStartStartDate = DateTime.ParseExact(projecttask.startdate, this.format, CultureInfo.InvariantCulture);
-                        // The first task seeds the running extremes, using its actual dates where
-                        // they are present, so the default DateTime never takes part in a
-                        // comparison.
+                        // The first task seeds the running extremes from its planned dates, so the
+                        // default DateTime never takes part in a comparison; its actual dates then
+                        // count by the same rule as every other task's.
                         if (i == 0)
                         {
-                            if (projecttask.actualenddate != null)
-                            {
-                                taskEndDate = DateTime.ParseExact(projecttask.actualenddate, this.format, CultureInfo.InvariantCulture);
-                            }
                             largecomparision = taskEndDate;
-                            if (projecttask.actualstartdate != null)
-                            {
-                                taskStartStartDate = DateTime.ParseExact(projecttask.actualstartdate, this.format, CultureInfo.InvariantCulture);
-                            }
                             smallcomparison = taskStartStartDate;
                         }
                         // A task's end becomes its actual end only when the actual end is later
@@ -638,15 +634,7 @@ namespace OBVAZA.Project
                         DateTime taskStartStartDate = DateTime.ParseExact(projecttask.startdate, this.format, CultureInfo.InvariantCulture);
                         if (i == 0)
                         {
-                            if (projecttask.actualenddate != null)
-                            {
-                                taskEndDate = DateTime.ParseExact(projecttask.actualenddate, this.format, CultureInfo.InvariantCulture);
-                            }
                             temp_largecomparision = taskEndDate;
-                            if (projecttask.actualstartdate != null)
-                            {
-                                taskStartStartDate = DateTime.ParseExact(projecttask.actualstartdate, this.format, CultureInfo.InvariantCulture);
-                            }
                             temp_smallcomparison = taskStartStartDate;
                         }
                         if (projecttask.actualenddate != null)
@@ -1000,8 +988,6 @@ namespace OBVAZA.Project
                         chartXml.Append("<line start='" + closures.ToString(this.format) + "' displayValue=' '  color='666666' isTrendZone='1' alpha='20' /> ");
                     }
 
-                    // Closures is never filled on this page, so only the week-based shading is
-                    // produced here.
                     bool add = true;
                     for (int i = 0; i < Closures.Count; i++)
                     {

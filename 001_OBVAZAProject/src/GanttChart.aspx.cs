@@ -237,6 +237,10 @@ namespace OBVAZA.Project
 					{
 						EnableBusinessClosure = false;
 					}
+					if (EnableBusinessClosure)
+					{
+						Closures = ProjectHelper.BusinessClosure(DateTime.ParseExact(ProjectStartDate, format, CultureInfo.InvariantCulture), serviceWrapper);
+					}
 					if (project.obvaza_stage != null)
 					{
 						ProjectStage = (int)project.obvaza_stage.Value;
@@ -491,19 +495,11 @@ namespace OBVAZA.Project
 						DateTime actualEndDate = DateTime.ParseExact(currTask.enddate, format, CultureInfo.InvariantCulture);
                         DateTime startDate = DateTime.ParseExact(currTask.startdate, format, CultureInfo.InvariantCulture);
                         DateTime actualStartDate = DateTime.ParseExact(currTask.startdate, format, CultureInfo.InvariantCulture);
-						// The first task seeds the running minimum and maximum, so DateTime's
-						// default value never takes part in the comparison.
+						// The first task seeds the running minimum and maximum from its planned
+						// dates, so DateTime's default value never takes part in the comparison.
 						if (q == 0)
 						{
-							if (currTask.actualenddate != null)
-							{
-								endDate = DateTime.ParseExact(currTask.actualenddate, format, CultureInfo.InvariantCulture);
-							}
 							MaxEndDateP = endDate;
-							if (currTask.actualstartdate != null)
-							{
-								actualStartDate = DateTime.ParseExact(currTask.actualstartdate, format, CultureInfo.InvariantCulture);
-							}
 							MinStartDateP = actualStartDate;
 						}
 
@@ -565,15 +561,7 @@ namespace OBVAZA.Project
                         DateTime actualStartDate = DateTime.ParseExact(currTask.startdate, format, CultureInfo.InvariantCulture);
 						if (q == 0)
 						{
-							if (currTask.actualenddate != null)
-							{
-								endDate = DateTime.ParseExact(currTask.actualenddate, format, CultureInfo.InvariantCulture);
-							}
 							MaxEndDateP = endDate;
-							if (currTask.actualstartdate != null)
-							{
-								actualStartDate = DateTime.ParseExact(currTask.actualstartdate, format, CultureInfo.InvariantCulture);
-							}
 							MinStartDateP = actualStartDate;
 						}
 
@@ -875,7 +863,7 @@ namespace OBVAZA.Project
 					// same date is not drawn twice. The flag is reset for each closure.
 					for (int x = 0; x < Closures.Count; x++)
 					{
-						var curClosure = (ClosureDays)Closures[x];
+						var curClosure = (OBVAZA.Project.ClosureDays)Closures[x];
                         DateTime closeDate = curClosure.closeDate;
 						for (int y = 0; y < dout.Count; y++)
 						{
