@@ -24,9 +24,11 @@ namespace QProject.Tests
         private readonly string home = Environment.CurrentDirectory;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "configtool" + Guid.NewGuid().ToString("N"));
         private readonly List<Form> forms = new List<Form>();
+        private readonly string root;
 
         public ConfigToolTests(CrmServerFixture server)
         {
+            root = server.Root;
             Directory.CreateDirectory(Path.Combine(dir, "Backups"));
             Environment.CurrentDirectory = dir;
         }
@@ -84,14 +86,15 @@ namespace QProject.Tests
             return Entity("obvaza_q_project").OneToManyRelationships.First(r => r.SchemaName == "obvaza_q_project_obvaza_q_projecttask").AssociatedMenuBehavior.Value;
         }
 
-        /// <summary>The registered Q-Project plug-in assembly and the number of its steps (null, 0 when none).</summary>
-        private Tuple<pluginassembly, int> PlugIns()
+        /// <summary>The registered Q-Project plug-in assembly and its steps as "name at stage" (null, none when none).</summary>
+        private Tuple<pluginassembly, string[]> PlugIns()
         {
             BusinessEntity[] found = crm.crmService.RetrieveMultiple(new QueryByAttribute { EntityName = "pluginassembly", ColumnSet = new AllColumns(), Attributes = new[] { "name" }, Values = new object[] { "OBVAZA.ProjectPlugins" } }).BusinessEntities;
-            if (found.Length == 0) return Tuple.Create((pluginassembly)null, 0);
+            if (found.Length == 0) return Tuple.Create((pluginassembly)null, new string[0]);
             pluginassembly assembly = (pluginassembly)found[0];
             QueryByAttribute steps = new QueryByAttribute { EntityName = "sdkmessageprocessingstep", ColumnSet = new AllColumns(), Attributes = new[] { "pluginassemblyid" }, Values = new object[] { assembly.pluginassemblyid.Value } };
-            return Tuple.Create(assembly, ((RetrieveMultipleResponse)crm.crmService.Execute(new RetrieveMultipleRequest { Query = steps, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities.Length);
+            return Tuple.Create(assembly, ((RetrieveMultipleResponse)crm.crmService.Execute(new RetrieveMultipleRequest { Query = steps, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities.Cast<DynamicEntity>()
+                .Select(s => s.Properties.OfType<StringProperty>().Single(p => p.Name == "name").Value + " at " + s.Properties.OfType<PicklistProperty>().Single(p => p.Name == "stage").Value.Value).ToArray());
         }
 
         private const string QProjectArea = "//Area[@Id='qproject']", QSettings = "//Area[@Id='Settings']/Group[@Id='Settings']/SubArea[@Id='qproject_settings']";
@@ -134,7 +137,7 @@ namespace QProject.Tests
             Assert.Equal(5, Count(isv, ProjectMenu));
             Assert.Equal(2, Count(isv, InvoiceButtons));
             Assert.Equal(0, Count(isv, SampleItems));
-            Assert.Equal(17, PlugIns().Item2);
+            Assert.Equal(18, PlugIns().Item2.Length);
             Assert.Equal(7, ((organization)crm.crmService.Retrieve("organization", ((WhoAmIResponse)crm.crmService.Execute(new WhoAmIRequest())).OrganizationId, new AllColumns())).isvintegrationcode.Value);
             Assert.Equal(new[] { "CustomizationsBeforeInstall.zip", "SiteMap_xml_before_install_1.xml", "isv_config_before_AccountButtonRemove_1.xml", "isv_config_before_ButtonRemove_1.xml", "isv_config_before_install_1.xml" }, Backups().OrderBy(n => n, StringComparer.Ordinal));
 
@@ -212,6 +215,8 @@ namespace QProject.Tests
             Assert.NotEqual(0, Count(isv, TaskMenuItems));
             Assert.Equal(1, Count(isv, "//Entities/Entity[@name='invoice']/ToolBar/Button[contains(@Url,'Project/InvoiceFrame.aspx')]"));
             Assert.Equal(1, Count(isv, "//Entities/Entity[@name='invoice']/Grid/MenuBar/Buttons/Button[contains(@Url,'Project/InvoiceFrame.aspx')]"));
+            foreach (XmlNode url in isv.SelectNodes("//@Url[contains(., 'ISV/OBVAZA/BRIVELIX/Project/')]")) // each names a page there is
+                Assert.True(File.Exists(Path.Combine(root, "001_OBVAZAProject", "src", url.Value.Substring(url.Value.LastIndexOf("Project/") + 8).Split('?')[0])), url.Value);
             Assert.Contains("isv_config_before_install_1.xml", Backups());
 
             Click(form, "btnISVRemove_Click");
@@ -239,11 +244,13 @@ namespace QProject.Tests
             frmMain form = Open();
             Click(form, "btnRegisterPlugIns_Click");
 
-            Tuple<pluginassembly, int> registered = PlugIns();
+            Tuple<pluginassembly, string[]> registered = PlugIns();
             Assert.Equal("Completed Sucessfully", Get<Label>(form, "lblRegisterPlugIns").Text);
             Assert.Equal("OBVAZA.ProjectPlugins.dll", registered.Item1.path);
             Assert.Equal(2, registered.Item1.isolationmode.Value);
-            Assert.Equal(17, registered.Item2);
+            Assert.Equal(18, registered.Item2.Length);
+            Assert.Equal(new[] { "OBVAZA.ProjectPlugins.DeleteProject: Delete of obvaza_q_project at 10", "OBVAZA.ProjectPlugins.DeleteTask: Delete of obvaza_q_projecttask at 10" }, // before the delete, so a refusal stops it
+                registered.Item2.Where(s => s.Contains(": Delete of ")).OrderBy(s => s, StringComparer.Ordinal));
 
             Click(form, "btnRemovePlugins_Click");
 

@@ -100,14 +100,16 @@ namespace QProject.Tests
         public void DeleteTaskRefusesATaskOthersRelyOnAndElseDeletesItsOwnDependencies()
         {
             Guid project = Project(1);
-            Guid design = Task(project, "Design"), build = Task(project, "Build");
+            Guid design = Task(project, "Design"), build = Task(project, "Build"), paint = Task(project, "Paint");
             Guid dependency = Create("obvaza_q_projecttaskdependency", "obvaza_projectid", To("obvaza_q_project", project),
                 "obvaza_projecttaskid", To("obvaza_q_projecttask", build), "obvaza_dependenttaskid", To("obvaza_q_projecttask", design));
+            Create("obvaza_q_projecttaskdependency", "obvaza_projectid", To("obvaza_q_project", project),
+                "obvaza_projecttaskid", To("obvaza_q_projecttask", paint), "obvaza_dependenttaskid", To("obvaza_q_projecttask", design));
 
             Exception refusal = Assert.Throws<InvalidPluginExecutionException>(() => Run(new DeleteTask(), "Delete", "obvaza_q_projecttask", design));
             Run(new DeleteTask(), "Delete", "obvaza_q_projecttask", build);
 
-            Assert.Equal("Cannot delete task. Task: Build relies on this task. Go to Task Dependency setup and change dependencies.", refusal.Message);
+            Assert.Equal("Cannot delete task. Task: Build, Task: Paint relies on this task. Go to Task Dependency setup and change dependencies.", refusal.Message);
             Assert.Throws<SoapException>(() => Get("obvaza_q_projecttaskdependency", dependency));
         }
 

@@ -1270,7 +1270,7 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_project";
                 Application.DoEvents();
                 Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem menu = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                menu.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/rescheduleproject.aspx";
+                menu.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/RescheduleProject.aspx";
                 menu.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
                 menu.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
                 menu.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
@@ -1280,7 +1280,7 @@ namespace OBVAZA.QProject.Configuration
                 customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), menu);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
                 Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item2.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/implementproject.aspx";
+                item2.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ImplementProject.aspx";
                 item2.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
                 item2.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
                 item2.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
@@ -1322,7 +1322,7 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
                 Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item6 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item6.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/taskdependency.aspx";
+                item6.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskDependency.aspx";
                 item6.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
                 item6.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
                 item6.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
@@ -2651,7 +2651,7 @@ namespace OBVAZA.QProject.Configuration
                 SdkMessageProcessingStepRegistration projectDeleteStep = new SdkMessageProcessingStepRegistration();
                 projectDeleteStep.MessageName = "Delete";
                 projectDeleteStep.PrimaryEntityName = "obvaza_q_project";
-                projectDeleteStep.Stage = 50;
+                projectDeleteStep.Stage = 10;
                 projectDeleteStep.SupportedDeployment = 0;
                 projectDeleteStep.PluginTypeName = "OBVAZA.ProjectPlugins.DeleteProject";
                 projectDeleteStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.DeleteProject";
@@ -2671,7 +2671,7 @@ namespace OBVAZA.QProject.Configuration
                 SdkMessageProcessingStepRegistration taskDeleteStep = new SdkMessageProcessingStepRegistration();
                 taskDeleteStep.MessageName = "Delete";
                 taskDeleteStep.PrimaryEntityName = "obvaza_q_projecttask";
-                taskDeleteStep.Stage = 50;
+                taskDeleteStep.Stage = 10;
                 taskDeleteStep.SupportedDeployment = 0;
                 taskDeleteStep.PluginTypeName = "OBVAZA.ProjectPlugins.DeleteTask";
                 taskDeleteStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.DeleteTask";
@@ -2718,6 +2718,7 @@ namespace OBVAZA.QProject.Configuration
                     lsSDKsteps.Add(projectTaskCreateStep);
                     lsSDKsteps.Add(projectRiskCreateStep);
                     lsSDKsteps.Add(projectJobCreateStep);
+                    lsSDKsteps.Add(projectDeleteStep);
                     lsSDKsteps.Add(taskDeleteStep);
                 }
                 this.lblRegisterPlugIns.Text = "Registering Solution";

@@ -86,9 +86,8 @@ namespace OBVAZA.ProjectPlugins
                             if (prop.Name == "obvaza_projecttaskid")
                                 {
                                 taskProp = (LookupProperty)prop;
-                                // Names are joined with no separator, so two blockers read as
-                                // "Task: ATask: B".
-                                taskNames +="Task: "+taskProp.Value.name;
+                                // Two blockers read as "Task: A, Task: B".
+                                taskNames +=(taskNames==""?"":", ")+"Task: "+taskProp.Value.name;
                                 break;
                                 }
                             }
