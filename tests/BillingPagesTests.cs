@@ -101,8 +101,8 @@ namespace QProject.Tests
             Assert.Equal(0.75, writeIn.obvaza_noofhours.Value, 3);
             Assert.Equal(15m, writeIn.obvaza_totalamount.Value);
             Assert.Equal("Site visit", writeIn.obvaza_description);
-            Assert.True(((obvaza_q_projectjob)crm.Retrieve("obvaza_q_projectjob", job, new AllColumns())).obvaza_billed.Value);
-            Assert.True(((obvaza_q_projectexpense)crm.Retrieve("obvaza_q_projectexpense", expense, new AllColumns())).obvaza_billed.Value);
+            Assert.True(Read<obvaza_q_projectjob>("obvaza_q_projectjob", job).obvaza_billed.Value);
+            Assert.True(Read<obvaza_q_projectexpense>("obvaza_q_projectexpense", expense).obvaza_billed.Value);
         }
 
         [Fact]
@@ -121,7 +121,7 @@ namespace QProject.Tests
             Assert.Contains("Price ($)", page.Html); // the currency stays in the headers after a postback
 
             Assert.Empty(Find<obvaza_q_projectbilling>("obvaza_q_projectbilling", "obvaza_projecttaskid", task));
-            Assert.False(((obvaza_q_projectjob)crm.Retrieve("obvaza_q_projectjob", job, new AllColumns())).obvaza_billed.Value);
+            Assert.False(Read<obvaza_q_projectjob>("obvaza_q_projectjob", job).obvaza_billed.Value);
             Assert.Contains("Undercoat</span>", page.Html);
         }
 
@@ -148,10 +148,10 @@ namespace QProject.Tests
             Assert.Equal(new[] { 24m, 60m }, lines.Select(l => l.baseamount.Value)); // the re-priced line at its new total
             Assert.Equal(new[] { 2m, 1.5m }, lines.Select(l => l.quantity.Value));
             Assert.Equal("Cable 2 x 12", lines[0].productdescription);
-            Assert.True(((obvaza_q_projectbilling)crm.Retrieve("obvaza_q_projectbilling", time, new AllColumns())).obvaza_invoiced.Value);
-            Assert.True(((obvaza_q_projectbilling)crm.Retrieve("obvaza_q_projectbilling", qty, new AllColumns())).obvaza_invoiced.Value);
-            Assert.False(((obvaza_q_projectbilling)crm.Retrieve("obvaza_q_projectbilling", left, new AllColumns())).obvaza_invoiced.Value);
-            Assert.Equal(3, ((obvaza_q_projectjob)crm.Retrieve("obvaza_q_projectjob", job, new AllColumns())).statuscode.Value);
+            Assert.True(Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", time).obvaza_invoiced.Value);
+            Assert.True(Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", qty).obvaza_invoiced.Value);
+            Assert.False(Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", left).obvaza_invoiced.Value);
+            Assert.Equal(3, Read<obvaza_q_projectjob>("obvaza_q_projectjob", job).statuscode.Value);
             QueryExpression linked = new QueryExpression { EntityName = "invoice", ColumnSet = new ColumnSet(new[] { "invoiceid" }), LinkEntities = new[] { new LinkEntity { LinkFromEntityName = "invoice", LinkFromAttributeName = "invoiceid", LinkToEntityName = "obvaza_q_project_invoice", LinkToAttributeName = "invoiceid",
                 LinkCriteria = new FilterExpression { Conditions = new[] { new ConditionExpression { AttributeName = "obvaza_q_projectid", Operator = ConditionOperator.Equal, Values = new object[] { project } } } } } } };
             Assert.Equal(inv.invoiceid.Value, ((invoice)crm.RetrieveMultiple(linked).BusinessEntities.Single()).invoiceid.Value);

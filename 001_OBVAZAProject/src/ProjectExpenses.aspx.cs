@@ -184,14 +184,14 @@ namespace OBVAZA.Project
                                     if (expense.obvaza_expensetype.Value == 1)
                                     {
                                         // Quantity
-                                        double minutes = expense.obvaza_quantity.Value * 60;
+                                        double minutes = Math.Round(expense.obvaza_quantity.Value * 60, 0);
                                         // The minutes are rounded to whole minutes before being
                                         // split into hours and minutes. For example, a quantity of
                                         // 1.75 gives 105 minutes and shows as "01:45". A quantity
                                         // of 1.999 gives 119.94 minutes, which rounds to 120 and
                                         // shows as "02:00".
-                                        int hours = (int)Math.Round(minutes, 0) / 60;
-                                        int mins = (int)Math.Round(minutes, 0) % 60;
+                                        int hours = (int)minutes / 60;
+                                        int mins = (int)minutes % 60;
 
                                         // The "00" format pads to two digits but does not cap the
                                         // value. A quantity of 125.5 hours shows as "125:30".

@@ -2150,9 +2150,9 @@ namespace OBVAZA.Project
                             // rounded to whole minutes, and shown as hours and minutes: minutes
                             // holds the hour part and hours holds the minute part. For example,
                             // 1.5 gives 90, shown as "01:30".
-                            double mins = expense.obvaza_quantity.Value * 60;
-                            int minutes = (int)Math.Round(mins, 0) / 60;
-                            int hours = (int)Math.Round(mins, 0) % 60;
+                            double mins = Math.Round(expense.obvaza_quantity.Value * 60, 0);
+                            int minutes = (int)mins / 60;
+                            int hours = (int)mins % 60;
                             qty = minutes.ToString("00") + ":" + hours.ToString("00");
                         }
                         else
