@@ -192,6 +192,8 @@ namespace QProject.Tests
             Assert.Equal(new[] { "obvaza_q_project", "obvaza_q_projecttask", "obvaza_q_projectjob", "obvaza_qprojectrisk" },
                 siteMap.SelectNodes(QProjectArea + "/Group/SubArea/@Entity").Cast<XmlNode>().Select(n => n.Value));
             Assert.Equal("../../ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx", siteMap.SelectSingleNode(QSettings + "/@Url").Value);
+            string icon = siteMap.SelectSingleNode(QProjectArea + "/@Icon").Value; // names an image there is
+            Assert.True(File.Exists(Path.Combine(root, "001_OBVAZAProject", "src", icon.Substring(icon.LastIndexOf("Project/") + 8))), icon);
             Assert.Contains("SiteMap_xml_before_install_1.xml", Backups());
 
             Click(form, "btnSiteMapRemove_Click");

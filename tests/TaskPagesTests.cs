@@ -93,8 +93,12 @@ namespace QProject.Tests
 
             PageClient again = Open("TaskSchedule", task); // lists the task's job; removing it and saving deletes it
             Assert.Contains("value=\"Pull cables\"", again.Html);
-            again.Post(null, "__EVENTTARGET", "gvTask$ctl02$btnDelete").Post("btnAdd").Post("btnSave", "gvTask$ctl02$txtActivity", "Test circuits");
+            Guid trailer = crm.Create(new DynamicEntity { Name = "equipment", Properties = new Property[] { new StringProperty { Name = "name", Value = "Cable drum trailer" } } });
+            again.Post(null, "__EVENTTARGET", "gvTask$ctl02$btnDelete").Post("btnAdd").Post("btnSave", "gvTask$ctl02$txtActivity", "Test circuits", "ddlResource", "equipment", "txtEquipment1", trailer.ToString());
             Assert.Equal("Test circuits", All<obvaza_q_projectjob>("obvaza_q_projectjob", "obvaza_projecttaskid", task).Single().obvaza_name);
+            string reopened = Open("TaskSchedule", task).Html; // shows the jobs' equipment and keeps the contact field to switch to
+            Assert.Contains("selected=\"selected\" value=\"equipment\"", reopened);
+            Assert.Contains("id=\"txtContact\"", reopened);
         }
 
         [Fact]

@@ -391,15 +391,13 @@ namespace OBVAZA.Project
                             {
                                 txtEquipment.Value = projectjob.obvaza_equipmentid.name;
                                 txtEquipment1.Value = projectjob.obvaza_equipmentid.Value.ToString();
-                                pnlEquipmentSelect.Visible = true;
-                                pnlContactSelect.Visible = false;
+                                ddlResource.SelectedValue = "equipment";
                             }
                             if (projectjob.obvaza_contactid != null)
                             {
                                 txtContact.Value = projectjob.obvaza_contactid.name;
                                 txtContact1.Value = projectjob.obvaza_contactid.Value.ToString();
-                                pnlContactSelect.Visible = true;
-                                pnlEquipmentSelect.Visible = false;
+                                ddlResource.SelectedValue = "contact";
                             }
                             ConditionExpression condition2 = new ConditionExpression();
                             condition2.AttributeName = "regardingobjectid";
