@@ -71,6 +71,12 @@ namespace QProject.Tests
             return doc;
         }
 
+        /// <summary>Whether an installed URL under ISV/OBVAZA/BRIVELIX/Project/ names a file in the pages' folder.</summary>
+        private bool IsPageFile(string url)
+        {
+            return File.Exists(Path.Combine(root, "001_OBVAZAProject", "src", url.Substring(url.LastIndexOf("Project/") + 8).Split('?')[0]));
+        }
+
         private static int Count(XmlDocument doc, string xpath)
         {
             return doc.SelectNodes(xpath).Count;
@@ -192,8 +198,8 @@ namespace QProject.Tests
             Assert.Equal(new[] { "obvaza_q_project", "obvaza_q_projecttask", "obvaza_q_projectjob", "obvaza_qprojectrisk" },
                 siteMap.SelectNodes(QProjectArea + "/Group/SubArea/@Entity").Cast<XmlNode>().Select(n => n.Value));
             Assert.Equal("../../ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx", siteMap.SelectSingleNode(QSettings + "/@Url").Value);
-            string icon = siteMap.SelectSingleNode(QProjectArea + "/@Icon").Value; // names an image there is
-            Assert.True(File.Exists(Path.Combine(root, "001_OBVAZAProject", "src", icon.Substring(icon.LastIndexOf("Project/") + 8))), icon);
+            string icon = siteMap.SelectSingleNode(QProjectArea + "/@Icon").Value;
+            Assert.True(IsPageFile(icon), icon);
             Assert.Contains("SiteMap_xml_before_install_1.xml", Backups());
 
             Click(form, "btnSiteMapRemove_Click");
@@ -218,7 +224,7 @@ namespace QProject.Tests
             Assert.Equal(1, Count(isv, "//Entities/Entity[@name='invoice']/ToolBar/Button[contains(@Url,'Project/InvoiceFrame.aspx')]"));
             Assert.Equal(1, Count(isv, "//Entities/Entity[@name='invoice']/Grid/MenuBar/Buttons/Button[contains(@Url,'Project/InvoiceFrame.aspx')]"));
             foreach (XmlNode url in isv.SelectNodes("//@Url[contains(., 'ISV/OBVAZA/BRIVELIX/Project/')]")) // each names a page there is
-                Assert.True(File.Exists(Path.Combine(root, "001_OBVAZAProject", "src", url.Value.Substring(url.Value.LastIndexOf("Project/") + 8).Split('?')[0])), url.Value);
+                Assert.True(IsPageFile(url.Value), url.Value);
             Assert.Contains("isv_config_before_install_1.xml", Backups());
 
             Click(form, "btnISVRemove_Click");
