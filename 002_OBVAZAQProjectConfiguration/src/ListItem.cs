@@ -30,9 +30,8 @@ namespace OBVAZA.QProject.Configuration
         }
         public override int GetHashCode()
         {
-            // Hashing stays by reference, so two items that compare equal can still hash
-            // differently in hashed collections.
-            return base.GetHashCode();
+            // Hashes what Equals compares, so equal items meet in hashed collections.
+            return (this.Text == null ? 0 : this.Text.GetHashCode()) ^ this.value.GetHashCode();
         }
         public override bool Equals(object obj)
         {

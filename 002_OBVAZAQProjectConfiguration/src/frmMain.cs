@@ -13,6 +13,7 @@ namespace OBVAZA.QProject.Configuration
     using System.Diagnostics;
     using System.DirectoryServices;
     using System.IO;
+    using System.Linq;
     using System.Net;
     using System.Reflection;
     using System.Text;
@@ -858,7 +859,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     catch
                     {
-                        num = 0;
+                        num2 = 0;
                     }
                     if (num2 > num)
                     {
@@ -934,7 +935,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     catch
                     {
-                        num = 0;
+                        num2 = 0;
                     }
                     if (num2 > num)
                     {
@@ -1064,7 +1065,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     catch
                     {
-                        num = 0;
+                        num2 = 0;
                     }
                     if (num2 > num)
                     {
@@ -1255,7 +1256,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     catch
                     {
-                        num = 0;
+                        num2 = 0;
                     }
                     if (num2 > num)
                     {
@@ -1825,6 +1826,10 @@ namespace OBVAZA.QProject.Configuration
                                         parent = parent.Children.Add("Project", "IIsWebVirtualDir");
                                         parent.CommitChanges();
                                     }
+                                    else
+                                    {
+                                        parent = entry7;
+                                    }
                                     parent.Invoke("AppCreate", new object[] { false });
                                     parent.CommitChanges();
                                     parent.Close();
@@ -2193,7 +2198,7 @@ namespace OBVAZA.QProject.Configuration
                     if (MessageBox.Show("A newer version of Q-Project is available would you like to install it?", "Update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
                         string password = "YOUR_UPDATER_ZIP_PASSWORD";
-                        new WebClient().DownloadFile("http://www.vendor.example/qproject/updater.zip", "updater.zip");
+                        new WebClient().DownloadFile("https://www.vendor.example/qproject/updater.zip", "updater.zip");
                         UnZipFiles("updater.zip", "Updater", password, false);
                         RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
                         string workingDirectory = key.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project\Config\Updater";
@@ -2239,6 +2244,7 @@ namespace OBVAZA.QProject.Configuration
                     byte[] buffer = new byte[baseInputStream.Length];
                     baseInputStream.Read(buffer, 0, buffer.Length);
                     stream2.Write(buffer, 0, buffer.Length);
+                    baseInputStream.Close();
                 }
             }
             stream2.Finish();
@@ -2810,9 +2816,11 @@ namespace OBVAZA.QProject.Configuration
                 {
                     return false;
                 }
+                throw;
             }
             catch
             {
+                throw;
             }
             return true;
         }
@@ -2907,7 +2915,7 @@ namespace OBVAZA.QProject.Configuration
                         XmlNode nodeMenuBar = ((XmlElement)ISVnode).GetElementsByTagName("MenuBar")[0];
                         if (nodeMenuBar != null)
                         {
-                            foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes)
+                            foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes.Cast<XmlNode>().ToList())
                             {
                                 foreach (XmlNode node in nodelMenu.ChildNodes)
                                 {
@@ -2983,7 +2991,7 @@ namespace OBVAZA.QProject.Configuration
                         }
                         catch
                         {
-                            num = 0;
+                            num2 = 0;
                         }
                         if (num2 > num)
                         {
@@ -3069,7 +3077,7 @@ namespace OBVAZA.QProject.Configuration
                         XmlNode nodeMenuBar = ((XmlElement)entityInvoice).GetElementsByTagName("MenuBar")[0];
                         if (nodeMenuBar != null)
                         {
-                            foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes)
+                            foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes.Cast<XmlNode>().ToList())
                             {
                                 foreach (XmlNode node in nodelMenu.ChildNodes)
                                 {
@@ -3298,7 +3306,7 @@ namespace OBVAZA.QProject.Configuration
                         }
                         catch
                         {
-                            num = 0;
+                            num2 = 0;
                         }
                         if (num2 > num)
                         {

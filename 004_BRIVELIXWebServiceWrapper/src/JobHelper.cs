@@ -21,14 +21,16 @@ namespace BRIVELIX.WebServiceWrapper
         {
             try
             {
-                EventLog myLog = new EventLog();
-                if (!EventLog.SourceExists(productName))
+                using (EventLog myLog = new EventLog())
                 {
-                    EventLog.CreateEventSource(productName, "Application");
-                }
+                    if (!EventLog.SourceExists(productName))
+                    {
+                        EventLog.CreateEventSource(productName, "Application");
+                    }
 
-                myLog.Source = productName;
-                myLog.WriteEntry(message.Replace(@"C:\Users\devuser\Documents\Visual Studio 2008\Projects\BRIVELIX", String.Empty), type, lineOrCode);
+                    myLog.Source = productName;
+                    myLog.WriteEntry(message.Replace(@"C:\Users\devuser\Documents\Visual Studio 2008\Projects\BRIVELIX", String.Empty), type, lineOrCode);
+                }
             }
             catch (Exception ex)
             {
