@@ -178,6 +178,7 @@ namespace QProject.Tests
             Assert.Equal(500m, read.obvaza_budget.Value);           // the task allowances
             Assert.Equal(150m, read.obvaza_accumulatedcost.Value);  // the billings
             Assert.Equal(15, read.obvaza_percentageofprojectedcost.Value, 3);
+            Assert.Equal(2.5, read.obvaza_percentageoverprojecteddays.Value, 3); // T1's 120 minutes are 2 hours, a quarter of an 8-hour day, of 10 days
             Assert.Equal(6, Read<obvaza_q_projecttask>("obvaza_q_projecttask", ids[1]).obvaza_noofdays.Value);
         }
 

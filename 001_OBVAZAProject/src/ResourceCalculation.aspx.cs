@@ -111,7 +111,7 @@ namespace OBVAZA.Project
                             if (hoursperday != 0)
                             {
                                 float totalActualday =0;
-                                totalActualday =(totalMins / hoursperday);
+                                totalActualday =(totalMins / 60f / hoursperday);
                                 percentageoverprojecteddays= (((float)totalActualday) / totalProjectedDays)* 100;
                             }
                         }
@@ -138,10 +138,12 @@ namespace OBVAZA.Project
             catch (SoapException se)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + se.Detail.InnerText + " =:= " + se.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                throw;
             }
             catch (Exception er)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + er.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                throw;
             }         
         }
 
@@ -177,12 +179,12 @@ namespace OBVAZA.Project
             catch (SoapException es)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + es.Detail.InnerText + " =:= " + es.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
-                return 0;
+                throw;
             }
             catch (Exception Er)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + Er.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
-                return 0;
+                throw;
             }
         }
     }
