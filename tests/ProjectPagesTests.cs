@@ -116,9 +116,11 @@ namespace QProject.Tests
         public void SettingsPageSavesTheSettingsAndRefusesATypedLicenceKey()
         {
             obvaza_qprojectsettings settings = JobHelper.GetCustomSettings(wrapper);
-            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_usecustomertaxvalue = new CrmBoolean(false), obvaza_projectnumber = "PRJ-1000" });
+            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_usecustomertaxvalue = new CrmBoolean(false), obvaza_projectnumber = "PRJ-1000", obvaza_tasknumber = "TSK-AU-2000" });
             PageClient page = new PageClient("http://127.0.0.1:" + server.Port + "/ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx?orgname=" + CrmServerFixture.OrganizationName).Get();
             Assert.Equal("PRJ", page.Field("txtPrefixPRJ"));
+            Assert.Equal("TSK-AU", page.Field("txtPrefixTSK")); // a prefix with a hyphen
+            Assert.Equal("2000", page.Field("txtCurrentNumberTSK"));
 
             page.Post("btnEditKey").Post(null, "__EVENTTARGET", "lnkbtnSave", "txtBusinessName", "Acme Pty", "txtTaxRate", "12.5", "rbolUseTaxRateFromAccCont", "Yes",
                 "txtPrefixPRJ", "PX", "txtCurrentNumberPRJ", "1500", "txtKey", "NOT-A-KEY");
@@ -129,6 +131,12 @@ namespace QProject.Tests
             Assert.True(saved.obvaza_usecustomertaxvalue.Value);
             Assert.Equal("PX-1500", saved.obvaza_projectnumber);
             Assert.True(string.IsNullOrEmpty(saved.obvaza_licensekey));
+            Assert.Equal("TSK-AU-2000", saved.obvaza_tasknumber);
+
+            // MYOB with no unit group, so no default unit to save: the user is told, nothing is saved.
+            page.Post(null, "__EVENTTARGET", "lnkbtnSave", "drpAccountingType", "2", "txtBusinessName", "Other Pty");
+            Assert.Contains("alert('Settings have not been saved.');", page.Html);
+            Assert.Equal("Acme Pty", JobHelper.GetCustomSettings(wrapper).obvaza_businessname);
         }
 
         [Fact]

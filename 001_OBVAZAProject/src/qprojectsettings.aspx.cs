@@ -330,10 +330,12 @@ namespace OBVAZA.Project
             catch (System.Web.Services.Protocols.SoapException ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterClientScriptBlock(txtTaxRate, txtTaxRate.GetType(), "errorMessage", "alert('Settings have not been saved.');", true);
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterClientScriptBlock(txtTaxRate, txtTaxRate.GetType(), "errorMessage", "alert('Settings have not been saved.');", true);
             }
         }
 
@@ -744,7 +746,7 @@ namespace OBVAZA.Project
             string[] splitter = new string[2];
             if (input.IndexOf("-") != -1)
             {
-                splitter = input.Split('-');
+                splitter = new string[] { input.Substring(0, input.LastIndexOf('-')), input.Substring(input.LastIndexOf('-') + 1) };
             }
             else
             {
@@ -752,7 +754,10 @@ namespace OBVAZA.Project
             }
 
             prefix = splitter[0];
-            currentNumber = int.Parse(splitter[1]);
+            if (!int.TryParse(splitter[1], out currentNumber))
+            {
+                currentNumber = 1000;
+            }
         }
 
         protected void lnkbtnSave_Click(object sender, EventArgs e)
