@@ -416,8 +416,8 @@ namespace OBVAZA.Project
                 SetStateRequest.OBVAZA_q_projectState = CrmSdk.OBVAZA_q_projectState.Inactive;
                 SetStateRequest.OBVAZA_q_projectStatus = 2;
                 SetStateRequest.EntityId = ProjectId;
-                // If this call throws, nothing below it runs: no related records change and the
-                // window stays open, with the error only logged.
+                // If this call throws, nothing below it runs: no related records change, the error
+                // is logged and rethrown, so the request fails instead of closing the window.
                 serviceWrapper.crmService.Execute(SetStateRequest);
                 // Tasks come first because this call also reaches jobs, expenses and risks through
                 // each task.
@@ -435,10 +435,12 @@ namespace OBVAZA.Project
             catch (SoapException sfe)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + sfe.Detail.InnerText + " =:= " + sfe.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
         }
     }

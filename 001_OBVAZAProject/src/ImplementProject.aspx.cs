@@ -174,10 +174,12 @@ namespace OBVAZA.Project
             catch (System.Web.Services.Protocols.SoapException sExp)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name + sExp.Detail.InnerText + " =:= " + sExp.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                throw;
             }
         }
     }
