@@ -222,14 +222,16 @@ namespace QProject.Tests
             try
             {
                 Guid early = crm.Create(new obvaza_q_project { obvaza_name = "Fit-out", obvaza_stage = new Picklist(2), obvaza_startdate = new CrmDateTime(march4), obvaza_daysinweek = new CrmNumber(5), obvaza_observebusinessclosuredays = new CrmBoolean(true) });
-                crm.Create(new obvaza_q_projecttask { obvaza_name = "A", obvaza_taskprojectid = new Lookup("obvaza_q_project", early), obvaza_taskstartdate = new CrmDateTime(march4), obvaza_taskenddate = new CrmDateTime(march4.AddDays(25)),
+                Guid a = crm.Create(new obvaza_q_projecttask { obvaza_name = "A", obvaza_taskprojectid = new Lookup("obvaza_q_project", early), obvaza_taskstartdate = new CrmDateTime(march4), obvaza_taskenddate = new CrmDateTime(march4.AddDays(25)),
                     obvaza_actualstarttime = new CrmDateTime(march4.AddHours(9)), obvaza_actualendtime = new CrmDateTime(march4.AddHours(17)) });
-                string format = JobHelper.UserDateFormatString(wrapper), end = march4.AddDays(25).ToString(format, CultureInfo.InvariantCulture);
+                crm.Create(new obvaza_q_projectjob { obvaza_name = "Snagging", obvaza_projecttaskid = new Lookup("obvaza_q_projecttask", a) }); // not started yet
+                string format = JobHelper.UserDateFormatString(wrapper), end = march4.AddDays(25).ToString(format, CultureInfo.InvariantCulture), day = march4.ToString(format, CultureInfo.InvariantCulture);
                 foreach (string chart in new[] { "Chart.aspx", "GanttChart.aspx" })
                 {
                     string html = HttpUtility.HtmlDecode(Page(chart, early).Get().Html);
                     Assert.Contains("<category start='" + end + "' end='" + end + "'", html); // the grid runs on to the planned end
                     Assert.Contains("<line start='" + march4.AddDays(9).ToString(format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='339933'", html); // the closure day
+                    Assert.Contains("<task name='Actual A' processId='" + a + "' start='" + day + "' end='" + day + "'", html); // the task's own actual dates, as its job has none
                 }
             }
             finally

@@ -183,13 +183,13 @@ namespace OBVAZA.Project
                         format = JobHelper.UserDateFormatString(this.serviceWrapper);
                         if (baseEntity.obvaza_startdate != null)
                         {
-                            // Dates are kept as strings in the user's format, and later code
-                            // parses them back with the same format.
-                            ProjectStartDate = baseEntity.obvaza_startdate.UserTime.ToString(format);
+                            // Dates are kept as strings in the user's format and the invariant
+                            // culture, and later code parses them back with the same.
+                            ProjectStartDate = baseEntity.obvaza_startdate.UserTime.ToString(format, CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            ProjectStartDate = DateTime.Now.ToString(format);
+                            ProjectStartDate = DateTime.Now.ToString(format, CultureInfo.InvariantCulture);
                         }
 
                         if (baseEntity.obvaza_daysinweek != null)
@@ -272,7 +272,7 @@ namespace OBVAZA.Project
 
                                 if (projecttask.obvaza_taskstartdate != null)
                                 {
-                                    newProjectTask.startdate = projecttask.obvaza_taskstartdate.UserTime.ToString(format);
+                                    newProjectTask.startdate = projecttask.obvaza_taskstartdate.UserTime.ToString(format, CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
@@ -284,7 +284,7 @@ namespace OBVAZA.Project
 
                                 if (projecttask.obvaza_taskenddate != null)
                                 {
-                                    newProjectTask.enddate = projecttask.obvaza_taskenddate.UserTime.ToString(format);
+                                    newProjectTask.enddate = projecttask.obvaza_taskenddate.UserTime.ToString(format, CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
@@ -293,12 +293,12 @@ namespace OBVAZA.Project
 
                                 if (projecttask.obvaza_actualstarttime != null)
                                 {
-                                    newProjectTask.actualstartdate = projecttask.obvaza_actualstarttime.UserTime.ToString(format);
+                                    newProjectTask.actualstartdate = projecttask.obvaza_actualstarttime.UserTime.ToString(format, CultureInfo.InvariantCulture);
                                 }
 
                                 if (projecttask.obvaza_actualendtime != null)
                                 {
-                                    newProjectTask.actualenddate = projecttask.obvaza_actualendtime.UserTime.ToString(format);
+                                    newProjectTask.actualenddate = projecttask.obvaza_actualendtime.UserTime.ToString(format, CultureInfo.InvariantCulture);
                                 }
 
                                 newProjectTask.milestone = false;
@@ -610,11 +610,11 @@ namespace OBVAZA.Project
                     // date.
                     if (smallcomparison.CompareTo(projectstart) < 0)
                     {
-                        ProjectStartDate = smallcomparison.ToString(this.format);
+                        ProjectStartDate = smallcomparison.ToString(this.format, CultureInfo.InvariantCulture);
                     }
                     // The project end is always the latest planned or actual task end and ignores
                     // any stored project end date.
-                    ProjectEndDate = largecomparision.ToString(this.format);
+                    ProjectEndDate = largecomparision.ToString(this.format, CultureInfo.InvariantCulture);
 
 
                 }
@@ -670,9 +670,9 @@ namespace OBVAZA.Project
                     DateTime projectstart = DateTime.ParseExact(ProjectStartDate, this.format, CultureInfo.InvariantCulture);
                     if (temp_smallcomparison.CompareTo(projectstart) < 0)
                     {
-                        ProjectStartDate = temp_smallcomparison.ToString(this.format);
+                        ProjectStartDate = temp_smallcomparison.ToString(this.format, CultureInfo.InvariantCulture);
                     }
-                    ProjectEndDate = temp_largecomparision.ToString(this.format);
+                    ProjectEndDate = temp_largecomparision.ToString(this.format, CultureInfo.InvariantCulture);
                 }
 
                 #endregion
@@ -740,7 +740,7 @@ namespace OBVAZA.Project
                 endDate = startDate.AddDays(dayTotal);
 
                 chartXml.Append("<categories  bgColor='009999' >");
-                chartXml.Append("<category start='" + startDate.ToString(this.format) + "' end='" + endDate.AddDays(-1).ToString(this.format) + "' align='center' name='" + XmlAttr(projectname) + "'  fontColor='ffffff' isBold='1' fontSize='14' />");
+                chartXml.Append("<category start='" + startDate.ToString(this.format, CultureInfo.InvariantCulture) + "' end='" + endDate.AddDays(-1).ToString(this.format, CultureInfo.InvariantCulture) + "' align='center' name='" + XmlAttr(projectname) + "'  fontColor='ffffff' isBold='1' fontSize='14' />");
                 chartXml.Append("</categories>");
 
                 chartXml.Append("<categories  bgColor='4567aa' fontColor='ff0000'>");
@@ -754,7 +754,7 @@ namespace OBVAZA.Project
                 {
                     endDate = getStartDate.AddDays(6);
 
-                    chartXml.Append("<category start='" + getStartDate.ToString(this.format) + "' end='" + endDate.ToString(this.format) + "' name='" + getStartDate.ToString(this.format) + "' alpha='' font='Verdana' fontColor='ffffff' isBold='1' fontSize='10' align='left'/>");
+                    chartXml.Append("<category start='" + getStartDate.ToString(this.format, CultureInfo.InvariantCulture) + "' end='" + endDate.ToString(this.format, CultureInfo.InvariantCulture) + "' name='" + getStartDate.ToString(this.format, CultureInfo.InvariantCulture) + "' alpha='' font='Verdana' fontColor='ffffff' isBold='1' fontSize='10' align='left'/>");
                     getStartDate = endDate.AddDays(1);
                     index = index + 7;
                     weekCount++;
@@ -765,7 +765,7 @@ namespace OBVAZA.Project
                 ArrayList aryClosures = new ArrayList();
                 for (int i = 0; i < dayTotal; i++)
                 {
-                    string name = startDate.AddDays(i).ToString(this.format);
+                    string name = startDate.AddDays(i).ToString(this.format, CultureInfo.InvariantCulture);
                     DateTime lessDate = startDate.AddDays(i);
                     string dayNumberText = "";
                     if (lessDate.DayOfWeek == DayOfWeek.Sunday)
@@ -963,9 +963,10 @@ namespace OBVAZA.Project
 
                     if (this.ProjectStage == 2)
                     {
-                        // The actual bar is drawn only for tasks that have job records; its dates
-                        // come from the earliest job start and the latest job end.
-                        if (projecttask.jobs)
+                        // The actual bar is drawn only for tasks that have job records and both
+                        // actual dates, from the earliest job start and the latest job end or else
+                        // from the task's own actual times.
+                        if (projecttask.jobs && projecttask.actualstartdate != null && projecttask.actualenddate != null)
                         {
                             chartXml.Append("<task name='Actual " + XmlAttr(projecttask.taskname) + "' processId='" + projecttask.taskid + "' start='" + projecttask.actualstartdate + "' end='" + projecttask.actualenddate + "' id='" + projecttask.taskid + "' color='cccccc' alpha='100' topPadding='25' height='10' animation='1' />");
                         }
@@ -985,7 +986,7 @@ namespace OBVAZA.Project
                     for (int i = 0; i < aryClosures.Count; i++)
                     {
                         DateTime closures = (DateTime)aryClosures[i];
-                        chartXml.Append("<line start='" + closures.ToString(this.format) + "' displayValue=' '  color='666666' isTrendZone='1' alpha='20' /> ");
+                        chartXml.Append("<line start='" + closures.ToString(this.format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='666666' isTrendZone='1' alpha='20' /> ");
                     }
 
                     bool add = true;
@@ -1005,7 +1006,7 @@ namespace OBVAZA.Project
                         }
                         if (add)
                         {
-                            chartXml.Append("<line start='" + date.ToString(this.format) + "' displayValue=' '  color='339933' isTrendZone='1' alpha='20' /> ");
+                            chartXml.Append("<line start='" + date.ToString(this.format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='339933' isTrendZone='1' alpha='20' /> ");
                         }
                         // The flag is reset for each closure, so one duplicate does not stop later
                         // closures from being drawn.
@@ -1299,8 +1300,7 @@ namespace OBVAZA.Project
                     queryExpression.EntityName = EntityName.obvaza_q_projectjob.ToString();
                     BusinessEntityCollection retrieved = serviceWrapper.crmService.RetrieveMultiple(queryExpression);
 
-                    // If no job has a start or end time, the default DateTime is formatted as the
-                    // actual date.
+                    // If no job has a start or end time, the task keeps its own actual date.
                     DateTime startdate = new DateTime();
                     DateTime enddate = new DateTime();
                     bool jobstartdate = true;
@@ -1375,8 +1375,8 @@ namespace OBVAZA.Project
 
                         projecttask.cost = Currency + total.ToString("0.00");
 
-                        projecttask.actualstartdate = startdate.ToString(format);
-                        projecttask.actualenddate = enddate.ToString(format);
+                        projecttask.actualstartdate = jobstartdate ? projecttask.actualstartdate : startdate.ToString(format, CultureInfo.InvariantCulture);
+                        projecttask.actualenddate = jobenddate ? projecttask.actualenddate : enddate.ToString(format, CultureInfo.InvariantCulture);
                         projecttask.acutualduration = reporttime;
                         // Reported time is treated as minutes; 90 becomes 1.5 hours, rounded to
                         // two places.

@@ -210,14 +210,14 @@ namespace OBVAZA.Project
 					format = JobHelper.UserDateFormatString(serviceWrapper);
 					if (project.obvaza_startdate != null)
 					{
-						// Every date in this page is held as a string in the user's format. Later
-						// steps parse it back with the same format, so format must stay unchanged
-						// for the whole request.
-						ProjectStartDate = project.obvaza_startdate.UserTime.ToString(format);
+						// Every date in this page is held as a string in the user's format and the
+						// invariant culture. Later steps parse it back with the same, so format must
+						// stay unchanged for the whole request.
+						ProjectStartDate = project.obvaza_startdate.UserTime.ToString(format, CultureInfo.InvariantCulture);
 					}
 					else
 					{
-						ProjectStartDate = System.DateTime.Now.ToString(format);
+						ProjectStartDate = System.DateTime.Now.ToString(format, CultureInfo.InvariantCulture);
 					}
 					if (project.obvaza_daysinweek != null)
 					{
@@ -291,7 +291,7 @@ namespace OBVAZA.Project
 							}
 							if (task.obvaza_taskstartdate != null)
 							{
-								pTask.startdate = task.obvaza_taskstartdate.UserTime.ToString(format);
+								pTask.startdate = task.obvaza_taskstartdate.UserTime.ToString(format, CultureInfo.InvariantCulture);
 							}
 							else
 							{
@@ -302,7 +302,7 @@ namespace OBVAZA.Project
 
 							if (task.obvaza_taskenddate != null)
 							{
-								pTask.enddate = task.obvaza_taskenddate.UserTime.ToString(format);
+								pTask.enddate = task.obvaza_taskenddate.UserTime.ToString(format, CultureInfo.InvariantCulture);
 							}
 							else
 							{
@@ -311,11 +311,11 @@ namespace OBVAZA.Project
 
 							if (task.obvaza_actualstarttime != null)
 							{
-								pTask.actualstartdate = task.obvaza_actualstarttime.UserTime.ToString(format);
+								pTask.actualstartdate = task.obvaza_actualstarttime.UserTime.ToString(format, CultureInfo.InvariantCulture);
 							}
 							if (task.obvaza_actualendtime != null)
 							{
-								pTask.actualenddate = task.obvaza_actualendtime.UserTime.ToString(format);
+								pTask.actualenddate = task.obvaza_actualendtime.UserTime.ToString(format, CultureInfo.InvariantCulture);
 							}
 							pTask.milestone = false;
 							// A deadline flag, a payment flag or any deliverable other than None
@@ -541,9 +541,9 @@ namespace OBVAZA.Project
 					// always the latest task end found.
 					if (MinStartDateP.CompareTo(MinStartDate) < 0)
 					{
-						ProjectStartDate = MinStartDateP.ToString(format);
+						ProjectStartDate = MinStartDateP.ToString(format, CultureInfo.InvariantCulture);
 					}
-					ProjectEndDate = MaxEndDateP.ToString(format);
+					ProjectEndDate = MaxEndDateP.ToString(format, CultureInfo.InvariantCulture);
 					#endregion
 				}
 				else
@@ -597,9 +597,9 @@ namespace OBVAZA.Project
 
 					if (MinStartDateP.CompareTo(MinStartDate) < 0)
 					{
-						ProjectStartDate = MinStartDateP.ToString(format);
+						ProjectStartDate = MinStartDateP.ToString(format, CultureInfo.InvariantCulture);
 					}
-					ProjectEndDate = MaxEndDateP.ToString(format);
+					ProjectEndDate = MaxEndDateP.ToString(format, CultureInfo.InvariantCulture);
 					#endregion
 				}
 				// Steps back to the Sunday on or before the project start, so every week column
@@ -652,7 +652,7 @@ namespace OBVAZA.Project
 				days = (weeks * 7) + 7;
 				eDate = sdate.AddDays(days);
 				xmlStr.Append("<categories  bgColor='009999' >");
-				xmlStr.Append("<category start='" + sdate.ToString(format) + "' end='" + eDate.AddDays(-1).ToString(format) + "' align='center' name='" + EncodeAttribute(projectname) + "'  fontColor='ffffff' isBold='1' fontSize='14' />");
+				xmlStr.Append("<category start='" + sdate.ToString(format, CultureInfo.InvariantCulture) + "' end='" + eDate.AddDays(-1).ToString(format, CultureInfo.InvariantCulture) + "' align='center' name='" + EncodeAttribute(projectname) + "'  fontColor='ffffff' isBold='1' fontSize='14' />");
 				//End of first category
 				xmlStr.Append("</categories>");
 				xmlStr.Append("<categories  bgColor='4567aa' fontColor='ff0000'>");
@@ -664,7 +664,7 @@ namespace OBVAZA.Project
 				while (ts.Days + 7 > dayCount)
 				{
 					DateTime end = iDate.AddDays(6);
-					xmlStr.Append("<category start='" + iDate.ToString(format) + "' end='" + end.ToString(format) + "' name='" + iDate.ToString(format) + "' alpha='' font='Verdana' fontColor='ffffff' isBold='1' fontSize='10' align='left'/>");
+					xmlStr.Append("<category start='" + iDate.ToString(format, CultureInfo.InvariantCulture) + "' end='" + end.ToString(format, CultureInfo.InvariantCulture) + "' name='" + iDate.ToString(format, CultureInfo.InvariantCulture) + "' alpha='' font='Verdana' fontColor='ffffff' isBold='1' fontSize='10' align='left'/>");
 					iDate = end.AddDays(1);
 					dayCount = dayCount + 7;
 					weekCount++;
@@ -674,7 +674,7 @@ namespace OBVAZA.Project
                 var dout = new ArrayList();
 				for (int q = 0; q < days; q++)
 				{
-					string tmpDate = sdate.AddDays(q).ToString(format);
+					string tmpDate = sdate.AddDays(q).ToString(format, CultureInfo.InvariantCulture);
 					DateTime date = sdate.AddDays(q);
 					string dayText = "";
 					if (date.DayOfWeek == DayOfWeek.Sunday)
@@ -842,8 +842,8 @@ namespace OBVAZA.Project
 					ProjectTask currTask = (ProjectTask)ProjectTaskList[q];
 					xmlStr.Append("<task name='Planned " + EncodeAttribute(currTask.taskname) + "' processId='" + currTask.taskid + "' start='" + currTask.startdate + "' end='" + currTask.enddate + "' id='" + currTask.taskid + "' color='4567aa' height='10' topPadding='10' animation='1'/>");
 					// The grey actual bar is drawn only in Stage_2 and only for tasks that have
-					// jobs, because only those tasks have actual dates filled in.
-					if (ProjectStage == (int)projectstatus.Stage_2 && currTask.jobs)
+					// jobs and both actual dates.
+					if (ProjectStage == (int)projectstatus.Stage_2 && currTask.jobs && currTask.actualstartdate != null && currTask.actualenddate != null)
 					{
 						xmlStr.Append("<task name='Actual " + EncodeAttribute(currTask.taskname) + "' processId='" + currTask.taskid + "' start='" + currTask.actualstartdate + "' end='" + currTask.actualenddate + "' id='" + currTask.taskid + "' color='cccccc' alpha='100' topPadding='25' height='10' animation='1' />");
 					}
@@ -856,7 +856,7 @@ namespace OBVAZA.Project
 					for (int x = 0; x < dout.Count; x++)
 					{
                         var curdate = (DateTime)dout[x];
-						xmlStr.Append("<line start='" + curdate.ToString(format) + "' displayValue=' '  color='666666' isTrendZone='1' alpha='20' /> ");
+						xmlStr.Append("<line start='" + curdate.ToString(format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='666666' isTrendZone='1' alpha='20' /> ");
 					}
 					bool flag = true;
 					// A closure day that is already shaded as a non-working day is skipped, so the
@@ -876,7 +876,7 @@ namespace OBVAZA.Project
 						}
 						if (flag)
 						{
-							xmlStr.Append("<line start='" + closeDate.ToString(format) + "' displayValue=' '  color='339933' isTrendZone='1' alpha='20' /> ");
+							xmlStr.Append("<line start='" + closeDate.ToString(format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='339933' isTrendZone='1' alpha='20' /> ");
 						}
 						flag = true;
 					}
@@ -1034,8 +1034,7 @@ namespace OBVAZA.Project
 					query.Criteria = filter;
 					query.EntityName = EntityName.obvaza_q_projectjob.ToString();
 					BusinessEntityCollection jobCollection = serviceWrapper.crmService.RetrieveMultiple(query);
-					// When no job has a start or an end time, these stay at DateTime's default
-					// value and are still formatted into the actual dates.
+					// When no job has a start or an end time, the task keeps its own actual date.
 					DateTime actualClosingStartDate = new DateTime();
 					DateTime actualClosingEndDate = new DateTime();
 					bool start = true, end = true;
@@ -1108,8 +1107,8 @@ namespace OBVAZA.Project
 							#endregion
 						}
 						myTask.cost = Currency + billingCost.ToString("0.00");
-						myTask.actualstartdate = actualClosingStartDate.ToString(format);
-						myTask.actualenddate = actualClosingEndDate.ToString(format);
+						myTask.actualstartdate = start ? myTask.actualstartdate : actualClosingStartDate.ToString(format, CultureInfo.InvariantCulture);
+						myTask.actualenddate = end ? myTask.actualenddate : actualClosingEndDate.ToString(format, CultureInfo.InvariantCulture);
 						myTask.acutualduration = closetime;
 						// Reported time is taken as minutes. For example, 135 gives 2.25 hours.
 						double tt = (closetime / 60.0);
