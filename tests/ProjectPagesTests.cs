@@ -147,6 +147,18 @@ namespace QProject.Tests
             // T1 works Thursday, Friday and Monday; T2 follows on Tuesday and Wednesday.
             Assert.Equal(new[] { thursday, thursday.AddDays(4), thursday.AddDays(5), thursday.AddDays(6) }, new[] { Day(t1.obvaza_taskstartdate), Day(t1.obvaza_taskenddate), Day(t2.obvaza_taskstartdate), Day(t2.obvaza_taskenddate) });
             Assert.Equal(5, Read<obvaza_q_projecttaskdependency>("obvaza_q_projecttaskdependency", ids[3]).obvaza_daysfromzero.Value);
+
+            // A task fixed to start on that Thursday: a later project start is refused, the task named in the message.
+            Guid fixedTask = crm.Create(new obvaza_q_projecttask { obvaza_name = "O'Brien", obvaza_taskprojectid = new Lookup("obvaza_q_project", project), obvaza_duration = new CrmNumber(1), obvaza_taskstartdate = new CrmDateTime(thursday) });
+            crm.Create(new obvaza_q_projecttaskdependency { obvaza_projectid = new Lookup("obvaza_q_project", project), obvaza_projecttaskid = new Lookup("obvaza_q_projecttask", fixedTask), obvaza_dependencytype = new Picklist(5), obvaza_taskdate = new CrmDateTime(thursday), obvaza_lag = new CrmNumber(0) });
+            page = Page("RescheduleProject.aspx", project).Get().Post("btnSave", "renretroProjectDate$txtDate", thursday.AddDays(7).ToString(JobHelper.UserDateFormatString(wrapper), CultureInfo.InvariantCulture), "txtDays", "5");
+            Assert.Contains("alert('Task O\\u0027Brien is schedule to start on the ", page.Html);
+
+            // A dependency that names no task stops the save with a message; the window stays open.
+            crm.Create(new obvaza_q_projecttaskdependency { obvaza_projectid = new Lookup("obvaza_q_project", project) });
+            page = Page("RescheduleProject.aspx", project).Get().Post("btnSave", "renretroProjectDate$txtDate", thursday.ToString(JobHelper.UserDateFormatString(wrapper), CultureInfo.InvariantCulture), "txtDays", "5");
+            Assert.DoesNotContain("window.opener.location.reload(true)", page.Html);
+            Assert.Contains("alert('", page.Html);
         }
 
         [Fact]

@@ -242,7 +242,7 @@ namespace OBVAZA.Project
                     }
                     else
                     {
-                        this.txtDays.Text = "0";
+                        this.txtDays.Text = "7";
                     }
 
 
@@ -314,7 +314,7 @@ namespace OBVAZA.Project
 
                     if (this.renretroProjectDate.SelectedDateTime.CompareTo(value.dte) > 0)
                     {
-                        System.Web.UI.ScriptManager.RegisterStartupScript(this.btnSave, btnSave.GetType(), "validmsg2", "alert('Task " + value.taskname + " is schedule to start on the " + value.dte.ToShortDateString() + ". Rescheduled project start date cannot be greater then this date');", true);
+                        System.Web.UI.ScriptManager.RegisterStartupScript(this.btnSave, btnSave.GetType(), "validmsg2", "alert('Task " + HttpUtility.JavaScriptStringEncode(value.taskname) + " is schedule to start on the " + value.dte.ToShortDateString() + ". Rescheduled project start date cannot be greater then this date');", true);
                         return;
                     }
 
@@ -351,10 +351,12 @@ namespace OBVAZA.Project
             catch (SoapException ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                System.Web.UI.ScriptManager.RegisterStartupScript(this.btnSave, btnSave.GetType(), "errmsg", "alert('" + HttpUtility.JavaScriptStringEncode(ex.Detail.InnerText) + "');", true);
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                System.Web.UI.ScriptManager.RegisterStartupScript(this.btnSave, btnSave.GetType(), "errmsg", "alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');", true);
             }
         }
 
@@ -400,10 +402,12 @@ namespace OBVAZA.Project
             catch (SoapException ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
         }
         private void RetrieveTasks()
@@ -534,10 +538,12 @@ namespace OBVAZA.Project
             catch (SoapException ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
         }
 
@@ -578,7 +584,7 @@ namespace OBVAZA.Project
                             taskschedule.projecttaskdependencyid = itemDependent.projectdependencytaskid;
                             taskschedule.dependenttype = 5;
 
-                            item.startdate = itemDependent.taskdate.ToString(format);
+                            item.startdate = itemDependent.taskdate.ToString(format, CultureInfo.InvariantCulture);
                             this.ProjectTaskList[j] = item;
                             newstart = false;
                             break;
@@ -590,7 +596,7 @@ namespace OBVAZA.Project
                             taskschedule.projecttaskdependencyid = itemDependent.projectdependencytaskid;
                             taskschedule.dependenttype = 7;
 
-                            item.startdate = itemDependent.taskdate.ToString(format);
+                            item.startdate = itemDependent.taskdate.ToString(format, CultureInfo.InvariantCulture);
                             this.ProjectTaskList[j] = item;
                             newstart = false;
                             break;
@@ -601,7 +607,7 @@ namespace OBVAZA.Project
                         taskschedule.taskid = item.taskid;
                         taskschedule.startdate = this.ProjectStartDate;
 
-                        item.startdate = this.ProjectStartDate.ToString(format);
+                        item.startdate = this.ProjectStartDate.ToString(format, CultureInfo.InvariantCulture);
                         int duration = item.duration;
                         DateTime secondarystartdte = DateTime.ParseExact(item.startdate, format, CultureInfo.InvariantCulture);
 
@@ -618,7 +624,7 @@ namespace OBVAZA.Project
                             enddate = DateTime.ParseExact(item.startdate, format, CultureInfo.InvariantCulture);
 
                         }
-                        item.enddate = enddate.ToString(format);
+                        item.enddate = enddate.ToString(format, CultureInfo.InvariantCulture);
 
                         this.ProjectTaskList[j] = item;
 
@@ -717,7 +723,7 @@ namespace OBVAZA.Project
                         ProjectTask item = (ProjectTask)this.ProjectTaskList[m];
                         if (item.taskid == itemD.taskid)
                         {
-                            startdate = this.ProjectStartDate.AddDays(itemD.daysfromstart).ToString(format);
+                            startdate = this.ProjectStartDate.AddDays(itemD.daysfromstart).ToString(format, CultureInfo.InvariantCulture);
 
                             if (item.startdate != "" && item.startdate != null)
                             {
@@ -772,7 +778,7 @@ namespace OBVAZA.Project
                                 enddate = DateTime.ParseExact(item.startdate, format, CultureInfo.InvariantCulture);
 
                             }
-                            item.enddate = enddate.ToString(format);
+                            item.enddate = enddate.ToString(format, CultureInfo.InvariantCulture);
                             this.ProjectTaskList[m] = item;
                             break;
                         }
