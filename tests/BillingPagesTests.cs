@@ -135,6 +135,11 @@ namespace QProject.Tests
             crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active, OBVAZA_q_projectjobStatus = 3 });
             Guid time = Billing(project, "Wiring", 1, 1.5, 40, job), qty = Billing(project, "Cable", 2, 2, 10), left = Billing(project, "Later", 2, 1, 99);
 
+            string failed = Page("Billings.aspx", "&id=" + project).Get().Post("btnInvoice", "gvItems$ctl03$cbSelect", "on", "gvItems$ctl03$txtQty", "2 rolls").Html;
+            Assert.Contains("alert('Cannot create invoice.", failed); // a quantity that is no number stops the invoice, and the user is told
+            Assert.Empty(Find<invoice>("invoice", "customerid", account));
+            Assert.False(Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", qty).obvaza_invoiced.Value);
+
             PageClient page = Page("Billings.aspx", "&id=" + project).Get();
             Assert.Equal("01", page.Field("gvItems$ctl02$qHours$txtHours"));
             Assert.Equal("30", page.Field("gvItems$ctl02$qHours$txtMins"));

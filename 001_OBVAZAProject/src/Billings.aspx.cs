@@ -101,8 +101,8 @@ namespace OBVAZA.Project
             }
             catch (SoapException see)
             {
-                // All handlers on this page log SOAP faults with their detail text and then carry
-                // on. The user sees no message, and the page renders as it was.
+                // All handlers on this page log SOAP faults with their detail text. Here the user
+                // sees no message, and the page renders as it was; invoice and preview also alert.
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + see.Detail.InnerText + " =:= " + see.ToString(), 0, EventLogEntryType.Error);
             }
             catch (Exception ex)
@@ -473,13 +473,19 @@ namespace OBVAZA.Project
                 else
                     ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('No items selected.');", true);
             }
+            // A failed save or invoice line stops the click: the user is alerted and the list is
+            // reloaded, so items already invoiced drop off and are not invoiced twice.
             catch (SoapException see)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + see.Detail.InnerText + " =:= " + see.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('Cannot create invoice. An item could not be saved or invoiced.');", true);
+                LoadBilling();
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('Cannot create invoice. An item could not be saved or invoiced.');", true);
+                LoadBilling();
             }
 
         }
@@ -548,8 +554,8 @@ namespace OBVAZA.Project
 
         /// <summary>
         /// Writes one write-in line. The product is overridden, so productdescription carries the
-        /// text and no product is referenced. Returns Guid.Empty on failure, and the caller does
-        /// not check this.
+        /// text and no product is referenced. A failure is logged and rethrown, so the caller
+        /// stops before the item is marked invoiced.
         /// </summary>
         private Guid CreateInvoiceLine(string invoiceId, string description, decimal price, decimal qty, decimal amount)
         {
@@ -585,12 +591,13 @@ namespace OBVAZA.Project
             catch (SoapException see)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + see.Detail.InnerText + " =:= " + see.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
-            return Guid.Empty;
         }
 
         /// <summary>
@@ -652,10 +659,12 @@ namespace OBVAZA.Project
             catch (SoapException see)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + see.Detail.InnerText + " =:= " + see.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('Cannot preview invoice. An item could not be saved.');", true);
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('Cannot preview invoice. An item could not be saved.');", true);
             }
         }
 
@@ -800,8 +809,8 @@ namespace OBVAZA.Project
 
         /// <summary>
         /// Saves one grid row back to its billing record and refreshes the row's total and quantity
-        /// labels. Price and quantity are parsed with the server culture, so text that does not
-        /// parse is only logged and the record is left unchanged.
+        /// labels. Price and quantity are parsed with the server culture; text that does not parse
+        /// leaves the record unchanged and is logged and rethrown, so the click stops there.
         /// </summary>
         private void UpdateBillings(string Id, string type, string qty, int duration, string desc, string price, Label lblLabel, Label lblQtyHour)
         {
@@ -828,13 +837,14 @@ namespace OBVAZA.Project
                     updbill.obvaza_noofhours = new CrmFloat(hours);
 
                     updbill.obvaza_totalamount = new CrmMoney();
-                    // The multiplication is done in float and rounded to two places for storage.
+                    // The multiplication is done in decimal and rounded to two places for storage.
                     // The label shows the same value formatted as "0.00".
-                    float totalPrice = nonBill ? 0 : (float)hours * float.Parse(price);
-                    updbill.obvaza_totalamount.Value = (decimal)Math.Round(totalPrice, 2); ;
+                    decimal totalPrice = nonBill ? 0 : (decimal)hours * Decimal.Parse(price);
+                    updbill.obvaza_totalamount.Value = Math.Round(totalPrice, 2); ;
 
                     lblLabel.Text = totalPrice.ToString("0.00");
-                    lblQtyHour.Text = hours.ToString("0.00");
+                    // The unrounded hours, as stored, are the invoice line's quantity.
+                    lblQtyHour.Text = hours.ToString();
                 }
                 else
                 {
@@ -857,10 +867,12 @@ namespace OBVAZA.Project
             catch (SoapException see)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + see.Detail.InnerText + " =:= " + see.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
         }
     }
