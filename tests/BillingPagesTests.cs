@@ -80,6 +80,10 @@ namespace QProject.Tests
             crm.Create(new obvaza_q_projectjob { obvaza_name = "Open job", obvaza_reportedtime = new CrmNumber(30), obvaza_starttime = new CrmDateTime(new DateTime(2024, 3, 5, 9, 0, 0)), obvaza_projecttaskid = Ref("obvaza_q_projecttask", task) });
             Guid expense = crm.Create(new obvaza_q_projectexpense { obvaza_name = "Cable", obvaza_description = "50 m", obvaza_expensetype = new Picklist(2), obvaza_quantity = new CrmFloat(2), obvaza_expensecost = new CrmMoney(10), obvaza_total = new CrmMoney(20), obvaza_projectjobid = Ref("obvaza_q_projectjob", job) });
 
+            string failed = Page("BillTask.aspx", "&id=" + task).Get().Post("btnBillJob", "gvJob$ctl02$chkBill", "on", "gvJob$ctl02$txtPrice", "$40").Html;
+            Assert.Contains("alert('Billing stopped on an error.", failed); // a price that is no number stops the billing, and the user is told
+            Assert.Empty(Find<obvaza_q_projectbilling>("obvaza_q_projectbilling", "obvaza_projecttaskid", task));
+
             PageClient page = Page("BillTask.aspx", "&id=" + task).Get();
             Assert.Contains("Wiring", page.Html);
             Assert.DoesNotContain("Open job", page.Html);

@@ -477,7 +477,7 @@ namespace OBVAZA.Project
                     TextBox txtPrice = (TextBox)gvJob.Rows[i].FindControl("txtPrice");
 
                     // Only an empty price is caught here. Text that is not a number reaches
-                    // Convert.ToDecimal in BillJob and is only logged there.
+                    // Convert.ToDecimal in BillJob, which stops and alerts the user.
                     if(txtPrice.Text == "")
                     {
                         setDropDown();
@@ -533,8 +533,8 @@ namespace OBVAZA.Project
             }
 
             BillJob();
-            // The window closes even if BillJob only logged a failure, since BillJob reports
-            // nothing back to this method.
+            // The window closes after billing. When BillJob failed, its alert is shown first, and
+            // reopening the page lists what was billed.
             ScriptManager.RegisterStartupScript(this, GetType(), "jav", "window.close();", true);
         }
 
@@ -542,7 +542,7 @@ namespace OBVAZA.Project
         /// For each checked job and expense, and for a filled-in write-in row, this creates a
         /// billing record. Jobs and expenses are then flagged billed so they drop out of the lists.
         /// All of it runs in one try block, so an exception stops the remaining rows and the
-        /// records already created stay in place.
+        /// records already created stay in place; the user is alerted.
         /// </summary>
         private void BillJob()
         {
@@ -591,8 +591,8 @@ namespace OBVAZA.Project
                         // argument. LoadBilling shows billtype 1 as hh:mm from obvaza_noofhours.
                         CreateBill(job, description, 0, noOfHour, price, nonbill, total, jobID, "", billtype);
 
-                        // A failure inside CreateBill is caught and logged there, so this flag
-                        // update still runs after a failed create.
+                        // A failure inside CreateBill is logged and rethrown there, so the job is
+                        // flagged billed only after its billing record was created.
                         ColumnSet cols = new ColumnSet();
                         cols.Attributes = new string[] { "obvaza_q_projectjobid" };
 
@@ -757,10 +757,12 @@ namespace OBVAZA.Project
             catch (SoapException ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, GetType(), "error", "alert('Billing stopped on an error. Reopen the page to see what was billed.');", true);
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, GetType(), "error", "alert('Billing stopped on an error. Reopen the page to see what was billed.');", true);
             }
         }
 
@@ -782,8 +784,8 @@ namespace OBVAZA.Project
 
         /// <summary>
         /// Creates one billing record linked to the project and the task, and to the job or expense
-        /// when its id text is not empty. Errors are logged and not rethrown, so callers cannot
-        /// tell whether the create succeeded.
+        /// when its id text is not empty. Errors are logged and rethrown, so BillJob stops before
+        /// it flags the job or expense billed.
         /// </summary>
         private void CreateBill(string name, string description, float qty, float noOfHrs, decimal price, bool nonbill, decimal total, string jobId, string expenseId, int billtype)
         {
@@ -840,10 +842,12 @@ namespace OBVAZA.Project
             catch (SoapException ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                throw;
             }
         }
 
