@@ -27,9 +27,9 @@ namespace QProject.Tests
             this.server = server;
             crm = new CrmWrapper(CrmServerFixture.OrganizationName).crmService;
             server.ImportCustomizations();
-            // Settings: 10% tax, the default template.
+            // Settings: 10% tax (not the customer's rate), the default template.
             obvaza_qprojectsettings settings = JobHelper.GetCustomSettings(new CrmWrapper(CrmServerFixture.OrganizationName));
-            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_taxvalue = new CrmFloat(10), obvaza_taxlabel = "GST", obvaza_businessname = "Q Builders", obvaza_crminvoicetemplate = "" });
+            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_taxvalue = new CrmFloat(10), obvaza_usecustomertaxvalue = new CrmBoolean(false), obvaza_taxlabel = "GST", obvaza_businessname = "Q Builders", obvaza_crminvoicetemplate = "" });
         }
 
         private PageClient Page(string page, string query)
@@ -62,6 +62,13 @@ namespace QProject.Tests
                 obvaza_totalamount = new CrmMoney((decimal)amount * price), obvaza_nonbill = new CrmBoolean(false), obvaza_invoiced = new CrmBoolean(false) };
             if (job != null) bill.obvaza_projectjobid = Ref("obvaza_q_projectjob", job.Value);
             return crm.Create(bill);
+        }
+
+        /// <summary>Gives the account its own tax rate and switches the settings to customers' rates.</summary>
+        private void CustomerRate(Guid account, double rate)
+        {
+            crm.Update(new DynamicEntity { Name = "account", Properties = new Property[] { new KeyProperty { Name = "accountid", Value = new Key(account) }, new CrmFloatProperty { Name = "obvaza_taxvalue", Value = new CrmFloat(rate) } } });
+            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = JobHelper.GetCustomSettings(new CrmWrapper(CrmServerFixture.OrganizationName)).obvaza_qprojectsettingsid, obvaza_usecustomertaxvalue = new CrmBoolean(true) });
         }
 
         /// <summary>The money cells of the rendered invoices (class "num subtotal" etc.), as numbers.</summary>
@@ -191,6 +198,17 @@ namespace QProject.Tests
             Assert.Equal(0m, Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", free).obvaza_totalamount.Value);
             Assert.Equal(new[] { 8m }, Amounts(html, "tax"));
             Assert.Equal(new[] { 88m }, Amounts(html, "total"));
+
+            // The customer's own rate when the settings say so; an amount past seven digits keeps its cents.
+            Guid account2, project2 = Project(out account2);
+            Billing(project2, "Fit-out", 2, 1, 123456.78m);
+            CustomerRate(account2, 20);
+            page = Page("Billings.aspx", "&id=" + project2).Get().Post("btnPreview", "gvItems$ctl02$cbSelect", "on");
+            url = Regex.Match(page.Html, "window.open\\('(InvoicePreview.aspx[^']*)'").Groups[1].Value;
+            html = new PageClient("http://127.0.0.1:" + server.Port + "/ISV/OBVAZA/BRIVELIX/Project/" + url).Get().Html;
+            Assert.Equal(new[] { 123456.78m }, Amounts(html, "subtotal"));
+            Assert.Equal(new[] { 24691.36m }, Amounts(html, "tax"));
+            Assert.Equal(new[] { 148148.14m }, Amounts(html, "total"));
         }
 
         /// <summary>Writes an invoice line as CRM keeps it.</summary>
@@ -235,6 +253,15 @@ namespace QProject.Tests
             Assert.Equal(new[] { 95m }, Amounts(html, "subtotal"));
             Assert.Equal(new[] { 9.50m }, Amounts(html, "tax"));
             Assert.Equal(new[] { 104.50m }, Amounts(html, "total"));
+
+            // The customer's own rate when the settings say so; an amount past seven digits keeps its cents.
+            CustomerRate(account, 20);
+            Guid large = crm.Create(new invoice { name = "INV-7006", customerid = new Customer("account", account) });
+            Line(large, "Fit-out", 1, 123456.78m, 123456.78m);
+            html = Page("CreateInvoice.aspx", "&id=" + large).Get().Html;
+            Assert.Equal(new[] { 123456.78m }, Amounts(html, "subtotal"));
+            Assert.Equal(new[] { 24691.36m }, Amounts(html, "tax"));
+            Assert.Equal(new[] { 148148.14m }, Amounts(html, "total"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -20,7 +21,7 @@ namespace OBVAZA.Project
     {
 
         private double taxPer=0.0;
-        private float totalprice=0;
+        private decimal totalprice=0;
         private CrmWrapper serviceWrapper = null;
         private string orgname;
         private int i;
@@ -306,7 +307,7 @@ namespace OBVAZA.Project
                     xml.Append("<Total><![CDATA[" + invDetail.baseamount.Value.ToString("0.00") + "]]></Total>");
                     xml.Append("</Line>");
 
-                    totalprice += (float)invDetail.baseamount.Value;
+                    totalprice += invDetail.baseamount.Value;
 
                         // A line with quantity 0, unit price 1, a positive manual discount and the
                         // exact description "CREDIT" is a credit entry. The plain line written
@@ -330,7 +331,7 @@ namespace OBVAZA.Project
                             xml.Append("<Total><![CDATA[" + (invDetail.manualdiscountamount.Value * -1).ToString("0.00") + "]]></Total>");
                             xml.Append("</Line>");
 
-                            totalprice += (float)(invDetail.manualdiscountamount.Value * -1);
+                            totalprice += invDetail.manualdiscountamount.Value * -1;
                         }
                         else if (invDetail.quantity.Value == 0 && invDetail.manualdiscountamount != null && invDetail.manualdiscountamount.Value > 0 && invDetail.productdescription.Contains("MAINTENANCECREDIT"))
                         {
@@ -347,11 +348,11 @@ namespace OBVAZA.Project
                             xml.Append("<Total><![CDATA[" + (invDetail.manualdiscountamount.Value * -1).ToString("0.00") + "]]></Total>");
                             xml.Append("</Line>");
 
-                            totalprice += (float)(invDetail.manualdiscountamount.Value * -1);
+                            totalprice += invDetail.manualdiscountamount.Value * -1;
                         }
                         else
                         {
-                            if (invDetail.priceperunit.Value.ToString() != "0" && invDetail.manualdiscountamount != null)
+                            if (invDetail.priceperunit.Value != 0 && invDetail.manualdiscountamount != null && invDetail.manualdiscountamount.Value != 0)
                             {
                                 xml.Append("<Line>");
                                 xml.Append("<description><![CDATA[DISCOUNT - see item above]]></description>");
@@ -360,7 +361,7 @@ namespace OBVAZA.Project
                                 xml.Append("<Total><![CDATA[" + (invDetail.manualdiscountamount.Value * -1).ToString("0.00") + "]]></Total>");
                                 xml.Append("</Line>");
 
-                                totalprice += (float)(invDetail.manualdiscountamount.Value * -1);
+                                totalprice += invDetail.manualdiscountamount.Value * -1;
                             }
                         }
                 }
@@ -374,12 +375,12 @@ namespace OBVAZA.Project
             if (invoice.discountamount != null)
             {
                 xml.Append("<InvoiceDiscount>" + invoice.discountamount.Value + "</InvoiceDiscount>");
-                totalprice -= (float)invoice.discountamount.Value;
+                totalprice -= invoice.discountamount.Value;
             }
             else if (invoice.discountpercentage != null)
             {
-                float discountAmount = totalprice * ((float)invoice.discountpercentage.Value / 100);
-                discountAmount = (float)Math.Round((double)discountAmount, 2);
+                decimal discountAmount = totalprice * (invoice.discountpercentage.Value / 100);
+                discountAmount = Math.Round(discountAmount, 2);
                 xml.Append("<InvoiceDiscount>" + discountAmount + "</InvoiceDiscount>");
                 totalprice -= discountAmount;
             }
@@ -387,25 +388,30 @@ namespace OBVAZA.Project
                 xml.Append("<InvoiceDiscount>" + "0.00" + "</InvoiceDiscount>");
 
             // The subtotal is after the invoice discount and before tax. Values are written with
-            // float ToString, not "0.00", so the XSLT receives unformatted numbers.
+            // decimal ToString, not "0.00", so the XSLT receives unformatted numbers.
             xml.Append("<InvoiceSubTotal>" + totalprice + "</InvoiceSubTotal>");
 
-            float percent = 0;
-            // Both branches take the same obvaza_taxvalue as a percentage of the discounted subtotal,
-            // rounded to 2 places. For example, 180 at 10% gives 18, and the invoice total is 198.
-            // Only the float conversion differs between the branches.
+            decimal percent = 0;
+            // Both branches take a tax rate as a percentage of the discounted subtotal, rounded to
+            // 2 places. For example, 180 at 10% gives 18, and the invoice total is 198. With the
+            // customer's rate switched on, the customer's own obvaza_taxvalue, where it has one,
+            // replaces the settings rate.
             if (cs.obvaza_usecustomertaxvalue != null && cs.obvaza_usecustomertaxvalue.Value)
             {
-                float cTax = 0;
+                decimal cTax = 0;
                 if (cs.obvaza_taxvalue != null)
-                    cTax = (float)cs.obvaza_taxvalue.Value;
+                    cTax = (decimal)cs.obvaza_taxvalue.Value;
+                c.QueryByAttribute customerTax = new c.QueryByAttribute { EntityName = invoice.customerid.type, ColumnSet = new c.ColumnSet(new string[] { "obvaza_taxvalue" }), Attributes = new string[] { invoice.customerid.type + "id" }, Values = new object[] { invoice.customerid.Value } };
+                foreach (c.DynamicEntity customer in ((c.RetrieveMultipleResponse)serviceWrapper.crmService.Execute(new c.RetrieveMultipleRequest { Query = customerTax, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities)
+                    foreach (c.CrmFloatProperty rate in customer.Properties.OfType<c.CrmFloatProperty>())
+                        cTax = (decimal)rate.Value.Value;
 
-                percent = (float)Math.Round((float)(totalprice * (float)(cTax / 100)), 2);
+                percent = Math.Round(totalprice * (cTax / 100), 2);
             }
             else
             {
                 if (cs.obvaza_taxvalue != null)
-                    percent = (float)Math.Round(totalprice * (cs.obvaza_taxvalue.Value / 100), 2);
+                    percent = Math.Round(totalprice * ((decimal)cs.obvaza_taxvalue.Value / 100), 2);
             }
 
             xml.Append("<InvoiceTax>" + percent + "</InvoiceTax>");

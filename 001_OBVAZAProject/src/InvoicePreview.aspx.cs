@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -64,7 +65,7 @@ namespace OBVAZA.Project
         public string total = "";
 
         double taxPer = 0.00;
-        float totalprice = 0;
+        decimal totalprice = 0;
         
 
 
@@ -217,26 +218,31 @@ namespace OBVAZA.Project
                         sb.Append("<Total><![CDATA[" + (projectBilling.obvaza_totalamount.Value).ToString("0.00") + "]]></Total>");
 
                         sb.Append("</Line>");
-                        totalprice = totalprice + (float)projectBilling.obvaza_totalamount.Value;
+                        totalprice = totalprice + projectBilling.obvaza_totalamount.Value;
                         
                     }
                     sb.Append("</Lines>");
                     sb.Append("<InvoiceSubTotal>" + totalprice + "</InvoiceSubTotal>");
 
-                    float totaltaxvalue = 0;
+                    decimal totaltaxvalue = 0;
 
                     if (renretro_settings.obvaza_usecustomertaxvalue != null && renretro_settings.obvaza_usecustomertaxvalue.Value == true)
                     {
-                        float taxpercentage = 0;
+                        decimal taxpercentage = 0;
                         if (renretro_settings.obvaza_taxvalue != null)
-                            taxpercentage = (float)renretro_settings.obvaza_taxvalue.Value;
-                        totaltaxvalue = (float)Math.Round(totalprice * (taxpercentage / 100), 2);
+                            taxpercentage = (decimal)renretro_settings.obvaza_taxvalue.Value;
+                        // The account's own tax value, where it has one, replaces the settings rate.
+                        QueryByAttribute customerTax = new QueryByAttribute { EntityName = EntityName.account.ToString(), ColumnSet = new ColumnSet(new string[] { "obvaza_taxvalue" }), Attributes = new string[] { "accountid" }, Values = new object[] { project.obvaza_accountid.Value } };
+                        foreach (DynamicEntity customer in ((RetrieveMultipleResponse)serviceWrapper.crmService.Execute(new RetrieveMultipleRequest { Query = customerTax, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities)
+                            foreach (CrmFloatProperty rate in customer.Properties.OfType<CrmFloatProperty>())
+                                taxpercentage = (decimal)rate.Value.Value;
+                        totaltaxvalue = Math.Round(totalprice * (taxpercentage / 100), 2);
 
                     }
                     else
 
                         if (renretro_settings.obvaza_taxvalue != null)
-                            totaltaxvalue = (float)Math.Round(totalprice * ((double)renretro_settings.obvaza_taxvalue.Value / 100), 2);
+                            totaltaxvalue = Math.Round(totalprice * ((decimal)renretro_settings.obvaza_taxvalue.Value / 100), 2);
 
 
 
@@ -296,7 +302,7 @@ namespace OBVAZA.Project
             }
             catch (SoapException srrE)
             {
-                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + srrE.Detail.InnerText + " =:= " + srrE.ToString(), i, EventLogEntryType.Error);
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + (srrE.Detail == null ? srrE.Message : srrE.Detail.InnerText) + " =:= " + srrE.ToString(), i, EventLogEntryType.Error);
             }
             catch (Exception ex)
             {
