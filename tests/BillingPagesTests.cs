@@ -27,9 +27,9 @@ namespace QProject.Tests
             this.server = server;
             crm = new CrmWrapper(CrmServerFixture.OrganizationName).crmService;
             server.ImportCustomizations();
-            // Settings: 10% tax, the default template.
+            // Settings: 10% tax (not the customer's rate), the default template.
             obvaza_qprojectsettings settings = JobHelper.GetCustomSettings(new CrmWrapper(CrmServerFixture.OrganizationName));
-            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_taxvalue = new CrmFloat(10), obvaza_taxlabel = "GST", obvaza_businessname = "Q Builders", obvaza_crminvoicetemplate = "" });
+            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = settings.obvaza_qprojectsettingsid, obvaza_taxvalue = new CrmFloat(10), obvaza_usecustomertaxvalue = new CrmBoolean(false), obvaza_taxlabel = "GST", obvaza_businessname = "Q Builders", obvaza_crminvoicetemplate = "" });
         }
 
         private PageClient Page(string page, string query)
@@ -64,6 +64,13 @@ namespace QProject.Tests
             return crm.Create(bill);
         }
 
+        /// <summary>Gives the account its own tax rate and switches the settings to customers' rates.</summary>
+        private void CustomerRate(Guid account, double rate)
+        {
+            crm.Update(new DynamicEntity { Name = "account", Properties = new Property[] { new KeyProperty { Name = "accountid", Value = new Key(account) }, new CrmFloatProperty { Name = "obvaza_taxvalue", Value = new CrmFloat(rate) } } });
+            crm.Update(new obvaza_qprojectsettings { obvaza_qprojectsettingsid = JobHelper.GetCustomSettings(new CrmWrapper(CrmServerFixture.OrganizationName)).obvaza_qprojectsettingsid, obvaza_usecustomertaxvalue = new CrmBoolean(true) });
+        }
+
         /// <summary>The money cells of the rendered invoices (class "num subtotal" etc.), as numbers.</summary>
         private static decimal[] Amounts(string html, string cell)
         {
@@ -79,6 +86,10 @@ namespace QProject.Tests
             crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active, OBVAZA_q_projectjobStatus = 3 });
             crm.Create(new obvaza_q_projectjob { obvaza_name = "Open job", obvaza_reportedtime = new CrmNumber(30), obvaza_starttime = new CrmDateTime(new DateTime(2024, 3, 5, 9, 0, 0)), obvaza_projecttaskid = Ref("obvaza_q_projecttask", task) });
             Guid expense = crm.Create(new obvaza_q_projectexpense { obvaza_name = "Cable", obvaza_description = "50 m", obvaza_expensetype = new Picklist(2), obvaza_quantity = new CrmFloat(2), obvaza_expensecost = new CrmMoney(10), obvaza_total = new CrmMoney(20), obvaza_projectjobid = Ref("obvaza_q_projectjob", job) });
+
+            string failed = Page("BillTask.aspx", "&id=" + task).Get().Post("btnBillJob", "gvJob$ctl02$chkBill", "on", "gvJob$ctl02$txtPrice", "$40").Html;
+            Assert.Contains("alert('Billing stopped on an error.", failed); // a price that is no number stops the billing, and the user is told
+            Assert.Empty(Find<obvaza_q_projectbilling>("obvaza_q_projectbilling", "obvaza_projecttaskid", task));
 
             PageClient page = Page("BillTask.aspx", "&id=" + task).Get();
             Assert.Contains("Wiring", page.Html);
@@ -135,6 +146,11 @@ namespace QProject.Tests
             crm.Execute(new SetStateOBVAZA_q_projectjobRequest { EntityId = job, OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active, OBVAZA_q_projectjobStatus = 3 });
             Guid time = Billing(project, "Wiring", 1, 1.5, 40, job), qty = Billing(project, "Cable", 2, 2, 10), left = Billing(project, "Later", 2, 1, 99);
 
+            string failed = Page("Billings.aspx", "&id=" + project).Get().Post("btnInvoice", "gvItems$ctl03$cbSelect", "on", "gvItems$ctl03$txtQty", "2 rolls").Html;
+            Assert.Contains("alert('Cannot create invoice.", failed); // a quantity that is no number stops the invoice, and the user is told
+            Assert.Empty(Find<invoice>("invoice", "customerid", account));
+            Assert.False(Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", qty).obvaza_invoiced.Value);
+
             PageClient page = Page("Billings.aspx", "&id=" + project).Get();
             Assert.Equal("01", page.Field("gvItems$ctl02$qHours$txtHours"));
             Assert.Equal("30", page.Field("gvItems$ctl02$qHours$txtMins"));
@@ -182,6 +198,17 @@ namespace QProject.Tests
             Assert.Equal(0m, Read<obvaza_q_projectbilling>("obvaza_q_projectbilling", free).obvaza_totalamount.Value);
             Assert.Equal(new[] { 8m }, Amounts(html, "tax"));
             Assert.Equal(new[] { 88m }, Amounts(html, "total"));
+
+            // The customer's own rate when the settings say so; an amount past seven digits keeps its cents.
+            Guid account2, project2 = Project(out account2);
+            Billing(project2, "Fit-out", 2, 1, 123456.78m);
+            CustomerRate(account2, 20);
+            page = Page("Billings.aspx", "&id=" + project2).Get().Post("btnPreview", "gvItems$ctl02$cbSelect", "on");
+            url = Regex.Match(page.Html, "window.open\\('(InvoicePreview.aspx[^']*)'").Groups[1].Value;
+            html = new PageClient("http://127.0.0.1:" + server.Port + "/ISV/OBVAZA/BRIVELIX/Project/" + url).Get().Html;
+            Assert.Equal(new[] { 123456.78m }, Amounts(html, "subtotal"));
+            Assert.Equal(new[] { 24691.36m }, Amounts(html, "tax"));
+            Assert.Equal(new[] { 148148.14m }, Amounts(html, "total"));
         }
 
         /// <summary>Writes an invoice line as CRM keeps it.</summary>
@@ -226,6 +253,15 @@ namespace QProject.Tests
             Assert.Equal(new[] { 95m }, Amounts(html, "subtotal"));
             Assert.Equal(new[] { 9.50m }, Amounts(html, "tax"));
             Assert.Equal(new[] { 104.50m }, Amounts(html, "total"));
+
+            // The customer's own rate when the settings say so; an amount past seven digits keeps its cents.
+            CustomerRate(account, 20);
+            Guid large = crm.Create(new invoice { name = "INV-7006", customerid = new Customer("account", account) });
+            Line(large, "Fit-out", 1, 123456.78m, 123456.78m);
+            html = Page("CreateInvoice.aspx", "&id=" + large).Get().Html;
+            Assert.Equal(new[] { 123456.78m }, Amounts(html, "subtotal"));
+            Assert.Equal(new[] { 24691.36m }, Amounts(html, "tax"));
+            Assert.Equal(new[] { 148148.14m }, Amounts(html, "total"));
         }
 
         [Fact]
