@@ -238,6 +238,12 @@ namespace QProject.Tests
             Assert.Equal(new CrmDateTime(Start.AddDays(startDay)).Value, taskB.obvaza_taskstartdate.Value);
             Assert.Equal(new CrmDateTime(Start.AddDays(startDay + 1)).Value, taskB.obvaza_taskenddate.Value);
             Assert.Equal(dependencies, taskB.obvaza_numberofdepedencies.Value);
+            if (type != 1) return;
+
+            Guid c = Task(project, "C", 1), d = Task(project, "D", 1); // C after B, then A after D and after C: a cycle A, B, C the lists let through
+            Open("TaskDependency", c).Post("btnAdd").Post("btnSave", "gvTask$ctl02$ddlTask", b.ToString(), "gvTask$ctl02$ddlType", "1");
+            Open("TaskDependency", a).Post("btnAdd").Post("btnAdd").Post("btnSave", "gvTask$ctl02$ddlTask", d.ToString(), "gvTask$ctl02$ddlType", "1", "gvTask$ctl03$ddlTask", c.ToString(), "gvTask$ctl03$ddlType", "1");
+            Assert.Equal(2, Read<obvaza_q_projecttask>("obvaza_q_projecttask", a).obvaza_numberofdepedencies.Value); // the save ran to its end
         }
 
         [Fact]

@@ -32,6 +32,7 @@ namespace OBVAZA.Project
         ArrayList ProjectTaskList = new ArrayList();
         ArrayList TaskDependencyList = new ArrayList();
         ArrayList Closures = new ArrayList();
+        ArrayList TaskChain = new ArrayList(); // the tasks GetTasks is following, to stop at a cycle
 
         /// <summary>
         /// Gets and sets a task list
@@ -724,8 +725,14 @@ namespace OBVAZA.Project
 
                         TaskDependencyList[i] = task;
 
-                        // get tasks dependent on this task
-                        GetTasks(tempvalue, task.taskid);
+                        // get tasks dependent on this task, unless this task is already on the
+                        // chain being followed, where the dependencies close a cycle
+                        if (!TaskChain.Contains(task.taskid))
+                        {
+                            TaskChain.Add(task.taskid);
+                            GetTasks(tempvalue, task.taskid);
+                            TaskChain.Remove(task.taskid);
+                        }
                     }
                 }
 
