@@ -2460,7 +2460,7 @@ namespace OBVAZA.Project
                 }
 
                 ScriptManager.RegisterStartupScript(this.Page, this.GetType(),
-                    "key1", "GridTypeDropdown('ctl00_MainContent_gvTask_ctl02_ddlTask', 'ctl00_MainContent_gvTask_ctl02_ddlType', 'ctl00_MainContent_gvTask_ctl02_qositdate');", true);
+                    "key1", "GridTypeDropdown('" + ddlType.ClientID + "', '" + ddlTask.ClientID + "', '" + renretroDate.ClientID + "');", true);
             }
             #endregion
         }
