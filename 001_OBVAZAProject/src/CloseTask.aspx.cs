@@ -290,6 +290,7 @@ namespace OBVAZA.Project
                     " =:= " + ex.ToString();
 
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(strError, 0, System.Diagnostics.EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(btnYes, btnYes.GetType(), "errmsg", "alert('The task could not be closed.');", true);
             }
             catch (Exception ex)
             {
@@ -298,6 +299,7 @@ namespace OBVAZA.Project
                     ex.ToString();
 
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(strError, 0, System.Diagnostics.EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(btnYes, btnYes.GetType(), "errmsg", "alert('The task could not be closed.');", true);
             }
 
         }

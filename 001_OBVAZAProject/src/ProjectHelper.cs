@@ -73,7 +73,7 @@ namespace OBVAZA.Project
             }
             catch (System.Web.Services.Protocols.SoapException e)
             {
-                JobHelper.AddLogItem(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name + e.Detail.InnerText + " =:= " + e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                JobHelper.AddLogItem(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name + (e.Detail == null ? e.Message : e.Detail.InnerText) + " =:= " + e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
                 return new ArrayList();
             }            
             catch (Exception e)

@@ -1645,11 +1645,15 @@ namespace OBVAZA.Project
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "."
               + MethodBase.GetCurrentMethod().Name + soapEx.Detail.InnerText + " =:= " + soapEx.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(),
+                                                      "key1", "alert('The dependencies could not be saved.');", true);
             }
             catch (Exception en)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "."
               + MethodBase.GetCurrentMethod().Name + en.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(),
+                                                      "key1", "alert('The dependencies could not be saved.');", true);
             }
         }
 
