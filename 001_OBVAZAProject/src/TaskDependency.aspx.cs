@@ -32,6 +32,7 @@ namespace OBVAZA.Project
         ArrayList ProjectTaskList = new ArrayList();
         ArrayList TaskDependencyList = new ArrayList();
         ArrayList Closures = new ArrayList();
+        ArrayList TaskChain = new ArrayList(); // the tasks GetTasks is following, to stop at a cycle
 
         /// <summary>
         /// Gets and sets a task list
@@ -724,8 +725,14 @@ namespace OBVAZA.Project
 
                         TaskDependencyList[i] = task;
 
-                        // get tasks dependent on this task
-                        GetTasks(tempvalue, task.taskid);
+                        // get tasks dependent on this task, unless this task is already on the
+                        // chain being followed, where the dependencies close a cycle
+                        if (!TaskChain.Contains(task.taskid))
+                        {
+                            TaskChain.Add(task.taskid);
+                            GetTasks(tempvalue, task.taskid);
+                            TaskChain.Remove(task.taskid);
+                        }
                     }
                 }
 
@@ -1638,11 +1645,15 @@ namespace OBVAZA.Project
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "."
               + MethodBase.GetCurrentMethod().Name + soapEx.Detail.InnerText + " =:= " + soapEx.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(),
+                                                      "key1", "alert('The dependencies could not be saved.');", true);
             }
             catch (Exception en)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "."
               + MethodBase.GetCurrentMethod().Name + en.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, this.GetType(),
+                                                      "key1", "alert('The dependencies could not be saved.');", true);
             }
         }
 
@@ -2453,7 +2464,7 @@ namespace OBVAZA.Project
                 }
 
                 ScriptManager.RegisterStartupScript(this.Page, this.GetType(),
-                    "key1", "GridTypeDropdown('ctl00_MainContent_gvTask_ctl02_ddlTask', 'ctl00_MainContent_gvTask_ctl02_ddlType', 'ctl00_MainContent_gvTask_ctl02_qositdate');", true);
+                    "key1", "GridTypeDropdown('" + ddlType.ClientID + "', '" + ddlTask.ClientID + "', '" + renretroDate.ClientID + "');", true);
             }
             #endregion
         }
