@@ -156,6 +156,13 @@ namespace QProject.Tests
             Assert.Equal(new[] { thursday, thursday.AddDays(4), thursday.AddDays(5), thursday.AddDays(6) }, new[] { Day(t1.obvaza_taskstartdate), Day(t1.obvaza_taskenddate), Day(t2.obvaza_taskstartdate), Day(t2.obvaza_taskenddate) });
             Assert.Equal(5, Read<obvaza_q_projecttaskdependency>("obvaza_q_projecttaskdependency", ids[3]).obvaza_daysfromzero.Value);
 
+            // T3 after T2 and T2 after T3 as well: the cycle is followed once and the save runs to its end.
+            Guid t3 = crm.Create(new obvaza_q_projecttask { obvaza_name = "T3", obvaza_taskprojectid = new Lookup("obvaza_q_project", project), obvaza_duration = new CrmNumber(1) });
+            crm.Create(new obvaza_q_projecttaskdependency { obvaza_projectid = new Lookup("obvaza_q_project", project), obvaza_projecttaskid = new Lookup("obvaza_q_projecttask", t3), obvaza_dependenttaskid = new Lookup("obvaza_q_projecttask", ids[2]), obvaza_dependencytype = new Picklist(1), obvaza_lag = new CrmNumber(0) });
+            crm.Create(new obvaza_q_projecttaskdependency { obvaza_projectid = new Lookup("obvaza_q_project", project), obvaza_projecttaskid = new Lookup("obvaza_q_projecttask", ids[2]), obvaza_dependenttaskid = new Lookup("obvaza_q_projecttask", t3), obvaza_dependencytype = new Picklist(1), obvaza_lag = new CrmNumber(0) });
+            page = Page("RescheduleProject.aspx", project).Get().Post("btnSave", "renretroProjectDate$txtDate", thursday.ToString(JobHelper.UserDateFormatString(wrapper), CultureInfo.InvariantCulture), "txtDays", "5");
+            Assert.Contains("window.opener.location.reload(true)", page.Html);
+
             // A task fixed to start on that Thursday: a later project start is refused, the task named in the message.
             Guid fixedTask = crm.Create(new obvaza_q_projecttask { obvaza_name = "O'Brien", obvaza_taskprojectid = new Lookup("obvaza_q_project", project), obvaza_duration = new CrmNumber(1), obvaza_taskstartdate = new CrmDateTime(thursday) });
             crm.Create(new obvaza_q_projecttaskdependency { obvaza_projectid = new Lookup("obvaza_q_project", project), obvaza_projecttaskid = new Lookup("obvaza_q_projecttask", fixedTask), obvaza_dependencytype = new Picklist(5), obvaza_taskdate = new CrmDateTime(thursday), obvaza_lag = new CrmNumber(0) });

@@ -164,6 +164,7 @@ namespace OBVAZA.Project
         ArrayList Closures = new ArrayList();
         ArrayList ProjectTaskList = new ArrayList();
         ArrayList TaskDependencyList = new ArrayList();
+        ArrayList TaskChain = new ArrayList(); // the tasks GetTasks is following, to stop at a cycle
         protected void Page_Load(object sender, EventArgs e)
         {
             try
@@ -708,7 +709,14 @@ namespace OBVAZA.Project
                         daysfromstart = this.TaskType(item.type, taskId, value, durationvalue, item.lag, item.taskid);
                         item.daysfromstart = daysfromstart;
                         this.TaskDependencyList[i] = item;
-                        this.GetTasks(daysfromstart, item.taskid);
+                        // unless this task is already on the chain being followed, where the
+                        // dependencies close a cycle
+                        if (!this.TaskChain.Contains(item.taskid))
+                        {
+                            this.TaskChain.Add(item.taskid);
+                            this.GetTasks(daysfromstart, item.taskid);
+                            this.TaskChain.Remove(item.taskid);
+                        }
                     }
 
 
