@@ -104,10 +104,16 @@ namespace QProject.Tests
         [Fact]
         public void ProjectJobClosesAJobWithItsActualTimesTaskProgressAndProgressReport()
         {
-            Guid task = Task(Project(2), "Wiring", 2);
+            Guid project = Project(2);
+            crm.Update(new obvaza_q_project { obvaza_q_projectid = new Key(project), obvaza_hoursinday = new CrmNumber(8) });
+            Guid task = Task(project, "Wiring", 2);
             Guid job = Job(task, 2, 9, 17);
 
-            Open("ProjectJob", job).Post("btnCloseJob").Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
+            PageClient page = Open("ProjectJob", job).Post("btnCloseJob").Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
+                "ddlRiskSchedule", "2", "txtDelay", "two", "txtRiskDescription", "Parts late");
+            Assert.Contains("alert('The job could not be completed.');", page.Html); // a delay that is no number
+            Assert.Equal(1, Read<obvaza_q_projectjob>("obvaza_q_projectjob", job).statuscode.Value);
+            page.Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
                 "ddlRiskSchedule", "2", "txtDelay", "2", "txtRiskDescription", "Parts late");
 
             obvaza_q_projectjob closed = Read<obvaza_q_projectjob>("obvaza_q_projectjob", job);
@@ -121,7 +127,7 @@ namespace QProject.Tests
             Assert.Equal(0, read.obvaza_tasktocomplete.Value);
             Assert.Equal("1/1", read.obvaza_activities);
             Assert.Equal("8.5 hours", read.obvaza_actualhoursdisplay);
-            Assert.Equal(53.125, read.obvaza_progress.Value, 3); // 510 reported minutes over 2 days of obvaza_hoursinday 480
+            Assert.Equal(53.125, read.obvaza_progress.Value, 3); // 510 reported minutes, 8.5 hours, over 2 days of 8 hours
             obvaza_qprogressreport report = All<obvaza_qprogressreport>("obvaza_qprogressreport", "obvaza_projectjobid", job).Single();
             Assert.Equal("Cables pulled", report.obvaza_summaryofcompletedworks);
             Assert.Equal(new[] { 2, 1, 1, 1, 1 }, new[] { report.obvaza_impactschedule, report.obvaza_impactbudget, report.obvaza_impactquality, report.obvaza_impactqlty, report.obvaza_probability }.Select(p => p.Value));

@@ -869,8 +869,8 @@ namespace OBVAZA.Project
         protected void btnComplete_Click(object sender, EventArgs e)
         {
             // Each CRM call below commits on its own, and no step is rolled back. If an exception
-            // is thrown partway, the calls already made stay applied, and the outer catch only
-            // logs it. The user sees no alert in that case.
+            // is thrown partway, the calls already made stay applied, and the outer catch logs it
+            // and alerts the user.
             try
             {
                 if (pnlCost.Visible)
@@ -912,9 +912,9 @@ namespace OBVAZA.Project
                     }
                 }
                 // int.Parse throws on empty or non-numeric text, and so does decimal.Parse on the
-                // budget further down. Either exception reaches the general catch and is only
-                // logged. The empty-text fallbacks at the progress report further down are
-                // therefore reached only with text that already parsed here.
+                // budget further down. Either exception reaches the general catch, which logs it
+                // and alerts the user. The empty-text fallbacks at the progress report further
+                // down are therefore reached only with text that already parsed here.
                 int delay = int.Parse(this.txtDelay.Text);
                 //if delay is greater than 0 and the probability of schedule issue remains at low
                 if (delay != 0 && this.ddlRiskSchedule.SelectedValue == "1")
@@ -1047,12 +1047,12 @@ namespace OBVAZA.Project
                     {
                         double days = task.obvaza_noofdays.Value;
                         float hoursinday = proj.obvaza_hoursinday.Value;
-                        // Progress is the sum of reported time over all the task's jobs, divided
-                        // by the project's hours in a day, divided by the task's number of days,
-                        // times 100. It is written only when both the number of days and the hours
-                        // in a day are present. Otherwise the task's existing progress is left
-                        // untouched, because the field is not sent.
-                        float progresshours = actualhours / hoursinday;
+                        // Progress is the sum of reported time over all the task's jobs, in hours,
+                        // divided by the project's hours in a day, divided by the task's number of
+                        // days, times 100. It is written only when both the number of days and the
+                        // hours in a day are present. Otherwise the task's existing progress is
+                        // left untouched, because the field is not sent.
+                        float progresshours = actualhours / 60f / hoursinday;
                         float progress = (float)progresshours / (float)days * 100;
                         taskToUpdate.obvaza_progress = new CrmFloat(progress);
                     }
@@ -1162,10 +1162,12 @@ namespace OBVAZA.Project
             catch (SoapException ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(btnComplete, btnComplete.GetType(), "validmsg4", "alert('The job could not be completed.');", true);
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(btnComplete, btnComplete.GetType(), "validmsg4", "alert('The job could not be completed.');", true);
             }
         }
 
