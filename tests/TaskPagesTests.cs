@@ -99,6 +99,14 @@ namespace QProject.Tests
             string reopened = Open("TaskSchedule", task).Html; // shows the jobs' equipment and keeps the contact field to switch to
             Assert.Contains("selected=\"selected\" value=\"equipment\"", reopened);
             Assert.Contains("id=\"txtContact\"", reopened);
+
+            Guid client = crm.Create(new DynamicEntity { Name = "contact", Properties = new Property[] { new StringProperty { Name = "firstname", Value = "Ann" }, new StringProperty { Name = "lastname", Value = "Client" } } });
+            Open("TaskSchedule", task).Post("btnAdd").Post(null, "__EVENTTARGET", "gvTask$ctl02$btnDelete") // a row added below the saved one, then the saved one removed
+                .Post("btnSave", "gvTask$ctl02$txtActivity", "Label circuits", "ddlResource", "contact", "txtEquipment1", "", "txtContact1", client.ToString());
+            Assert.Equal("Label circuits", All<obvaza_q_projectjob>("obvaza_q_projectjob", "obvaza_projecttaskid", task).Single().obvaza_name);
+            string withContact = Open("TaskSchedule", task).Html; // a job with a contact and no equipment
+            Assert.Contains("selected=\"selected\" value=\"contact\"", withContact);
+            Assert.Contains("value=\"Ann Client\"", withContact);
         }
 
         [Fact]

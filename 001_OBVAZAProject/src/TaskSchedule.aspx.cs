@@ -674,10 +674,12 @@ namespace OBVAZA.Project
             catch (System.Web.Services.Protocols.SoapException ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, GetType(), "key1", "alert('The jobs could not be saved.');", true);
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                ScriptManager.RegisterStartupScript(this, GetType(), "key1", "alert('The jobs could not be saved.');", true);
             }
         }
         #endregion
