@@ -84,11 +84,11 @@ namespace OBVAZA.Project
 
                     // Corrects 12-hour input: "12:30 AM" first becomes 12:30, which formats as PM,
                     // so 12 hours are subtracted to reach 00:30.
-                    if (txtTime.Text.Contains("PM") && !newDateTime.ToString("hh:mm tt").Contains("PM"))
+                    if (txtTime.Text.Contains("PM") && !newDateTime.ToString("hh:mm tt", CultureInfo.InvariantCulture).Contains("PM"))
                     {
                         newDateTime = newDateTime.AddHours(12);
                     }
-                    else if (txtTime.Text.Contains("AM") && !newDateTime.ToString("hh:mm tt").Contains("AM"))
+                    else if (txtTime.Text.Contains("AM") && !newDateTime.ToString("hh:mm tt", CultureInfo.InvariantCulture).Contains("AM"))
                     {
                         newDateTime = newDateTime.AddHours(-12);
                     }
@@ -104,7 +104,7 @@ namespace OBVAZA.Project
             {
                 try
                 {
-                    this.txtDate.Text = value.ToString(this.DateFormat);
+                    this.txtDate.Text = value.ToString(this.DateFormat, CultureInfo.InvariantCulture);
                     // Minutes are written without padding, so 9:05 becomes "9:5 AM"; the getter
                     // then reads "5 " and trims it to 5.
                     if (value.Hour >= 12)

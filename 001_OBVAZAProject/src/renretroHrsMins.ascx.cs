@@ -90,16 +90,16 @@ namespace OBVAZA.Project
                         int hrs = 0;
                         int mins = 0;
 
-                        // The value is converted to minutes, then whole hours are peeled off in
-                        // steps of 60, so 1.75 gives 105, then hrs 1 and mins 45.
-                        value2 = value2 * 60;
+                        // The value is converted to whole minutes, then whole hours are peeled off
+                        // in steps of 60, so 1.75 gives 105, then hrs 1 and mins 45.
+                        value2 = Math.Round(value2 * 60, 0);
                         while (value2 >= 60)
                         {
                             hrs++;
                             value2 -= 60;
                         }
-                        // Rounding can give 60 here, as with 1.999, which shows as 01:60 and is
-                        // not carried into the hours.
+                        // The minutes are rounded before the hours are peeled off, so 1.999 shows
+                        // as 02:00 rather than 01:60.
                         mins = (int)Math.Round(value2, 0);
                         txtHours.Text = hrs.ToString("00");
                         txtMins.Text = mins.ToString("00");
