@@ -33,7 +33,7 @@ namespace OBVAZA.Project
             try
             {
                 // A missing or malformed "id" makes the Guid constructor throw, which the general
-                // catch below only logs, leaving the page blank.
+                // catch below logs and reports in lblConfirm, hiding Yes.
                 if (serviceWrapper == null)
                 {
                     serviceWrapper = new CrmWrapper(Request.QueryString["orgname"]);
@@ -79,7 +79,8 @@ namespace OBVAZA.Project
                     else
                     {
                         // Passing false skips Response.End, so no ThreadAbortException reaches the
-                        // catch blocks below; the rest of the page lifecycle still runs.
+                        // catch blocks below; the rest of the page lifecycle still runs, and
+                        // btnOk_Click returns at once when it sees the redirect.
                         Response.Redirect("ProjectJob.aspx?id=" + Request.QueryString["id"] + "&orgname=" + Request.QueryString["orgname"] + "&userlcid=" + Request.QueryString["userlcid"] + "&orglcid=" + Request.QueryString["orglcid"] + "&type=" + Request.QueryString["type"], false);
                     }
                 }
@@ -91,13 +92,17 @@ namespace OBVAZA.Project
             }
             catch (System.Web.Services.Protocols.SoapException ex)
             {
-                // ex.Detail can be null for some SOAP faults, in which case building this message
-                // throws inside the catch.
-                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                // ex.Detail can be null for some SOAP faults, in which case the fault's message is
+                // logged instead.
+                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + (ex.Detail == null ? ex.Message : ex.Detail.InnerText) + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                lblConfirm.Text = "The job could not be read.";
+                btnYes.Visible = false;
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                lblConfirm.Text = "The job could not be read.";
+                btnYes.Visible = false;
             }
         }
 
@@ -138,7 +143,7 @@ namespace OBVAZA.Project
             }
             catch (System.Web.Services.Protocols.SoapException ex)
             {
-                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);               
+                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + (ex.Detail == null ? ex.Message : ex.Detail.InnerText) + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);               
             }
             catch (Exception ex)
             {
@@ -154,6 +159,8 @@ namespace OBVAZA.Project
         /// </summary>
         protected void btnOk_Click(object sender, EventArgs e)
         {
+            if (Response.RedirectLocation != null)
+                return;
             try
             {
                 WhoAmIRequest whoAmIReq = new WhoAmIRequest();
@@ -229,11 +236,13 @@ namespace OBVAZA.Project
             }
             catch (System.Web.Services.Protocols.SoapException ex)
             {
-                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.Detail.InnerText + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + (ex.Detail == null ? ex.Message : ex.Detail.InnerText) + " =:= " + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                lblConfirm.Text = "The job could not be reassigned.";
             }
             catch (Exception ex)
             {
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                lblConfirm.Text = "The job could not be reassigned.";
             }
         }
 
