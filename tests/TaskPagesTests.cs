@@ -99,15 +99,29 @@ namespace QProject.Tests
             string reopened = Open("TaskSchedule", task).Html; // shows the jobs' equipment and keeps the contact field to switch to
             Assert.Contains("selected=\"selected\" value=\"equipment\"", reopened);
             Assert.Contains("id=\"txtContact\"", reopened);
+
+            Guid client = crm.Create(new DynamicEntity { Name = "contact", Properties = new Property[] { new StringProperty { Name = "firstname", Value = "Ann" }, new StringProperty { Name = "lastname", Value = "Client" } } });
+            Open("TaskSchedule", task).Post("btnAdd").Post(null, "__EVENTTARGET", "gvTask$ctl02$btnDelete") // a row added below the saved one, then the saved one removed
+                .Post("btnSave", "gvTask$ctl02$txtActivity", "Label circuits", "ddlResource", "contact", "txtEquipment1", "", "txtContact1", client.ToString());
+            Assert.Equal("Label circuits", All<obvaza_q_projectjob>("obvaza_q_projectjob", "obvaza_projecttaskid", task).Single().obvaza_name);
+            string withContact = Open("TaskSchedule", task).Html; // a job with a contact and no equipment
+            Assert.Contains("selected=\"selected\" value=\"contact\"", withContact);
+            Assert.Contains("value=\"Ann Client\"", withContact);
         }
 
         [Fact]
         public void ProjectJobClosesAJobWithItsActualTimesTaskProgressAndProgressReport()
         {
-            Guid task = Task(Project(2), "Wiring", 2);
+            Guid project = Project(2);
+            crm.Update(new obvaza_q_project { obvaza_q_projectid = new Key(project), obvaza_hoursinday = new CrmNumber(8) });
+            Guid task = Task(project, "Wiring", 2);
             Guid job = Job(task, 2, 9, 17);
 
-            Open("ProjectJob", job).Post("btnCloseJob").Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
+            PageClient page = Open("ProjectJob", job).Post("btnCloseJob").Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
+                "ddlRiskSchedule", "2", "txtDelay", "two", "txtRiskDescription", "Parts late");
+            Assert.Contains("alert('The job could not be completed.');", page.Html); // a delay that is no number
+            Assert.Equal(1, Read<obvaza_q_projectjob>("obvaza_q_projectjob", job).statuscode.Value);
+            page.Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
                 "ddlRiskSchedule", "2", "txtDelay", "2", "txtRiskDescription", "Parts late");
 
             obvaza_q_projectjob closed = Read<obvaza_q_projectjob>("obvaza_q_projectjob", job);
@@ -121,7 +135,7 @@ namespace QProject.Tests
             Assert.Equal(0, read.obvaza_tasktocomplete.Value);
             Assert.Equal("1/1", read.obvaza_activities);
             Assert.Equal("8.5 hours", read.obvaza_actualhoursdisplay);
-            Assert.Equal(53.125, read.obvaza_progress.Value, 3); // 510 reported minutes over 2 days of obvaza_hoursinday 480
+            Assert.Equal(53.125, read.obvaza_progress.Value, 3); // 510 reported minutes, 8.5 hours, over 2 days of 8 hours
             obvaza_qprogressreport report = All<obvaza_qprogressreport>("obvaza_qprogressreport", "obvaza_projectjobid", job).Single();
             Assert.Equal("Cables pulled", report.obvaza_summaryofcompletedworks);
             Assert.Equal(new[] { 2, 1, 1, 1, 1 }, new[] { report.obvaza_impactschedule, report.obvaza_impactbudget, report.obvaza_impactquality, report.obvaza_impactqlty, report.obvaza_probability }.Select(p => p.Value));
