@@ -34,7 +34,7 @@ namespace QProject.Tests
         private Guid Project(int stage)
         {
             return crm.Create(new obvaza_q_project { obvaza_name = "Fit-out", obvaza_stage = new Picklist(stage), obvaza_startdate = new CrmDateTime(Start), obvaza_serviceid = new Lookup("service", service),
-                obvaza_daysinweek = new CrmNumber(7), obvaza_hoursinday = new CrmNumber(480), obvaza_starttime = new Picklist(3), obvaza_endtime = new Picklist(12) });
+                obvaza_daysinweek = new CrmNumber(7), obvaza_hoursinday = new CrmNumber(8), obvaza_starttime = new Picklist(3), obvaza_endtime = new Picklist(12) });
         }
 
         private Guid Task(Guid project, string name, int days)
@@ -112,9 +112,7 @@ namespace QProject.Tests
         [Fact]
         public void ProjectJobClosesAJobWithItsActualTimesTaskProgressAndProgressReport()
         {
-            Guid project = Project(2);
-            crm.Update(new obvaza_q_project { obvaza_q_projectid = new Key(project), obvaza_hoursinday = new CrmNumber(8) });
-            Guid task = Task(project, "Wiring", 2);
+            Guid task = Task(Project(2), "Wiring", 2);
             Guid job = Job(task, 2, 9, 17);
 
             PageClient page = Open("ProjectJob", job).Post("btnCloseJob").Post("btnComplete", "txtWorkDescription", "Cables pulled", "renretroStartDate$txtTime", "8:00 AM", "renretroEndDate$txtTime", "4:30 PM",
