@@ -127,15 +127,19 @@ namespace QProject.Tests
         }
 
         [Theory]
-        [InlineData(false, 30, 230)]
-        [InlineData(true, 20, 220)]
-        public void InvoiceTaxAndTotalTaxesTheInvoiceAtTheSettingsOrTheCustomersRate(bool customerRate, decimal tax, decimal total)
+        [InlineData(false, 30, 230, false)]
+        [InlineData(true, 20, 220, false)]
+        [InlineData(false, 30, 230, true)]
+        public void InvoiceTaxAndTotalTaxesTheInvoiceAtTheSettingsOrTheCustomersRate(bool customerRate, decimal tax, decimal total, bool fromOrder)
         {
             Settings("obvaza_taxvalue", new CrmFloat(15), "obvaza_usecustomertaxvalue", new CrmBoolean(customerRate));
             Guid account = Create("account", "name", "Customer", "obvaza_taxvalue", new CrmFloat(10));
             Guid invoice = Create("invoice", "name", "INV", "customerid", new Customer { type = "account", Value = account }, "totalamount", new CrmMoney(200));
 
-            Run(new InvoiceTaxAndTotal(), "Create", "invoice", invoice);
+            PluginContext context = Program.BuildContext(crm, fromOrder ? "Update" : "Create", "invoice", invoice, typeof(InvoiceTaxAndTotal).FullName);
+            if (fromOrder) // an invoice made from an order, its image holding the order lookup
+                ((DynamicEntity)context.PostEntityImages["InvoiceIMG"]).Properties.Add(new LookupProperty { Name = "salesorderid", Value = To("salesorder", Create("salesorder", "name", "SO")) });
+            new InvoiceTaxAndTotal().Execute(context);
 
             DynamicEntity read = Get("invoice", invoice);
             Assert.Equal(tax, ((CrmMoney)read["obvaza_tax"]).Value);

@@ -227,7 +227,12 @@ namespace OBVAZA.ProjectPlugins
                     else if (property.Name == "salesorderid")
                     {
                         tracingCode = 52;
-                        inv = (KeyProperty)property;
+                        // An invoice made from an order carries salesorderid as a lookup, so it is
+                        // the key only when a sales order is being processed.
+                        if (regardingObject == "sales")
+                        {
+                            inv = (KeyProperty)property;
+                        }
                     }
                 }
 
