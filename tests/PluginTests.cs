@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web.Services.Protocols;
 using Microsoft.Crm.Sdk;
 using Microsoft.Crm.Sdk.Query;
@@ -160,18 +161,33 @@ namespace QProject.Tests
         }
 
         [Theory]
-        [InlineData("2024-01-05", 3, "2024-01-10")] // from a Friday the weekend adds two days
-        [InlineData("2024-01-08", 4, "2024-01-12")]
-        [InlineData("2024-01-08", 0, "2024-01-08")]
-        public void CreateProjectTaskDatesTheTaskFromTheProjectStartInWorkingDays(string start, int days, string end)
+        [InlineData("2024-01-05", 3, "2024-01-10", null)] // from a Friday the weekend adds two days
+        [InlineData("2024-01-08", 4, "2024-01-12", null)]
+        [InlineData("2024-01-08", 0, "2024-01-08", null)]
+        [InlineData("2024-01-08", 3, "2024-01-12", "2024-01-09")] // a business closure on the Tuesday adds a day
+        public void CreateProjectTaskDatesTheTaskFromTheProjectStartInWorkingDays(string start, int days, string end, string closed)
         {
             Guid task = Task(Project(1, start + "T00:00:00"), "Task", days);
-
-            Run(new CreateProjectTask(), "Update", "obvaza_q_projecttask", task);
+            Guid org = ((WhoAmIResponse)crm.Execute(new WhoAmIRequest())).OrganizationId;
+            object closures = Get("organization", org)["businessclosurecalendarid"];
+            Action<object> useClosures = calendar => crm.Update(Entity("organization", new object[] { "organizationid", new Key { Value = org }, "businessclosurecalendarid", calendar }));
+            if (closed != null)
+                useClosures(new UniqueIdentifier { Value = crm.Create(new calendar { calendarrules = new[] { new calendarrule { name = "Closed", starttime = new CrmDateTime { Value = closed + "T00:00:00" }, duration = new CrmNumber { Value = 1440 } } } }) });
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR"); // a server whose regional setting puts the day first
+            try
+            {
+                Run(new CreateProjectTask(), "Update", "obvaza_q_projecttask", task);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                useClosures(closures);
+            }
 
             DynamicEntity read = Get("obvaza_q_projecttask", task);
-            Assert.Equal(start + "T00:00:00", read["obvaza_startdate"]);
-            Assert.Equal(DateTime.Parse(end), DateTime.Parse((string)read["obvaza_enddate"]));
+            Assert.Equal(start + "T00:00:00", ((CrmDateTime)read["obvaza_startdate"]).Value);
+            Assert.Equal(end + "T00:00:00", ((CrmDateTime)read["obvaza_enddate"]).Value);
         }
     }
 }

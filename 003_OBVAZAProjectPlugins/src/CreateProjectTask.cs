@@ -147,7 +147,11 @@ namespace OBVAZA.ProjectPlugins
                         
                         // Turns a count of working days into a count of calendar days. Example
                         // with the default week (Saturday and Sunday off) and no closures: 3 days
-                        // from a Friday gives 5, so the end date is the next Wednesday.
+                        // from a Friday gives 5, so the end date is the next Wednesday. The closed
+                        // days come from the business closure calendar, from the project start on.
+                        ProjectStartDate = startDate.Value.Value;
+                        Closures.Clear();
+                        BusinessClosure(serviceWrapper);
                         value = CalcDuration(value, startDate.Value.UserTime);
 
                         DateTime date = new DateTime();
@@ -165,12 +169,12 @@ namespace OBVAZA.ProjectPlugins
                         CrmDateTimeProperty crmStart = new CrmDateTimeProperty();
                         CrmDateTimeProperty crmEnd = new CrmDateTimeProperty();
                         // The start keeps the project's stored value. The end is built from the
-                        // user-time date, written as a string in the server's current culture.
+                        // user-time date, written in CRM's invariant "yyyy-MM-ddTHH:mm:ss" form.
                         crmStart.Value.Value = startDate.Value.Value;
-                        crmEnd.Value.Value = date.ToString();
+                        crmEnd.Value.Value = date.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
-                        updtEntity.Properties["obvaza_startdate"] = crmStart.Value.Value;
-                        updtEntity.Properties["obvaza_enddate"] = crmEnd.Value.Value;
+                        updtEntity.Properties["obvaza_startdate"] = crmStart.Value;
+                        updtEntity.Properties["obvaza_enddate"] = crmEnd.Value;
                         serviceWrapper.Update(updtEntity);
                     }
                 }
@@ -241,6 +245,7 @@ namespace OBVAZA.ProjectPlugins
             }
             catch
             {
+                throw;
             }
         }
 
