@@ -118,9 +118,11 @@ namespace QProject.Tests
         [InlineData(2, 1, true)]
         [InlineData(1, 1, false)]
         [InlineData(3, 2, false)]
-        public void DeleteProjectRefusesAProjectInImplementation(int stage, int status, bool refused)
+        [InlineData(null, 1, false)] // the stage never set
+        public void DeleteProjectRefusesAProjectInImplementation(int? stage, int status, bool refused)
         {
-            Guid project = Create("obvaza_q_project", "obvaza_name", "Project", "obvaza_stage", new Picklist { Value = stage }, "statuscode", new Status { Value = status });
+            Guid project = stage == null ? Create("obvaza_q_project", "obvaza_name", "Project", "statuscode", new Status { Value = status })
+                : Create("obvaza_q_project", "obvaza_name", "Project", "obvaza_stage", new Picklist { Value = stage.Value }, "statuscode", new Status { Value = status });
 
             Exception refusal = Record.Exception(() => Run(new DeleteProject(), "Delete", "obvaza_q_project", project));
 

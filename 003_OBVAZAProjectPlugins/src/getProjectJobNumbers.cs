@@ -13,6 +13,9 @@ namespace OBVAZA.ProjectPlugins
     /// </summary>
     public class getProjectJobNumbers : IPlugin
     {
+        // Held from reading a counter to storing the next one, so records created at the same time
+        // in this process are numbered one after the other.
+        private static readonly object CounterLock = new object();
 
         public void Execute(IPluginExecutionContext context)
         {
@@ -20,6 +23,7 @@ namespace OBVAZA.ProjectPlugins
             // Written to the event log as the event id to show the last step reached. Some values
             // repeat across branches, so a value does not always point to a single place.
             int lineNumber = 0;
+            System.Threading.Monitor.Enter(CounterLock);
             try
             {
                 lineNumber = 1;
@@ -158,7 +162,7 @@ namespace OBVAZA.ProjectPlugins
 
                     lineNumber = 23;
                     // Throws if the part after the hyphen is not an integer. In that case nothing
-                    // is updated and the error is logged.
+                    // is updated, and the error is logged and rethrown.
                     int shortvlue = Convert.ToInt32(numbers[1]);
                     shortvlue++;
                     // Leading zeros are not kept. For example, "PRJ-1000" becomes "PRJ-1001", and
@@ -312,11 +316,17 @@ namespace OBVAZA.ProjectPlugins
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType + "."
                     + MethodInfo.GetCurrentMethod().Name + sex.Detail.InnerText +
                     " =:= " + sex.ToString(), lineNumber, System.Diagnostics.EventLogEntryType.Error);
+                throw;
             }
             catch (Exception e)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType + "."
                     + MethodInfo.GetCurrentMethod().Name + e.ToString(), lineNumber, System.Diagnostics.EventLogEntryType.Error);
+                throw;
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(CounterLock);
             }
         }
     }
