@@ -85,6 +85,10 @@ namespace QProject.Tests
 
             Assert.Equal(number, Get(entity, id)[counter]);
             Assert.Equal(number, Get("obvaza_qprojectsettings", settings)[counter]);
+
+            Guid[] together = { Create(entity, "obvaza_name", "New"), Create(entity, "obvaza_name", "New") }; // two created at about the same time
+            System.Threading.Tasks.Parallel.ForEach(together, record => Run(new getProjectJobNumbers(), "Create", entity, record));
+            Assert.NotEqual(Get(entity, together[0])[counter], Get(entity, together[1])[counter]);
         }
 
         [Fact]

@@ -19,8 +19,8 @@ namespace OBVAZA.ProjectPlugins
             DynamicEntity projectsPre = context.PreEntityImages["imgProject"] as DynamicEntity;
 
             KeyProperty pk = new KeyProperty();
-            PicklistProperty pickProject = new PicklistProperty();
-            StatusProperty stateProject = new StatusProperty();
+            PicklistProperty pickProject = null;
+            StatusProperty stateProject = null;
 
             foreach (Property property in projectsPre.Properties)
             {
