@@ -14,7 +14,9 @@ namespace OBVAZA.ProjectPlugins
     {
     public class DeleteTask:IPlugin
         {
-        private ICrmService serviceWrapper = null;
+        // One per thread, since CRM may run a cached instance for several deletes at once.
+        [ThreadStatic]
+        private static ICrmService serviceWrapper;
         #region IPlugin Members
         public void Execute(IPluginExecutionContext context)
             {
@@ -50,7 +52,7 @@ namespace OBVAZA.ProjectPlugins
             retrieveData.ReturnDynamicEntities = true;
             RetrieveResponse retrieved = (RetrieveResponse)serviceWrapper.Execute(retrieveData);
             DynamicEntity projects = (DynamicEntity)retrieved.BusinessEntity;
-            PicklistProperty stageProperty = new PicklistProperty();
+            PicklistProperty stageProperty = null;
             foreach (Property prop in projects.Properties)
                 {
                 if (prop.Name == "obvaza_stage")
@@ -59,9 +61,8 @@ namespace OBVAZA.ProjectPlugins
                     break;
                     }
                 }
-            // Only stage value 1 lets deletion proceed; any other stage, or a retrieved project
-            // with no stage set, is refused. The null check never catches a missing column,
-            // because stageProperty starts as a new instance rather than null.
+            // Only stage value 1 lets deletion proceed; any other stage is refused. A project with
+            // no stage set leaves stageProperty null and is not refused here.
             if(stageProperty!=null && stageProperty.Value.Value != 1)
                 {
                 throw new InvalidPluginExecutionException("Task cannot be deleted in project implementation stage.");
@@ -69,8 +70,7 @@ namespace OBVAZA.ProjectPlugins
             //Validation Dependency
 
             RetrieveMultipleResponse recDependencies = CheckTaskDependencies(((CrmReference)projectProperty.Value).Value, taskProperty.Value.Value);
-            // A null response means the lookup failed and was logged; the dependency check and the
-            // predecessor cleanup are then both skipped and the delete goes ahead.
+            // A failed lookup is logged and rethrown, which cancels the delete.
             if(recDependencies!=null)
                 {
                 // Rows found here name this task as the dependent task of another, so deleting
@@ -119,8 +119,8 @@ namespace OBVAZA.ProjectPlugins
                 }
             }
         /// <summary>
-        /// Finds dependency rows in the project whose obvaza_dependenttaskid is this task. Returns
-        /// null instead of throwing when the request fails.
+        /// Finds dependency rows in the project whose obvaza_dependenttaskid is this task. A failed
+        /// request is logged and rethrown.
         /// </summary>
         RetrieveMultipleResponse CheckTaskDependencies(Guid projectId, Guid taskId)
             {
@@ -152,21 +152,21 @@ namespace OBVAZA.ProjectPlugins
                 }
             catch (SoapException e)
                 {
-                // The error is logged and swallowed, so callers see only a null response.
+                // The error is logged and rethrown, so the delete does not go ahead unchecked.
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
                 e.Detail.InnerText + " =:= " + e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
-                return null;
+                throw;
                 }
             catch (Exception e)
                 {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
                 e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
-                return null;
+                throw;
                 }
             }
         /// <summary>
         /// Finds dependency rows in the project whose obvaza_projecttaskid is this task, which are the
-        /// rows this task owns. Failures are logged and return null.
+        /// rows this task owns. Failures are logged and rethrown.
         /// </summary>
         RetrieveMultipleResponse TaskDependencies(Guid projectId, Guid taskId)
             {
@@ -200,13 +200,13 @@ namespace OBVAZA.ProjectPlugins
                 {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
                 e.Detail.InnerText + " =:= " + e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
-                return null;
+                throw;
                 }
             catch (Exception e)
                 {
                 JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name +
                 e.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
-                return null;
+                throw;
                 }
             }
         #endregion

@@ -72,16 +72,18 @@ namespace OBVAZA.ProjectPlugins
         {
             try
             {
-                EventLog log = new EventLog();
-                string EventSource = "Q-Project";
-                // Checking for and creating an event source needs administrative rights. If it
-                // fails, the catch drops the message.
-                if (!EventLog.SourceExists(EventSource))
+                using (EventLog log = new EventLog())
                 {
-                    EventLog.CreateEventSource(EventSource, "Application");
+                    string EventSource = "Q-Project";
+                    // Checking for and creating an event source needs administrative rights. If it
+                    // fails, the catch drops the message.
+                    if (!EventLog.SourceExists(EventSource))
+                    {
+                        EventLog.CreateEventSource(EventSource, "Application");
+                    }
+                    log.Source = EventSource;
+                    log.WriteEntry(message, type, lineOrCode);
                 }
-                log.Source = EventSource;
-                log.WriteEntry(message, type, lineOrCode);
             }
             catch (Exception e)
             {
