@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web.Services.Protocols;
 using Microsoft.Crm.Sdk;
 using Microsoft.Crm.Sdk.Query;
@@ -84,6 +85,10 @@ namespace QProject.Tests
 
             Assert.Equal(number, Get(entity, id)[counter]);
             Assert.Equal(number, Get("obvaza_qprojectsettings", settings)[counter]);
+
+            Guid[] together = { Create(entity, "obvaza_name", "New"), Create(entity, "obvaza_name", "New") }; // two created at about the same time
+            System.Threading.Tasks.Parallel.ForEach(together, record => Run(new getProjectJobNumbers(), "Create", entity, record));
+            Assert.NotEqual(Get(entity, together[0])[counter], Get(entity, together[1])[counter]);
         }
 
         [Fact]
@@ -117,9 +122,11 @@ namespace QProject.Tests
         [InlineData(2, 1, true)]
         [InlineData(1, 1, false)]
         [InlineData(3, 2, false)]
-        public void DeleteProjectRefusesAProjectInImplementation(int stage, int status, bool refused)
+        [InlineData(null, 1, false)] // the stage never set
+        public void DeleteProjectRefusesAProjectInImplementation(int? stage, int status, bool refused)
         {
-            Guid project = Create("obvaza_q_project", "obvaza_name", "Project", "obvaza_stage", new Picklist { Value = stage }, "statuscode", new Status { Value = status });
+            Guid project = stage == null ? Create("obvaza_q_project", "obvaza_name", "Project", "statuscode", new Status { Value = status })
+                : Create("obvaza_q_project", "obvaza_name", "Project", "obvaza_stage", new Picklist { Value = stage.Value }, "statuscode", new Status { Value = status });
 
             Exception refusal = Record.Exception(() => Run(new DeleteProject(), "Delete", "obvaza_q_project", project));
 
@@ -127,15 +134,19 @@ namespace QProject.Tests
         }
 
         [Theory]
-        [InlineData(false, 30, 230)]
-        [InlineData(true, 20, 220)]
-        public void InvoiceTaxAndTotalTaxesTheInvoiceAtTheSettingsOrTheCustomersRate(bool customerRate, decimal tax, decimal total)
+        [InlineData(false, 30, 230, false)]
+        [InlineData(true, 20, 220, false)]
+        [InlineData(false, 30, 230, true)]
+        public void InvoiceTaxAndTotalTaxesTheInvoiceAtTheSettingsOrTheCustomersRate(bool customerRate, decimal tax, decimal total, bool fromOrder)
         {
             Settings("obvaza_taxvalue", new CrmFloat(15), "obvaza_usecustomertaxvalue", new CrmBoolean(customerRate));
             Guid account = Create("account", "name", "Customer", "obvaza_taxvalue", new CrmFloat(10));
             Guid invoice = Create("invoice", "name", "INV", "customerid", new Customer { type = "account", Value = account }, "totalamount", new CrmMoney(200));
 
-            Run(new InvoiceTaxAndTotal(), "Create", "invoice", invoice);
+            PluginContext context = Program.BuildContext(crm, fromOrder ? "Update" : "Create", "invoice", invoice, typeof(InvoiceTaxAndTotal).FullName);
+            if (fromOrder) // an invoice made from an order, its image holding the order lookup
+                ((DynamicEntity)context.PostEntityImages["InvoiceIMG"]).Properties.Add(new LookupProperty { Name = "salesorderid", Value = To("salesorder", Create("salesorder", "name", "SO")) });
+            new InvoiceTaxAndTotal().Execute(context);
 
             DynamicEntity read = Get("invoice", invoice);
             Assert.Equal(tax, ((CrmMoney)read["obvaza_tax"]).Value);
@@ -156,18 +167,33 @@ namespace QProject.Tests
         }
 
         [Theory]
-        [InlineData("2024-01-05", 3, "2024-01-10")] // from a Friday the weekend adds two days
-        [InlineData("2024-01-08", 4, "2024-01-12")]
-        [InlineData("2024-01-08", 0, "2024-01-08")]
-        public void CreateProjectTaskDatesTheTaskFromTheProjectStartInWorkingDays(string start, int days, string end)
+        [InlineData("2024-01-05", 3, "2024-01-10", null)] // from a Friday the weekend adds two days
+        [InlineData("2024-01-08", 4, "2024-01-12", null)]
+        [InlineData("2024-01-08", 0, "2024-01-08", null)]
+        [InlineData("2024-01-08", 3, "2024-01-12", "2024-01-09")] // a business closure on the Tuesday adds a day
+        public void CreateProjectTaskDatesTheTaskFromTheProjectStartInWorkingDays(string start, int days, string end, string closed)
         {
             Guid task = Task(Project(1, start + "T00:00:00"), "Task", days);
-
-            Run(new CreateProjectTask(), "Update", "obvaza_q_projecttask", task);
+            Guid org = ((WhoAmIResponse)crm.Execute(new WhoAmIRequest())).OrganizationId;
+            object closures = Get("organization", org)["businessclosurecalendarid"];
+            Action<object> useClosures = calendar => crm.Update(Entity("organization", new object[] { "organizationid", new Key { Value = org }, "businessclosurecalendarid", calendar }));
+            if (closed != null)
+                useClosures(new UniqueIdentifier { Value = crm.Create(new calendar { calendarrules = new[] { new calendarrule { name = "Closed", starttime = new CrmDateTime { Value = closed + "T00:00:00" }, duration = new CrmNumber { Value = 1440 } } } }) });
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR"); // a server whose regional setting puts the day first
+            try
+            {
+                Run(new CreateProjectTask(), "Update", "obvaza_q_projecttask", task);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                useClosures(closures);
+            }
 
             DynamicEntity read = Get("obvaza_q_projecttask", task);
-            Assert.Equal(start + "T00:00:00", read["obvaza_startdate"]);
-            Assert.Equal(DateTime.Parse(end), DateTime.Parse((string)read["obvaza_enddate"]));
+            Assert.Equal(start + "T00:00:00", ((CrmDateTime)read["obvaza_startdate"]).Value);
+            Assert.Equal(end + "T00:00:00", ((CrmDateTime)read["obvaza_enddate"]).Value);
         }
     }
 }
