@@ -72,7 +72,7 @@ namespace QProject.Tests
         }
 
         [Theory]
-        [InlineData("obvaza_q_projecttask", "obvaza_tasknumber", "TSK-2000", "TSK-2001")]
+        [InlineData("obvaza_q_projecttask", "obvaza_tasknumber", "TSK-AU-2000", "TSK-AU-2001")] // a prefix with a hyphen, as the settings page saves it
         [InlineData("obvaza_qprojectrisk", "obvaza_risknumber", "RSK-0099", "RSK-100")]
         [InlineData("obvaza_q_projectjob", "obvaza_projectjobnumber", "PJB", "PJB-1001")]
         [InlineData("obvaza_q_project", "obvaza_projectnumber", "PRJ", "PRJ-2")]

@@ -57,8 +57,8 @@ namespace OBVAZA.ProjectPlugins
                     /* obtener el dato guardado del proyecto */
                     lineNumber = 12;
 
-                    // Counters are stored as "PREFIX-NUMBER". numbers[0] is the prefix and
-                    // numbers[1] is the last number used.
+                    // Counters are stored as "PREFIX-NUMBER". The last part is the last number
+                    // used and the parts before it are the prefix.
                     string[] numbers = new string[2];
                     lineNumber = 13;
                     if (entity.Name == "obvaza_q_project")
@@ -68,8 +68,8 @@ namespace OBVAZA.ProjectPlugins
                             && dynSettings["obvaza_projectnumber"] != null)
                         {
                             lineNumber = 17;
-                            // With more than one hyphen, only the first two parts are kept, and
-                            // any later parts are dropped from the next number.
+                            // With more than one hyphen, the last part is the number and the
+                            // parts before it are the prefix.
                             if (dynSettings["obvaza_projectnumber"].ToString().IndexOf("-") != -1)
                                 numbers = dynSettings["obvaza_projectnumber"].ToString().Split('-');
                             else
@@ -163,11 +163,11 @@ namespace OBVAZA.ProjectPlugins
                     lineNumber = 23;
                     // Throws if the part after the hyphen is not an integer. In that case nothing
                     // is updated, and the error is logged and rethrown.
-                    int shortvlue = Convert.ToInt32(numbers[1]);
+                    int shortvlue = Convert.ToInt32(numbers[numbers.Length - 1]);
                     shortvlue++;
                     // Leading zeros are not kept. For example, "PRJ-1000" becomes "PRJ-1001", and
                     // "PRJ-0001" becomes "PRJ-2".
-                    string numbErp = numbers[0] + "-" + shortvlue.ToString();
+                    string numbErp = string.Join("-", numbers, 0, numbers.Length - 1) + "-" + shortvlue.ToString();
 
                     lineNumber = 24;
                     // Update entity for the settings record. Only the counter for this entity type
