@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -401,10 +400,7 @@ namespace OBVAZA.Project
                 decimal cTax = 0;
                 if (cs.obvaza_taxvalue != null)
                     cTax = (decimal)cs.obvaza_taxvalue.Value;
-                c.QueryByAttribute customerTax = new c.QueryByAttribute { EntityName = invoice.customerid.type, ColumnSet = new c.ColumnSet(new string[] { "obvaza_taxvalue" }), Attributes = new string[] { invoice.customerid.type + "id" }, Values = new object[] { invoice.customerid.Value } };
-                foreach (c.DynamicEntity customer in ((c.RetrieveMultipleResponse)serviceWrapper.crmService.Execute(new c.RetrieveMultipleRequest { Query = customerTax, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities)
-                    foreach (c.CrmFloatProperty rate in customer.Properties.OfType<c.CrmFloatProperty>())
-                        cTax = (decimal)rate.Value.Value;
+                cTax = ProjectHelper.CustomerTaxValue(serviceWrapper, invoice.customerid.type, invoice.customerid.Value, cTax);
 
                 percent = Math.Round(totalprice * (cTax / 100), 2);
             }

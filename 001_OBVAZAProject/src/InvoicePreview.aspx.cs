@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -232,10 +231,7 @@ namespace OBVAZA.Project
                         if (renretro_settings.obvaza_taxvalue != null)
                             taxpercentage = (decimal)renretro_settings.obvaza_taxvalue.Value;
                         // The account's own tax value, where it has one, replaces the settings rate.
-                        QueryByAttribute customerTax = new QueryByAttribute { EntityName = EntityName.account.ToString(), ColumnSet = new ColumnSet(new string[] { "obvaza_taxvalue" }), Attributes = new string[] { "accountid" }, Values = new object[] { project.obvaza_accountid.Value } };
-                        foreach (DynamicEntity customer in ((RetrieveMultipleResponse)serviceWrapper.crmService.Execute(new RetrieveMultipleRequest { Query = customerTax, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities)
-                            foreach (CrmFloatProperty rate in customer.Properties.OfType<CrmFloatProperty>())
-                                taxpercentage = (decimal)rate.Value.Value;
+                        taxpercentage = ProjectHelper.CustomerTaxValue(serviceWrapper, EntityName.account.ToString(), project.obvaza_accountid.Value, taxpercentage);
                         totaltaxvalue = Math.Round(totalprice * (taxpercentage / 100), 2);
 
                     }

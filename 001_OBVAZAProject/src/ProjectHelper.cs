@@ -83,6 +83,20 @@ namespace OBVAZA.Project
             }
         }
 
+        /// <summary>
+        /// The customer's (account or contact) own obvaza_taxvalue, as the InvoiceTaxAndTotal plug-in
+        /// reads it; rate when the customer has none.
+        /// </summary>
+        public static decimal CustomerTaxValue(CrmWrapper serviceWrapper, string entityName, Guid id, decimal rate)
+        {
+            QueryByAttribute customerTax = new QueryByAttribute { EntityName = entityName, ColumnSet = new ColumnSet(new string[] { "obvaza_taxvalue" }), Attributes = new string[] { entityName + "id" }, Values = new object[] { id } };
+            foreach (DynamicEntity customer in ((RetrieveMultipleResponse)serviceWrapper.crmService.Execute(new RetrieveMultipleRequest { Query = customerTax, ReturnDynamicEntities = true })).BusinessEntityCollection.BusinessEntities)
+                foreach (Property property in customer.Properties)
+                    if (property is CrmFloatProperty)
+                        rate = (decimal)((CrmFloatProperty)property).Value.Value;
+            return rate;
+        }
+
         public static int CalcDayOfWeek(ArrayList Closures, int DaysInWeek, int value, DateTime start)
         {
             for (int i = 0; i < value; i++)
