@@ -32,9 +32,8 @@ namespace BRIVELIX.WebServiceWrapper
                     myLog.WriteEntry(message.Replace(@"C:\Users\devuser\Documents\Visual Studio 2008\Projects\BRIVELIX", String.Empty), type, lineOrCode);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str  = ex.ToString();
             }
         }
 

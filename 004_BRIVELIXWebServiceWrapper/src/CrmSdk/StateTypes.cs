@@ -3,7 +3,7 @@ namespace BRIVELIX.WebServiceWrapper.CrmSdk
     using System;
     using System.Xml.Serialization;
 
-    // The state enums of the entity classes in CrmSdk.2.cs and CrmSchema.cs (Active: the state CRM
+    // The state enums of the entity classes in CustomSettingsEntities.cs and CrmSchema.cs (Active: the state CRM
     // gives a new record), and the courier's StateInfo.
 
     [XmlType(Namespace = "http://schemas.microsoft.com/crm/2007/WebServices")]
