@@ -18,27 +18,26 @@ namespace OBVAZA.ProjectPlugins
             serviceWrapper = context.CreateCrmService(true);
             DynamicEntity projectsPre = context.PreEntityImages["imgProject"] as DynamicEntity;
 
-            KeyProperty pk = new KeyProperty();
-            PicklistProperty pickProject = null;
-            StatusProperty stateProject = null;
+            PicklistProperty stageProperty = null;
+            StatusProperty statusProperty = null;
 
             foreach (Property property in projectsPre.Properties)
             {
                 if (property.Name == "obvaza_stage")
                 {
-                    pickProject = (PicklistProperty)property;
+                    stageProperty = (PicklistProperty)property;
                 }
                 else if (property.Name == "statuscode")
                 {
-                    stateProject = (StatusProperty)property;
+                    statusProperty = (StatusProperty)property;
                 }
             }
 
-            if (pickProject != null && stateProject != null)
+            if (stageProperty != null && statusProperty != null)
             {
                 // Deletion is refused when the stage value is not 1 and the status value is not 2.
                 // For example, stage 3 with status 1 throws, and stage 1 with any status passes.
-                if (pickProject.Value.Value != 1 && stateProject.Value.Value != 2)
+                if (stageProperty.Value.Value != 1 && statusProperty.Value.Value != 2)
                 {
                     // Throwing InvalidPluginExecutionException cancels the delete and shows this
                     // message to the user.
