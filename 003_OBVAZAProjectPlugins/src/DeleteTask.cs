@@ -40,20 +40,20 @@ namespace OBVAZA.ProjectPlugins
                 }
             // The stage is read from the parent project because the rule depends on the project's
             // phase, not on the task itself.
-            TargetRetrieveDynamic retPro = new TargetRetrieveDynamic();
-            retPro.EntityName = "obvaza_q_project";
-            retPro.EntityId = ((CrmReference)projectProperty.Value).Value;
+            TargetRetrieveDynamic projectTarget = new TargetRetrieveDynamic();
+            projectTarget.EntityName = "obvaza_q_project";
+            projectTarget.EntityId = projectProperty.Value.Value;
             // Initialize the columns
             RetrieveRequest retrieveData = new RetrieveRequest();
-            retrieveData.Target = retPro;
+            retrieveData.Target = projectTarget;
             ColumnSet colSet = new ColumnSet();
             colSet.AddColumn("obvaza_stage");
             retrieveData.ColumnSet = colSet;
             retrieveData.ReturnDynamicEntities = true;
             RetrieveResponse retrieved = (RetrieveResponse)serviceWrapper.Execute(retrieveData);
-            DynamicEntity projects = (DynamicEntity)retrieved.BusinessEntity;
+            DynamicEntity project = (DynamicEntity)retrieved.BusinessEntity;
             PicklistProperty stageProperty = null;
-            foreach (Property prop in projects.Properties)
+            foreach (Property prop in project.Properties)
                 {
                 if (prop.Name == "obvaza_stage")
                     {
@@ -69,7 +69,7 @@ namespace OBVAZA.ProjectPlugins
                 }
             //Validation Dependency
 
-            RetrieveMultipleResponse recDependencies = CheckTaskDependencies(((CrmReference)projectProperty.Value).Value, taskProperty.Value.Value);
+            RetrieveMultipleResponse recDependencies = CheckTaskDependencies(projectProperty.Value.Value, taskProperty.Value.Value);
             // A failed lookup is logged and rethrown, which cancels the delete.
             if(recDependencies!=null)
                 {
@@ -97,7 +97,7 @@ namespace OBVAZA.ProjectPlugins
                     throw new InvalidPluginExecutionException("Cannot delete task. "+taskNames+" relies on this task. Go to Task Dependency setup and change dependencies.");
                     }
                 //delete Predecessor
-                RetrieveMultipleResponse recTaskDependencies = TaskDependencies(((CrmReference)projectProperty.Value).Value, taskProperty.Value.Value);
+                RetrieveMultipleResponse recTaskDependencies = TaskDependencies(projectProperty.Value.Value, taskProperty.Value.Value);
                 if(recTaskDependencies!=null && recTaskDependencies.BusinessEntityCollection.BusinessEntities.Count>0)
                     {
                     KeyProperty depProperty = new KeyProperty();
@@ -132,23 +132,22 @@ namespace OBVAZA.ProjectPlugins
                 qViewFetch.ColumnSet = new AllColumns();
                 qViewFetch.Criteria = new FilterExpression();
                 qViewFetch.Criteria.FilterOperator = LogicalOperator.And;
-                ConditionExpression con1 = new ConditionExpression();
-                con1.AttributeName = "obvaza_projectid";
-                con1.Operator = ConditionOperator.Equal;
-                con1.Values = new object[] { projectId };
+                ConditionExpression projectCondition = new ConditionExpression();
+                projectCondition.AttributeName = "obvaza_projectid";
+                projectCondition.Operator = ConditionOperator.Equal;
+                projectCondition.Values = new object[] { projectId };
 
-                ConditionExpression con2 = new ConditionExpression();
-                con2.AttributeName = "obvaza_dependenttaskid";
-                con2.Operator = ConditionOperator.Equal;
-                con2.Values = new object[] { taskId };
+                ConditionExpression taskCondition = new ConditionExpression();
+                taskCondition.AttributeName = "obvaza_dependenttaskid";
+                taskCondition.Operator = ConditionOperator.Equal;
+                taskCondition.Values = new object[] { taskId };
 
-                qViewFetch.Criteria.Conditions.AddRange(new ConditionExpression[] { con1, con2 });
+                qViewFetch.Criteria.Conditions.AddRange(new ConditionExpression[] { projectCondition, taskCondition });
 
                 RetrieveMultipleRequest fetch = new RetrieveMultipleRequest();
                 fetch.Query = qViewFetch;
                 fetch.ReturnDynamicEntities = true;
-                RetrieveMultipleResponse fetchResult = serviceWrapper.Execute(fetch) as RetrieveMultipleResponse;
-                return fetchResult;
+                return serviceWrapper.Execute(fetch) as RetrieveMultipleResponse;
                 }
             catch (SoapException e)
                 {
@@ -178,23 +177,22 @@ namespace OBVAZA.ProjectPlugins
                 qViewFetch.ColumnSet = new AllColumns();
                 qViewFetch.Criteria = new FilterExpression();
                 qViewFetch.Criteria.FilterOperator = LogicalOperator.And;
-                ConditionExpression con1 = new ConditionExpression();
-                con1.AttributeName = "obvaza_projectid";
-                con1.Operator = ConditionOperator.Equal;
-                con1.Values = new object[] { projectId };
+                ConditionExpression projectCondition = new ConditionExpression();
+                projectCondition.AttributeName = "obvaza_projectid";
+                projectCondition.Operator = ConditionOperator.Equal;
+                projectCondition.Values = new object[] { projectId };
 
-                ConditionExpression con2 = new ConditionExpression();
-                con2.AttributeName = "obvaza_projecttaskid";
-                con2.Operator = ConditionOperator.Equal;
-                con2.Values = new object[] { taskId };
+                ConditionExpression taskCondition = new ConditionExpression();
+                taskCondition.AttributeName = "obvaza_projecttaskid";
+                taskCondition.Operator = ConditionOperator.Equal;
+                taskCondition.Values = new object[] { taskId };
 
-                qViewFetch.Criteria.Conditions.AddRange(new ConditionExpression[] { con1, con2 });
+                qViewFetch.Criteria.Conditions.AddRange(new ConditionExpression[] { projectCondition, taskCondition });
 
                 RetrieveMultipleRequest fetch = new RetrieveMultipleRequest();
                 fetch.Query = qViewFetch;
                 fetch.ReturnDynamicEntities = true;
-                RetrieveMultipleResponse fetchResult = serviceWrapper.Execute(fetch) as RetrieveMultipleResponse;
-                return fetchResult;
+                return serviceWrapper.Execute(fetch) as RetrieveMultipleResponse;
                 }
             catch (SoapException e)
                 {
