@@ -59,7 +59,7 @@ namespace OBVAZA.ProjectPlugins
 
                     // Counters are stored as "PREFIX-NUMBER". The last part is the last number
                     // used and the parts before it are the prefix.
-                    string[] numbers = new string[2];
+                    string[] counterParts = new string[2];
                     lineNumber = 13;
                     if (entity.Name == "obvaza_q_project")
                     {
@@ -71,14 +71,14 @@ namespace OBVAZA.ProjectPlugins
                             // With more than one hyphen, the last part is the number and the
                             // parts before it are the prefix.
                             if (dynSettings["obvaza_projectnumber"].ToString().IndexOf("-") != -1)
-                                numbers = dynSettings["obvaza_projectnumber"].ToString().Split('-');
+                                counterParts = dynSettings["obvaza_projectnumber"].ToString().Split('-');
                             else
                             {
-                                string valor = dynSettings["obvaza_projectnumber"].ToString();
+                                string prefix = dynSettings["obvaza_projectnumber"].ToString();
                                 // A stored value with no hyphen is taken as a prefix only. For
                                 // projects the count restarts from 0001, so the first number is
                                 // PREFIX-2.
-                                numbers = new string[] { valor, "0001" };
+                                counterParts = new string[] { prefix, "0001" };
                             }
 
                             lineNumber = 18;
@@ -88,7 +88,7 @@ namespace OBVAZA.ProjectPlugins
                             lineNumber = 21;
                             // With no stored counter, the first project gets PRJ-1001. Tasks, jobs
                             // and risks start the same way with their own prefixes.
-                            numbers = new string[] { "PRJ", "1000" };
+                            counterParts = new string[] { "PRJ", "1000" };
                             lineNumber = 22;
                         }
                     }
@@ -100,11 +100,11 @@ namespace OBVAZA.ProjectPlugins
                         {
                             lineNumber = 17;
                             if (dynSettings["obvaza_tasknumber"].ToString().IndexOf("-") != -1)
-                                numbers = dynSettings["obvaza_tasknumber"].ToString().Split('-');
+                                counterParts = dynSettings["obvaza_tasknumber"].ToString().Split('-');
                             else
                             {
-                                string valor = dynSettings["obvaza_tasknumber"].ToString();
-                                numbers = new string[] { valor, "1000" };
+                                string prefix = dynSettings["obvaza_tasknumber"].ToString();
+                                counterParts = new string[] { prefix, "1000" };
                             }
 
                             lineNumber = 18;
@@ -112,7 +112,7 @@ namespace OBVAZA.ProjectPlugins
                         else
                         {
                             lineNumber = 21;
-                            numbers = new string[] { "TSK", "1000" };
+                            counterParts = new string[] { "TSK", "1000" };
                             lineNumber = 22;                            
                         }
                     }
@@ -124,11 +124,11 @@ namespace OBVAZA.ProjectPlugins
                         {
                             lineNumber = 17;
                             if (dynSettings["obvaza_projectjobnumber"].ToString().IndexOf("-") != -1)
-                                numbers = dynSettings["obvaza_projectjobnumber"].ToString().Split('-');
+                                counterParts = dynSettings["obvaza_projectjobnumber"].ToString().Split('-');
                             else
                             {
-                                string valor = dynSettings["obvaza_projectjobnumber"].ToString();
-                                numbers = new string[] { valor, "1000" };
+                                string prefix = dynSettings["obvaza_projectjobnumber"].ToString();
+                                counterParts = new string[] { prefix, "1000" };
                             }
 
                             lineNumber = 18;
@@ -136,7 +136,7 @@ namespace OBVAZA.ProjectPlugins
                         else
                         {
                             lineNumber = 21;
-                            numbers = new string[] { "PJB", "1000" };
+                            counterParts = new string[] { "PJB", "1000" };
                             lineNumber = 22;
                         }
                     }
@@ -147,33 +147,33 @@ namespace OBVAZA.ProjectPlugins
                            && dynSettings["obvaza_risknumber"] != null)
                         {
                             if (dynSettings["obvaza_risknumber"].ToString().IndexOf("-") != -1)
-                                numbers = dynSettings["obvaza_risknumber"].ToString().Split('-');
+                                counterParts = dynSettings["obvaza_risknumber"].ToString().Split('-');
                             else
                             {
-                                string valor = dynSettings["obvaza_risknumber"].ToString();
-                                numbers = new string[] { valor, "1000" };
+                                string prefix = dynSettings["obvaza_risknumber"].ToString();
+                                counterParts = new string[] { prefix, "1000" };
                             }
                         }
                         else
                         {
-                            numbers = new string[] { "RSK", "1000" };
+                            counterParts = new string[] { "RSK", "1000" };
                         }
                     }
 
                     lineNumber = 23;
                     // Throws if the part after the hyphen is not an integer. In that case nothing
                     // is updated, and the error is logged and rethrown.
-                    int shortvlue = Convert.ToInt32(numbers[numbers.Length - 1]);
-                    shortvlue++;
+                    int number = Convert.ToInt32(counterParts[counterParts.Length - 1]);
+                    number++;
                     // Leading zeros are not kept. For example, "PRJ-1000" becomes "PRJ-1001", and
                     // "PRJ-0001" becomes "PRJ-2".
-                    string numbErp = string.Join("-", numbers, 0, numbers.Length - 1) + "-" + shortvlue.ToString();
+                    string issuedNumber = string.Join("-", counterParts, 0, counterParts.Length - 1) + "-" + number.ToString();
 
                     lineNumber = 24;
                     // Update entity for the settings record. Only the counter for this entity type
                     // is added, so the other counters stay unchanged.
-                    DynamicEntity issue = new DynamicEntity();
-                    issue.Name = "obvaza_qprojectsettings";
+                    DynamicEntity settingsUpdate = new DynamicEntity();
+                    settingsUpdate.Name = "obvaza_qprojectsettings";
 
                     lineNumber = 25;
              
@@ -183,112 +183,112 @@ namespace OBVAZA.ProjectPlugins
                         if (entity.Name == "obvaza_q_project")
                         {
                             lineNumber = 26;
-                            StringProperty propSub = new StringProperty();
-                            propSub.Name = "obvaza_projectnumber";
-                            propSub.Value = numbErp;
-                            issue.Properties.Add(propSub);
+                            StringProperty counterProperty = new StringProperty();
+                            counterProperty.Name = "obvaza_projectnumber";
+                            counterProperty.Value = issuedNumber;
+                            settingsUpdate.Properties.Add(counterProperty);
 
                             #region update_project
 
                             lineNumber = 27;
-                            DynamicEntity proySub = new DynamicEntity();
-                            proySub.Name = "obvaza_q_project";
+                            DynamicEntity recordUpdate = new DynamicEntity();
+                            recordUpdate.Name = "obvaza_q_project";
 
-                            StringProperty folderSub = new StringProperty();
-                            folderSub.Name = "obvaza_projectnumber";
-                            folderSub.Value = numbErp;
+                            StringProperty numberProperty = new StringProperty();
+                            numberProperty.Name = "obvaza_projectnumber";
+                            numberProperty.Value = issuedNumber;
 
-                            KeyProperty keySub = new KeyProperty();
-                            keySub.Name = "obvaza_q_projectid";
-                            keySub.Value = new Key();
+                            KeyProperty recordKey = new KeyProperty();
+                            recordKey.Name = "obvaza_q_projectid";
+                            recordKey.Value = new Key();
                             // The new record's id comes from the Create output parameter "id", so
                             // this plugin must run after the create, when that parameter exists.
-                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+                            recordKey.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
 
-                            proySub.Properties.Add(keySub);
-                            proySub.Properties.Add(folderSub);
+                            recordUpdate.Properties.Add(recordKey);
+                            recordUpdate.Properties.Add(numberProperty);
                             // The new record is updated before the counter is saved. If this
                             // update fails, the counter is not advanced, and the same number is
                             // issued again next time.
-                            serviceWrapper.Update(proySub);
+                            serviceWrapper.Update(recordUpdate);
                             #endregion
                         }
                         else if (entity.Name == "obvaza_q_projecttask")
                         {
-                            StringProperty propJob = new StringProperty();
-                            propJob.Name = "obvaza_tasknumber";
-                            propJob.Value = numbErp;
-                            issue.Properties.Add(propJob);
+                            StringProperty counterProperty = new StringProperty();
+                            counterProperty.Name = "obvaza_tasknumber";
+                            counterProperty.Value = issuedNumber;
+                            settingsUpdate.Properties.Add(counterProperty);
 
                             #region update_task
                             lineNumber = 27;
-                            DynamicEntity proySub = new DynamicEntity();
-                            proySub.Name = "obvaza_q_projecttask";
+                            DynamicEntity recordUpdate = new DynamicEntity();
+                            recordUpdate.Name = "obvaza_q_projecttask";
 
-                            StringProperty folderSub = new StringProperty();
-                            folderSub.Name = "obvaza_tasknumber";
-                            folderSub.Value = numbErp;
+                            StringProperty numberProperty = new StringProperty();
+                            numberProperty.Name = "obvaza_tasknumber";
+                            numberProperty.Value = issuedNumber;
 
-                            KeyProperty keySub = new KeyProperty();
-                            keySub.Name = "obvaza_q_projecttaskid";
-                            keySub.Value = new Key();
-                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+                            KeyProperty recordKey = new KeyProperty();
+                            recordKey.Name = "obvaza_q_projecttaskid";
+                            recordKey.Value = new Key();
+                            recordKey.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
 
-                            proySub.Properties.Add(keySub);
-                            proySub.Properties.Add(folderSub);
-                            serviceWrapper.Update(proySub);
+                            recordUpdate.Properties.Add(recordKey);
+                            recordUpdate.Properties.Add(numberProperty);
+                            serviceWrapper.Update(recordUpdate);
                             #endregion
                         }
                         else if (entity.Name == "obvaza_q_projectjob")
                         {
-                            StringProperty propJob = new StringProperty();
-                            propJob.Name = "obvaza_projectjobnumber";
-                            propJob.Value = numbErp;
-                            issue.Properties.Add(propJob);
+                            StringProperty counterProperty = new StringProperty();
+                            counterProperty.Name = "obvaza_projectjobnumber";
+                            counterProperty.Value = issuedNumber;
+                            settingsUpdate.Properties.Add(counterProperty);
 
                             #region update_job
                             lineNumber = 27;
-                            DynamicEntity proySub = new DynamicEntity();
-                            proySub.Name = "obvaza_q_projectjob";
+                            DynamicEntity recordUpdate = new DynamicEntity();
+                            recordUpdate.Name = "obvaza_q_projectjob";
 
-                            StringProperty folderSub = new StringProperty();
-                            folderSub.Name = "obvaza_projectjobnumber";
-                            folderSub.Value = numbErp;
+                            StringProperty numberProperty = new StringProperty();
+                            numberProperty.Name = "obvaza_projectjobnumber";
+                            numberProperty.Value = issuedNumber;
 
-                            KeyProperty keySub = new KeyProperty();
-                            keySub.Name = "obvaza_q_projectjobid";
-                            keySub.Value = new Key();
-                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+                            KeyProperty recordKey = new KeyProperty();
+                            recordKey.Name = "obvaza_q_projectjobid";
+                            recordKey.Value = new Key();
+                            recordKey.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
 
-                            proySub.Properties.Add(keySub);
-                            proySub.Properties.Add(folderSub);
-                            serviceWrapper.Update(proySub);
+                            recordUpdate.Properties.Add(recordKey);
+                            recordUpdate.Properties.Add(numberProperty);
+                            serviceWrapper.Update(recordUpdate);
                             #endregion
                         }
                         else if (entity.Name == "obvaza_qprojectrisk")
                         {
-                            StringProperty propJob = new StringProperty();
-                            propJob.Name = "obvaza_risknumber";
-                            propJob.Value = numbErp;
-                            issue.Properties.Add(propJob);
+                            StringProperty counterProperty = new StringProperty();
+                            counterProperty.Name = "obvaza_risknumber";
+                            counterProperty.Value = issuedNumber;
+                            settingsUpdate.Properties.Add(counterProperty);
 
                             #region update_risk
                             lineNumber = 281;
-                            DynamicEntity proySub = new DynamicEntity();
-                            proySub.Name = "obvaza_qprojectrisk";
+                            DynamicEntity recordUpdate = new DynamicEntity();
+                            recordUpdate.Name = "obvaza_qprojectrisk";
 
-                            StringProperty folderSub = new StringProperty();
-                            folderSub.Name = "obvaza_risknumber";
-                            folderSub.Value = numbErp;
+                            StringProperty numberProperty = new StringProperty();
+                            numberProperty.Name = "obvaza_risknumber";
+                            numberProperty.Value = issuedNumber;
 
-                            KeyProperty keySub = new KeyProperty();
-                            keySub.Name = "obvaza_qprojectriskid";
-                            keySub.Value = new Key();
-                            keySub.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
+                            KeyProperty recordKey = new KeyProperty();
+                            recordKey.Name = "obvaza_qprojectriskid";
+                            recordKey.Value = new Key();
+                            recordKey.Value.Value = new Guid(context.OutputParameters.Properties["id"].ToString());
 
-                            proySub.Properties.Add(keySub);
-                            proySub.Properties.Add(folderSub);
-                            serviceWrapper.Update(proySub);
+                            recordUpdate.Properties.Add(recordKey);
+                            recordUpdate.Properties.Add(numberProperty);
+                            serviceWrapper.Update(recordUpdate);
 
                             #endregion
                         }
@@ -299,23 +299,23 @@ namespace OBVAZA.ProjectPlugins
                     // The settings key is taken from the retrieved record, so the counter is
                     // written back to that same first record.
                     key.Value = (Key)dynSettings["obvaza_qprojectsettingsid"];
-                    issue.Properties.Add(key);
+                    settingsUpdate.Properties.Add(key);
 
                     lineNumber = 29;
                     // Stores the issued number as the new last value, so the next create continues
                     // from it.
-                    serviceWrapper.Update(issue);
+                    serviceWrapper.Update(settingsUpdate);
 
                     lineNumber = 30;
                        
                 }
                 #endregion
             }
-            catch (System.Web.Services.Protocols.SoapException sex)
+            catch (System.Web.Services.Protocols.SoapException ex)
             {
                 JobHelper.AddLogItem(MethodInfo.GetCurrentMethod().DeclaringType + "."
-                    + MethodInfo.GetCurrentMethod().Name + sex.Detail.InnerText +
-                    " =:= " + sex.ToString(), lineNumber, System.Diagnostics.EventLogEntryType.Error);
+                    + MethodInfo.GetCurrentMethod().Name + ex.Detail.InnerText +
+                    " =:= " + ex.ToString(), lineNumber, System.Diagnostics.EventLogEntryType.Error);
                 throw;
             }
             catch (Exception e)
