@@ -55,9 +55,9 @@ namespace OBVAZA.ProjectPlugins
                             if (property.Name == "invoiceid")
                             {
                                 tracingCode = 7;
-                                lineInvoiceTarget.EntityId = ((CrmReference)((LookupProperty)property).Value).Value;
+                                lineInvoiceTarget.EntityId = ((LookupProperty)property).Value.Value;
                                 tracingCode = 8;
-                                lineInvoiceTarget.EntityName = ((CrmReference)((LookupProperty)property).Value).type;
+                                lineInvoiceTarget.EntityName = ((LookupProperty)property).Value.type;
                                 tracingCode = 9;
                                 // Only the first matching lookup is needed. If none is found, the
                                 // target stays empty and the retrieve fails into the catch below.
@@ -103,9 +103,9 @@ namespace OBVAZA.ProjectPlugins
                             if (property.Name == "quoteid")
                             {
                                 tracingCode = 20;
-                                lineQuoteTarget.EntityId = ((CrmReference)((LookupProperty)property).Value).Value;
+                                lineQuoteTarget.EntityId = ((LookupProperty)property).Value.Value;
                                 tracingCode = 21;
-                                lineQuoteTarget.EntityName = ((CrmReference)((LookupProperty)property).Value).type;
+                                lineQuoteTarget.EntityName = ((LookupProperty)property).Value.type;
                                 tracingCode = 22;
                                 break;
                             }
@@ -147,9 +147,9 @@ namespace OBVAZA.ProjectPlugins
                             if (property.Name == "salesorderid")
                             {
                                 tracingCode = 33;
-                                salesOrderTarget.EntityId = ((CrmReference)((LookupProperty)property).Value).Value;
+                                salesOrderTarget.EntityId = ((LookupProperty)property).Value.Value;
                                 tracingCode = 34;
-                                salesOrderTarget.EntityName = ((CrmReference)((LookupProperty)property).Value).type;
+                                salesOrderTarget.EntityName = ((LookupProperty)property).Value.type;
                                 tracingCode = 35;
                                 break;
                             }
@@ -179,7 +179,7 @@ namespace OBVAZA.ProjectPlugins
 
                 KeyProperty inv = null;
                 CrmMoneyProperty total = null;
-                CustomerProperty custCRM = null;
+                CustomerProperty customer = null;
                 CrmMoneyProperty tax = null;
                 CrmMoneyProperty totinctax = null;
                 tracingCode = 44;
@@ -201,7 +201,7 @@ namespace OBVAZA.ProjectPlugins
                     else if (property.Name == "customerid")
                     {
                         tracingCode = 48;
-                        custCRM = (CustomerProperty)property;
+                        customer = (CustomerProperty)property;
                     }
                     else if (property.Name == "obvaza_tax")
                     {
@@ -239,41 +239,41 @@ namespace OBVAZA.ProjectPlugins
                 tracingCode = 53;
                 // The settings record supplies the default rate and the switch for using the
                 // customer's own rate.
-                DynamicEntity custom = JobHelper.GetCustomSettings(crmService);
+                DynamicEntity settings = JobHelper.GetCustomSettings(crmService);
                 tracingCode = 54;
                 CrmFloat taxValue = null;
-                CrmBoolean flagTax = null;
+                CrmBoolean useCustomerTax = null;
                 tracingCode = 55;
                 // A missing obvaza_taxvalue in the settings leaves taxValue null, which later
                 // becomes a rate of 0.
                 try
                 {
                     tracingCode = 56;
-                    taxValue = (CrmFloat)custom.Properties["obvaza_taxvalue"];
+                    taxValue = (CrmFloat)settings.Properties["obvaza_taxvalue"];
                 }
                 catch
                 { }
                 try
                 {
-                    flagTax = (CrmBoolean)custom.Properties["obvaza_usecustomertaxvalue"];
+                    useCustomerTax = (CrmBoolean)settings.Properties["obvaza_usecustomertaxvalue"];
                 }
                 catch
                 { }
                 // With no switch configured, the configured rate is used.
-                if (flagTax == null)
-                { flagTax = new CrmBoolean(false); }
+                if (useCustomerTax == null)
+                { useCustomerTax = new CrmBoolean(false); }
                 tracingCode = 57;
                 #region TAX value from customer
                 // Any failure while reading the customer rate is swallowed, and the configured
                 // rate stays in effect.
-                if (flagTax.Value)
+                if (useCustomerTax.Value)
                 {
                     try
                     {
                         tracingCode = 58;
                         TargetRetrieveDynamic custTarget = new TargetRetrieveDynamic();
-                        custTarget.EntityId = ((CrmReference)(custCRM.Value)).Value;
-                        custTarget.EntityName = ((CrmReference)(custCRM.Value)).type;
+                        custTarget.EntityId = customer.Value.Value;
+                        custTarget.EntityName = customer.Value.type;
                         tracingCode = 59;
                         RetrieveRequest retriveCustRequest = new RetrieveRequest();
                         retriveCustRequest.Target = custTarget;
@@ -347,10 +347,10 @@ namespace OBVAZA.ProjectPlugins
                     {
                         // The double division is converted to decimal before multiplying, so the
                         // fraction of the rate is decided in double precision.
-                        newTax = new CrmMoneyProperty("obvaza_tax", new CrmMoney(((decimal)total.Value.Value) * ((decimal)(taxValue.Value / 100.0))));
+                        newTax = new CrmMoneyProperty("obvaza_tax", new CrmMoney(total.Value.Value * ((decimal)(taxValue.Value / 100.0))));
                     }
                     tracingCode = 67;
-                    CrmMoneyProperty newTotal = new CrmMoneyProperty("obvaza_totalinctax", new CrmMoney(newTax.Value.Value + ((decimal)total.Value.Value)));
+                    CrmMoneyProperty newTotal = new CrmMoneyProperty("obvaza_totalinctax", new CrmMoney(newTax.Value.Value + total.Value.Value));
                     tracingCode = 68;
                     decimal precTax = new decimal(0);
                     bool nulValue = false;
