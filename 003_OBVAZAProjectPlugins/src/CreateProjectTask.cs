@@ -54,29 +54,29 @@ namespace OBVAZA.ProjectPlugins
                 DynamicEntity entity = context.InputParameters.Properties["Target"] as DynamicEntity;
 
                 // The task id comes from the post-image registered as "ProjectTaskIMG". If that
-                // image is missing, postProy is null and the loop below throws into the catch.
-                DynamicEntity postProy = context.PostEntityImages["ProjectTaskIMG"] as DynamicEntity;
+                // image is missing, taskImage is null and the loop below throws into the catch.
+                DynamicEntity taskImage = context.PostEntityImages["ProjectTaskIMG"] as DynamicEntity;
 
-                KeyProperty entityColumns = null;
+                KeyProperty taskKey = null;
                 Line = 4;
-                foreach (Property column in postProy.Properties)
+                foreach (Property column in taskImage.Properties)
                 {
                     if (column.Name == "obvaza_q_projecttaskid")
                     {
-                        entityColumns = (KeyProperty)column;
+                        taskKey = (KeyProperty)column;
                     }
                 }
 
                 Line = 5;
 
                 // Without the task key in the image nothing is updated and nothing is logged.
-                if (entityColumns != null)
+                if (taskKey != null)
                 {
                     DynamicEntity tarea = null;
                     var taskRetrieveTarget = new TargetRetrieveDynamic
                     {
                         EntityName = "obvaza_q_projecttask",
-                        EntityId = entityColumns.Value.Value
+                        EntityId = taskKey.Value.Value
                     };
 
                     // All columns are read because the whole retrieved entity is sent back in the
@@ -251,7 +251,7 @@ namespace OBVAZA.ProjectPlugins
 
         /// <summary>
         /// Same counting as CalcDuration, except that the closure scan does not stop at the first
-        /// match. The result is the same, because dest is only ever set to true.
+        /// match. The result is the same, because isClosed is only ever set to true.
         /// </summary>
         private int CalcDayOfWeek(int value, DateTime start)
         {
@@ -259,87 +259,86 @@ namespace OBVAZA.ProjectPlugins
             // is checked too.
             for (int i = 0; i < value; i++)
             {
-                DateTime ckecar = start.AddDays(Convert.ToDouble(i));
-                DateTime CalRank = new DateTime();
-                CalRank = new DateTime();
-                bool dest = false;
+                DateTime day = start.AddDays(i);
+                DateTime closeDate = new DateTime();
+                bool isClosed = false;
                 bool procesar = true;
 
                 for (int jj = 0; jj < Closures.Count; jj++)
                 {
-                    CalRank = ((ClosureDays)Closures[jj]).closeDate;
-                    if (ckecar.Date == CalRank.Date)
-                        dest = true;
+                    closeDate = ((ClosureDays)Closures[jj]).closeDate;
+                    if (day.Date == closeDate.Date)
+                        isClosed = true;
                 }
 
                 #region switch days in week
                 if (DaysInWeek == 1)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Tuesday
-                        || ckecar.DayOfWeek == DayOfWeek.Wednesday
-                        || ckecar.DayOfWeek == DayOfWeek.Thursday
-                        || ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Tuesday
+                        || day.DayOfWeek == DayOfWeek.Wednesday
+                        || day.DayOfWeek == DayOfWeek.Thursday
+                        || day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
                         // A closed day that is also a non-working weekday is counted only once.
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 2)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Wednesday
-                        || ckecar.DayOfWeek == DayOfWeek.Thursday
-                        || ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Wednesday
+                        || day.DayOfWeek == DayOfWeek.Thursday
+                        || day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 3)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Thursday
-                        || ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Thursday
+                        || day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 4)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 5)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Saturday
-                       || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Saturday
+                       || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 6)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
@@ -348,11 +347,11 @@ namespace OBVAZA.ProjectPlugins
                 }
                 else
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         value++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
@@ -360,7 +359,7 @@ namespace OBVAZA.ProjectPlugins
 
                 if (procesar)
                 {
-                    if (dest)
+                    if (isClosed)
                         value++;
                 }
             }
@@ -380,20 +379,19 @@ namespace OBVAZA.ProjectPlugins
             // working days as were asked for. A zero or negative duration returns unchanged.
             for (int i = 0; i < duration; i++)
             {
-                DateTime ckecar = start.AddDays(Convert.ToDouble(i));
-                DateTime CalRank = new DateTime();
-                CalRank = new DateTime();
-                bool dest = false;
+                DateTime day = start.AddDays(i);
+                DateTime closeDate = new DateTime();
+                bool isClosed = false;
                 bool procesar = true;
 
                 // Closed days are compared by date only, so the time of day in either value does
                 // not matter.
                 for (int jj = 0; jj < Closures.Count; jj++)
                 {
-                    CalRank = ((ClosureDays)Closures[jj]).closeDate;
-                    if (ckecar.Date == CalRank.Date)
+                    closeDate = ((ClosureDays)Closures[jj]).closeDate;
+                    if (day.Date == closeDate.Date)
                     {
-                        dest = true;
+                        isClosed = true;
                         break;
                     }
                 }
@@ -403,70 +401,70 @@ namespace OBVAZA.ProjectPlugins
                 // the rest each add one calendar day.
                 if (DaysInWeek == 1)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Tuesday
-                        || ckecar.DayOfWeek == DayOfWeek.Wednesday
-                        || ckecar.DayOfWeek == DayOfWeek.Thursday
-                        || ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Tuesday
+                        || day.DayOfWeek == DayOfWeek.Wednesday
+                        || day.DayOfWeek == DayOfWeek.Thursday
+                        || day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 2)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Wednesday
-                        || ckecar.DayOfWeek == DayOfWeek.Thursday
-                        || ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Wednesday
+                        || day.DayOfWeek == DayOfWeek.Thursday
+                        || day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 3)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Thursday
-                        || ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Thursday
+                        || day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 4)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Friday
-                        || ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Friday
+                        || day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 5)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Saturday
-                       || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Saturday
+                       || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
                 else if (DaysInWeek == 6)
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
@@ -475,11 +473,11 @@ namespace OBVAZA.ProjectPlugins
                 }
                 else
                 {
-                    if (ckecar.DayOfWeek == DayOfWeek.Saturday
-                        || ckecar.DayOfWeek == DayOfWeek.Sunday)
+                    if (day.DayOfWeek == DayOfWeek.Saturday
+                        || day.DayOfWeek == DayOfWeek.Sunday)
                     {
                         duration ++;
-                        if (dest)
+                        if (isClosed)
                             procesar = false;
                     }
                 }
@@ -488,7 +486,7 @@ namespace OBVAZA.ProjectPlugins
                 // Reached only when the day was not already counted as a non-working weekday, so a
                 // closed day is never added twice.
                 if (procesar)
-                    if (dest)
+                    if (isClosed)
                         duration ++;
             }
 
