@@ -847,27 +847,27 @@ namespace OBVAZA.QProject.Configuration
                 doc.XmlResolver = null;
                 doc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "SiteMap_xml_before_remove*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_remove_" + num + ".xml");
+                backupNumber++;
+                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_remove_" + backupNumber + ".xml");
                 this.lblSiteMapStatus.Text = "Customizing SiteMap.xml";
                 Application.DoEvents();
                 SiteMapCustomizer customizer = new SiteMapCustomizer(doc);
@@ -923,27 +923,27 @@ namespace OBVAZA.QProject.Configuration
                 doc.XmlResolver = null;
                 doc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "SiteMap_xml_before_install*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_install_" + num + ".xml");
+                backupNumber++;
+                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_install_" + backupNumber + ".xml");
 
                 this.lblSiteMapStatus.Text = "Customizing SiteMap.xml";
                 Application.DoEvents();
@@ -1053,27 +1053,27 @@ namespace OBVAZA.QProject.Configuration
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "isv_config_before_remove*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_remove_" + num + ".xml");
+                backupNumber++;
+                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_remove_" + backupNumber + ".xml");
                 this.lblISVStatus.Text = "Customizing ISV.Config";
                 Application.DoEvents();
 
@@ -1244,27 +1244,27 @@ namespace OBVAZA.QProject.Configuration
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups\", "isv_config_before_install*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_install_" + num + ".xml");
+                backupNumber++;
+                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_install_" + backupNumber + ".xml");
                 this.lblISVStatus.Text = "Customizing ISV.Config";
                 Application.DoEvents();
                 IsvConfigCustomizer customizer = new IsvConfigCustomizer(xmlDoc);
@@ -2979,27 +2979,27 @@ namespace OBVAZA.QProject.Configuration
                     this.lblISVStatus.Text = "Saving Backup of ISV.Config - Test Button Removal";
                     Application.DoEvents();
                     string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "isv_config_before_ButtonRemove*.*");
-                    int num = 0;
-                    int num2 = 0;
-                    foreach (string str in files)
+                    int backupNumber = 0;
+                    int fileNumber = 0;
+                    foreach (string file in files)
                     {
-                        string[] strArray2 = str.Split(new char[] { '_' });
+                        string[] nameParts = file.Split(new char[] { '_' });
                         try
                         {
-                            string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                            num2 = int.Parse(strArray3[0]);
+                            string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                            fileNumber = int.Parse(numberParts[0]);
                         }
                         catch
                         {
-                            num2 = 0;
+                            fileNumber = 0;
                         }
-                        if (num2 > num)
+                        if (fileNumber > backupNumber)
                         {
-                            num = num2;
+                            backupNumber = fileNumber;
                         }
                     }
-                    num++;
-                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_ButtonRemove_" + num + ".xml");
+                    backupNumber++;
+                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_ButtonRemove_" + backupNumber + ".xml");
                     this.lblISVStatus.Text = "Importing Modified ISV.Config - No Test Buttons";
                     Application.DoEvents();
                     ImportAllXmlRequest request3 = new ImportAllXmlRequest();
@@ -3294,27 +3294,27 @@ namespace OBVAZA.QProject.Configuration
                     this.lblISVStatus.Text = "Saving Backup of ISV.Config - Account Test Button Removal";
                     Application.DoEvents();
                     string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "isv_config_before_AccountButtonRemove*.*");
-                    int num = 0;
-                    int num2 = 0;
-                    foreach (string str in files)
+                    int backupNumber = 0;
+                    int fileNumber = 0;
+                    foreach (string file in files)
                     {
-                        string[] strArray2 = str.Split(new char[] { '_' });
+                        string[] nameParts = file.Split(new char[] { '_' });
                         try
                         {
-                            string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                            num2 = int.Parse(strArray3[0]);
+                            string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                            fileNumber = int.Parse(numberParts[0]);
                         }
                         catch
                         {
-                            num2 = 0;
+                            fileNumber = 0;
                         }
-                        if (num2 > num)
+                        if (fileNumber > backupNumber)
                         {
-                            num = num2;
+                            backupNumber = fileNumber;
                         }
                     }
-                    num++;
-                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_AccountButtonRemove_" + num + ".xml");
+                    backupNumber++;
+                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_AccountButtonRemove_" + backupNumber + ".xml");
                     this.lblISVStatus.Text = "Importing Modified ISV.Config - No Account Test Buttons";
                     Application.DoEvents();
                     ImportAllXmlRequest request3 = new ImportAllXmlRequest();
