@@ -563,9 +563,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblImportEntitiesStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblImportEntitiesStatus.Text = exception2.Message;
+                this.lblImportEntitiesStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -598,9 +598,9 @@ namespace OBVAZA.QProject.Configuration
                     {
                         BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                     }
                 }
             }
@@ -619,13 +619,13 @@ namespace OBVAZA.QProject.Configuration
                         request5.MergeLabels = false;
                         serviceWrapper.metaService.Execute(request5);
                     }
-                    catch (SoapException exception3)
+                    catch (SoapException exception)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception3.Detail.InnerText + " =:= " + exception3.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                     }
-                    catch (Exception exception4)
+                    catch (Exception ex)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception4.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                     }
                 }
             }
@@ -642,13 +642,13 @@ namespace OBVAZA.QProject.Configuration
                         request7.MergeLabels = false;
                         serviceWrapper.metaService.Execute(request7);
                     }
-                    catch (SoapException exception5)
+                    catch (SoapException exception)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception5.Detail.InnerText + " =:= " + exception5.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                     }
-                    catch (Exception exception6)
+                    catch (Exception ex)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception6.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                     }
                 }
             }
@@ -707,10 +707,10 @@ namespace OBVAZA.QProject.Configuration
                 this.lblImportEntitiesStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
-                this.lblImportEntitiesStatus.Text = exception2.Message;
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                this.lblImportEntitiesStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -767,9 +767,9 @@ namespace OBVAZA.QProject.Configuration
             {
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
             }
         }
 
@@ -816,9 +816,9 @@ namespace OBVAZA.QProject.Configuration
             {
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
             }
             return false;
         }
@@ -888,9 +888,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSiteMapStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblSiteMapStatus.Text = exception2.Message;
+                this.lblSiteMapStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1003,9 +1003,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSiteMapStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblSiteMapStatus.Text = exception2.Message;
+                this.lblSiteMapStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1211,9 +1211,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1402,9 +1402,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1467,9 +1467,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
         }
@@ -1598,9 +1598,9 @@ namespace OBVAZA.QProject.Configuration
                         this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception2.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1678,14 +1678,14 @@ namespace OBVAZA.QProject.Configuration
                         }
                         entry.Close();
                     }
-                    catch (SoapException exception3)
+                    catch (SoapException exception)
                     {
-                        this.lblSetupIIS.Text = exception3.Detail.InnerText;
+                        this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception4)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception4.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1755,9 +1755,9 @@ namespace OBVAZA.QProject.Configuration
                         this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception2.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1856,14 +1856,14 @@ namespace OBVAZA.QProject.Configuration
                         }
                         entry.Close();
                     }
-                    catch (SoapException exception3)
+                    catch (SoapException exception)
                     {
-                        this.lblSetupIIS.Text = exception3.Detail.InnerText;
+                        this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception4)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception4.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -2770,11 +2770,11 @@ namespace OBVAZA.QProject.Configuration
                         this.lblRegisterPlugIns.Text = "Completed Sucessfully";
                         this.picWait.Image = null;
                     }
-                    catch(Exception ex2)
+                    catch(Exception ex)
                     {
-                        this.lblRegisterPlugIns.Text = ex2.Message;
+                        this.lblRegisterPlugIns.Text = ex.Message;
                         Application.DoEvents();
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex2.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                         this.picWait.Image = null;
                     }
                 
@@ -2788,11 +2788,11 @@ namespace OBVAZA.QProject.Configuration
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                 this.picWait.Image = null;
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblRegisterPlugIns.Text = exception2.Message;
+                this.lblRegisterPlugIns.Text = ex.Message;
                 Application.DoEvents();
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                 this.picWait.Image = null;
             }
             Cursor.Current = Cursors.Default;
@@ -2863,11 +2863,11 @@ namespace OBVAZA.QProject.Configuration
                 Application.DoEvents();
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblRegisterPlugIns.Text = exception2.Message;
+                this.lblRegisterPlugIns.Text = ex.Message;
                 Application.DoEvents();
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
             }
             this.picWait.Image = null;
             Cursor.Current = Cursors.Default;
@@ -3015,9 +3015,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
         }
@@ -3330,9 +3330,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
         }
