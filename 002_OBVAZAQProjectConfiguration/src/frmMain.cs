@@ -553,8 +553,8 @@ namespace OBVAZA.QProject.Configuration
 
                 this.lblImportEntitiesStatus.Text = "Publishing All CRM Customizations";
                 Application.DoEvents();
-                PublishAllXmlRequest request3 = new PublishAllXmlRequest();
-                this.serviceWrapper.crmService.Execute(request3);
+                PublishAllXmlRequest publishRequest = new PublishAllXmlRequest();
+                this.serviceWrapper.crmService.Execute(publishRequest);
                 this.lblImportEntitiesStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
             }
@@ -589,10 +589,10 @@ namespace OBVAZA.QProject.Configuration
                     {
                         relationship.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
                         relationship.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        UpdateRelationshipRequest request4 = new UpdateRelationshipRequest();
-                        request4.Relationship = relationship;
-                        request4.MergeLabels = false;
-                        serviceWrapper.metaService.Execute(request4);
+                        UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
+                        updateRequest.Relationship = relationship;
+                        updateRequest.MergeLabels = false;
+                        serviceWrapper.metaService.Execute(updateRequest);
                     }
                     catch (SoapException exception)
                     {
@@ -614,10 +614,10 @@ namespace OBVAZA.QProject.Configuration
                         metadata.Entity1AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
                         metadata.Entity2AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
                         metadata.Entity2AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        UpdateRelationshipRequest request5 = new UpdateRelationshipRequest();
-                        request5.Relationship = metadata;
-                        request5.MergeLabels = false;
-                        serviceWrapper.metaService.Execute(request5);
+                        UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
+                        updateRequest.Relationship = metadata;
+                        updateRequest.MergeLabels = false;
+                        serviceWrapper.metaService.Execute(updateRequest);
                     }
                     catch (SoapException exception)
                     {
@@ -637,10 +637,10 @@ namespace OBVAZA.QProject.Configuration
                     {
                         metadata2.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
                         metadata2.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        UpdateRelationshipRequest request7 = new UpdateRelationshipRequest();
-                        request7.Relationship = metadata2;
-                        request7.MergeLabels = false;
-                        serviceWrapper.metaService.Execute(request7);
+                        UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
+                        updateRequest.Relationship = metadata2;
+                        updateRequest.MergeLabels = false;
+                        serviceWrapper.metaService.Execute(updateRequest);
                     }
                     catch (SoapException exception)
                     {
@@ -678,26 +678,26 @@ namespace OBVAZA.QProject.Configuration
                     stream.Write(exportCompressedXml, 0, exportCompressedXml.Length);
                     stream.Close();
                 }
-                ExportXmlRequest request2 = new ExportXmlRequest();
-                request2.ParameterXml = "<importexportxml>\r\n                                                <entities>\r\n                                                        <entity>account</entity>\r\n                                                        <entity>contact</entity>\r\n                                                </entities>\r\n                                                <nodes/>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
-                ExportXmlResponse response2 = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(request2);
+                ExportXmlRequest accountContactExportRequest = new ExportXmlRequest();
+                accountContactExportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities>\r\n                                                        <entity>account</entity>\r\n                                                        <entity>contact</entity>\r\n                                                </entities>\r\n                                                <nodes/>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
+                ExportXmlResponse accountContactExport = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(accountContactExportRequest);
                 this.lblImportEntitiesStatus.Text = "Importing Q-Project Customizations";
                 Application.DoEvents();
                 
-                ImportCompressedAllXmlRequest request3 = new ImportCompressedAllXmlRequest();
-                request3.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities;
-                ImportCompressedAllXmlResponse response3 = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(request3);
-                request3 = new ImportCompressedAllXmlRequest();
-                request3.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities_a_and_c;
-                ImportCompressedAllXmlResponse response4 = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(request3);
+                ImportCompressedAllXmlRequest importRequest = new ImportCompressedAllXmlRequest();
+                importRequest.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities;
+                ImportCompressedAllXmlResponse entitiesImportResponse = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(importRequest);
+                importRequest = new ImportCompressedAllXmlRequest();
+                importRequest.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities_a_and_c;
+                ImportCompressedAllXmlResponse accountContactImportResponse = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(importRequest);
 
-                ImportAllXmlRequest request4 = new ImportAllXmlRequest();
-                request4.CustomizationXml = response2.ExportXml;
-                this.serviceWrapper.crmService.Execute(request4);
+                ImportAllXmlRequest restoreRequest = new ImportAllXmlRequest();
+                restoreRequest.CustomizationXml = accountContactExport.ExportXml;
+                this.serviceWrapper.crmService.Execute(restoreRequest);
                 this.lblImportEntitiesStatus.Text = "Publishing All CRM Customizations";
                 Application.DoEvents();
-                PublishAllXmlRequest request5 = new PublishAllXmlRequest();
-                this.serviceWrapper.crmService.Execute(request5);
+                PublishAllXmlRequest publishRequest = new PublishAllXmlRequest();
+                this.serviceWrapper.crmService.Execute(publishRequest);
                 this.lblImportEntitiesStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
             }
@@ -876,9 +876,9 @@ namespace OBVAZA.QProject.Configuration
 
                 this.lblSiteMapStatus.Text = "Importing Modified SiteMap.xml";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = customizer.Xml.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = customizer.Xml.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblSiteMapStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -991,9 +991,9 @@ namespace OBVAZA.QProject.Configuration
 
                 this.lblSiteMapStatus.Text = "Importing Modified SiteMap.xml";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = customizer.Xml.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = customizer.Xml.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblSiteMapStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1199,9 +1199,9 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Importing Modified ISV.Config";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = xmlDoc.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = xmlDoc.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblISVStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1390,9 +1390,9 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Importing Modified ISV.Config";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = customizer.Xml.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = customizer.Xml.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblISVStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1455,9 +1455,9 @@ namespace OBVAZA.QProject.Configuration
                     Application.DoEvents();
                 }
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = xmlDoc.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = xmlDoc.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblISVStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -2125,11 +2125,11 @@ namespace OBVAZA.QProject.Configuration
 
             if (flag)
             {
-                RetrieveEntityRequest request2 = new RetrieveEntityRequest();
-                request2.RetrieveAsIfPublished = true;
-                request2.LogicalName = "obvaza_q_project";
-                request2.EntityItems = EntityItems.IncludeRelationships;
-                RetrieveEntityResponse response = (RetrieveEntityResponse)this.serviceWrapper.metaService.Execute(request2);
+                RetrieveEntityRequest entityRequest = new RetrieveEntityRequest();
+                entityRequest.RetrieveAsIfPublished = true;
+                entityRequest.LogicalName = "obvaza_q_project";
+                entityRequest.EntityItems = EntityItems.IncludeRelationships;
+                RetrieveEntityResponse response = (RetrieveEntityResponse)this.serviceWrapper.metaService.Execute(entityRequest);
                 foreach (OneToManyMetadata metadata in response.EntityMetadata.OneToManyRelationships)
                 {
                     if ((((metadata.ReferencingEntity == "obvaza_q_projecttask") && metadata.IsCustomRelationship.Value) && (metadata.AssociatedMenuBehavior.Value == AssociatedMenuBehavior.DoNotDisplay)))
@@ -2896,15 +2896,15 @@ namespace OBVAZA.QProject.Configuration
                 }
                 bool flag = false;
 
-                ExportXmlRequest request2 = new ExportXmlRequest();
-                request2.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
-                ExportXmlResponse response2 = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(request2);
+                ExportXmlRequest exportRequest = new ExportXmlRequest();
+                exportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
+                ExportXmlResponse exportResponse = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(exportRequest);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.LoadXml(response2.ExportXml);
+                xmlDoc.LoadXml(exportResponse.ExportXml);
                 XmlDocument backupXmlDoc = new XmlDocument();
                 backupXmlDoc.XmlResolver = null;
-                backupXmlDoc.LoadXml(response2.ExportXml);
+                backupXmlDoc.LoadXml(exportResponse.ExportXml);
 
                 XmlNode ISVnode;
                 try
@@ -3002,9 +3002,9 @@ namespace OBVAZA.QProject.Configuration
                     backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_ButtonRemove_" + backupNumber + ".xml");
                     this.lblISVStatus.Text = "Importing Modified ISV.Config - No Test Buttons";
                     Application.DoEvents();
-                    ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                    request3.CustomizationXml = xmlDoc.InnerXml;
-                    this.serviceWrapper.crmService.Execute(request3);
+                    ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                    importRequest.CustomizationXml = xmlDoc.InnerXml;
+                    this.serviceWrapper.crmService.Execute(importRequest);
                     this.EnableISVMenus();
                     this.lblISVStatus.Text = "Completed Sucessfully";
                     Application.DoEvents();
@@ -3059,15 +3059,15 @@ namespace OBVAZA.QProject.Configuration
                 }
                 bool flag = false;
                 
-                ExportXmlRequest request2 = new ExportXmlRequest();
-                request2.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
-                ExportXmlResponse response2 = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(request2);
+                ExportXmlRequest exportRequest = new ExportXmlRequest();
+                exportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
+                ExportXmlResponse exportResponse = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(exportRequest);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.LoadXml(response2.ExportXml);
+                xmlDoc.LoadXml(exportResponse.ExportXml);
                 XmlDocument backupXmlDoc = new XmlDocument();
                 backupXmlDoc.XmlResolver = null;
-                backupXmlDoc.LoadXml(response2.ExportXml);
+                backupXmlDoc.LoadXml(exportResponse.ExportXml);
                 
                 XmlNode entityInvoice = this.FindISVEntityNode(xmlDoc.FirstChild, "account");
                 if (entityInvoice != null)
@@ -3317,9 +3317,9 @@ namespace OBVAZA.QProject.Configuration
                     backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_AccountButtonRemove_" + backupNumber + ".xml");
                     this.lblISVStatus.Text = "Importing Modified ISV.Config - No Account Test Buttons";
                     Application.DoEvents();
-                    ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                    request3.CustomizationXml = xmlDoc.InnerXml;
-                    this.serviceWrapper.crmService.Execute(request3);
+                    ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                    importRequest.CustomizationXml = xmlDoc.InnerXml;
+                    this.serviceWrapper.crmService.Execute(importRequest);
                     this.EnableISVMenus();
                     this.lblISVStatus.Text = "Completed Sucessfully";
                     Application.DoEvents();
