@@ -604,18 +604,18 @@ namespace OBVAZA.QProject.Configuration
                     }
                 }
             }
-            foreach (ManyToManyMetadata metadata in response.EntityMetadata.ManyToManyRelationships)
+            foreach (ManyToManyMetadata manyToManyRelationship in response.EntityMetadata.ManyToManyRelationships)
             {
-                if (metadata.IsCustomRelationship.Value)
+                if (manyToManyRelationship.IsCustomRelationship.Value)
                 {
                     try
                     {
-                        metadata.Entity1AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
-                        metadata.Entity1AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        metadata.Entity2AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
-                        metadata.Entity2AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
+                        manyToManyRelationship.Entity1AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
+                        manyToManyRelationship.Entity1AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
+                        manyToManyRelationship.Entity2AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
+                        manyToManyRelationship.Entity2AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
                         UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
-                        updateRequest.Relationship = metadata;
+                        updateRequest.Relationship = manyToManyRelationship;
                         updateRequest.MergeLabels = false;
                         serviceWrapper.metaService.Execute(updateRequest);
                     }
@@ -629,16 +629,16 @@ namespace OBVAZA.QProject.Configuration
                     }
                 }
             }
-            foreach (OneToManyMetadata metadata2 in response.EntityMetadata.ManyToOneRelationships)
+            foreach (OneToManyMetadata manyToOneRelationship in response.EntityMetadata.ManyToOneRelationships)
             {
-                if (metadata2.IsCustomRelationship.Value)
+                if (manyToOneRelationship.IsCustomRelationship.Value)
                 {
                     try
                     {
-                        metadata2.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
-                        metadata2.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
+                        manyToOneRelationship.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
+                        manyToOneRelationship.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
                         UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
-                        updateRequest.Relationship = metadata2;
+                        updateRequest.Relationship = manyToOneRelationship;
                         updateRequest.MergeLabels = false;
                         serviceWrapper.metaService.Execute(updateRequest);
                     }
@@ -2066,7 +2066,7 @@ namespace OBVAZA.QProject.Configuration
         private void btnDisable_Click(object sender, EventArgs e)
         {
             this.txtLogOutput.Text = this.txtLogOutput.Text + "Uninstall can take several minutes. Please wait." + Environment.NewLine;
-            bool flag = true;
+            bool isInstalled = true;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
@@ -2089,7 +2089,7 @@ namespace OBVAZA.QProject.Configuration
             }
             catch
             {
-                flag = false;
+                isInstalled = false;
             }
             
             try
@@ -2103,41 +2103,41 @@ namespace OBVAZA.QProject.Configuration
                 try
                 {
                     this.serviceWrapper.crmService.Execute(request);
-                    flag = true;
+                    isInstalled = true;
                 }
                 catch (SoapException exception)
                 {
                     if (exception.Detail.InnerText.Contains("The entity with a name = 'obvaza_qprojectsettings' was not found"))
                     {
-                        flag = false;
+                        isInstalled = false;
                     }
                 }
                 catch (Exception)
                 {
-                    flag = false;
+                    isInstalled = false;
                 }
             }
             catch
             {
-                flag = false;
+                isInstalled = false;
             }
 
 
-            if (flag)
+            if (isInstalled)
             {
                 RetrieveEntityRequest entityRequest = new RetrieveEntityRequest();
                 entityRequest.RetrieveAsIfPublished = true;
                 entityRequest.LogicalName = "obvaza_q_project";
                 entityRequest.EntityItems = EntityItems.IncludeRelationships;
                 RetrieveEntityResponse response = (RetrieveEntityResponse)this.serviceWrapper.metaService.Execute(entityRequest);
-                foreach (OneToManyMetadata metadata in response.EntityMetadata.OneToManyRelationships)
+                foreach (OneToManyMetadata relationship in response.EntityMetadata.OneToManyRelationships)
                 {
-                    if ((((metadata.ReferencingEntity == "obvaza_q_projecttask") && metadata.IsCustomRelationship.Value) && (metadata.AssociatedMenuBehavior.Value == AssociatedMenuBehavior.DoNotDisplay)))
+                    if ((((relationship.ReferencingEntity == "obvaza_q_projecttask") && relationship.IsCustomRelationship.Value) && (relationship.AssociatedMenuBehavior.Value == AssociatedMenuBehavior.DoNotDisplay)))
                     {
-                        flag = false;
+                        isInstalled = false;
                     }
                 }
-                if (flag)
+                if (isInstalled)
                 {
                     this.btnRemoveEntities_Click(sender, e);
                     this.btnSiteMapRemove_Click(sender, e);
