@@ -959,34 +959,34 @@ namespace OBVAZA.QProject.Configuration
                 group.Id = "qproject";
                 group.ResourceId = "Group_Extensions";
                 customizer.AddGroup("qproject", group);
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea subArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                subArea.Id = "obvaza_q_project";
-                subArea.Entity = "obvaza_q_project";
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area3 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                area3.Id = "obvaza_q_projecttask";
-                area3.Entity = "obvaza_q_projecttask";
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area4 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                area4.Id = "obvaza_q_projectjob";
-                area4.Entity = "obvaza_q_projectjob";
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area5 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                area5.Id = "obvaza_qprojectrisk";
-                area5.Entity = "obvaza_qprojectrisk";
-                customizer.AddSubArea("qproject", "qproject", subArea);
-                customizer.AddSubArea("qproject", "qproject", area3);
-                customizer.AddSubArea("qproject", "qproject", area4);
-                customizer.AddSubArea("qproject", "qproject", area5);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea projectSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                projectSubArea.Id = "obvaza_q_project";
+                projectSubArea.Entity = "obvaza_q_project";
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea taskSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                taskSubArea.Id = "obvaza_q_projecttask";
+                taskSubArea.Entity = "obvaza_q_projecttask";
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea jobSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                jobSubArea.Id = "obvaza_q_projectjob";
+                jobSubArea.Entity = "obvaza_q_projectjob";
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea riskSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                riskSubArea.Id = "obvaza_qprojectrisk";
+                riskSubArea.Entity = "obvaza_qprojectrisk";
+                customizer.AddSubArea("qproject", "qproject", projectSubArea);
+                customizer.AddSubArea("qproject", "qproject", taskSubArea);
+                customizer.AddSubArea("qproject", "qproject", jobSubArea);
+                customizer.AddSubArea("qproject", "qproject", riskSubArea);
                 if (!this.isRENRETROInstalled(this.serviceWrapper))
                 {
                     this.lblSiteMapStatus.Text = "Adding Settings to SiteMap.xml";
                     Application.DoEvents();
-                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                    area2.Id = "qproject_settings";
-                    area2.PassParams = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PassParamsType.Entity;
-                    area2.Url = "../../ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx";
-                    area2.Icon = "/ISV/OBVAZA/BRIVELIX/Project/IMG/q-project-logo.gif";
-                    area2.AddTitle("Q-Settings", 0x409);
-                    area2.AddPrivileges("obvaza_qprojectsettings", Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PrivilegeTypes.Read);
-                    customizer.AddSubArea("Settings", "Settings", area2);
+                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea settingsSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                    settingsSubArea.Id = "qproject_settings";
+                    settingsSubArea.PassParams = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PassParamsType.Entity;
+                    settingsSubArea.Url = "../../ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx";
+                    settingsSubArea.Icon = "/ISV/OBVAZA/BRIVELIX/Project/IMG/q-project-logo.gif";
+                    settingsSubArea.AddTitle("Q-Settings", 0x409);
+                    settingsSubArea.AddPrivileges("obvaza_qprojectsettings", Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PrivilegeTypes.Read);
+                    customizer.AddSubArea("Settings", "Settings", settingsSubArea);
                 }
 
                 this.lblSiteMapStatus.Text = "Importing Modified SiteMap.xml";
@@ -1020,10 +1020,10 @@ namespace OBVAZA.QProject.Configuration
             }
             foreach (XmlNode childNode in startingNode.ChildNodes)
             {
-                XmlNode node = this.FindISVEntityNode(childNode, entityname);
-                if (node != null)
+                XmlNode foundNode = this.FindISVEntityNode(childNode, entityname);
+                if (foundNode != null)
                 {
-                    return node;
+                    return foundNode;
                 }
             }
             return null;
@@ -1080,10 +1080,10 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_project";
                 Application.DoEvents();
 
-                XmlNode node = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
-                if (node != null)
+                XmlNode projectNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
+                if (projectNode != null)
                 {
-                    node.ParentNode.RemoveChild(node);
+                    projectNode.ParentNode.RemoveChild(projectNode);
                 }
                 else
                 {
@@ -1092,10 +1092,10 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
-                XmlNode node2 = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
-                if (node2 != null)
+                XmlNode taskNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
+                if (taskNode != null)
                 {
-                    node2.ParentNode.RemoveChild(node2);
+                    taskNode.ParentNode.RemoveChild(taskNode);
                 }
                 else
                 {
@@ -1106,88 +1106,88 @@ namespace OBVAZA.QProject.Configuration
                 {
                     this.lblISVStatus.Text = "Customizing ISV.Config - invoice";
                     Application.DoEvents();
-                    XmlNode node3 = this.FindISVEntityNode(xmlDoc.FirstChild, "invoice");
-                    if (node3 != null)
+                    XmlNode invoiceNode = this.FindISVEntityNode(xmlDoc.FirstChild, "invoice");
+                    if (invoiceNode != null)
                     {
-                        XmlNode node4 = null;
-                        foreach (XmlNode node5 in node3.ChildNodes)
+                        XmlNode toolbarNode = null;
+                        foreach (XmlNode childNode in invoiceNode.ChildNodes)
                         {
-                            if (node5.Name.ToLower() == "toolbar")
+                            if (childNode.Name.ToLower() == "toolbar")
                             {
-                                node4 = node5;
+                                toolbarNode = childNode;
                                 break;
                             }
                         }
-                        if (node4 != null)
+                        if (toolbarNode != null)
                         {
-                            foreach (XmlNode node6 in node4.ChildNodes)
+                            foreach (XmlNode buttonNode in toolbarNode.ChildNodes)
                             {
-                                bool flag = false;
-                                if (((node6.Name.ToLower() == "button") && ((node6.Attributes["Url"] != null) && node6.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
+                                bool buttonRemoved = false;
+                                if (((buttonNode.Name.ToLower() == "button") && ((buttonNode.Attributes["Url"] != null) && buttonNode.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
                                 {
-                                    flag = true;
-                                    node6.ParentNode.RemoveChild(node6);
-                                    if (node4.ChildNodes.Count == 0)
+                                    buttonRemoved = true;
+                                    buttonNode.ParentNode.RemoveChild(buttonNode);
+                                    if (toolbarNode.ChildNodes.Count == 0)
                                     {
-                                        node4.ParentNode.RemoveChild(node4);
+                                        toolbarNode.ParentNode.RemoveChild(toolbarNode);
                                     }
                                     break;
                                 }
-                                if (!flag)
+                                if (!buttonRemoved)
                                 {
                                     this.lblISVStatus.Text = "Customizing ISV.Config - invoice - Toolbar button Not Found";
                                     Application.DoEvents();
                                 }
                             }
                         }
-                        XmlNode node7 = null;
-                        foreach (XmlNode node8 in node3.ChildNodes)
+                        XmlNode gridNode = null;
+                        foreach (XmlNode childNode in invoiceNode.ChildNodes)
                         {
-                            if (node8.Name.ToLower() == "grid")
+                            if (childNode.Name.ToLower() == "grid")
                             {
-                                node7 = node8;
+                                gridNode = childNode;
                                 break;
                             }
                         }
-                        if (node7 != null)
+                        if (gridNode != null)
                         {
-                            XmlNode node9 = null;
-                            foreach (XmlNode node10 in node7.ChildNodes)
+                            XmlNode menuBarNode = null;
+                            foreach (XmlNode childNode in gridNode.ChildNodes)
                             {
-                                if (node10.Name.ToLower() == "menubar")
+                                if (childNode.Name.ToLower() == "menubar")
                                 {
-                                    node9 = node10;
+                                    menuBarNode = childNode;
                                     break;
                                 }
                             }
-                            if (node9 != null)
+                            if (menuBarNode != null)
                             {
-                                XmlNode node11 = null;
-                                foreach (XmlNode node12 in node9.ChildNodes)
+                                XmlNode buttonsNode = null;
+                                foreach (XmlNode childNode in menuBarNode.ChildNodes)
                                 {
-                                    if (node12.Name.ToLower() == "buttons")
+                                    if (childNode.Name.ToLower() == "buttons")
                                     {
-                                        node11 = node12;
+                                        buttonsNode = childNode;
                                         break;
                                     }
                                 }
-                                if (node11 != null)
+                                if (buttonsNode != null)
                                 {
-                                    bool flag2 = false;
-                                    foreach (XmlNode node13 in node11.ChildNodes)
+                                    bool gridButtonRemoved = false;
+                                    foreach (XmlNode buttonNode in buttonsNode.ChildNodes)
                                     {
-                                        if (((node13.Name.ToLower() == "button") && ((node13.Attributes["Url"] != null) && node13.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
+                                        if (((buttonNode.Name.ToLower() == "button") && ((buttonNode.Attributes["Url"] != null) && buttonNode.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
                                         {
-                                            flag2 = true;
-                                            node13.ParentNode.RemoveChild(node13);
-                                            if (node11.ChildNodes.Count == 0)
+                                            gridButtonRemoved = true;
+                                            buttonNode.ParentNode.RemoveChild(buttonNode);
+                                            if (buttonsNode.ChildNodes.Count == 0)
                                             {
-                                                node11.ParentNode.RemoveChild(node11);
+                                                buttonsNode.ParentNode.RemoveChild(buttonsNode);
                                             }
                                             break;
                                         }
                                     }
-                                    if (!flag2)
+                                    if (!gridButtonRemoved)
                                     {
                                         this.lblISVStatus.Text = "Customizing ISV.Config - invoice - Grid button Not Found";
                                         Application.DoEvents();
@@ -1270,123 +1270,123 @@ namespace OBVAZA.QProject.Configuration
                 IsvConfigCustomizer customizer = new IsvConfigCustomizer(xmlDoc);
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_project";
                 Application.DoEvents();
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem menu = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                menu.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/RescheduleProject.aspx";
-                menu.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                menu.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
-                menu.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                menu.AddTitle("Reshedule Project", 0x409);
-                menu.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                menu.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), menu);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem rescheduleItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                rescheduleItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/RescheduleProject.aspx";
+                rescheduleItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                rescheduleItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
+                rescheduleItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                rescheduleItem.AddTitle("Reshedule Project", 0x409);
+                rescheduleItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                rescheduleItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), rescheduleItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item2.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ImplementProject.aspx";
-                item2.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item2.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
-                item2.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item2.AddTitle("Implement Project", 0x409);
-                item2.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item2.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item2);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem implementItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                implementItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ImplementProject.aspx";
+                implementItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                implementItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
+                implementItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                implementItem.AddTitle("Implement Project", 0x409);
+                implementItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                implementItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), implementItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item3 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item3.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ResourceCalculation.aspx";
-                item3.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item3.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
-                item3.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item3.AddTitle("Recalculate Project Parameters", 0x409);
-                item3.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item3.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item3);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem recalculateItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                recalculateItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ResourceCalculation.aspx";
+                recalculateItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                recalculateItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
+                recalculateItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                recalculateItem.AddTitle("Recalculate Project Parameters", 0x409);
+                recalculateItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                recalculateItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), recalculateItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item4 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item4.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/Billings.aspx";
-                item4.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item4.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=950,height=600";
-                item4.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item4.AddTitle("Invoice Customers", 0x409);
-                item4.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item4.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item4);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem invoiceItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                invoiceItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/Billings.aspx";
+                invoiceItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                invoiceItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=950,height=600";
+                invoiceItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                invoiceItem.AddTitle("Invoice Customers", 0x409);
+                invoiceItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                invoiceItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), invoiceItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item5 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item5.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CompleteProject.aspx";
-                item5.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item5.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=650,height=450";
-                item5.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item5.AddTitle("Close Project", 0x409);
-                item5.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item5.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item5);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem closeProjectItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                closeProjectItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CompleteProject.aspx";
+                closeProjectItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                closeProjectItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=650,height=450";
+                closeProjectItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                closeProjectItem.AddTitle("Close Project", 0x409);
+                closeProjectItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                closeProjectItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), closeProjectItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item6 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item6.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskDependency.aspx";
-                item6.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item6.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
-                item6.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item6.AddTitle("Task Dependency", 0x409);
-                item6.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item6.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item6);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem taskDependencyItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                taskDependencyItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskDependency.aspx";
+                taskDependencyItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                taskDependencyItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
+                taskDependencyItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                taskDependencyItem.AddTitle("Task Dependency", 0x409);
+                taskDependencyItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                taskDependencyItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), taskDependencyItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item7 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item7.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskSchedule.aspx";
-                item7.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item7.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
-                item7.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item7.AddTitle("Job Assignment", 0x409);
-                item7.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item7.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item7);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem jobAssignmentItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                jobAssignmentItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskSchedule.aspx";
+                jobAssignmentItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                jobAssignmentItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
+                jobAssignmentItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                jobAssignmentItem.AddTitle("Job Assignment", 0x409);
+                jobAssignmentItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                jobAssignmentItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), jobAssignmentItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item8 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item8.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/BillTask.aspx";
-                item8.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item8.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=1000,height=600";
-                item8.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item8.AddTitle("Bill Task", 0x409);
-                item8.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item8.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item8);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem billTaskItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                billTaskItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/BillTask.aspx";
+                billTaskItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                billTaskItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=1000,height=600";
+                billTaskItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                billTaskItem.AddTitle("Bill Task", 0x409);
+                billTaskItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                billTaskItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), billTaskItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item9 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item9.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CloseTask.aspx";
-                item9.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item9.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=700,height=560";
-                item9.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item9.AddTitle("Close Task", 0x409);
-                item9.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item9.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item9);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem closeTaskItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                closeTaskItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CloseTask.aspx";
+                closeTaskItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                closeTaskItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=700,height=560";
+                closeTaskItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                closeTaskItem.AddTitle("Close Task", 0x409);
+                closeTaskItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                closeTaskItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), closeTaskItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
                 if (!this.isRENRETROInstalled(this.serviceWrapper))
                 {
                     this.lblISVStatus.Text = "Customizing ISV.Config - invoice";
                     Application.DoEvents();
-                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton buttonGrid = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
-                    buttonGrid.Icon = @"/_imgs/ico/16_print.gif";
-                    buttonGrid.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
-                    buttonGrid.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                    buttonGrid.WindowParameters = string.Empty;
-                    buttonGrid.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                    buttonGrid.AddTitle("Print Project Invoice", 0x409);
-                    buttonGrid.AddToolTip("Print Project Invoice", 0x409);
-                    customizer.AddEntityToolBarButton("invoice", buttonGrid);
-                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton button2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
-                    button2.Icon = @"/_imgs/ico/16_print.gif";
-                    button2.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
-                    button2.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                    button2.WindowParameters = string.Empty;
-                    button2.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.SizableWindow;
-                    button2.AddTitle("Print Project Invoice", 0x409);
-                    button2.AddToolTip("Print Project Invoice", 0x409);
-                    button2.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                    button2.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                    button2.AvailableOffline = default(Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean);
-                    customizer.AddEntityGridToolBarButton("invoice", button2);
+                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton formButton = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
+                    formButton.Icon = @"/_imgs/ico/16_print.gif";
+                    formButton.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
+                    formButton.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                    formButton.WindowParameters = string.Empty;
+                    formButton.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                    formButton.AddTitle("Print Project Invoice", 0x409);
+                    formButton.AddToolTip("Print Project Invoice", 0x409);
+                    customizer.AddEntityToolBarButton("invoice", formButton);
+                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton gridButton = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
+                    gridButton.Icon = @"/_imgs/ico/16_print.gif";
+                    gridButton.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
+                    gridButton.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                    gridButton.WindowParameters = string.Empty;
+                    gridButton.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.SizableWindow;
+                    gridButton.AddTitle("Print Project Invoice", 0x409);
+                    gridButton.AddToolTip("Print Project Invoice", 0x409);
+                    gridButton.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                    gridButton.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                    gridButton.AvailableOffline = default(Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean);
+                    customizer.AddEntityGridToolBarButton("invoice", gridButton);
                 }
                 this.lblISVStatus.Text = "Importing Modified ISV.Config";
                 Application.DoEvents();
@@ -1432,10 +1432,10 @@ namespace OBVAZA.QProject.Configuration
                 xmlDoc.LoadXml(response.ExportXml);
                 Application.DoEvents();
                 Application.DoEvents();
-                XmlNode node = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
-                if (node != null)
+                XmlNode projectNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
+                if (projectNode != null)
                 {
-                    node.ParentNode.RemoveChild(node);
+                    projectNode.ParentNode.RemoveChild(projectNode);
                 }
                 else
                 {
@@ -1444,10 +1444,10 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
-                XmlNode node2 = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
-                if (node2 != null)
+                XmlNode taskNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
+                if (taskNode != null)
                 {
-                    node2.ParentNode.RemoveChild(node2);
+                    taskNode.ParentNode.RemoveChild(taskNode);
                 }
                 else
                 {
