@@ -1478,16 +1478,16 @@ namespace OBVAZA.QProject.Configuration
         {
             try
             {
-                foreach (DirectoryEntry entry in parentNode.Children)
+                foreach (DirectoryEntry childEntry in parentNode.Children)
                 {
-                    if (entry.Name.ToString().ToUpper() == virtualDirName.ToUpper())
+                    if (childEntry.Name.ToString().ToUpper() == virtualDirName.ToUpper())
                     {
-                        return entry;
+                        return childEntry;
                     }
-                    DirectoryEntry node = this.GetDirectory(entry, virtualDirName);
-                    if (node != null)
+                    DirectoryEntry foundEntry = this.GetDirectory(childEntry, virtualDirName);
+                    if (foundEntry != null)
                     {
-                        return node;
+                        return foundEntry;
                     }
                 }
             }
@@ -1501,13 +1501,13 @@ namespace OBVAZA.QProject.Configuration
         {
             try
             {
-                foreach (DirectoryEntry entry in parentNode.Children)
+                foreach (DirectoryEntry childEntry in parentNode.Children)
                 {
-                    if ((entry.Name.ToString().ToUpper() == virtualDirName.ToUpper()) && (entry.SchemaClassName == "IIsWebVirtualDir"))
+                    if ((childEntry.Name.ToString().ToUpper() == virtualDirName.ToUpper()) && (childEntry.SchemaClassName == "IIsWebVirtualDir"))
                     {
                         return true;
                     }
-                    if (this.VirtualDirExists(entry, virtualDirName))
+                    if (this.VirtualDirExists(childEntry, virtualDirName))
                     {
                         return true;
                     }
@@ -1521,7 +1521,7 @@ namespace OBVAZA.QProject.Configuration
 
         private void btnIISClean_Click(object sender, EventArgs e)
         {
-            int num = -1;
+            int iisVersion = -1;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
@@ -1529,40 +1529,40 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSetupIIS.Text = "Checking IIS Version";
                 Application.DoEvents();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\InetStp");
-                num = (int)key.GetValue("MajorVersion");
+                iisVersion = (int)key.GetValue("MajorVersion");
             }
             catch
             {
             }
-            if (num == -1)
+            if (iisVersion == -1)
             {
                 this.lblSetupIIS.Text = "Unable to detect IIS";
                 Application.DoEvents();
             }
             else
             {
-                if (num > 6)
+                if (iisVersion > 6)
                 {
                     this.lblSetupIIS.Text = "Found IIS7";
                     Application.DoEvents();
                     try
                     {
                         Process process;
-                        string appName;
-                        RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                        string str2 = key2.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
+                        string deleteOutput;
+                        RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                        string projectPath = crmKey.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
                         process = new Process();
                         process.StartInfo.FileName = Environment.SystemDirectory + @"\inetsrv\appcmd.exe ";
                         process.StartInfo.Arguments = "list app -xml";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
                         process.Start();
-                        string text1 = process.StandardOutput.ReadToEnd();
+                        string appcmdOutput = process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
                         
                         XmlDocument document = new XmlDocument();
                         document.XmlResolver = null;
-                        document.LoadXml(text1);
+                        document.LoadXml(appcmdOutput);
                         string elementAppName = string.Empty;
                         foreach (XmlNode node in document.ChildNodes[1].ChildNodes)
                         {
@@ -1583,9 +1583,9 @@ namespace OBVAZA.QProject.Configuration
                             process.StartInfo.UseShellExecute = false;
                             process.StartInfo.RedirectStandardOutput = true;
                             process.Start();
-                            appName = process.StandardOutput.ReadToEnd();
+                            deleteOutput = process.StandardOutput.ReadToEnd();
                             process.WaitForExit();
-                            this.lblSetupIIS.Text = appName;
+                            this.lblSetupIIS.Text = deleteOutput;
                         }
                         else
                         {
@@ -1610,17 +1610,17 @@ namespace OBVAZA.QProject.Configuration
                     Application.DoEvents();
                     try
                     {
-                        DirectoryEntry entry = new DirectoryEntry("IIS://localhost/w3svc");
-                        string name = string.Empty;
-                        bool flag = false;
-                        foreach (DirectoryEntry entry2 in entry.Children)
+                        DirectoryEntry w3svcEntry = new DirectoryEntry("IIS://localhost/w3svc");
+                        string siteName = string.Empty;
+                        bool siteFound = false;
+                        foreach (DirectoryEntry site in w3svcEntry.Children)
                         {
                             try
                             {
-                                if (entry2.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
+                                if (site.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
                                 {
-                                    name = entry2.Name.ToString();
-                                    flag = true;
+                                    siteName = site.Name.ToString();
+                                    siteFound = true;
                                     break;
                                 }
                             }
@@ -1628,34 +1628,34 @@ namespace OBVAZA.QProject.Configuration
                             {
                             }
                         }
-                        if (flag)
+                        if (siteFound)
                         {
-                            DirectoryEntry parentNode = new DirectoryEntry("IIS://localhost/w3svc/" + name + "/root");
-                            RegistryKey key3 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                            key3.GetValue("WebSitePath").ToString();
-                            DirectoryEntry entry4 = this.GetDirectory(parentNode, "ISV");
-                            DirectoryEntry entry5 = this.GetDirectory(entry4, "OBVAZA");
-                            if (entry5 != null)
+                            DirectoryEntry rootEntry = new DirectoryEntry("IIS://localhost/w3svc/" + siteName + "/root");
+                            RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                            crmKey.GetValue("WebSitePath").ToString();
+                            DirectoryEntry parent = this.GetDirectory(rootEntry, "ISV");
+                            DirectoryEntry obvazaEntry = this.GetDirectory(parent, "OBVAZA");
+                            if (obvazaEntry != null)
                             {
-                                entry4 = entry5;
+                                parent = obvazaEntry;
                             }
-                            DirectoryEntry entry6 = this.GetDirectory(entry4, "BRIVELIX");
-                            if (entry6 != null)
+                            DirectoryEntry brivelixEntry = this.GetDirectory(parent, "BRIVELIX");
+                            if (brivelixEntry != null)
                             {
-                                entry4 = entry6;
+                                parent = brivelixEntry;
                             }
-                            if (this.VirtualDirExists(entry4, "Project"))
+                            if (this.VirtualDirExists(parent, "Project"))
                             {
                                 try
                                 {
-                                    DirectoryEntry entry7 = this.GetDirectory(entry4, "Project");
-                                    if (entry7 != null)
+                                    DirectoryEntry projectEntry = this.GetDirectory(parent, "Project");
+                                    if (projectEntry != null)
                                     {
-                                        entry4.Children.Remove(entry7);
-                                        entry4.CommitChanges();
+                                        parent.Children.Remove(projectEntry);
+                                        parent.CommitChanges();
                                     }
-                                    entry4.Close();
-                                    parentNode.Close();
+                                    parent.Close();
+                                    rootEntry.Close();
                                     this.lblSetupIIS.Text = "Completed Sucessfully";
                                     Application.DoEvents();
                                 }
@@ -1676,7 +1676,7 @@ namespace OBVAZA.QProject.Configuration
                             this.lblSetupIIS.Text = "CRM Website cannot be found";
                             Application.DoEvents();
                         }
-                        entry.Close();
+                        w3svcEntry.Close();
                     }
                     catch (SoapException exception)
                     {
@@ -1696,7 +1696,7 @@ namespace OBVAZA.QProject.Configuration
 
         private void btnSetupIIS_Click(object sender, EventArgs e)
         {
-            int num = -1;
+            int iisVersion = -1;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
@@ -1704,51 +1704,51 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSetupIIS.Text = "Checking IIS Version";
                 Application.DoEvents();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\InetStp");
-                num = (int)key.GetValue("MajorVersion");
+                iisVersion = (int)key.GetValue("MajorVersion");
             }
             catch
             {
             }
-            if (num == -1)
+            if (iisVersion == -1)
             {
                 this.lblSetupIIS.Text = "Unable to detect IIS";
                 Application.DoEvents();
             }
             else
             {
-                if (num > 6)
+                if (iisVersion > 6)
                 {
                     this.lblSetupIIS.Text = "Found IIS7";
                     Application.DoEvents();
                     try
                     {
-                        RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                        string str = key2.GetValue("ServerUrl").ToString().Replace("/MSCRMServices", string.Empty);
-                        string str2 = key2.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
+                        RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                        string siteUrl = crmKey.GetValue("ServerUrl").ToString().Replace("/MSCRMServices", string.Empty);
+                        string projectPath = crmKey.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
                         Process process = new Process();
                         process.StartInfo.FileName = Environment.SystemDirectory + @"\inetsrv\appcmd.exe ";
-                        process.StartInfo.Arguments = "list site \"" + str.Replace("\"", string.Empty) + "\" -xml";
+                        process.StartInfo.Arguments = "list site \"" + siteUrl.Replace("\"", string.Empty) + "\" -xml";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
                         process.Start();
-                        string text1 = process.StandardOutput.ReadToEnd();
+                        string appcmdOutput = process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
                         XmlDocument document = new XmlDocument();
                         document.XmlResolver = null;
-                        document.LoadXml(text1);
+                        document.LoadXml(appcmdOutput);
                         string appSiteName = document.ChildNodes[1].ChildNodes[0].Attributes["SITE.NAME"].Value.ToString();
                         
                         process = new Process();
                         process.StartInfo.FileName = Environment.SystemDirectory + @"\inetsrv\appcmd.exe ";
                         process.StartInfo.Arguments = "add app /site.name:\"" + appSiteName.Replace("\"", string.Empty) + @"""" +
                                                       " /path:/ISV/OBVAZA/BRIVELIX/Project" +
-                                                      " /physicalpath:\"" + str2.Replace("\"", string.Empty) + @"""";
+                                                      " /physicalpath:\"" + projectPath.Replace("\"", string.Empty) + @"""";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
                         process.Start();
-                        text1 = process.StandardOutput.ReadToEnd();
+                        appcmdOutput = process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
-                        this.lblSetupIIS.Text = text1;
+                        this.lblSetupIIS.Text = appcmdOutput;
                     }
                     catch (SoapException exception)
                     {
@@ -1767,17 +1767,17 @@ namespace OBVAZA.QProject.Configuration
                     Application.DoEvents();
                     try
                     {
-                        DirectoryEntry entry = new DirectoryEntry("IIS://localhost/w3svc");
-                        string name = string.Empty;
-                        bool flag = false;
-                        foreach (DirectoryEntry entry2 in entry.Children)
+                        DirectoryEntry w3svcEntry = new DirectoryEntry("IIS://localhost/w3svc");
+                        string siteName = string.Empty;
+                        bool siteFound = false;
+                        foreach (DirectoryEntry site in w3svcEntry.Children)
                         {
                             try
                             {
-                                if (entry2.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
+                                if (site.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
                                 {
-                                    name = entry2.Name.ToString();
-                                    flag = true;
+                                    siteName = site.Name.ToString();
+                                    siteFound = true;
                                     break;
                                 }
                             }
@@ -1785,55 +1785,55 @@ namespace OBVAZA.QProject.Configuration
                             {
                             }
                         }
-                        if (flag)
+                        if (siteFound)
                         {
-                            DirectoryEntry entry3 = new DirectoryEntry("IIS://localhost/w3svc/" + name + "/root");
-                            RegistryKey key3 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                            key3.GetValue("WebSitePath").ToString();
-                            DirectoryEntry parent = this.GetDirectory(entry3, "ISV");
+                            DirectoryEntry rootEntry = new DirectoryEntry("IIS://localhost/w3svc/" + siteName + "/root");
+                            RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                            crmKey.GetValue("WebSitePath").ToString();
+                            DirectoryEntry parent = this.GetDirectory(rootEntry, "ISV");
                             if (parent == null)
                             {
-                                parent = entry3.Children.Add("ISV", "IIsWebDirectory");
+                                parent = rootEntry.Children.Add("ISV", "IIsWebDirectory");
                                 parent.CommitChanges();
                             }
-                            DirectoryEntry entry5 = this.GetDirectory(parent, "OBVAZA");
-                            if (entry5 == null)
+                            DirectoryEntry obvazaEntry = this.GetDirectory(parent, "OBVAZA");
+                            if (obvazaEntry == null)
                             {
                                 parent = parent.Children.Add("OBVAZA", "IIsWebDirectory");
                                 parent.CommitChanges();
                             }
                             else
                             {
-                                parent = entry5;
+                                parent = obvazaEntry;
                             }
-                            DirectoryEntry entry6 = this.GetDirectory(parent, "BRIVELIX");
-                            if (entry6 == null)
+                            DirectoryEntry brivelixEntry = this.GetDirectory(parent, "BRIVELIX");
+                            if (brivelixEntry == null)
                             {
                                 parent = parent.Children.Add("BRIVELIX", "IIsWebDirectory");
                                 parent.CommitChanges();
                             }
                             else
                             {
-                                parent = entry6;
+                                parent = brivelixEntry;
                             }
                             if (!this.VirtualDirExists(parent, "Project"))
                             {
                                 try
                                 {
-                                    DirectoryEntry entry7 = this.GetDirectory(parent, "Project");
-                                    if (entry7 == null)
+                                    DirectoryEntry projectEntry = this.GetDirectory(parent, "Project");
+                                    if (projectEntry == null)
                                     {
                                         parent = parent.Children.Add("Project", "IIsWebVirtualDir");
                                         parent.CommitChanges();
                                     }
                                     else
                                     {
-                                        parent = entry7;
+                                        parent = projectEntry;
                                     }
                                     parent.Invoke("AppCreate", new object[] { false });
                                     parent.CommitChanges();
                                     parent.Close();
-                                    entry3.Close();
+                                    rootEntry.Close();
                                     this.lblSetupIIS.Text = "Completed Sucessfully";
                                     Application.DoEvents();
                                 }
@@ -1854,7 +1854,7 @@ namespace OBVAZA.QProject.Configuration
                             this.lblSetupIIS.Text = "CRM Website cannot be found";
                             Application.DoEvents();
                         }
-                        entry.Close();
+                        w3svcEntry.Close();
                     }
                     catch (SoapException exception)
                     {
