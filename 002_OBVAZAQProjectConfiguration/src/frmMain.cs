@@ -722,11 +722,10 @@ namespace OBVAZA.QProject.Configuration
             try
             {
                 this.Width = 0x201;
-                double num = this.InstalledVersion();
-                if (num != -1.0)
+                double installedVersion = this.InstalledVersion();
+                if (installedVersion != -1.0)
                 {
-                    frmMain main = this;
-                    main.Text = main.Text + " (Installed Version: " + num + ")";
+                    this.Text = this.Text + " (Installed Version: " + installedVersion + ")";
                 }
                 if (this.isAutoInstall || this.isAutoUninstall)
                 {
@@ -1874,8 +1873,7 @@ namespace OBVAZA.QProject.Configuration
 
         private void lblImportEntitiesStatus_TextChanged(object sender, EventArgs e)
         {
-            TextBox box = this.txtLogOutput;
-            box.Text = box.Text + ((Label)sender).Text + Environment.NewLine;
+            this.txtLogOutput.Text = this.txtLogOutput.Text + ((Label)sender).Text + Environment.NewLine;
             this.txtLogOutput.SelectionStart = this.txtLogOutput.Text.Length;
             this.txtLogOutput.ScrollToCaret();
             this.txtLogOutput.Refresh();
@@ -2013,7 +2011,7 @@ namespace OBVAZA.QProject.Configuration
             try
             {
                 StreamReader reader = File.OpenText("../version.txt");
-                string s=reader.ReadToEnd();
+                string versionText=reader.ReadToEnd();
                 try
                 {
                     reader.Close();
@@ -2021,7 +2019,7 @@ namespace OBVAZA.QProject.Configuration
                 catch
                 {
                 }
-                return double.Parse(s);
+                return double.Parse(versionText);
             }
             catch
             {
@@ -2044,15 +2042,15 @@ namespace OBVAZA.QProject.Configuration
 
         public static string GetPageAsString(Uri address)
         {
-            string str = "";
+            string page = "";
             HttpWebRequest request = WebRequest.Create(address) as HttpWebRequest;
             request.Credentials = CredentialCache.DefaultCredentials;
             using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
             {
                 StreamReader reader = new StreamReader(response.GetResponseStream(),Encoding.UTF8);
-                str = reader.ReadToEnd();
+                page = reader.ReadToEnd();
             }
-            return str;
+            return page;
         }
 
         private static string GetDefaultBrowserPath()
@@ -2189,11 +2187,11 @@ namespace OBVAZA.QProject.Configuration
 
         private void btnUpdate_Click(object sender, EventArgs e)
         {
-            double num = this.CurrentVersion();
-            double num2 = this.InstalledVersion();
-            if ((num != -1.0) && (num2 != -1.0))
+            double currentVersion = this.CurrentVersion();
+            double installedVersion = this.InstalledVersion();
+            if ((currentVersion != -1.0) && (installedVersion != -1.0))
             {
-                if (num > num2)
+                if (currentVersion > installedVersion)
                 {
                     if (MessageBox.Show("A newer version of Q-Project is available would you like to install it?", "Update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
@@ -2876,8 +2874,8 @@ namespace OBVAZA.QProject.Configuration
         private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
             string path = "configlog.txt";
-            string[] textArray1 = new string[] { DateTime.Now.ToShortTimeString(), " ", DateTime.Now.ToShortDateString(), Environment.NewLine, this.txtLogOutput.Text };
-            File.AppendAllText(path, string.Concat(textArray1));
+            string[] logParts = new string[] { DateTime.Now.ToShortTimeString(), " ", DateTime.Now.ToShortDateString(), Environment.NewLine, this.txtLogOutput.Text };
+            File.AppendAllText(path, string.Concat(logParts));
         }
 
         private void btnNext_Click(object sender, EventArgs e)
