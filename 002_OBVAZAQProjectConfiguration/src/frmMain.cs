@@ -2220,53 +2220,53 @@ namespace OBVAZA.QProject.Configuration
 
         public static void ZipFiles(string inputFolderPath, string outputPathAndFile, string password)
         {
-            ArrayList objArray = GenerateFileList(inputFolderPath);
+            ArrayList fileList = GenerateFileList(inputFolderPath);
             int length = Directory.GetParent(inputFolderPath).ToString().Length;
             length++;
             FileStream baseInputStream = null;
-            string name = inputFolderPath + @"\" + outputPathAndFile;
-            ICSharpCode.SharpZipLib.Zip.ZipOutputStream stream2 = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(name));
+            string zipPath = inputFolderPath + @"\" + outputPathAndFile;
+            ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zipPath));
             if ((password != null) && (password != string.Empty))
             {
-                stream2.Password = password;
+                zipStream.Password = password;
             }
-            stream2.SetLevel(9);
+            zipStream.SetLevel(9);
             ICSharpCode.SharpZipLib.Zip.ZipEntry entry = null;
-            foreach (string str2 in objArray)
+            foreach (string file in fileList)
             {
-                entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(str2.Remove(0, length));
-                stream2.PutNextEntry(entry);
-                if (!str2.EndsWith("/"))
+                entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(file.Remove(0, length));
+                zipStream.PutNextEntry(entry);
+                if (!file.EndsWith("/"))
                 {
-                    baseInputStream = File.OpenRead(str2);
+                    baseInputStream = File.OpenRead(file);
                     byte[] buffer = new byte[baseInputStream.Length];
                     baseInputStream.Read(buffer, 0, buffer.Length);
-                    stream2.Write(buffer, 0, buffer.Length);
+                    zipStream.Write(buffer, 0, buffer.Length);
                     baseInputStream.Close();
                 }
             }
-            stream2.Finish();
-            stream2.Close();
+            zipStream.Finish();
+            zipStream.Close();
         }
 
         private static ArrayList GenerateFileList(string Dir)
         {
             ArrayList list = new ArrayList();
-            bool flag = true;
-            foreach (string str in Directory.GetFiles(Dir))
+            bool noFiles = true;
+            foreach (string file in Directory.GetFiles(Dir))
             {
-                list.Add(str);
-                flag = false;
+                list.Add(file);
+                noFiles = false;
             }
-            if (flag && (Directory.GetDirectories(Dir).Length == 0))
+            if (noFiles && (Directory.GetDirectories(Dir).Length == 0))
             {
                 list.Add(Dir + "/");
             }
-            foreach (string str in Directory.GetDirectories(Dir))
+            foreach (string subDir in Directory.GetDirectories(Dir))
             {
-                foreach (object obj2 in GenerateFileList(str))
+                foreach (object path in GenerateFileList(subDir))
                 {
-                    list.Add(obj2);
+                    list.Add(path);
                 }
             }
             return list;
@@ -2274,21 +2274,21 @@ namespace OBVAZA.QProject.Configuration
 
         public static void UnZipFiles(string zipPathAndFile, string outputFolder, string password, bool deleteZipFile)
         {
-            ICSharpCode.SharpZipLib.Zip.ZipInputStream stream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipPathAndFile));
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream zipStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipPathAndFile));
             if ((password != null) && (password != string.Empty))
             {
-                stream.Password = password;
+                zipStream.Password = password;
             }
             ICSharpCode.SharpZipLib.Zip.ZipEntry nextEntry = null;
-            while ((nextEntry = stream.GetNextEntry()) != null)
+            while ((nextEntry = zipStream.GetNextEntry()) != null)
             {
                 string directoryName = outputFolder;
-                string str2 = Path.GetFileName(nextEntry.Name);
+                string fileName = Path.GetFileName(nextEntry.Name);
                 if (directoryName != "")
                 {
                     Directory.CreateDirectory(directoryName);
                 }
-                if ((str2 != string.Empty) && (nextEntry.Name.IndexOf(".ini") < 0))
+                if ((fileName != string.Empty) && (nextEntry.Name.IndexOf(".ini") < 0))
                 {
                     string path = directoryName + @"\" + nextEntry.Name;
                     path = path.Replace(@"\ ", @"\");
@@ -2297,27 +2297,27 @@ namespace OBVAZA.QProject.Configuration
                     {
                         continue;
                     }
-                    string str4 = Path.GetDirectoryName(path);
-                    if (!Directory.Exists(str4))
+                    string entryDirectory = Path.GetDirectoryName(path);
+                    if (!Directory.Exists(entryDirectory))
                     {
-                        Directory.CreateDirectory(str4);
+                        Directory.CreateDirectory(entryDirectory);
                     }
-                    FileStream stream3 = File.Create(path);
+                    FileStream fileStream = File.Create(path);
                     int count = 0x800;
                     byte[] buffer = new byte[0x800];
                     while (true)
                     {
-                        count = stream.Read(buffer, 0, buffer.Length);
+                        count = zipStream.Read(buffer, 0, buffer.Length);
                         if (count <= 0)
                         {
-                            stream3.Close();
+                            fileStream.Close();
                             break;
                         }
-                        stream3.Write(buffer, 0, count);
+                        fileStream.Write(buffer, 0, count);
                     }
                 }
             }
-            stream.Close();
+            zipStream.Close();
             if (deleteZipFile)
             {
                 File.Delete(zipPathAndFile);
