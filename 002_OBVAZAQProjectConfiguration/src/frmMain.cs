@@ -2340,19 +2340,19 @@ namespace OBVAZA.QProject.Configuration
                 this.lblRegisterPlugIns.Text = "Loading Assembly";
                 Application.DoEvents();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                string str = key.GetValue("CRM_Server_InstallDir").ToString() + @"\Server\bin\assembly";
-                Assembly assembly = Assembly.LoadFile(str + @"\OBVAZA.ProjectPlugins.dll");
+                string assemblyDir = key.GetValue("CRM_Server_InstallDir").ToString() + @"\Server\bin\assembly";
+                Assembly assembly = Assembly.LoadFile(assemblyDir + @"\OBVAZA.ProjectPlugins.dll");
                 this.lblRegisterPlugIns.Text = "Registering Plug-In";
                 Application.DoEvents();
-                pluginassembly entity = new pluginassembly();
-                entity.name = assembly.GetName().Name;
-                entity.sourcetype = new Picklist();
-                entity.sourcetype.Value = 1;
-                entity.culture = (assembly.GetName().CultureInfo.ToString() == string.Empty) ? "neutral" : assembly.GetName().CultureInfo.ToString();
-                entity.version = assembly.GetName().Version.ToString();
-                entity.path = @"OBVAZA.ProjectPlugins.dll";
-                entity.isolationmode = new Picklist();
-                entity.isolationmode.Value = 2;
+                pluginassembly pluginAssembly = new pluginassembly();
+                pluginAssembly.name = assembly.GetName().Name;
+                pluginAssembly.sourcetype = new Picklist();
+                pluginAssembly.sourcetype.Value = 1;
+                pluginAssembly.culture = (assembly.GetName().CultureInfo.ToString() == string.Empty) ? "neutral" : assembly.GetName().CultureInfo.ToString();
+                pluginAssembly.version = assembly.GetName().Version.ToString();
+                pluginAssembly.path = @"OBVAZA.ProjectPlugins.dll";
+                pluginAssembly.isolationmode = new Picklist();
+                pluginAssembly.isolationmode.Value = 2;
 
                 this.lblRegisterPlugIns.Text = "Registering Plug-In Steps and Images";
                 Application.DoEvents();
@@ -2378,65 +2378,65 @@ namespace OBVAZA.QProject.Configuration
                 };
                 #endregion
                 #region InvoiceDetail - Create
-                 SdkMessageProcessingStepRegistration inoviceDetailCreateStep = new SdkMessageProcessingStepRegistration();
-                inoviceDetailCreateStep.MessageName = "Create";
-                inoviceDetailCreateStep.PrimaryEntityName = "invoicedetail";
-                inoviceDetailCreateStep.Stage = 50;
-                inoviceDetailCreateStep.SupportedDeployment = 0;
-                inoviceDetailCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailCreateStep.Description = "Create of invoicedetail in Pre Pipeline";
-                inoviceDetailCreateStep.Mode = 0;
+                 SdkMessageProcessingStepRegistration invoiceDetailCreateStep = new SdkMessageProcessingStepRegistration();
+                invoiceDetailCreateStep.MessageName = "Create";
+                invoiceDetailCreateStep.PrimaryEntityName = "invoicedetail";
+                invoiceDetailCreateStep.Stage = 50;
+                invoiceDetailCreateStep.SupportedDeployment = 0;
+                invoiceDetailCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailCreateStep.Description = "Create of invoicedetail in Pre Pipeline";
+                invoiceDetailCreateStep.Mode = 0;
 
-                SdkMessageProcessingStepImageRegistration inoviceDetailStepImage = new SdkMessageProcessingStepImageRegistration();
-                inoviceDetailStepImage.ImageType = 1;
-                inoviceDetailStepImage.EntityAlias = "InvoiceLineIMG";
-                inoviceDetailStepImage.Attributes = new string[] { "invoiceid" };
-                inoviceDetailStepImage.MessagePropertyName = "id";
-                inoviceDetailCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
-                    inoviceDetailStepImage
+                SdkMessageProcessingStepImageRegistration invoiceDetailCreateStepImage = new SdkMessageProcessingStepImageRegistration();
+                invoiceDetailCreateStepImage.ImageType = 1;
+                invoiceDetailCreateStepImage.EntityAlias = "InvoiceLineIMG";
+                invoiceDetailCreateStepImage.Attributes = new string[] { "invoiceid" };
+                invoiceDetailCreateStepImage.MessagePropertyName = "id";
+                invoiceDetailCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
+                    invoiceDetailCreateStepImage
                 };
 
 
                 #endregion
                 #region Invoice - Create
-                SdkMessageProcessingStepRegistration inoviceCreateStep = new SdkMessageProcessingStepRegistration();
-                inoviceCreateStep.MessageName = "Create";
-                inoviceCreateStep.PrimaryEntityName = "invoice";
-                inoviceCreateStep.Stage = 50;
-                inoviceCreateStep.SupportedDeployment = 0;
-                inoviceCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceCreateStep.Description = "Create of invoice in Pre Pipeline";
-                inoviceCreateStep.Mode = 0;
+                SdkMessageProcessingStepRegistration invoiceCreateStep = new SdkMessageProcessingStepRegistration();
+                invoiceCreateStep.MessageName = "Create";
+                invoiceCreateStep.PrimaryEntityName = "invoice";
+                invoiceCreateStep.Stage = 50;
+                invoiceCreateStep.SupportedDeployment = 0;
+                invoiceCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceCreateStep.Description = "Create of invoice in Pre Pipeline";
+                invoiceCreateStep.Mode = 0;
 
-                SdkMessageProcessingStepImageRegistration inoviceCreateStepImage = new SdkMessageProcessingStepImageRegistration();
-                inoviceCreateStepImage.ImageType = 1;
-                inoviceCreateStepImage.EntityAlias = "InvoiceIMG";
-                inoviceCreateStepImage.Attributes = new string[] { "obvaza_tax", "obvaza_totalinctax", "customerid", "invoiceid", "totalamount" };
-                inoviceCreateStepImage.MessagePropertyName = "id";
-                inoviceCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
-                    inoviceCreateStepImage
+                SdkMessageProcessingStepImageRegistration invoiceCreateStepImage = new SdkMessageProcessingStepImageRegistration();
+                invoiceCreateStepImage.ImageType = 1;
+                invoiceCreateStepImage.EntityAlias = "InvoiceIMG";
+                invoiceCreateStepImage.Attributes = new string[] { "obvaza_tax", "obvaza_totalinctax", "customerid", "invoiceid", "totalamount" };
+                invoiceCreateStepImage.MessagePropertyName = "id";
+                invoiceCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
+                    invoiceCreateStepImage
                 };
                 #endregion
                 #region InvoiceDetail - Update
-                SdkMessageProcessingStepRegistration inoviceDetailUpdateStep = new SdkMessageProcessingStepRegistration();
-                inoviceDetailUpdateStep.MessageName = "Update";
-                inoviceDetailUpdateStep.PrimaryEntityName = "invoicedetail";
-                inoviceDetailUpdateStep.Stage = 50;
-                inoviceDetailUpdateStep.SupportedDeployment = 0;
-                inoviceDetailUpdateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailUpdateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailUpdateStep.Description = "Update of invoicedetail in Pre Pipeline";
-                inoviceDetailUpdateStep.Mode = 0;
+                SdkMessageProcessingStepRegistration invoiceDetailUpdateStep = new SdkMessageProcessingStepRegistration();
+                invoiceDetailUpdateStep.MessageName = "Update";
+                invoiceDetailUpdateStep.PrimaryEntityName = "invoicedetail";
+                invoiceDetailUpdateStep.Stage = 50;
+                invoiceDetailUpdateStep.SupportedDeployment = 0;
+                invoiceDetailUpdateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailUpdateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailUpdateStep.Description = "Update of invoicedetail in Pre Pipeline";
+                invoiceDetailUpdateStep.Mode = 0;
 
-                SdkMessageProcessingStepImageRegistration inoviceDetailUpdateStepImage = new SdkMessageProcessingStepImageRegistration();
-                inoviceDetailUpdateStepImage.ImageType = 1;
-                inoviceDetailUpdateStepImage.EntityAlias = "InvoiceLineIMG";
-                inoviceDetailUpdateStepImage.Attributes = new string[] { "invoiceid" };
-                inoviceDetailUpdateStepImage.MessagePropertyName = "Target";
-                inoviceDetailUpdateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
-                    inoviceDetailUpdateStepImage
+                SdkMessageProcessingStepImageRegistration invoiceDetailUpdateStepImage = new SdkMessageProcessingStepImageRegistration();
+                invoiceDetailUpdateStepImage.ImageType = 1;
+                invoiceDetailUpdateStepImage.EntityAlias = "InvoiceLineIMG";
+                invoiceDetailUpdateStepImage.Attributes = new string[] { "invoiceid" };
+                invoiceDetailUpdateStepImage.MessagePropertyName = "Target";
+                invoiceDetailUpdateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
+                    invoiceDetailUpdateStepImage
                 };
                 #endregion
 
@@ -2703,10 +2703,10 @@ namespace OBVAZA.QProject.Configuration
                 }
                 else
                 {
-                    lsSDKsteps.Add(inoviceCreateStep);
+                    lsSDKsteps.Add(invoiceCreateStep);
                     lsSDKsteps.Add(invoiceUpdateStep);
-                    lsSDKsteps.Add(inoviceDetailCreateStep);
-                    lsSDKsteps.Add(inoviceDetailUpdateStep);
+                    lsSDKsteps.Add(invoiceDetailCreateStep);
+                    lsSDKsteps.Add(invoiceDetailUpdateStep);
 
                     lsSDKsteps.Add(quoteCreateStep);
                     lsSDKsteps.Add(quoteUpdateStep);
@@ -2730,7 +2730,7 @@ namespace OBVAZA.QProject.Configuration
                 try
                 {
                     RegisterSolutionRequest request = new RegisterSolutionRequest();
-                    request.PluginAssembly = entity;
+                    request.PluginAssembly = pluginAssembly;
                     request.Steps = lsSDKsteps.ToArray();
                     RegisterSolutionResponse response = (RegisterSolutionResponse)this.serviceWrapper.crmService.Execute(request);
                     this.lblRegisterPlugIns.Text = "Completed Sucessfully";
@@ -2762,7 +2762,7 @@ namespace OBVAZA.QProject.Configuration
                     try
                     {
                         RegisterSolutionRequest request = new RegisterSolutionRequest();
-                        request.PluginAssembly = entity;
+                        request.PluginAssembly = pluginAssembly;
                         request.Steps = lsSDKsteps.ToArray();
                         RegisterSolutionResponse response = (RegisterSolutionResponse)this.serviceWrapper.crmService.Execute(request);
                         this.lblRegisterPlugIns.Text = "Completed Sucessfully";
