@@ -2892,7 +2892,7 @@ namespace OBVAZA.QProject.Configuration
                     this.serviceWrapper = new BRIVELIX.WebServiceWrapper.CrmWrapper(((ListItem)this.cboOrgs.SelectedItem).sValue);
                     this.serviceWrapper.crmService.Timeout = 0x5b8d80;
                 }
-                bool flag = false;
+                bool isvChanged = false;
 
                 ExportXmlRequest exportRequest = new ExportXmlRequest();
                 exportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
@@ -2904,13 +2904,13 @@ namespace OBVAZA.QProject.Configuration
                 backupXmlDoc.XmlResolver = null;
                 backupXmlDoc.LoadXml(exportResponse.ExportXml);
 
-                XmlNode ISVnode;
+                XmlNode rootNode;
                 try
                 {
-                    ISVnode = xmlDoc.GetElementsByTagName("Root")[0];
+                    rootNode = xmlDoc.GetElementsByTagName("Root")[0];
                     try
                     {
-                        XmlNode nodeMenuBar = ((XmlElement)ISVnode).GetElementsByTagName("MenuBar")[0];
+                        XmlNode nodeMenuBar = ((XmlElement)rootNode).GetElementsByTagName("MenuBar")[0];
                         if (nodeMenuBar != null)
                         {
                             foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes.Cast<XmlNode>().ToList())
@@ -2923,7 +2923,7 @@ namespace OBVAZA.QProject.Configuration
                                         if (nodeTitles.Attributes["Text"].Value == "ISV")
                                         {
                                             nodelMenu.ParentNode.RemoveChild(nodelMenu);
-                                            flag = true;
+                                            isvChanged = true;
                                             break;
                                         }
                                     } 
@@ -2937,7 +2937,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     try
                     {
-                        XmlNode nodeToolBar = ((XmlElement)ISVnode).GetElementsByTagName("ToolBar")[0];
+                        XmlNode nodeToolBar = ((XmlElement)rootNode).GetElementsByTagName("ToolBar")[0];
                         ArrayList lsChildNodes = new ArrayList();
                         if (nodeToolBar != null)
                         {
@@ -2953,7 +2953,7 @@ namespace OBVAZA.QProject.Configuration
                                             nodeTitles.Attributes["Text"].Value == "Both")
                                         {
                                             lsChildNodes.Add(nodelToolBar);
-                                            flag = true;
+                                            isvChanged = true;
                                         }
                                     }
                                 }
@@ -2972,7 +2972,7 @@ namespace OBVAZA.QProject.Configuration
                 catch
                 {
                 }
-                if (flag)
+                if (isvChanged)
                 {
                     this.lblISVStatus.Text = "Saving Backup of ISV.Config - Test Button Removal";
                     Application.DoEvents();
@@ -3055,7 +3055,7 @@ namespace OBVAZA.QProject.Configuration
                     this.serviceWrapper = new BRIVELIX.WebServiceWrapper.CrmWrapper(((ListItem)this.cboOrgs.SelectedItem).sValue);
                     this.serviceWrapper.crmService.Timeout = 0x5b8d80;
                 }
-                bool flag = false;
+                bool isvChanged = false;
                 
                 ExportXmlRequest exportRequest = new ExportXmlRequest();
                 exportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
@@ -3067,12 +3067,12 @@ namespace OBVAZA.QProject.Configuration
                 backupXmlDoc.XmlResolver = null;
                 backupXmlDoc.LoadXml(exportResponse.ExportXml);
                 
-                XmlNode entityInvoice = this.FindISVEntityNode(xmlDoc.FirstChild, "account");
-                if (entityInvoice != null)
+                XmlNode accountNode = this.FindISVEntityNode(xmlDoc.FirstChild, "account");
+                if (accountNode != null)
                 {
                     try
                     {
-                        XmlNode nodeMenuBar = ((XmlElement)entityInvoice).GetElementsByTagName("MenuBar")[0];
+                        XmlNode nodeMenuBar = ((XmlElement)accountNode).GetElementsByTagName("MenuBar")[0];
                         if (nodeMenuBar != null)
                         {
                             foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes.Cast<XmlNode>().ToList())
@@ -3085,7 +3085,7 @@ namespace OBVAZA.QProject.Configuration
                                         if (nodeTitles.Attributes["Text"].Value == "ISV.NEW")
                                         {
                                             nodelMenu.ParentNode.RemoveChild(nodelMenu);
-                                            flag = true;
+                                            isvChanged = true;
                                             break;
                                         }
                                     } 
@@ -3099,7 +3099,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     try
                     {
-                        XmlNode nodeToolBar = ((XmlElement)entityInvoice).GetElementsByTagName("ToolBar")[0];
+                        XmlNode nodeToolBar = ((XmlElement)accountNode).GetElementsByTagName("ToolBar")[0];
                         ArrayList lsChildNodes = new ArrayList();
                         if (nodeToolBar != null)
                         {
@@ -3116,7 +3116,7 @@ namespace OBVAZA.QProject.Configuration
                                             nodeTitles.Attributes["Text"].Value == "asdf")
                                         {
                                             lsChildNodes.Add(nodelToolBar);
-                                            flag = true;
+                                            isvChanged = true;
                                         }
                                     }
                                 }
@@ -3133,7 +3133,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     try
                     {
-                        XmlNode NavigationBarNode = ((XmlElement)entityInvoice).GetElementsByTagName("NavBar")[0];
+                        XmlNode NavigationBarNode = ((XmlElement)accountNode).GetElementsByTagName("NavBar")[0];
                         ArrayList lsChildNodes = new ArrayList();
                         if (NavigationBarNode != null)
                         {
@@ -3157,7 +3157,7 @@ namespace OBVAZA.QProject.Configuration
                                             nodeTitles.Attributes["Text"].Value.ToLower() == "isv service")
                                         {
                                             lsChildNodes.Add(NodelNavigationBar);
-                                            flag = true;
+                                            isvChanged = true;
                                         }
                                     }
                                 }
@@ -3177,7 +3177,7 @@ namespace OBVAZA.QProject.Configuration
                     {
                     }
                     XmlNode nodeGrid = null;
-                    foreach (XmlNode node in entityInvoice.ChildNodes)
+                    foreach (XmlNode node in accountNode.ChildNodes)
                     {
                         if (node.Name.ToLower() == "grid")
                         {
@@ -3185,7 +3185,7 @@ namespace OBVAZA.QProject.Configuration
                             break;
                         }
                     }
-                    ArrayList lsChildNodes2 = new ArrayList();
+                    ArrayList gridChildNodes = new ArrayList();
                     if (nodeGrid != null)
                     {
                         XmlNode nodeMenuBar = null;
@@ -3226,8 +3226,8 @@ namespace OBVAZA.QProject.Configuration
                                                 if (nodeTitles.Attributes["Text"].Value.ToLower() == "test" ||
                                                     nodeTitles.Attributes["Text"].Value.ToLower() == "web only")
                                                 {
-                                                    lsChildNodes2.Add(nodelToolBar);
-                                                    flag = true;
+                                                    gridChildNodes.Add(nodelToolBar);
+                                                    isvChanged = true;
                                                 }
                                             }
                                             catch
@@ -3236,9 +3236,9 @@ namespace OBVAZA.QProject.Configuration
                                         }
                                     }
                                 }
-                                for (int i = 0; i < lsChildNodes2.Count; i++)
+                                for (int i = 0; i < gridChildNodes.Count; i++)
                                 {
-                                    XmlNode item = (XmlNode)lsChildNodes2[i];
+                                    XmlNode item = (XmlNode)gridChildNodes[i];
                                     item.ParentNode.RemoveChild(item);
                                 }
                                 if (nodeButtons.ChildNodes.Count == 0)
@@ -3246,7 +3246,7 @@ namespace OBVAZA.QProject.Configuration
                                     nodeButtons.ParentNode.RemoveChild(nodeButtons);
                                 }
                             }
-                            lsChildNodes2 = new ArrayList();
+                            gridChildNodes = new ArrayList();
                             if (actionsmenu != null)
                             {
                                 foreach (XmlNode nodelToolBar in actionsmenu.ChildNodes)
@@ -3264,8 +3264,8 @@ namespace OBVAZA.QProject.Configuration
                                                     nodeTitles.Attributes["Text"].Value.ToLower() == "test sub 1" ||
                                                     nodeTitles.Attributes["Text"].Value.ToLower() == "test sub 2")
                                                 {
-                                                    lsChildNodes2.Add(nodelToolBar);
-                                                    flag = true;
+                                                    gridChildNodes.Add(nodelToolBar);
+                                                    isvChanged = true;
                                                 }
                                             }
                                             catch
@@ -3274,9 +3274,9 @@ namespace OBVAZA.QProject.Configuration
                                         }
                                     }
                                 }
-                                for (int i = 0; i < lsChildNodes2.Count; i++)
+                                for (int i = 0; i < gridChildNodes.Count; i++)
                                 {
-                                    XmlNode item = (XmlNode)lsChildNodes2[i];
+                                    XmlNode item = (XmlNode)gridChildNodes[i];
                                     item.ParentNode.RemoveChild(item);
                                 }
                                 if (actionsmenu.ChildNodes.Count == 0)
@@ -3287,7 +3287,7 @@ namespace OBVAZA.QProject.Configuration
                         }
                     }
                 }
-                if (flag)
+                if (isvChanged)
                 {
                     this.lblISVStatus.Text = "Saving Backup of ISV.Config - Account Test Button Removal";
                     Application.DoEvents();
