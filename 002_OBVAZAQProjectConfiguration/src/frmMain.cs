@@ -553,8 +553,8 @@ namespace OBVAZA.QProject.Configuration
 
                 this.lblImportEntitiesStatus.Text = "Publishing All CRM Customizations";
                 Application.DoEvents();
-                PublishAllXmlRequest request3 = new PublishAllXmlRequest();
-                this.serviceWrapper.crmService.Execute(request3);
+                PublishAllXmlRequest publishRequest = new PublishAllXmlRequest();
+                this.serviceWrapper.crmService.Execute(publishRequest);
                 this.lblImportEntitiesStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
             }
@@ -563,9 +563,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblImportEntitiesStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblImportEntitiesStatus.Text = exception2.Message;
+                this.lblImportEntitiesStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -589,66 +589,66 @@ namespace OBVAZA.QProject.Configuration
                     {
                         relationship.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
                         relationship.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        UpdateRelationshipRequest request4 = new UpdateRelationshipRequest();
-                        request4.Relationship = relationship;
-                        request4.MergeLabels = false;
-                        serviceWrapper.metaService.Execute(request4);
+                        UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
+                        updateRequest.Relationship = relationship;
+                        updateRequest.MergeLabels = false;
+                        serviceWrapper.metaService.Execute(updateRequest);
                     }
                     catch (SoapException exception)
                     {
                         BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                     }
                 }
             }
-            foreach (ManyToManyMetadata metadata in response.EntityMetadata.ManyToManyRelationships)
+            foreach (ManyToManyMetadata manyToManyRelationship in response.EntityMetadata.ManyToManyRelationships)
             {
-                if (metadata.IsCustomRelationship.Value)
+                if (manyToManyRelationship.IsCustomRelationship.Value)
                 {
                     try
                     {
-                        metadata.Entity1AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
-                        metadata.Entity1AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        metadata.Entity2AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
-                        metadata.Entity2AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        UpdateRelationshipRequest request5 = new UpdateRelationshipRequest();
-                        request5.Relationship = metadata;
-                        request5.MergeLabels = false;
-                        serviceWrapper.metaService.Execute(request5);
+                        manyToManyRelationship.Entity1AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
+                        manyToManyRelationship.Entity1AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
+                        manyToManyRelationship.Entity2AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
+                        manyToManyRelationship.Entity2AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
+                        UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
+                        updateRequest.Relationship = manyToManyRelationship;
+                        updateRequest.MergeLabels = false;
+                        serviceWrapper.metaService.Execute(updateRequest);
                     }
-                    catch (SoapException exception3)
+                    catch (SoapException exception)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception3.Detail.InnerText + " =:= " + exception3.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                     }
-                    catch (Exception exception4)
+                    catch (Exception ex)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception4.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                     }
                 }
             }
-            foreach (OneToManyMetadata metadata2 in response.EntityMetadata.ManyToOneRelationships)
+            foreach (OneToManyMetadata manyToOneRelationship in response.EntityMetadata.ManyToOneRelationships)
             {
-                if (metadata2.IsCustomRelationship.Value)
+                if (manyToOneRelationship.IsCustomRelationship.Value)
                 {
                     try
                     {
-                        metadata2.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
-                        metadata2.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
-                        UpdateRelationshipRequest request7 = new UpdateRelationshipRequest();
-                        request7.Relationship = metadata2;
-                        request7.MergeLabels = false;
-                        serviceWrapper.metaService.Execute(request7);
+                        manyToOneRelationship.AssociatedMenuBehavior = new CrmAssociatedMenuBehavior();
+                        manyToOneRelationship.AssociatedMenuBehavior.Value = AssociatedMenuBehavior.DoNotDisplay;
+                        UpdateRelationshipRequest updateRequest = new UpdateRelationshipRequest();
+                        updateRequest.Relationship = manyToOneRelationship;
+                        updateRequest.MergeLabels = false;
+                        serviceWrapper.metaService.Execute(updateRequest);
                     }
-                    catch (SoapException exception5)
+                    catch (SoapException exception)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception5.Detail.InnerText + " =:= " + exception5.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                     }
-                    catch (Exception exception6)
+                    catch (Exception ex)
                     {
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception6.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                     }
                 }
             }
@@ -678,26 +678,26 @@ namespace OBVAZA.QProject.Configuration
                     stream.Write(exportCompressedXml, 0, exportCompressedXml.Length);
                     stream.Close();
                 }
-                ExportXmlRequest request2 = new ExportXmlRequest();
-                request2.ParameterXml = "<importexportxml>\r\n                                                <entities>\r\n                                                        <entity>account</entity>\r\n                                                        <entity>contact</entity>\r\n                                                </entities>\r\n                                                <nodes/>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
-                ExportXmlResponse response2 = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(request2);
+                ExportXmlRequest accountContactExportRequest = new ExportXmlRequest();
+                accountContactExportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities>\r\n                                                        <entity>account</entity>\r\n                                                        <entity>contact</entity>\r\n                                                </entities>\r\n                                                <nodes/>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
+                ExportXmlResponse accountContactExport = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(accountContactExportRequest);
                 this.lblImportEntitiesStatus.Text = "Importing Q-Project Customizations";
                 Application.DoEvents();
                 
-                ImportCompressedAllXmlRequest request3 = new ImportCompressedAllXmlRequest();
-                request3.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities;
-                ImportCompressedAllXmlResponse response3 = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(request3);
-                request3 = new ImportCompressedAllXmlRequest();
-                request3.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities_a_and_c;
-                ImportCompressedAllXmlResponse response4 = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(request3);
+                ImportCompressedAllXmlRequest importRequest = new ImportCompressedAllXmlRequest();
+                importRequest.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities;
+                ImportCompressedAllXmlResponse entitiesImportResponse = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(importRequest);
+                importRequest = new ImportCompressedAllXmlRequest();
+                importRequest.CompressedCustomizationXml = global::OBVAZA.QProject.Configuration.Properties.Resources._001_q_project_entities_a_and_c;
+                ImportCompressedAllXmlResponse accountContactImportResponse = (ImportCompressedAllXmlResponse)this.serviceWrapper.crmService.Execute(importRequest);
 
-                ImportAllXmlRequest request4 = new ImportAllXmlRequest();
-                request4.CustomizationXml = response2.ExportXml;
-                this.serviceWrapper.crmService.Execute(request4);
+                ImportAllXmlRequest restoreRequest = new ImportAllXmlRequest();
+                restoreRequest.CustomizationXml = accountContactExport.ExportXml;
+                this.serviceWrapper.crmService.Execute(restoreRequest);
                 this.lblImportEntitiesStatus.Text = "Publishing All CRM Customizations";
                 Application.DoEvents();
-                PublishAllXmlRequest request5 = new PublishAllXmlRequest();
-                this.serviceWrapper.crmService.Execute(request5);
+                PublishAllXmlRequest publishRequest = new PublishAllXmlRequest();
+                this.serviceWrapper.crmService.Execute(publishRequest);
                 this.lblImportEntitiesStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
             }
@@ -707,10 +707,10 @@ namespace OBVAZA.QProject.Configuration
                 this.lblImportEntitiesStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
-                this.lblImportEntitiesStatus.Text = exception2.Message;
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
+                this.lblImportEntitiesStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -722,11 +722,10 @@ namespace OBVAZA.QProject.Configuration
             try
             {
                 this.Width = 0x201;
-                double num = this.InstalledVersion();
-                if (num != -1.0)
+                double installedVersion = this.InstalledVersion();
+                if (installedVersion != -1.0)
                 {
-                    frmMain main = this;
-                    main.Text = main.Text + " (Installed Version: " + num + ")";
+                    this.Text = this.Text + " (Installed Version: " + installedVersion + ")";
                 }
                 if (this.isAutoInstall || this.isAutoUninstall)
                 {
@@ -767,9 +766,9 @@ namespace OBVAZA.QProject.Configuration
             {
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
             }
         }
 
@@ -816,9 +815,9 @@ namespace OBVAZA.QProject.Configuration
             {
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
             }
             return false;
         }
@@ -847,27 +846,27 @@ namespace OBVAZA.QProject.Configuration
                 doc.XmlResolver = null;
                 doc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "SiteMap_xml_before_remove*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_remove_" + num + ".xml");
+                backupNumber++;
+                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_remove_" + backupNumber + ".xml");
                 this.lblSiteMapStatus.Text = "Customizing SiteMap.xml";
                 Application.DoEvents();
                 SiteMapCustomizer customizer = new SiteMapCustomizer(doc);
@@ -876,9 +875,9 @@ namespace OBVAZA.QProject.Configuration
 
                 this.lblSiteMapStatus.Text = "Importing Modified SiteMap.xml";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = customizer.Xml.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = customizer.Xml.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblSiteMapStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -888,9 +887,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSiteMapStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblSiteMapStatus.Text = exception2.Message;
+                this.lblSiteMapStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -923,27 +922,27 @@ namespace OBVAZA.QProject.Configuration
                 doc.XmlResolver = null;
                 doc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "SiteMap_xml_before_install*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_install_" + num + ".xml");
+                backupNumber++;
+                doc.Save(Environment.CurrentDirectory + @"\Backups\SiteMap_xml_before_install_" + backupNumber + ".xml");
 
                 this.lblSiteMapStatus.Text = "Customizing SiteMap.xml";
                 Application.DoEvents();
@@ -959,41 +958,41 @@ namespace OBVAZA.QProject.Configuration
                 group.Id = "qproject";
                 group.ResourceId = "Group_Extensions";
                 customizer.AddGroup("qproject", group);
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea subArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                subArea.Id = "obvaza_q_project";
-                subArea.Entity = "obvaza_q_project";
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area3 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                area3.Id = "obvaza_q_projecttask";
-                area3.Entity = "obvaza_q_projecttask";
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area4 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                area4.Id = "obvaza_q_projectjob";
-                area4.Entity = "obvaza_q_projectjob";
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area5 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                area5.Id = "obvaza_qprojectrisk";
-                area5.Entity = "obvaza_qprojectrisk";
-                customizer.AddSubArea("qproject", "qproject", subArea);
-                customizer.AddSubArea("qproject", "qproject", area3);
-                customizer.AddSubArea("qproject", "qproject", area4);
-                customizer.AddSubArea("qproject", "qproject", area5);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea projectSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                projectSubArea.Id = "obvaza_q_project";
+                projectSubArea.Entity = "obvaza_q_project";
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea taskSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                taskSubArea.Id = "obvaza_q_projecttask";
+                taskSubArea.Entity = "obvaza_q_projecttask";
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea jobSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                jobSubArea.Id = "obvaza_q_projectjob";
+                jobSubArea.Entity = "obvaza_q_projectjob";
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea riskSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                riskSubArea.Id = "obvaza_qprojectrisk";
+                riskSubArea.Entity = "obvaza_qprojectrisk";
+                customizer.AddSubArea("qproject", "qproject", projectSubArea);
+                customizer.AddSubArea("qproject", "qproject", taskSubArea);
+                customizer.AddSubArea("qproject", "qproject", jobSubArea);
+                customizer.AddSubArea("qproject", "qproject", riskSubArea);
                 if (!this.isRENRETROInstalled(this.serviceWrapper))
                 {
                     this.lblSiteMapStatus.Text = "Adding Settings to SiteMap.xml";
                     Application.DoEvents();
-                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea area2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
-                    area2.Id = "qproject_settings";
-                    area2.PassParams = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PassParamsType.Entity;
-                    area2.Url = "../../ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx";
-                    area2.Icon = "/ISV/OBVAZA/BRIVELIX/Project/IMG/q-project-logo.gif";
-                    area2.AddTitle("Q-Settings", 0x409);
-                    area2.AddPrivileges("obvaza_qprojectsettings", Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PrivilegeTypes.Read);
-                    customizer.AddSubArea("Settings", "Settings", area2);
+                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea settingsSubArea = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.SiteMap.SubArea();
+                    settingsSubArea.Id = "qproject_settings";
+                    settingsSubArea.PassParams = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PassParamsType.Entity;
+                    settingsSubArea.Url = "../../ISV/OBVAZA/BRIVELIX/Project/qprojectsettings.aspx";
+                    settingsSubArea.Icon = "/ISV/OBVAZA/BRIVELIX/Project/IMG/q-project-logo.gif";
+                    settingsSubArea.AddTitle("Q-Settings", 0x409);
+                    settingsSubArea.AddPrivileges("obvaza_qprojectsettings", Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.PrivilegeTypes.Read);
+                    customizer.AddSubArea("Settings", "Settings", settingsSubArea);
                 }
 
                 this.lblSiteMapStatus.Text = "Importing Modified SiteMap.xml";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = customizer.Xml.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = customizer.Xml.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblSiteMapStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1003,9 +1002,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSiteMapStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblSiteMapStatus.Text = exception2.Message;
+                this.lblSiteMapStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1020,10 +1019,10 @@ namespace OBVAZA.QProject.Configuration
             }
             foreach (XmlNode childNode in startingNode.ChildNodes)
             {
-                XmlNode node = this.FindISVEntityNode(childNode, entityname);
-                if (node != null)
+                XmlNode foundNode = this.FindISVEntityNode(childNode, entityname);
+                if (foundNode != null)
                 {
-                    return node;
+                    return foundNode;
                 }
             }
             return null;
@@ -1053,37 +1052,37 @@ namespace OBVAZA.QProject.Configuration
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "isv_config_before_remove*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_remove_" + num + ".xml");
+                backupNumber++;
+                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_remove_" + backupNumber + ".xml");
                 this.lblISVStatus.Text = "Customizing ISV.Config";
                 Application.DoEvents();
 
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_project";
                 Application.DoEvents();
 
-                XmlNode node = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
-                if (node != null)
+                XmlNode projectNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
+                if (projectNode != null)
                 {
-                    node.ParentNode.RemoveChild(node);
+                    projectNode.ParentNode.RemoveChild(projectNode);
                 }
                 else
                 {
@@ -1092,10 +1091,10 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
-                XmlNode node2 = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
-                if (node2 != null)
+                XmlNode taskNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
+                if (taskNode != null)
                 {
-                    node2.ParentNode.RemoveChild(node2);
+                    taskNode.ParentNode.RemoveChild(taskNode);
                 }
                 else
                 {
@@ -1106,88 +1105,88 @@ namespace OBVAZA.QProject.Configuration
                 {
                     this.lblISVStatus.Text = "Customizing ISV.Config - invoice";
                     Application.DoEvents();
-                    XmlNode node3 = this.FindISVEntityNode(xmlDoc.FirstChild, "invoice");
-                    if (node3 != null)
+                    XmlNode invoiceNode = this.FindISVEntityNode(xmlDoc.FirstChild, "invoice");
+                    if (invoiceNode != null)
                     {
-                        XmlNode node4 = null;
-                        foreach (XmlNode node5 in node3.ChildNodes)
+                        XmlNode toolbarNode = null;
+                        foreach (XmlNode childNode in invoiceNode.ChildNodes)
                         {
-                            if (node5.Name.ToLower() == "toolbar")
+                            if (childNode.Name.ToLower() == "toolbar")
                             {
-                                node4 = node5;
+                                toolbarNode = childNode;
                                 break;
                             }
                         }
-                        if (node4 != null)
+                        if (toolbarNode != null)
                         {
-                            foreach (XmlNode node6 in node4.ChildNodes)
+                            foreach (XmlNode buttonNode in toolbarNode.ChildNodes)
                             {
-                                bool flag = false;
-                                if (((node6.Name.ToLower() == "button") && ((node6.Attributes["Url"] != null) && node6.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
+                                bool buttonRemoved = false;
+                                if (((buttonNode.Name.ToLower() == "button") && ((buttonNode.Attributes["Url"] != null) && buttonNode.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
                                 {
-                                    flag = true;
-                                    node6.ParentNode.RemoveChild(node6);
-                                    if (node4.ChildNodes.Count == 0)
+                                    buttonRemoved = true;
+                                    buttonNode.ParentNode.RemoveChild(buttonNode);
+                                    if (toolbarNode.ChildNodes.Count == 0)
                                     {
-                                        node4.ParentNode.RemoveChild(node4);
+                                        toolbarNode.ParentNode.RemoveChild(toolbarNode);
                                     }
                                     break;
                                 }
-                                if (!flag)
+                                if (!buttonRemoved)
                                 {
                                     this.lblISVStatus.Text = "Customizing ISV.Config - invoice - Toolbar button Not Found";
                                     Application.DoEvents();
                                 }
                             }
                         }
-                        XmlNode node7 = null;
-                        foreach (XmlNode node8 in node3.ChildNodes)
+                        XmlNode gridNode = null;
+                        foreach (XmlNode childNode in invoiceNode.ChildNodes)
                         {
-                            if (node8.Name.ToLower() == "grid")
+                            if (childNode.Name.ToLower() == "grid")
                             {
-                                node7 = node8;
+                                gridNode = childNode;
                                 break;
                             }
                         }
-                        if (node7 != null)
+                        if (gridNode != null)
                         {
-                            XmlNode node9 = null;
-                            foreach (XmlNode node10 in node7.ChildNodes)
+                            XmlNode menuBarNode = null;
+                            foreach (XmlNode childNode in gridNode.ChildNodes)
                             {
-                                if (node10.Name.ToLower() == "menubar")
+                                if (childNode.Name.ToLower() == "menubar")
                                 {
-                                    node9 = node10;
+                                    menuBarNode = childNode;
                                     break;
                                 }
                             }
-                            if (node9 != null)
+                            if (menuBarNode != null)
                             {
-                                XmlNode node11 = null;
-                                foreach (XmlNode node12 in node9.ChildNodes)
+                                XmlNode buttonsNode = null;
+                                foreach (XmlNode childNode in menuBarNode.ChildNodes)
                                 {
-                                    if (node12.Name.ToLower() == "buttons")
+                                    if (childNode.Name.ToLower() == "buttons")
                                     {
-                                        node11 = node12;
+                                        buttonsNode = childNode;
                                         break;
                                     }
                                 }
-                                if (node11 != null)
+                                if (buttonsNode != null)
                                 {
-                                    bool flag2 = false;
-                                    foreach (XmlNode node13 in node11.ChildNodes)
+                                    bool gridButtonRemoved = false;
+                                    foreach (XmlNode buttonNode in buttonsNode.ChildNodes)
                                     {
-                                        if (((node13.Name.ToLower() == "button") && ((node13.Attributes["Url"] != null) && node13.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
+                                        if (((buttonNode.Name.ToLower() == "button") && ((buttonNode.Attributes["Url"] != null) && buttonNode.Attributes["Url"].Value.EndsWith("Project/InvoiceFrame.aspx"))))
                                         {
-                                            flag2 = true;
-                                            node13.ParentNode.RemoveChild(node13);
-                                            if (node11.ChildNodes.Count == 0)
+                                            gridButtonRemoved = true;
+                                            buttonNode.ParentNode.RemoveChild(buttonNode);
+                                            if (buttonsNode.ChildNodes.Count == 0)
                                             {
-                                                node11.ParentNode.RemoveChild(node11);
+                                                buttonsNode.ParentNode.RemoveChild(buttonsNode);
                                             }
                                             break;
                                         }
                                     }
-                                    if (!flag2)
+                                    if (!gridButtonRemoved)
                                     {
                                         this.lblISVStatus.Text = "Customizing ISV.Config - invoice - Grid button Not Found";
                                         Application.DoEvents();
@@ -1199,9 +1198,9 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Importing Modified ISV.Config";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = xmlDoc.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = xmlDoc.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblISVStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1211,9 +1210,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1244,155 +1243,155 @@ namespace OBVAZA.QProject.Configuration
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(response.ExportXml);
                 string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups\", "isv_config_before_install*.*");
-                int num = 0;
-                int num2 = 0;
-                foreach (string str in files)
+                int backupNumber = 0;
+                int fileNumber = 0;
+                foreach (string file in files)
                 {
-                    string[] strArray2 = str.Split(new char[] { '_' });
+                    string[] nameParts = file.Split(new char[] { '_' });
                     try
                     {
-                        string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                        num2 = int.Parse(strArray3[0]);
+                        string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                        fileNumber = int.Parse(numberParts[0]);
                     }
                     catch
                     {
-                        num2 = 0;
+                        fileNumber = 0;
                     }
-                    if (num2 > num)
+                    if (fileNumber > backupNumber)
                     {
-                        num = num2;
+                        backupNumber = fileNumber;
                     }
                 }
-                num++;
-                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_install_" + num + ".xml");
+                backupNumber++;
+                xmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_install_" + backupNumber + ".xml");
                 this.lblISVStatus.Text = "Customizing ISV.Config";
                 Application.DoEvents();
                 IsvConfigCustomizer customizer = new IsvConfigCustomizer(xmlDoc);
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_project";
                 Application.DoEvents();
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem menu = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                menu.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/RescheduleProject.aspx";
-                menu.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                menu.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
-                menu.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                menu.AddTitle("Reshedule Project", 0x409);
-                menu.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                menu.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), menu);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem rescheduleItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                rescheduleItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/RescheduleProject.aspx";
+                rescheduleItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                rescheduleItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
+                rescheduleItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                rescheduleItem.AddTitle("Reshedule Project", 0x409);
+                rescheduleItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                rescheduleItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), rescheduleItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item2.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ImplementProject.aspx";
-                item2.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item2.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
-                item2.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item2.AddTitle("Implement Project", 0x409);
-                item2.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item2.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item2);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem implementItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                implementItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ImplementProject.aspx";
+                implementItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                implementItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
+                implementItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                implementItem.AddTitle("Implement Project", 0x409);
+                implementItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                implementItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), implementItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item3 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item3.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ResourceCalculation.aspx";
-                item3.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item3.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
-                item3.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item3.AddTitle("Recalculate Project Parameters", 0x409);
-                item3.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item3.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item3);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem recalculateItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                recalculateItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/ResourceCalculation.aspx";
+                recalculateItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                recalculateItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=450,height=400";
+                recalculateItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                recalculateItem.AddTitle("Recalculate Project Parameters", 0x409);
+                recalculateItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                recalculateItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), recalculateItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item4 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item4.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/Billings.aspx";
-                item4.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item4.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=950,height=600";
-                item4.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item4.AddTitle("Invoice Customers", 0x409);
-                item4.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item4.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item4);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem invoiceItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                invoiceItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/Billings.aspx";
+                invoiceItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                invoiceItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=950,height=600";
+                invoiceItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                invoiceItem.AddTitle("Invoice Customers", 0x409);
+                invoiceItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                invoiceItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), invoiceItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item5 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item5.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CompleteProject.aspx";
-                item5.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item5.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=650,height=450";
-                item5.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item5.AddTitle("Close Project", 0x409);
-                item5.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item5.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), item5);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem closeProjectItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                closeProjectItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CompleteProject.aspx";
+                closeProjectItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                closeProjectItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=650,height=450";
+                closeProjectItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                closeProjectItem.AddTitle("Close Project", 0x409);
+                closeProjectItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                closeProjectItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409), closeProjectItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_project", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project More Actions", 0x409));
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item6 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item6.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskDependency.aspx";
-                item6.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item6.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
-                item6.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item6.AddTitle("Task Dependency", 0x409);
-                item6.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item6.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item6);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem taskDependencyItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                taskDependencyItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskDependency.aspx";
+                taskDependencyItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                taskDependencyItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
+                taskDependencyItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                taskDependencyItem.AddTitle("Task Dependency", 0x409);
+                taskDependencyItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                taskDependencyItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), taskDependencyItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item7 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item7.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskSchedule.aspx";
-                item7.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item7.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
-                item7.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item7.AddTitle("Job Assignment", 0x409);
-                item7.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item7.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item7);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem jobAssignmentItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                jobAssignmentItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/TaskSchedule.aspx";
+                jobAssignmentItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                jobAssignmentItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=800,height=400";
+                jobAssignmentItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                jobAssignmentItem.AddTitle("Job Assignment", 0x409);
+                jobAssignmentItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                jobAssignmentItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), jobAssignmentItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item8 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item8.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/BillTask.aspx";
-                item8.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item8.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=1000,height=600";
-                item8.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item8.AddTitle("Bill Task", 0x409);
-                item8.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item8.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item8);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem billTaskItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                billTaskItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/BillTask.aspx";
+                billTaskItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                billTaskItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=1000,height=600";
+                billTaskItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                billTaskItem.AddTitle("Bill Task", 0x409);
+                billTaskItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                billTaskItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), billTaskItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
-                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem item9 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
-                item9.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CloseTask.aspx";
-                item9.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                item9.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=700,height=560";
-                item9.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                item9.AddTitle("Close Task", 0x409);
-                item9.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                item9.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), item9);
+                Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem closeTaskItem = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.MenuItem();
+                closeTaskItem.Url = "../../../ISV/OBVAZA/BRIVELIX/Project/CloseTask.aspx";
+                closeTaskItem.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                closeTaskItem.WindowParameters = "location=no,menubar=no,toolbar=no,resizable=yes,scrollbars=yes,status=yes,titlebar=yes,width=700,height=560";
+                closeTaskItem.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                closeTaskItem.AddTitle("Close Task", 0x409);
+                closeTaskItem.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                closeTaskItem.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                customizer.AddEntityMenuItem("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409), closeTaskItem);
                 customizer.AddEntityMenuSpacer("obvaza_q_projecttask", new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.LocalizedLabel("Q-Project Task More Actions", 0x409));
                 if (!this.isRENRETROInstalled(this.serviceWrapper))
                 {
                     this.lblISVStatus.Text = "Customizing ISV.Config - invoice";
                     Application.DoEvents();
-                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton buttonGrid = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
-                    buttonGrid.Icon = @"/_imgs/ico/16_print.gif";
-                    buttonGrid.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
-                    buttonGrid.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                    buttonGrid.WindowParameters = string.Empty;
-                    buttonGrid.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
-                    buttonGrid.AddTitle("Print Project Invoice", 0x409);
-                    buttonGrid.AddToolTip("Print Project Invoice", 0x409);
-                    customizer.AddEntityToolBarButton("invoice", buttonGrid);
-                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton button2 = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
-                    button2.Icon = @"/_imgs/ico/16_print.gif";
-                    button2.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
-                    button2.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                    button2.WindowParameters = string.Empty;
-                    button2.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.SizableWindow;
-                    button2.AddTitle("Print Project Invoice", 0x409);
-                    button2.AddToolTip("Print Project Invoice", 0x409);
-                    button2.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
-                    button2.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
-                    button2.AvailableOffline = default(Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean);
-                    customizer.AddEntityGridToolBarButton("invoice", button2);
+                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton formButton = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
+                    formButton.Icon = @"/_imgs/ico/16_print.gif";
+                    formButton.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
+                    formButton.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                    formButton.WindowParameters = string.Empty;
+                    formButton.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.Window;
+                    formButton.AddTitle("Print Project Invoice", 0x409);
+                    formButton.AddToolTip("Print Project Invoice", 0x409);
+                    customizer.AddEntityToolBarButton("invoice", formButton);
+                    Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton gridButton = new Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.IsvConfig.ToolBarButton();
+                    gridButton.Icon = @"/_imgs/ico/16_print.gif";
+                    gridButton.Url = @"../../../ISV/OBVAZA/BRIVELIX/Project/InvoiceFrame.aspx";
+                    gridButton.PassParameters = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                    gridButton.WindowParameters = string.Empty;
+                    gridButton.WindowLaunchMode = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.WindowMode.SizableWindow;
+                    gridButton.AddTitle("Print Project Invoice", 0x409);
+                    gridButton.AddToolTip("Print Project Invoice", 0x409);
+                    gridButton.ValidForCreate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.False;
+                    gridButton.ValidForUpdate = Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean.True;
+                    gridButton.AvailableOffline = default(Microsoft.Crm.Sdk.IsvReadiness.SupportingItems.ConfigurationBoolean);
+                    customizer.AddEntityGridToolBarButton("invoice", gridButton);
                 }
                 this.lblISVStatus.Text = "Importing Modified ISV.Config";
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = customizer.Xml.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = customizer.Xml.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblISVStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1402,9 +1401,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
             this.picWait.Image = null;
@@ -1432,10 +1431,10 @@ namespace OBVAZA.QProject.Configuration
                 xmlDoc.LoadXml(response.ExportXml);
                 Application.DoEvents();
                 Application.DoEvents();
-                XmlNode node = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
-                if (node != null)
+                XmlNode projectNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_project");
+                if (projectNode != null)
                 {
-                    node.ParentNode.RemoveChild(node);
+                    projectNode.ParentNode.RemoveChild(projectNode);
                 }
                 else
                 {
@@ -1444,10 +1443,10 @@ namespace OBVAZA.QProject.Configuration
                 }
                 this.lblISVStatus.Text = "Customizing ISV.Config - obvaza_q_projecttask";
                 Application.DoEvents();
-                XmlNode node2 = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
-                if (node2 != null)
+                XmlNode taskNode = this.FindISVEntityNode(xmlDoc.FirstChild, "obvaza_q_projecttask");
+                if (taskNode != null)
                 {
-                    node2.ParentNode.RemoveChild(node2);
+                    taskNode.ParentNode.RemoveChild(taskNode);
                 }
                 else
                 {
@@ -1455,9 +1454,9 @@ namespace OBVAZA.QProject.Configuration
                     Application.DoEvents();
                 }
                 Application.DoEvents();
-                ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                request3.CustomizationXml = xmlDoc.InnerXml;
-                this.serviceWrapper.crmService.Execute(request3);
+                ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                importRequest.CustomizationXml = xmlDoc.InnerXml;
+                this.serviceWrapper.crmService.Execute(importRequest);
                 this.EnableISVMenus();
                 this.lblISVStatus.Text = "Completed Sucessfully";
                 Application.DoEvents();
@@ -1467,9 +1466,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
         }
@@ -1478,16 +1477,16 @@ namespace OBVAZA.QProject.Configuration
         {
             try
             {
-                foreach (DirectoryEntry entry in parentNode.Children)
+                foreach (DirectoryEntry childEntry in parentNode.Children)
                 {
-                    if (entry.Name.ToString().ToUpper() == virtualDirName.ToUpper())
+                    if (childEntry.Name.ToString().ToUpper() == virtualDirName.ToUpper())
                     {
-                        return entry;
+                        return childEntry;
                     }
-                    DirectoryEntry node = this.GetDirectory(entry, virtualDirName);
-                    if (node != null)
+                    DirectoryEntry foundEntry = this.GetDirectory(childEntry, virtualDirName);
+                    if (foundEntry != null)
                     {
-                        return node;
+                        return foundEntry;
                     }
                 }
             }
@@ -1501,13 +1500,13 @@ namespace OBVAZA.QProject.Configuration
         {
             try
             {
-                foreach (DirectoryEntry entry in parentNode.Children)
+                foreach (DirectoryEntry childEntry in parentNode.Children)
                 {
-                    if ((entry.Name.ToString().ToUpper() == virtualDirName.ToUpper()) && (entry.SchemaClassName == "IIsWebVirtualDir"))
+                    if ((childEntry.Name.ToString().ToUpper() == virtualDirName.ToUpper()) && (childEntry.SchemaClassName == "IIsWebVirtualDir"))
                     {
                         return true;
                     }
-                    if (this.VirtualDirExists(entry, virtualDirName))
+                    if (this.VirtualDirExists(childEntry, virtualDirName))
                     {
                         return true;
                     }
@@ -1521,7 +1520,7 @@ namespace OBVAZA.QProject.Configuration
 
         private void btnIISClean_Click(object sender, EventArgs e)
         {
-            int num = -1;
+            int iisVersion = -1;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
@@ -1529,40 +1528,40 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSetupIIS.Text = "Checking IIS Version";
                 Application.DoEvents();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\InetStp");
-                num = (int)key.GetValue("MajorVersion");
+                iisVersion = (int)key.GetValue("MajorVersion");
             }
             catch
             {
             }
-            if (num == -1)
+            if (iisVersion == -1)
             {
                 this.lblSetupIIS.Text = "Unable to detect IIS";
                 Application.DoEvents();
             }
             else
             {
-                if (num > 6)
+                if (iisVersion > 6)
                 {
                     this.lblSetupIIS.Text = "Found IIS7";
                     Application.DoEvents();
                     try
                     {
                         Process process;
-                        string appName;
-                        RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                        string str2 = key2.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
+                        string deleteOutput;
+                        RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                        string projectPath = crmKey.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
                         process = new Process();
                         process.StartInfo.FileName = Environment.SystemDirectory + @"\inetsrv\appcmd.exe ";
                         process.StartInfo.Arguments = "list app -xml";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
                         process.Start();
-                        string text1 = process.StandardOutput.ReadToEnd();
+                        string appcmdOutput = process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
                         
                         XmlDocument document = new XmlDocument();
                         document.XmlResolver = null;
-                        document.LoadXml(text1);
+                        document.LoadXml(appcmdOutput);
                         string elementAppName = string.Empty;
                         foreach (XmlNode node in document.ChildNodes[1].ChildNodes)
                         {
@@ -1583,9 +1582,9 @@ namespace OBVAZA.QProject.Configuration
                             process.StartInfo.UseShellExecute = false;
                             process.StartInfo.RedirectStandardOutput = true;
                             process.Start();
-                            appName = process.StandardOutput.ReadToEnd();
+                            deleteOutput = process.StandardOutput.ReadToEnd();
                             process.WaitForExit();
-                            this.lblSetupIIS.Text = appName;
+                            this.lblSetupIIS.Text = deleteOutput;
                         }
                         else
                         {
@@ -1598,9 +1597,9 @@ namespace OBVAZA.QProject.Configuration
                         this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception2.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1610,17 +1609,17 @@ namespace OBVAZA.QProject.Configuration
                     Application.DoEvents();
                     try
                     {
-                        DirectoryEntry entry = new DirectoryEntry("IIS://localhost/w3svc");
-                        string name = string.Empty;
-                        bool flag = false;
-                        foreach (DirectoryEntry entry2 in entry.Children)
+                        DirectoryEntry w3svcEntry = new DirectoryEntry("IIS://localhost/w3svc");
+                        string siteName = string.Empty;
+                        bool siteFound = false;
+                        foreach (DirectoryEntry site in w3svcEntry.Children)
                         {
                             try
                             {
-                                if (entry2.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
+                                if (site.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
                                 {
-                                    name = entry2.Name.ToString();
-                                    flag = true;
+                                    siteName = site.Name.ToString();
+                                    siteFound = true;
                                     break;
                                 }
                             }
@@ -1628,34 +1627,34 @@ namespace OBVAZA.QProject.Configuration
                             {
                             }
                         }
-                        if (flag)
+                        if (siteFound)
                         {
-                            DirectoryEntry parentNode = new DirectoryEntry("IIS://localhost/w3svc/" + name + "/root");
-                            RegistryKey key3 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                            key3.GetValue("WebSitePath").ToString();
-                            DirectoryEntry entry4 = this.GetDirectory(parentNode, "ISV");
-                            DirectoryEntry entry5 = this.GetDirectory(entry4, "OBVAZA");
-                            if (entry5 != null)
+                            DirectoryEntry rootEntry = new DirectoryEntry("IIS://localhost/w3svc/" + siteName + "/root");
+                            RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                            crmKey.GetValue("WebSitePath").ToString();
+                            DirectoryEntry parent = this.GetDirectory(rootEntry, "ISV");
+                            DirectoryEntry obvazaEntry = this.GetDirectory(parent, "OBVAZA");
+                            if (obvazaEntry != null)
                             {
-                                entry4 = entry5;
+                                parent = obvazaEntry;
                             }
-                            DirectoryEntry entry6 = this.GetDirectory(entry4, "BRIVELIX");
-                            if (entry6 != null)
+                            DirectoryEntry brivelixEntry = this.GetDirectory(parent, "BRIVELIX");
+                            if (brivelixEntry != null)
                             {
-                                entry4 = entry6;
+                                parent = brivelixEntry;
                             }
-                            if (this.VirtualDirExists(entry4, "Project"))
+                            if (this.VirtualDirExists(parent, "Project"))
                             {
                                 try
                                 {
-                                    DirectoryEntry entry7 = this.GetDirectory(entry4, "Project");
-                                    if (entry7 != null)
+                                    DirectoryEntry projectEntry = this.GetDirectory(parent, "Project");
+                                    if (projectEntry != null)
                                     {
-                                        entry4.Children.Remove(entry7);
-                                        entry4.CommitChanges();
+                                        parent.Children.Remove(projectEntry);
+                                        parent.CommitChanges();
                                     }
-                                    entry4.Close();
-                                    parentNode.Close();
+                                    parent.Close();
+                                    rootEntry.Close();
                                     this.lblSetupIIS.Text = "Completed Sucessfully";
                                     Application.DoEvents();
                                 }
@@ -1676,16 +1675,16 @@ namespace OBVAZA.QProject.Configuration
                             this.lblSetupIIS.Text = "CRM Website cannot be found";
                             Application.DoEvents();
                         }
-                        entry.Close();
+                        w3svcEntry.Close();
                     }
-                    catch (SoapException exception3)
+                    catch (SoapException exception)
                     {
-                        this.lblSetupIIS.Text = exception3.Detail.InnerText;
+                        this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception4)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception4.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1696,7 +1695,7 @@ namespace OBVAZA.QProject.Configuration
 
         private void btnSetupIIS_Click(object sender, EventArgs e)
         {
-            int num = -1;
+            int iisVersion = -1;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
@@ -1704,60 +1703,60 @@ namespace OBVAZA.QProject.Configuration
                 this.lblSetupIIS.Text = "Checking IIS Version";
                 Application.DoEvents();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\InetStp");
-                num = (int)key.GetValue("MajorVersion");
+                iisVersion = (int)key.GetValue("MajorVersion");
             }
             catch
             {
             }
-            if (num == -1)
+            if (iisVersion == -1)
             {
                 this.lblSetupIIS.Text = "Unable to detect IIS";
                 Application.DoEvents();
             }
             else
             {
-                if (num > 6)
+                if (iisVersion > 6)
                 {
                     this.lblSetupIIS.Text = "Found IIS7";
                     Application.DoEvents();
                     try
                     {
-                        RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                        string str = key2.GetValue("ServerUrl").ToString().Replace("/MSCRMServices", string.Empty);
-                        string str2 = key2.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
+                        RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                        string siteUrl = crmKey.GetValue("ServerUrl").ToString().Replace("/MSCRMServices", string.Empty);
+                        string projectPath = crmKey.GetValue("WebSitePath").ToString() + @"\ISV\OBVAZA\BRIVELIX\Project";
                         Process process = new Process();
                         process.StartInfo.FileName = Environment.SystemDirectory + @"\inetsrv\appcmd.exe ";
-                        process.StartInfo.Arguments = "list site \"" + str.Replace("\"", string.Empty) + "\" -xml";
+                        process.StartInfo.Arguments = "list site \"" + siteUrl.Replace("\"", string.Empty) + "\" -xml";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
                         process.Start();
-                        string text1 = process.StandardOutput.ReadToEnd();
+                        string appcmdOutput = process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
                         XmlDocument document = new XmlDocument();
                         document.XmlResolver = null;
-                        document.LoadXml(text1);
+                        document.LoadXml(appcmdOutput);
                         string appSiteName = document.ChildNodes[1].ChildNodes[0].Attributes["SITE.NAME"].Value.ToString();
                         
                         process = new Process();
                         process.StartInfo.FileName = Environment.SystemDirectory + @"\inetsrv\appcmd.exe ";
                         process.StartInfo.Arguments = "add app /site.name:\"" + appSiteName.Replace("\"", string.Empty) + @"""" +
                                                       " /path:/ISV/OBVAZA/BRIVELIX/Project" +
-                                                      " /physicalpath:\"" + str2.Replace("\"", string.Empty) + @"""";
+                                                      " /physicalpath:\"" + projectPath.Replace("\"", string.Empty) + @"""";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
                         process.Start();
-                        text1 = process.StandardOutput.ReadToEnd();
+                        appcmdOutput = process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
-                        this.lblSetupIIS.Text = text1;
+                        this.lblSetupIIS.Text = appcmdOutput;
                     }
                     catch (SoapException exception)
                     {
                         this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception2.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1767,17 +1766,17 @@ namespace OBVAZA.QProject.Configuration
                     Application.DoEvents();
                     try
                     {
-                        DirectoryEntry entry = new DirectoryEntry("IIS://localhost/w3svc");
-                        string name = string.Empty;
-                        bool flag = false;
-                        foreach (DirectoryEntry entry2 in entry.Children)
+                        DirectoryEntry w3svcEntry = new DirectoryEntry("IIS://localhost/w3svc");
+                        string siteName = string.Empty;
+                        bool siteFound = false;
+                        foreach (DirectoryEntry site in w3svcEntry.Children)
                         {
                             try
                             {
-                                if (entry2.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
+                                if (site.Properties["ServerComment"].Value.ToString().ToUpper().IndexOf("CRM") >= 0)
                                 {
-                                    name = entry2.Name.ToString();
-                                    flag = true;
+                                    siteName = site.Name.ToString();
+                                    siteFound = true;
                                     break;
                                 }
                             }
@@ -1785,55 +1784,55 @@ namespace OBVAZA.QProject.Configuration
                             {
                             }
                         }
-                        if (flag)
+                        if (siteFound)
                         {
-                            DirectoryEntry entry3 = new DirectoryEntry("IIS://localhost/w3svc/" + name + "/root");
-                            RegistryKey key3 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                            key3.GetValue("WebSitePath").ToString();
-                            DirectoryEntry parent = this.GetDirectory(entry3, "ISV");
+                            DirectoryEntry rootEntry = new DirectoryEntry("IIS://localhost/w3svc/" + siteName + "/root");
+                            RegistryKey crmKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
+                            crmKey.GetValue("WebSitePath").ToString();
+                            DirectoryEntry parent = this.GetDirectory(rootEntry, "ISV");
                             if (parent == null)
                             {
-                                parent = entry3.Children.Add("ISV", "IIsWebDirectory");
+                                parent = rootEntry.Children.Add("ISV", "IIsWebDirectory");
                                 parent.CommitChanges();
                             }
-                            DirectoryEntry entry5 = this.GetDirectory(parent, "OBVAZA");
-                            if (entry5 == null)
+                            DirectoryEntry obvazaEntry = this.GetDirectory(parent, "OBVAZA");
+                            if (obvazaEntry == null)
                             {
                                 parent = parent.Children.Add("OBVAZA", "IIsWebDirectory");
                                 parent.CommitChanges();
                             }
                             else
                             {
-                                parent = entry5;
+                                parent = obvazaEntry;
                             }
-                            DirectoryEntry entry6 = this.GetDirectory(parent, "BRIVELIX");
-                            if (entry6 == null)
+                            DirectoryEntry brivelixEntry = this.GetDirectory(parent, "BRIVELIX");
+                            if (brivelixEntry == null)
                             {
                                 parent = parent.Children.Add("BRIVELIX", "IIsWebDirectory");
                                 parent.CommitChanges();
                             }
                             else
                             {
-                                parent = entry6;
+                                parent = brivelixEntry;
                             }
                             if (!this.VirtualDirExists(parent, "Project"))
                             {
                                 try
                                 {
-                                    DirectoryEntry entry7 = this.GetDirectory(parent, "Project");
-                                    if (entry7 == null)
+                                    DirectoryEntry projectEntry = this.GetDirectory(parent, "Project");
+                                    if (projectEntry == null)
                                     {
                                         parent = parent.Children.Add("Project", "IIsWebVirtualDir");
                                         parent.CommitChanges();
                                     }
                                     else
                                     {
-                                        parent = entry7;
+                                        parent = projectEntry;
                                     }
                                     parent.Invoke("AppCreate", new object[] { false });
                                     parent.CommitChanges();
                                     parent.Close();
-                                    entry3.Close();
+                                    rootEntry.Close();
                                     this.lblSetupIIS.Text = "Completed Sucessfully";
                                     Application.DoEvents();
                                 }
@@ -1854,16 +1853,16 @@ namespace OBVAZA.QProject.Configuration
                             this.lblSetupIIS.Text = "CRM Website cannot be found";
                             Application.DoEvents();
                         }
-                        entry.Close();
+                        w3svcEntry.Close();
                     }
-                    catch (SoapException exception3)
+                    catch (SoapException exception)
                     {
-                        this.lblSetupIIS.Text = exception3.Detail.InnerText;
+                        this.lblSetupIIS.Text = exception.Detail.InnerText;
                         Application.DoEvents();
                     }
-                    catch (Exception exception4)
+                    catch (Exception ex)
                     {
-                        this.lblSetupIIS.Text = exception4.Message;
+                        this.lblSetupIIS.Text = ex.Message;
                         Application.DoEvents();
                     }
                 }
@@ -1874,8 +1873,7 @@ namespace OBVAZA.QProject.Configuration
 
         private void lblImportEntitiesStatus_TextChanged(object sender, EventArgs e)
         {
-            TextBox box = this.txtLogOutput;
-            box.Text = box.Text + ((Label)sender).Text + Environment.NewLine;
+            this.txtLogOutput.Text = this.txtLogOutput.Text + ((Label)sender).Text + Environment.NewLine;
             this.txtLogOutput.SelectionStart = this.txtLogOutput.Text.Length;
             this.txtLogOutput.ScrollToCaret();
             this.txtLogOutput.Refresh();
@@ -2013,7 +2011,7 @@ namespace OBVAZA.QProject.Configuration
             try
             {
                 StreamReader reader = File.OpenText("../version.txt");
-                string s=reader.ReadToEnd();
+                string versionText=reader.ReadToEnd();
                 try
                 {
                     reader.Close();
@@ -2021,7 +2019,7 @@ namespace OBVAZA.QProject.Configuration
                 catch
                 {
                 }
-                return double.Parse(s);
+                return double.Parse(versionText);
             }
             catch
             {
@@ -2044,15 +2042,15 @@ namespace OBVAZA.QProject.Configuration
 
         public static string GetPageAsString(Uri address)
         {
-            string str = "";
+            string page = "";
             HttpWebRequest request = WebRequest.Create(address) as HttpWebRequest;
             request.Credentials = CredentialCache.DefaultCredentials;
             using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
             {
                 StreamReader reader = new StreamReader(response.GetResponseStream(),Encoding.UTF8);
-                str = reader.ReadToEnd();
+                page = reader.ReadToEnd();
             }
-            return str;
+            return page;
         }
 
         private static string GetDefaultBrowserPath()
@@ -2066,7 +2064,7 @@ namespace OBVAZA.QProject.Configuration
         private void btnDisable_Click(object sender, EventArgs e)
         {
             this.txtLogOutput.Text = this.txtLogOutput.Text + "Uninstall can take several minutes. Please wait." + Environment.NewLine;
-            bool flag = true;
+            bool isInstalled = true;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
@@ -2089,7 +2087,7 @@ namespace OBVAZA.QProject.Configuration
             }
             catch
             {
-                flag = false;
+                isInstalled = false;
             }
             
             try
@@ -2103,41 +2101,41 @@ namespace OBVAZA.QProject.Configuration
                 try
                 {
                     this.serviceWrapper.crmService.Execute(request);
-                    flag = true;
+                    isInstalled = true;
                 }
                 catch (SoapException exception)
                 {
                     if (exception.Detail.InnerText.Contains("The entity with a name = 'obvaza_qprojectsettings' was not found"))
                     {
-                        flag = false;
+                        isInstalled = false;
                     }
                 }
                 catch (Exception)
                 {
-                    flag = false;
+                    isInstalled = false;
                 }
             }
             catch
             {
-                flag = false;
+                isInstalled = false;
             }
 
 
-            if (flag)
+            if (isInstalled)
             {
-                RetrieveEntityRequest request2 = new RetrieveEntityRequest();
-                request2.RetrieveAsIfPublished = true;
-                request2.LogicalName = "obvaza_q_project";
-                request2.EntityItems = EntityItems.IncludeRelationships;
-                RetrieveEntityResponse response = (RetrieveEntityResponse)this.serviceWrapper.metaService.Execute(request2);
-                foreach (OneToManyMetadata metadata in response.EntityMetadata.OneToManyRelationships)
+                RetrieveEntityRequest entityRequest = new RetrieveEntityRequest();
+                entityRequest.RetrieveAsIfPublished = true;
+                entityRequest.LogicalName = "obvaza_q_project";
+                entityRequest.EntityItems = EntityItems.IncludeRelationships;
+                RetrieveEntityResponse response = (RetrieveEntityResponse)this.serviceWrapper.metaService.Execute(entityRequest);
+                foreach (OneToManyMetadata relationship in response.EntityMetadata.OneToManyRelationships)
                 {
-                    if ((((metadata.ReferencingEntity == "obvaza_q_projecttask") && metadata.IsCustomRelationship.Value) && (metadata.AssociatedMenuBehavior.Value == AssociatedMenuBehavior.DoNotDisplay)))
+                    if ((((relationship.ReferencingEntity == "obvaza_q_projecttask") && relationship.IsCustomRelationship.Value) && (relationship.AssociatedMenuBehavior.Value == AssociatedMenuBehavior.DoNotDisplay)))
                     {
-                        flag = false;
+                        isInstalled = false;
                     }
                 }
-                if (flag)
+                if (isInstalled)
                 {
                     this.btnRemoveEntities_Click(sender, e);
                     this.btnSiteMapRemove_Click(sender, e);
@@ -2189,11 +2187,11 @@ namespace OBVAZA.QProject.Configuration
 
         private void btnUpdate_Click(object sender, EventArgs e)
         {
-            double num = this.CurrentVersion();
-            double num2 = this.InstalledVersion();
-            if ((num != -1.0) && (num2 != -1.0))
+            double currentVersion = this.CurrentVersion();
+            double installedVersion = this.InstalledVersion();
+            if ((currentVersion != -1.0) && (installedVersion != -1.0))
             {
-                if (num > num2)
+                if (currentVersion > installedVersion)
                 {
                     if (MessageBox.Show("A newer version of Q-Project is available would you like to install it?", "Update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
@@ -2222,53 +2220,53 @@ namespace OBVAZA.QProject.Configuration
 
         public static void ZipFiles(string inputFolderPath, string outputPathAndFile, string password)
         {
-            ArrayList objArray = GenerateFileList(inputFolderPath);
+            ArrayList fileList = GenerateFileList(inputFolderPath);
             int length = Directory.GetParent(inputFolderPath).ToString().Length;
             length++;
             FileStream baseInputStream = null;
-            string name = inputFolderPath + @"\" + outputPathAndFile;
-            ICSharpCode.SharpZipLib.Zip.ZipOutputStream stream2 = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(name));
+            string zipPath = inputFolderPath + @"\" + outputPathAndFile;
+            ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zipPath));
             if ((password != null) && (password != string.Empty))
             {
-                stream2.Password = password;
+                zipStream.Password = password;
             }
-            stream2.SetLevel(9);
+            zipStream.SetLevel(9);
             ICSharpCode.SharpZipLib.Zip.ZipEntry entry = null;
-            foreach (string str2 in objArray)
+            foreach (string file in fileList)
             {
-                entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(str2.Remove(0, length));
-                stream2.PutNextEntry(entry);
-                if (!str2.EndsWith("/"))
+                entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(file.Remove(0, length));
+                zipStream.PutNextEntry(entry);
+                if (!file.EndsWith("/"))
                 {
-                    baseInputStream = File.OpenRead(str2);
+                    baseInputStream = File.OpenRead(file);
                     byte[] buffer = new byte[baseInputStream.Length];
                     baseInputStream.Read(buffer, 0, buffer.Length);
-                    stream2.Write(buffer, 0, buffer.Length);
+                    zipStream.Write(buffer, 0, buffer.Length);
                     baseInputStream.Close();
                 }
             }
-            stream2.Finish();
-            stream2.Close();
+            zipStream.Finish();
+            zipStream.Close();
         }
 
         private static ArrayList GenerateFileList(string Dir)
         {
             ArrayList list = new ArrayList();
-            bool flag = true;
-            foreach (string str in Directory.GetFiles(Dir))
+            bool noFiles = true;
+            foreach (string file in Directory.GetFiles(Dir))
             {
-                list.Add(str);
-                flag = false;
+                list.Add(file);
+                noFiles = false;
             }
-            if (flag && (Directory.GetDirectories(Dir).Length == 0))
+            if (noFiles && (Directory.GetDirectories(Dir).Length == 0))
             {
                 list.Add(Dir + "/");
             }
-            foreach (string str in Directory.GetDirectories(Dir))
+            foreach (string subDir in Directory.GetDirectories(Dir))
             {
-                foreach (object obj2 in GenerateFileList(str))
+                foreach (object path in GenerateFileList(subDir))
                 {
-                    list.Add(obj2);
+                    list.Add(path);
                 }
             }
             return list;
@@ -2276,21 +2274,21 @@ namespace OBVAZA.QProject.Configuration
 
         public static void UnZipFiles(string zipPathAndFile, string outputFolder, string password, bool deleteZipFile)
         {
-            ICSharpCode.SharpZipLib.Zip.ZipInputStream stream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipPathAndFile));
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream zipStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipPathAndFile));
             if ((password != null) && (password != string.Empty))
             {
-                stream.Password = password;
+                zipStream.Password = password;
             }
             ICSharpCode.SharpZipLib.Zip.ZipEntry nextEntry = null;
-            while ((nextEntry = stream.GetNextEntry()) != null)
+            while ((nextEntry = zipStream.GetNextEntry()) != null)
             {
                 string directoryName = outputFolder;
-                string str2 = Path.GetFileName(nextEntry.Name);
+                string fileName = Path.GetFileName(nextEntry.Name);
                 if (directoryName != "")
                 {
                     Directory.CreateDirectory(directoryName);
                 }
-                if ((str2 != string.Empty) && (nextEntry.Name.IndexOf(".ini") < 0))
+                if ((fileName != string.Empty) && (nextEntry.Name.IndexOf(".ini") < 0))
                 {
                     string path = directoryName + @"\" + nextEntry.Name;
                     path = path.Replace(@"\ ", @"\");
@@ -2299,27 +2297,27 @@ namespace OBVAZA.QProject.Configuration
                     {
                         continue;
                     }
-                    string str4 = Path.GetDirectoryName(path);
-                    if (!Directory.Exists(str4))
+                    string entryDirectory = Path.GetDirectoryName(path);
+                    if (!Directory.Exists(entryDirectory))
                     {
-                        Directory.CreateDirectory(str4);
+                        Directory.CreateDirectory(entryDirectory);
                     }
-                    FileStream stream3 = File.Create(path);
+                    FileStream fileStream = File.Create(path);
                     int count = 0x800;
                     byte[] buffer = new byte[0x800];
                     while (true)
                     {
-                        count = stream.Read(buffer, 0, buffer.Length);
+                        count = zipStream.Read(buffer, 0, buffer.Length);
                         if (count <= 0)
                         {
-                            stream3.Close();
+                            fileStream.Close();
                             break;
                         }
-                        stream3.Write(buffer, 0, count);
+                        fileStream.Write(buffer, 0, count);
                     }
                 }
             }
-            stream.Close();
+            zipStream.Close();
             if (deleteZipFile)
             {
                 File.Delete(zipPathAndFile);
@@ -2342,19 +2340,19 @@ namespace OBVAZA.QProject.Configuration
                 this.lblRegisterPlugIns.Text = "Loading Assembly";
                 Application.DoEvents();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\MSCRM");
-                string str = key.GetValue("CRM_Server_InstallDir").ToString() + @"\Server\bin\assembly";
-                Assembly assembly = Assembly.LoadFile(str + @"\OBVAZA.ProjectPlugins.dll");
+                string assemblyDir = key.GetValue("CRM_Server_InstallDir").ToString() + @"\Server\bin\assembly";
+                Assembly assembly = Assembly.LoadFile(assemblyDir + @"\OBVAZA.ProjectPlugins.dll");
                 this.lblRegisterPlugIns.Text = "Registering Plug-In";
                 Application.DoEvents();
-                pluginassembly entity = new pluginassembly();
-                entity.name = assembly.GetName().Name;
-                entity.sourcetype = new Picklist();
-                entity.sourcetype.Value = 1;
-                entity.culture = (assembly.GetName().CultureInfo.ToString() == string.Empty) ? "neutral" : assembly.GetName().CultureInfo.ToString();
-                entity.version = assembly.GetName().Version.ToString();
-                entity.path = @"OBVAZA.ProjectPlugins.dll";
-                entity.isolationmode = new Picklist();
-                entity.isolationmode.Value = 2;
+                pluginassembly pluginAssembly = new pluginassembly();
+                pluginAssembly.name = assembly.GetName().Name;
+                pluginAssembly.sourcetype = new Picklist();
+                pluginAssembly.sourcetype.Value = 1;
+                pluginAssembly.culture = (assembly.GetName().CultureInfo.ToString() == string.Empty) ? "neutral" : assembly.GetName().CultureInfo.ToString();
+                pluginAssembly.version = assembly.GetName().Version.ToString();
+                pluginAssembly.path = @"OBVAZA.ProjectPlugins.dll";
+                pluginAssembly.isolationmode = new Picklist();
+                pluginAssembly.isolationmode.Value = 2;
 
                 this.lblRegisterPlugIns.Text = "Registering Plug-In Steps and Images";
                 Application.DoEvents();
@@ -2380,65 +2378,65 @@ namespace OBVAZA.QProject.Configuration
                 };
                 #endregion
                 #region InvoiceDetail - Create
-                 SdkMessageProcessingStepRegistration inoviceDetailCreateStep = new SdkMessageProcessingStepRegistration();
-                inoviceDetailCreateStep.MessageName = "Create";
-                inoviceDetailCreateStep.PrimaryEntityName = "invoicedetail";
-                inoviceDetailCreateStep.Stage = 50;
-                inoviceDetailCreateStep.SupportedDeployment = 0;
-                inoviceDetailCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailCreateStep.Description = "Create of invoicedetail in Pre Pipeline";
-                inoviceDetailCreateStep.Mode = 0;
+                 SdkMessageProcessingStepRegistration invoiceDetailCreateStep = new SdkMessageProcessingStepRegistration();
+                invoiceDetailCreateStep.MessageName = "Create";
+                invoiceDetailCreateStep.PrimaryEntityName = "invoicedetail";
+                invoiceDetailCreateStep.Stage = 50;
+                invoiceDetailCreateStep.SupportedDeployment = 0;
+                invoiceDetailCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailCreateStep.Description = "Create of invoicedetail in Pre Pipeline";
+                invoiceDetailCreateStep.Mode = 0;
 
-                SdkMessageProcessingStepImageRegistration inoviceDetailStepImage = new SdkMessageProcessingStepImageRegistration();
-                inoviceDetailStepImage.ImageType = 1;
-                inoviceDetailStepImage.EntityAlias = "InvoiceLineIMG";
-                inoviceDetailStepImage.Attributes = new string[] { "invoiceid" };
-                inoviceDetailStepImage.MessagePropertyName = "id";
-                inoviceDetailCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
-                    inoviceDetailStepImage
+                SdkMessageProcessingStepImageRegistration invoiceDetailCreateStepImage = new SdkMessageProcessingStepImageRegistration();
+                invoiceDetailCreateStepImage.ImageType = 1;
+                invoiceDetailCreateStepImage.EntityAlias = "InvoiceLineIMG";
+                invoiceDetailCreateStepImage.Attributes = new string[] { "invoiceid" };
+                invoiceDetailCreateStepImage.MessagePropertyName = "id";
+                invoiceDetailCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
+                    invoiceDetailCreateStepImage
                 };
 
 
                 #endregion
                 #region Invoice - Create
-                SdkMessageProcessingStepRegistration inoviceCreateStep = new SdkMessageProcessingStepRegistration();
-                inoviceCreateStep.MessageName = "Create";
-                inoviceCreateStep.PrimaryEntityName = "invoice";
-                inoviceCreateStep.Stage = 50;
-                inoviceCreateStep.SupportedDeployment = 0;
-                inoviceCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceCreateStep.Description = "Create of invoice in Pre Pipeline";
-                inoviceCreateStep.Mode = 0;
+                SdkMessageProcessingStepRegistration invoiceCreateStep = new SdkMessageProcessingStepRegistration();
+                invoiceCreateStep.MessageName = "Create";
+                invoiceCreateStep.PrimaryEntityName = "invoice";
+                invoiceCreateStep.Stage = 50;
+                invoiceCreateStep.SupportedDeployment = 0;
+                invoiceCreateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceCreateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceCreateStep.Description = "Create of invoice in Pre Pipeline";
+                invoiceCreateStep.Mode = 0;
 
-                SdkMessageProcessingStepImageRegistration inoviceCreateStepImage = new SdkMessageProcessingStepImageRegistration();
-                inoviceCreateStepImage.ImageType = 1;
-                inoviceCreateStepImage.EntityAlias = "InvoiceIMG";
-                inoviceCreateStepImage.Attributes = new string[] { "obvaza_tax", "obvaza_totalinctax", "customerid", "invoiceid", "totalamount" };
-                inoviceCreateStepImage.MessagePropertyName = "id";
-                inoviceCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
-                    inoviceCreateStepImage
+                SdkMessageProcessingStepImageRegistration invoiceCreateStepImage = new SdkMessageProcessingStepImageRegistration();
+                invoiceCreateStepImage.ImageType = 1;
+                invoiceCreateStepImage.EntityAlias = "InvoiceIMG";
+                invoiceCreateStepImage.Attributes = new string[] { "obvaza_tax", "obvaza_totalinctax", "customerid", "invoiceid", "totalamount" };
+                invoiceCreateStepImage.MessagePropertyName = "id";
+                invoiceCreateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
+                    invoiceCreateStepImage
                 };
                 #endregion
                 #region InvoiceDetail - Update
-                SdkMessageProcessingStepRegistration inoviceDetailUpdateStep = new SdkMessageProcessingStepRegistration();
-                inoviceDetailUpdateStep.MessageName = "Update";
-                inoviceDetailUpdateStep.PrimaryEntityName = "invoicedetail";
-                inoviceDetailUpdateStep.Stage = 50;
-                inoviceDetailUpdateStep.SupportedDeployment = 0;
-                inoviceDetailUpdateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailUpdateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
-                inoviceDetailUpdateStep.Description = "Update of invoicedetail in Pre Pipeline";
-                inoviceDetailUpdateStep.Mode = 0;
+                SdkMessageProcessingStepRegistration invoiceDetailUpdateStep = new SdkMessageProcessingStepRegistration();
+                invoiceDetailUpdateStep.MessageName = "Update";
+                invoiceDetailUpdateStep.PrimaryEntityName = "invoicedetail";
+                invoiceDetailUpdateStep.Stage = 50;
+                invoiceDetailUpdateStep.SupportedDeployment = 0;
+                invoiceDetailUpdateStep.PluginTypeName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailUpdateStep.PluginTypeFriendlyName = "OBVAZA.ProjectPlugins.InvoiceTaxAndTotal";
+                invoiceDetailUpdateStep.Description = "Update of invoicedetail in Pre Pipeline";
+                invoiceDetailUpdateStep.Mode = 0;
 
-                SdkMessageProcessingStepImageRegistration inoviceDetailUpdateStepImage = new SdkMessageProcessingStepImageRegistration();
-                inoviceDetailUpdateStepImage.ImageType = 1;
-                inoviceDetailUpdateStepImage.EntityAlias = "InvoiceLineIMG";
-                inoviceDetailUpdateStepImage.Attributes = new string[] { "invoiceid" };
-                inoviceDetailUpdateStepImage.MessagePropertyName = "Target";
-                inoviceDetailUpdateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
-                    inoviceDetailUpdateStepImage
+                SdkMessageProcessingStepImageRegistration invoiceDetailUpdateStepImage = new SdkMessageProcessingStepImageRegistration();
+                invoiceDetailUpdateStepImage.ImageType = 1;
+                invoiceDetailUpdateStepImage.EntityAlias = "InvoiceLineIMG";
+                invoiceDetailUpdateStepImage.Attributes = new string[] { "invoiceid" };
+                invoiceDetailUpdateStepImage.MessagePropertyName = "Target";
+                invoiceDetailUpdateStep.Images = new SdkMessageProcessingStepImageRegistration[]{
+                    invoiceDetailUpdateStepImage
                 };
                 #endregion
 
@@ -2705,10 +2703,10 @@ namespace OBVAZA.QProject.Configuration
                 }
                 else
                 {
-                    lsSDKsteps.Add(inoviceCreateStep);
+                    lsSDKsteps.Add(invoiceCreateStep);
                     lsSDKsteps.Add(invoiceUpdateStep);
-                    lsSDKsteps.Add(inoviceDetailCreateStep);
-                    lsSDKsteps.Add(inoviceDetailUpdateStep);
+                    lsSDKsteps.Add(invoiceDetailCreateStep);
+                    lsSDKsteps.Add(invoiceDetailUpdateStep);
 
                     lsSDKsteps.Add(quoteCreateStep);
                     lsSDKsteps.Add(quoteUpdateStep);
@@ -2732,7 +2730,7 @@ namespace OBVAZA.QProject.Configuration
                 try
                 {
                     RegisterSolutionRequest request = new RegisterSolutionRequest();
-                    request.PluginAssembly = entity;
+                    request.PluginAssembly = pluginAssembly;
                     request.Steps = lsSDKsteps.ToArray();
                     RegisterSolutionResponse response = (RegisterSolutionResponse)this.serviceWrapper.crmService.Execute(request);
                     this.lblRegisterPlugIns.Text = "Completed Sucessfully";
@@ -2764,17 +2762,17 @@ namespace OBVAZA.QProject.Configuration
                     try
                     {
                         RegisterSolutionRequest request = new RegisterSolutionRequest();
-                        request.PluginAssembly = entity;
+                        request.PluginAssembly = pluginAssembly;
                         request.Steps = lsSDKsteps.ToArray();
                         RegisterSolutionResponse response = (RegisterSolutionResponse)this.serviceWrapper.crmService.Execute(request);
                         this.lblRegisterPlugIns.Text = "Completed Sucessfully";
                         this.picWait.Image = null;
                     }
-                    catch(Exception ex2)
+                    catch(Exception ex)
                     {
-                        this.lblRegisterPlugIns.Text = ex2.Message;
+                        this.lblRegisterPlugIns.Text = ex.Message;
                         Application.DoEvents();
-                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex2.ToString(), 0, EventLogEntryType.Error);
+                        BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                         this.picWait.Image = null;
                     }
                 
@@ -2788,11 +2786,11 @@ namespace OBVAZA.QProject.Configuration
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
                 this.picWait.Image = null;
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblRegisterPlugIns.Text = exception2.Message;
+                this.lblRegisterPlugIns.Text = ex.Message;
                 Application.DoEvents();
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
                 this.picWait.Image = null;
             }
             Cursor.Current = Cursors.Default;
@@ -2863,11 +2861,11 @@ namespace OBVAZA.QProject.Configuration
                 Application.DoEvents();
                 BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception.Detail.InnerText + " =:= " + exception.ToString(), 0, EventLogEntryType.Error);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblRegisterPlugIns.Text = exception2.Message;
+                this.lblRegisterPlugIns.Text = ex.Message;
                 Application.DoEvents();
-                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + exception2.ToString(), 0, EventLogEntryType.Error);
+                BRIVELIX.WebServiceWrapper.JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, EventLogEntryType.Error);
             }
             this.picWait.Image = null;
             Cursor.Current = Cursors.Default;
@@ -2876,8 +2874,8 @@ namespace OBVAZA.QProject.Configuration
         private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
             string path = "configlog.txt";
-            string[] textArray1 = new string[] { DateTime.Now.ToShortTimeString(), " ", DateTime.Now.ToShortDateString(), Environment.NewLine, this.txtLogOutput.Text };
-            File.AppendAllText(path, string.Concat(textArray1));
+            string[] logParts = new string[] { DateTime.Now.ToShortTimeString(), " ", DateTime.Now.ToShortDateString(), Environment.NewLine, this.txtLogOutput.Text };
+            File.AppendAllText(path, string.Concat(logParts));
         }
 
         private void btnNext_Click(object sender, EventArgs e)
@@ -2894,25 +2892,25 @@ namespace OBVAZA.QProject.Configuration
                     this.serviceWrapper = new BRIVELIX.WebServiceWrapper.CrmWrapper(((ListItem)this.cboOrgs.SelectedItem).sValue);
                     this.serviceWrapper.crmService.Timeout = 0x5b8d80;
                 }
-                bool flag = false;
+                bool isvChanged = false;
 
-                ExportXmlRequest request2 = new ExportXmlRequest();
-                request2.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
-                ExportXmlResponse response2 = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(request2);
+                ExportXmlRequest exportRequest = new ExportXmlRequest();
+                exportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
+                ExportXmlResponse exportResponse = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(exportRequest);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.LoadXml(response2.ExportXml);
+                xmlDoc.LoadXml(exportResponse.ExportXml);
                 XmlDocument backupXmlDoc = new XmlDocument();
                 backupXmlDoc.XmlResolver = null;
-                backupXmlDoc.LoadXml(response2.ExportXml);
+                backupXmlDoc.LoadXml(exportResponse.ExportXml);
 
-                XmlNode ISVnode;
+                XmlNode rootNode;
                 try
                 {
-                    ISVnode = xmlDoc.GetElementsByTagName("Root")[0];
+                    rootNode = xmlDoc.GetElementsByTagName("Root")[0];
                     try
                     {
-                        XmlNode nodeMenuBar = ((XmlElement)ISVnode).GetElementsByTagName("MenuBar")[0];
+                        XmlNode nodeMenuBar = ((XmlElement)rootNode).GetElementsByTagName("MenuBar")[0];
                         if (nodeMenuBar != null)
                         {
                             foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes.Cast<XmlNode>().ToList())
@@ -2925,7 +2923,7 @@ namespace OBVAZA.QProject.Configuration
                                         if (nodeTitles.Attributes["Text"].Value == "ISV")
                                         {
                                             nodelMenu.ParentNode.RemoveChild(nodelMenu);
-                                            flag = true;
+                                            isvChanged = true;
                                             break;
                                         }
                                     } 
@@ -2939,7 +2937,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     try
                     {
-                        XmlNode nodeToolBar = ((XmlElement)ISVnode).GetElementsByTagName("ToolBar")[0];
+                        XmlNode nodeToolBar = ((XmlElement)rootNode).GetElementsByTagName("ToolBar")[0];
                         ArrayList lsChildNodes = new ArrayList();
                         if (nodeToolBar != null)
                         {
@@ -2955,7 +2953,7 @@ namespace OBVAZA.QProject.Configuration
                                             nodeTitles.Attributes["Text"].Value == "Both")
                                         {
                                             lsChildNodes.Add(nodelToolBar);
-                                            flag = true;
+                                            isvChanged = true;
                                         }
                                     }
                                 }
@@ -2974,37 +2972,37 @@ namespace OBVAZA.QProject.Configuration
                 catch
                 {
                 }
-                if (flag)
+                if (isvChanged)
                 {
                     this.lblISVStatus.Text = "Saving Backup of ISV.Config - Test Button Removal";
                     Application.DoEvents();
                     string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "isv_config_before_ButtonRemove*.*");
-                    int num = 0;
-                    int num2 = 0;
-                    foreach (string str in files)
+                    int backupNumber = 0;
+                    int fileNumber = 0;
+                    foreach (string file in files)
                     {
-                        string[] strArray2 = str.Split(new char[] { '_' });
+                        string[] nameParts = file.Split(new char[] { '_' });
                         try
                         {
-                            string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                            num2 = int.Parse(strArray3[0]);
+                            string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                            fileNumber = int.Parse(numberParts[0]);
                         }
                         catch
                         {
-                            num2 = 0;
+                            fileNumber = 0;
                         }
-                        if (num2 > num)
+                        if (fileNumber > backupNumber)
                         {
-                            num = num2;
+                            backupNumber = fileNumber;
                         }
                     }
-                    num++;
-                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_ButtonRemove_" + num + ".xml");
+                    backupNumber++;
+                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_ButtonRemove_" + backupNumber + ".xml");
                     this.lblISVStatus.Text = "Importing Modified ISV.Config - No Test Buttons";
                     Application.DoEvents();
-                    ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                    request3.CustomizationXml = xmlDoc.InnerXml;
-                    this.serviceWrapper.crmService.Execute(request3);
+                    ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                    importRequest.CustomizationXml = xmlDoc.InnerXml;
+                    this.serviceWrapper.crmService.Execute(importRequest);
                     this.EnableISVMenus();
                     this.lblISVStatus.Text = "Completed Sucessfully";
                     Application.DoEvents();
@@ -3015,9 +3013,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
         }
@@ -3057,24 +3055,24 @@ namespace OBVAZA.QProject.Configuration
                     this.serviceWrapper = new BRIVELIX.WebServiceWrapper.CrmWrapper(((ListItem)this.cboOrgs.SelectedItem).sValue);
                     this.serviceWrapper.crmService.Timeout = 0x5b8d80;
                 }
-                bool flag = false;
+                bool isvChanged = false;
                 
-                ExportXmlRequest request2 = new ExportXmlRequest();
-                request2.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
-                ExportXmlResponse response2 = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(request2);
+                ExportXmlRequest exportRequest = new ExportXmlRequest();
+                exportRequest.ParameterXml = "<importexportxml>\r\n                                                <entities/>\r\n                                                <nodes> \r\n                                                    <node>isvconfig</node>\r\n                                                </nodes>\r\n                                                <securityroles/>    \r\n                                                <settings/>\r\n                                                <workflows/>\r\n                                                </importexportxml>";
+                ExportXmlResponse exportResponse = (ExportXmlResponse)this.serviceWrapper.crmService.Execute(exportRequest);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.LoadXml(response2.ExportXml);
+                xmlDoc.LoadXml(exportResponse.ExportXml);
                 XmlDocument backupXmlDoc = new XmlDocument();
                 backupXmlDoc.XmlResolver = null;
-                backupXmlDoc.LoadXml(response2.ExportXml);
+                backupXmlDoc.LoadXml(exportResponse.ExportXml);
                 
-                XmlNode entityInvoice = this.FindISVEntityNode(xmlDoc.FirstChild, "account");
-                if (entityInvoice != null)
+                XmlNode accountNode = this.FindISVEntityNode(xmlDoc.FirstChild, "account");
+                if (accountNode != null)
                 {
                     try
                     {
-                        XmlNode nodeMenuBar = ((XmlElement)entityInvoice).GetElementsByTagName("MenuBar")[0];
+                        XmlNode nodeMenuBar = ((XmlElement)accountNode).GetElementsByTagName("MenuBar")[0];
                         if (nodeMenuBar != null)
                         {
                             foreach (XmlNode nodelMenu in nodeMenuBar.ChildNodes.Cast<XmlNode>().ToList())
@@ -3087,7 +3085,7 @@ namespace OBVAZA.QProject.Configuration
                                         if (nodeTitles.Attributes["Text"].Value == "ISV.NEW")
                                         {
                                             nodelMenu.ParentNode.RemoveChild(nodelMenu);
-                                            flag = true;
+                                            isvChanged = true;
                                             break;
                                         }
                                     } 
@@ -3101,7 +3099,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     try
                     {
-                        XmlNode nodeToolBar = ((XmlElement)entityInvoice).GetElementsByTagName("ToolBar")[0];
+                        XmlNode nodeToolBar = ((XmlElement)accountNode).GetElementsByTagName("ToolBar")[0];
                         ArrayList lsChildNodes = new ArrayList();
                         if (nodeToolBar != null)
                         {
@@ -3118,7 +3116,7 @@ namespace OBVAZA.QProject.Configuration
                                             nodeTitles.Attributes["Text"].Value == "asdf")
                                         {
                                             lsChildNodes.Add(nodelToolBar);
-                                            flag = true;
+                                            isvChanged = true;
                                         }
                                     }
                                 }
@@ -3135,7 +3133,7 @@ namespace OBVAZA.QProject.Configuration
                     }
                     try
                     {
-                        XmlNode NavigationBarNode = ((XmlElement)entityInvoice).GetElementsByTagName("NavBar")[0];
+                        XmlNode NavigationBarNode = ((XmlElement)accountNode).GetElementsByTagName("NavBar")[0];
                         ArrayList lsChildNodes = new ArrayList();
                         if (NavigationBarNode != null)
                         {
@@ -3159,7 +3157,7 @@ namespace OBVAZA.QProject.Configuration
                                             nodeTitles.Attributes["Text"].Value.ToLower() == "isv service")
                                         {
                                             lsChildNodes.Add(NodelNavigationBar);
-                                            flag = true;
+                                            isvChanged = true;
                                         }
                                     }
                                 }
@@ -3179,7 +3177,7 @@ namespace OBVAZA.QProject.Configuration
                     {
                     }
                     XmlNode nodeGrid = null;
-                    foreach (XmlNode node in entityInvoice.ChildNodes)
+                    foreach (XmlNode node in accountNode.ChildNodes)
                     {
                         if (node.Name.ToLower() == "grid")
                         {
@@ -3187,7 +3185,7 @@ namespace OBVAZA.QProject.Configuration
                             break;
                         }
                     }
-                    ArrayList lsChildNodes2 = new ArrayList();
+                    ArrayList gridChildNodes = new ArrayList();
                     if (nodeGrid != null)
                     {
                         XmlNode nodeMenuBar = null;
@@ -3228,8 +3226,8 @@ namespace OBVAZA.QProject.Configuration
                                                 if (nodeTitles.Attributes["Text"].Value.ToLower() == "test" ||
                                                     nodeTitles.Attributes["Text"].Value.ToLower() == "web only")
                                                 {
-                                                    lsChildNodes2.Add(nodelToolBar);
-                                                    flag = true;
+                                                    gridChildNodes.Add(nodelToolBar);
+                                                    isvChanged = true;
                                                 }
                                             }
                                             catch
@@ -3238,9 +3236,9 @@ namespace OBVAZA.QProject.Configuration
                                         }
                                     }
                                 }
-                                for (int i = 0; i < lsChildNodes2.Count; i++)
+                                for (int i = 0; i < gridChildNodes.Count; i++)
                                 {
-                                    XmlNode item = (XmlNode)lsChildNodes2[i];
+                                    XmlNode item = (XmlNode)gridChildNodes[i];
                                     item.ParentNode.RemoveChild(item);
                                 }
                                 if (nodeButtons.ChildNodes.Count == 0)
@@ -3248,7 +3246,7 @@ namespace OBVAZA.QProject.Configuration
                                     nodeButtons.ParentNode.RemoveChild(nodeButtons);
                                 }
                             }
-                            lsChildNodes2 = new ArrayList();
+                            gridChildNodes = new ArrayList();
                             if (actionsmenu != null)
                             {
                                 foreach (XmlNode nodelToolBar in actionsmenu.ChildNodes)
@@ -3266,8 +3264,8 @@ namespace OBVAZA.QProject.Configuration
                                                     nodeTitles.Attributes["Text"].Value.ToLower() == "test sub 1" ||
                                                     nodeTitles.Attributes["Text"].Value.ToLower() == "test sub 2")
                                                 {
-                                                    lsChildNodes2.Add(nodelToolBar);
-                                                    flag = true;
+                                                    gridChildNodes.Add(nodelToolBar);
+                                                    isvChanged = true;
                                                 }
                                             }
                                             catch
@@ -3276,9 +3274,9 @@ namespace OBVAZA.QProject.Configuration
                                         }
                                     }
                                 }
-                                for (int i = 0; i < lsChildNodes2.Count; i++)
+                                for (int i = 0; i < gridChildNodes.Count; i++)
                                 {
-                                    XmlNode item = (XmlNode)lsChildNodes2[i];
+                                    XmlNode item = (XmlNode)gridChildNodes[i];
                                     item.ParentNode.RemoveChild(item);
                                 }
                                 if (actionsmenu.ChildNodes.Count == 0)
@@ -3289,37 +3287,37 @@ namespace OBVAZA.QProject.Configuration
                         }
                     }
                 }
-                if (flag)
+                if (isvChanged)
                 {
                     this.lblISVStatus.Text = "Saving Backup of ISV.Config - Account Test Button Removal";
                     Application.DoEvents();
                     string[] files = Directory.GetFiles(Environment.CurrentDirectory + @"\Backups", "isv_config_before_AccountButtonRemove*.*");
-                    int num = 0;
-                    int num2 = 0;
-                    foreach (string str in files)
+                    int backupNumber = 0;
+                    int fileNumber = 0;
+                    foreach (string file in files)
                     {
-                        string[] strArray2 = str.Split(new char[] { '_' });
+                        string[] nameParts = file.Split(new char[] { '_' });
                         try
                         {
-                            string[] strArray3 = strArray2[4].Split(new char[] { '.' });
-                            num2 = int.Parse(strArray3[0]);
+                            string[] numberParts = nameParts[4].Split(new char[] { '.' });
+                            fileNumber = int.Parse(numberParts[0]);
                         }
                         catch
                         {
-                            num2 = 0;
+                            fileNumber = 0;
                         }
-                        if (num2 > num)
+                        if (fileNumber > backupNumber)
                         {
-                            num = num2;
+                            backupNumber = fileNumber;
                         }
                     }
-                    num++;
-                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_AccountButtonRemove_" + num + ".xml");
+                    backupNumber++;
+                    backupXmlDoc.Save(Environment.CurrentDirectory + @"\Backups\isv_config_before_AccountButtonRemove_" + backupNumber + ".xml");
                     this.lblISVStatus.Text = "Importing Modified ISV.Config - No Account Test Buttons";
                     Application.DoEvents();
-                    ImportAllXmlRequest request3 = new ImportAllXmlRequest();
-                    request3.CustomizationXml = xmlDoc.InnerXml;
-                    this.serviceWrapper.crmService.Execute(request3);
+                    ImportAllXmlRequest importRequest = new ImportAllXmlRequest();
+                    importRequest.CustomizationXml = xmlDoc.InnerXml;
+                    this.serviceWrapper.crmService.Execute(importRequest);
                     this.EnableISVMenus();
                     this.lblISVStatus.Text = "Completed Sucessfully";
                     Application.DoEvents();
@@ -3330,9 +3328,9 @@ namespace OBVAZA.QProject.Configuration
                 this.lblISVStatus.Text = exception.Detail.InnerText;
                 Application.DoEvents();
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                this.lblISVStatus.Text = exception2.Message;
+                this.lblISVStatus.Text = ex.Message;
                 Application.DoEvents();
             }
         }
