@@ -180,7 +180,7 @@ namespace OBVAZA.Project
                 condition1.Operator = ConditionOperator.Equal;
                 // Jobs are filtered by status on the server. The billed flag is checked in memory
                 // below so that a null flag counts as unbilled.
-                condition1.Values = new object[] { 3 };
+                condition1.Values = new object[] { (int)ProjectJobStatus.Completed };
 
                 FilterExpression fltrExpr = new FilterExpression();
                 fltrExpr.Conditions = new ConditionExpression[] { condition, condition1 };
@@ -203,15 +203,15 @@ namespace OBVAZA.Project
 
                         // obvaza_reportedtime is taken as minutes. For example, 135 shows as "02:15"
                         // and 60 shows as "01:00".
-                        int no = (int)obj_projectjob.obvaza_reportedtime.Value;
-                        hr = no / 60;
-                        min = no % 60;
+                        int minutes = obj_projectjob.obvaza_reportedtime.Value;
+                        hr = minutes / 60;
+                        min = minutes % 60;
 
                         dr["Hours"] = hr.ToString("00") + ":" + min.ToString("00");
 
                         // The raw minute count is kept as a string, and gvJob_RowDataBound and
                         // BillJob parse it as an integer and as a float.
-                        dr["QtyHour"] = (int)obj_projectjob.obvaza_reportedtime.Value;
+                        dr["QtyHour"] = obj_projectjob.obvaza_reportedtime.Value;
 
                         dr["Job"] = obj_projectjob.obvaza_name;
 
@@ -341,9 +341,9 @@ namespace OBVAZA.Project
 
                             // The value is rounded to whole minutes before it is split, so that
                             // 0.999 hours shows as "01:00" rather than "00:59".
-                            double no = obj_projectexpense.obvaza_quantity.Value * 60;
-                            hr = (int)Math.Round(no, 0) / 60;
-                            min = (int)Math.Round(no, 0) % 60;
+                            double minutes = obj_projectexpense.obvaza_quantity.Value * 60;
+                            hr = (int)Math.Round(minutes, 0) / 60;
+                            min = (int)Math.Round(minutes, 0) % 60;
 
                             dr["Qty"] = hr.ToString("00") + ":" + min.ToString("00");
                         }
@@ -447,15 +447,14 @@ namespace OBVAZA.Project
                 renretroHrsMins qHours = (renretroHrsMins)e.Row.FindControl("qHours");
 
                 DropDownList ddlBill = (DropDownList)e.Row.FindControl("ddlBill");
-                renretroHrsMins qHours1 = (renretroHrsMins)e.Row.FindControl("qHours");
                 TextBox txtPrice = (TextBox)e.Row.FindControl("txtPrice");
                 Label lblTotal = (Label)e.Row.FindControl("lblTotal");
 
                 ddlType.Attributes.Add("onchange", "javascript:BillType('" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours.ClientID + "','" + lblTotal.ClientID + "')");
-                ddlBill.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours1.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
-                txtPrice.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours1.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
-                txtQty.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours1.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
-                txtPrice.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours1.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
+                ddlBill.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
+                txtPrice.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
+                txtQty.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
+                txtPrice.Attributes.Add("onchange", "javascript:CalculateBillable('" + ddlBill.ClientID + "','" + ddlType.ClientID + "','" + txtQty.ClientID + "','" + qHours.ClientID + "','" + txtPrice.ClientID + "','" + lblTotal.ClientID + "')");
             }
         }
 
@@ -566,7 +565,7 @@ namespace OBVAZA.Project
                         // lblQtyHour holds minutes. They are divided by 60 to give hours, so 135
                         // gives 2.25 and 100 gives 1.6667.
                         float qtyHour = Convert.ToSingle(lblQtyHour.Text);
-                        float noOfHour = (float)qtyHour / 60;
+                        float noOfHour = qtyHour / 60;
                         bool nonbill = false;
                         decimal total = 0;
                         decimal price = Convert.ToDecimal(txtPrice.Text);
@@ -601,11 +600,11 @@ namespace OBVAZA.Project
 
                         // A fresh entity that carries only the id and the billed flag, so the
                         // update touches no other attribute of the job.
-                        obvaza_q_projectjob obj1 = new obvaza_q_projectjob();
-                        obj1.obvaza_q_projectjobid = obj_projectjob.obvaza_q_projectjobid;
-                        obj1.obvaza_billed = new CrmBoolean(true);
+                        obvaza_q_projectjob jobUpdate = new obvaza_q_projectjob();
+                        jobUpdate.obvaza_q_projectjobid = obj_projectjob.obvaza_q_projectjobid;
+                        jobUpdate.obvaza_billed = new CrmBoolean(true);
 
-                        serviceWrapper.crmService.Update(obj1);
+                        serviceWrapper.crmService.Update(jobUpdate);
                     }
                 }
 
@@ -674,14 +673,14 @@ namespace OBVAZA.Project
                         ColumnSet cols = new ColumnSet();
                         cols.Attributes = new string[] { "obvaza_q_projectexpenseid" };
 
-                        obvaza_q_projectexpense obj_projecttexpense = (obvaza_q_projectexpense)(serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectexpense.ToString(),
+                        obvaza_q_projectexpense obj_projectexpense = (obvaza_q_projectexpense)(serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectexpense.ToString(),
                                         new Guid(lblExpenseId.Text), cols));
 
-                        obvaza_q_projectexpense obj1 = new obvaza_q_projectexpense();
-                        obj1.obvaza_q_projectexpenseid = obj_projecttexpense.obvaza_q_projectexpenseid;
-                        obj1.obvaza_billed = new CrmBoolean(true);
+                        obvaza_q_projectexpense expenseUpdate = new obvaza_q_projectexpense();
+                        expenseUpdate.obvaza_q_projectexpenseid = obj_projectexpense.obvaza_q_projectexpenseid;
+                        expenseUpdate.obvaza_billed = new CrmBoolean(true);
 
-                        serviceWrapper.crmService.Update(obj1);
+                        serviceWrapper.crmService.Update(expenseUpdate);
                     }
                 }
 
@@ -791,53 +790,53 @@ namespace OBVAZA.Project
         {
             try
             {
-                obvaza_q_projectbilling obj = new obvaza_q_projectbilling();
+                obvaza_q_projectbilling billing = new obvaza_q_projectbilling();
 
-                obj.obvaza_projectid = new Lookup();
+                billing.obvaza_projectid = new Lookup();
                 // Guid.Empty is written here if the project id never reached ViewState.
-                obj.obvaza_projectid.Value = ProjectId;
+                billing.obvaza_projectid.Value = ProjectId;
 
-                obj.obvaza_projecttaskid = new Lookup();
-                obj.obvaza_projecttaskid.Value = ProjectTaskId;
+                billing.obvaza_projecttaskid = new Lookup();
+                billing.obvaza_projecttaskid.Value = ProjectTaskId;
 
-                obj.obvaza_quantity = new CrmFloat();
-                obj.obvaza_quantity.Value = (double)qty;
+                billing.obvaza_quantity = new CrmFloat();
+                billing.obvaza_quantity.Value = qty;
 
-                obj.obvaza_name = name;
+                billing.obvaza_name = name;
 
-                obj.obvaza_description = description;
+                billing.obvaza_description = description;
 
-                obj.obvaza_noofhours = new CrmFloat();
-                obj.obvaza_noofhours.Value = noOfHrs;
+                billing.obvaza_noofhours = new CrmFloat();
+                billing.obvaza_noofhours.Value = noOfHrs;
 
-                obj.obvaza_price = new CrmMoney();
-                obj.obvaza_price.Value = price;
+                billing.obvaza_price = new CrmMoney();
+                billing.obvaza_price.Value = price;
 
-                obj.obvaza_totalamount = new CrmMoney();
-                obj.obvaza_totalamount.Value = total;
+                billing.obvaza_totalamount = new CrmMoney();
+                billing.obvaza_totalamount.Value = total;
 
-                obj.obvaza_nonbill = new CrmBoolean();
-                obj.obvaza_nonbill.Value = nonbill;
+                billing.obvaza_nonbill = new CrmBoolean();
+                billing.obvaza_nonbill.Value = nonbill;
 
-                obj.obvaza_billtype = new Picklist();
-                obj.obvaza_billtype.Value = billtype;
+                billing.obvaza_billtype = new Picklist();
+                billing.obvaza_billtype.Value = billtype;
 
                 // Write-in lines pass empty strings for both ids and so get neither lookup.
                 // LoadBilling and btnDelete_Click rely on those empty values to skip resetting a
                 // source record.
                 if (jobId != "")
                 {
-                    obj.obvaza_projectjobid = new Lookup();
-                    obj.obvaza_projectjobid.Value = new Guid(jobId);
+                    billing.obvaza_projectjobid = new Lookup();
+                    billing.obvaza_projectjobid.Value = new Guid(jobId);
                 }
 
                 if (expenseId != "")
                 {
-                    obj.obvaza_projectexpenseid = new Lookup();
-                    obj.obvaza_projectexpenseid.Value = new Guid(expenseId);
+                    billing.obvaza_projectexpenseid = new Lookup();
+                    billing.obvaza_projectexpenseid.Value = new Guid(expenseId);
                 }
 
-                serviceWrapper.crmService.Create(obj);
+                serviceWrapper.crmService.Create(billing);
             }
             catch (SoapException ex)
             {
@@ -944,11 +943,11 @@ namespace OBVAZA.Project
                 querExpr.EntityName = EntityName.obvaza_q_projectbilling.ToString();
                 BusinessEntityCollection col = serviceWrapper.crmService.RetrieveMultiple(querExpr);
 
-                foreach (obvaza_q_projectbilling obj_projecet in col.BusinessEntities)
+                foreach (obvaza_q_projectbilling billing in col.BusinessEntities)
                 {
                     DataRow dr = dt.NewRow();
 
-                    if (obj_projecet.obvaza_nonbill.Value == true)
+                    if (billing.obvaza_nonbill.Value == true)
                     {
                         dr["Bill"] = "Non Billable";
                     }
@@ -957,43 +956,43 @@ namespace OBVAZA.Project
                         dr["Bill"] = "Billable";
                     }
 
-                    dr["Name"] = obj_projecet.obvaza_name;
+                    dr["Name"] = billing.obvaza_name;
 
                     // Billtype 1 stores hours and shows them as hh:mm after rounding to whole
                     // minutes. For example, 2.25 shows as "02:15". Other bill types show the plain
                     // quantity.
-                    if (obj_projecet.obvaza_billtype.Value == 1)
+                    if (billing.obvaza_billtype.Value == 1)
                     {
                         int hr = 0, min = 0;
 
-                        double no = obj_projecet.obvaza_noofhours.Value * 60;
-                        hr = (int)Math.Round(no, 0) / 60;
-                        min = (int)Math.Round(no, 0) % 60;
+                        double minutes = billing.obvaza_noofhours.Value * 60;
+                        hr = (int)Math.Round(minutes, 0) / 60;
+                        min = (int)Math.Round(minutes, 0) % 60;
 
                         dr["Qty"] = hr.ToString("00") + ":" + min.ToString("00");
                     }
                     else
                     {
-                        dr["Qty"] = obj_projecet.obvaza_quantity.Value;
+                        dr["Qty"] = billing.obvaza_quantity.Value;
                     }
 
-                    dr["Description"] = obj_projecet.obvaza_description;
-                    dr["Price"] = obj_projecet.obvaza_price.Value.ToString("0.00");
-                    dr["Total"] = obj_projecet.obvaza_totalamount.Value.ToString("0.00");
-                    dr["ID"] = obj_projecet.obvaza_q_projectbillingid.Value.ToString();
-                    if (obj_projecet.obvaza_projecttaskid != null)
+                    dr["Description"] = billing.obvaza_description;
+                    dr["Price"] = billing.obvaza_price.Value.ToString("0.00");
+                    dr["Total"] = billing.obvaza_totalamount.Value.ToString("0.00");
+                    dr["ID"] = billing.obvaza_q_projectbillingid.Value.ToString();
+                    if (billing.obvaza_projecttaskid != null)
                     {
-                        dr["TaskId"] = obj_projecet.obvaza_projecttaskid.Value.ToString();
+                        dr["TaskId"] = billing.obvaza_projecttaskid.Value.ToString();
                     }
                     // The job and expense ids are left empty for write-in lines, and
                     // btnDelete_Click uses that to decide which source record to un-bill.
-                    if (obj_projecet.obvaza_projectjobid != null)
+                    if (billing.obvaza_projectjobid != null)
                     {
-                        dr["JobId"] = obj_projecet.obvaza_projectjobid.Value.ToString();
+                        dr["JobId"] = billing.obvaza_projectjobid.Value.ToString();
                     }
-                    if (obj_projecet.obvaza_projectexpenseid != null)
+                    if (billing.obvaza_projectexpenseid != null)
                     {
-                        dr["ExpenseId"] = obj_projecet.obvaza_projectexpenseid.Value.ToString();
+                        dr["ExpenseId"] = billing.obvaza_projectexpenseid.Value.ToString();
                     }
 
                     //Add dr to dt
@@ -1034,18 +1033,18 @@ namespace OBVAZA.Project
                     CheckBox chkSelect = (CheckBox)gvItems.Rows[i].FindControl("cbSelect");
                     if (chkSelect.Checked == true)
                     {
-                        Label lblProjectID = new Label();
+                        Label lblBillingID = new Label();
                         Label lblJobID = new Label();
                         Label lblExpenseID = new Label();
 
-                        lblProjectID.Text = ((Label)gvItems.Rows[i].FindControl("lblID")).Text;
+                        lblBillingID.Text = ((Label)gvItems.Rows[i].FindControl("lblID")).Text;
                         lblJobID.Text = ((Label)gvItems.Rows[i].FindControl("lblJobId")).Text;
                         lblExpenseID.Text = ((Label)gvItems.Rows[i].FindControl("lblExpenseId")).Text;
 
                         // The billing record is deleted before its source is un-billed. If the
                         // update then fails, the job or expense stays flagged billed with no
                         // billing line.
-                        serviceWrapper.crmService.Delete(EntityName.obvaza_q_projectbilling.ToString(), new Guid(lblProjectID.Text));
+                        serviceWrapper.crmService.Delete(EntityName.obvaza_q_projectbilling.ToString(), new Guid(lblBillingID.Text));
 
                         if (lblJobID.Text != "")
                         {
@@ -1055,11 +1054,11 @@ namespace OBVAZA.Project
                             obvaza_q_projectjob obj_projectjob = (obvaza_q_projectjob)(serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(),
                                             new Guid(lblJobID.Text), cols));
 
-                            obvaza_q_projectjob obj1 = new obvaza_q_projectjob();
-                            obj1.obvaza_q_projectjobid = obj_projectjob.obvaza_q_projectjobid;
-                            obj1.obvaza_billed = new CrmBoolean(false);
+                            obvaza_q_projectjob jobUpdate = new obvaza_q_projectjob();
+                            jobUpdate.obvaza_q_projectjobid = obj_projectjob.obvaza_q_projectjobid;
+                            jobUpdate.obvaza_billed = new CrmBoolean(false);
 
-                            serviceWrapper.crmService.Update(obj1);
+                            serviceWrapper.crmService.Update(jobUpdate);
                         }
 
                         if (lblExpenseID.Text != "")
@@ -1067,14 +1066,14 @@ namespace OBVAZA.Project
                             ColumnSet cols = new ColumnSet();
                             cols.Attributes = new string[] { "obvaza_q_projectexpenseid" };
 
-                            obvaza_q_projectexpense obj_projecttexpense = (obvaza_q_projectexpense)(serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectexpense.ToString(),
+                            obvaza_q_projectexpense obj_projectexpense = (obvaza_q_projectexpense)(serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectexpense.ToString(),
                                             new Guid(lblExpenseID.Text), cols));
 
-                            obvaza_q_projectexpense obj1 = new obvaza_q_projectexpense();
-                            obj1.obvaza_q_projectexpenseid = obj_projecttexpense.obvaza_q_projectexpenseid;
-                            obj1.obvaza_billed = new CrmBoolean(false);
+                            obvaza_q_projectexpense expenseUpdate = new obvaza_q_projectexpense();
+                            expenseUpdate.obvaza_q_projectexpenseid = obj_projectexpense.obvaza_q_projectexpenseid;
+                            expenseUpdate.obvaza_billed = new CrmBoolean(false);
 
-                            serviceWrapper.crmService.Update(obj1);
+                            serviceWrapper.crmService.Update(expenseUpdate);
                         }
 
                     }
@@ -1137,7 +1136,7 @@ namespace OBVAZA.Project
                         noOfHour = (float)hour / 60;
                     }
                     TextBox txtPrice = (TextBox)e.Row.FindControl("txtPrice");
-                    txtPrice.Attributes.Add("onchange", "javascript:CalculateJob('" + ((TextBox)e.Row.FindControl("txtPrice")).ClientID + "','" + ((Label)e.Row.FindControl("lblTotal")).ClientID + "','" + noOfHour + "')");
+                    txtPrice.Attributes.Add("onchange", "javascript:CalculateJob('" + txtPrice.ClientID + "','" + lblTotal.ClientID + "','" + noOfHour + "')");
                 }
             }
         }
