@@ -396,7 +396,7 @@ namespace OBVAZA.Project
                                 // Quantity comes from lblQtyHour, not txtQty. UpdateBillings has
                                 // just set it to decimal hours for time rows or to the typed
                                 // quantity for other rows.
-                                decimal qty = Decimal.Parse(((Label)gvItems.Rows[i].FindControl("lblQtyHour")).Text);
+                                decimal qty = Decimal.Parse(lblQtyHour.Text);
                                 decimal price = Decimal.Parse(((TextBox)gvItems.Rows[i].FindControl("txtPrice")).Text);
                                 decimal total = Decimal.Parse(((Label)gvItems.Rows[i].FindControl("lblTotal")).Text);
 
@@ -537,8 +537,7 @@ namespace OBVAZA.Project
 
                 // The server assigns the invoicenumber on create. InvoiceNumber reads it back
                 // later.
-                Guid guid = serviceWrapper.crmService.Create(invoice);
-                return guid.ToString();
+                return serviceWrapper.crmService.Create(invoice).ToString();
             }
             catch (SoapException see)
             {
@@ -585,8 +584,7 @@ namespace OBVAZA.Project
                 invoiceDetail.isproductoverridden.Value = true;
                 invoiceDetail.productdescription = description;
 
-                Guid detailId = serviceWrapper.crmService.Create(invoiceDetail);
-                return detailId;
+                return serviceWrapper.crmService.Create(invoiceDetail);
             }
             catch (SoapException see)
             {
@@ -771,8 +769,6 @@ namespace OBVAZA.Project
 
                         ((TextBox)e.Row.FindControl("txtQty")).Visible = false;
 
-                        renretroHrsMins Hours = (renretroHrsMins)e.Row.FindControl("qHours");
-
                         TextBox txtPrice = (TextBox)e.Row.FindControl("txtPrice");
 
                         Label lblTotal = (Label)e.Row.FindControl("lblTotal");
@@ -812,7 +808,7 @@ namespace OBVAZA.Project
         /// labels. Price and quantity are parsed with the server culture; text that does not parse
         /// leaves the record unchanged and is logged and rethrown, so the click stops there.
         /// </summary>
-        private void UpdateBillings(string Id, string type, string qty, int duration, string desc, string price, Label lblLabel, Label lblQtyHour)
+        private void UpdateBillings(string Id, string type, string qty, int duration, string desc, string price, Label lblTotal, Label lblQtyHour)
         {
             try
             {
@@ -833,16 +829,16 @@ namespace OBVAZA.Project
                 {
                     // duration is in minutes. For example, 90 min gives 1.5 h, and at a price of
                     // 40.00 the total is 60.00.
-                    hours = (double)duration / (double)60;
+                    hours = (double)duration / 60;
                     updbill.obvaza_noofhours = new CrmFloat(hours);
 
                     updbill.obvaza_totalamount = new CrmMoney();
                     // The multiplication is done in decimal and rounded to two places for storage.
                     // The label shows the same value formatted as "0.00".
                     decimal totalPrice = nonBill ? 0 : (decimal)hours * Decimal.Parse(price);
-                    updbill.obvaza_totalamount.Value = Math.Round(totalPrice, 2); ;
+                    updbill.obvaza_totalamount.Value = Math.Round(totalPrice, 2);
 
-                    lblLabel.Text = totalPrice.ToString("0.00");
+                    lblTotal.Text = totalPrice.ToString("0.00");
                     // The unrounded hours, as stored, are the invoice line's quantity.
                     lblQtyHour.Text = hours.ToString();
                 }
@@ -859,7 +855,7 @@ namespace OBVAZA.Project
 
                     // The raw text is copied so that the invoice line later parses exactly what
                     // was entered.
-                    lblLabel.Text = totalPrice.ToString("0.00");
+                    lblTotal.Text = totalPrice.ToString("0.00");
                     lblQtyHour.Text = qty;
                 }
                 serviceWrapper.crmService.Update(updbill);
