@@ -38,8 +38,8 @@ namespace OBVAZA.Project
                        
             public int CompareTo(object obj)
             {
-                MyStrcuture temp = (MyStrcuture)obj;
-                return sName.CompareTo(temp.sName);
+                MyStrcuture other = (MyStrcuture)obj;
+                return sName.CompareTo(other.sName);
             }
         }
 
@@ -230,8 +230,6 @@ namespace OBVAZA.Project
                         conditionExpression.Operator = ConditionOperator.Equal;
                         conditionExpression.Values = new object[1] { ProjectId };
 
-                        ConditionExpression conditionExpression1 = new ConditionExpression();
-
                         FilterExpression filterExpression = new FilterExpression();
                         filterExpression.Conditions = new ConditionExpression[1] { conditionExpression };
                         filterExpression.FilterOperator = LogicalOperator.And;
@@ -252,9 +250,9 @@ namespace OBVAZA.Project
                         {
                             pnlNoDisplay.Visible = false;
 
-                            foreach (BusinessEntity temp in retrieved.BusinessEntities)
+                            foreach (BusinessEntity taskRecord in retrieved.BusinessEntities)
                             {
-                                obvaza_q_projecttask projecttask = (obvaza_q_projecttask)temp;
+                                obvaza_q_projecttask projecttask = (obvaza_q_projecttask)taskRecord;
 
                                 ProjectTask newProjectTask = new ProjectTask();
 
@@ -312,7 +310,7 @@ namespace OBVAZA.Project
                                 }
                                 // A deliverables value other than 1 also counts as a milestone,
                                 // like either of the two milestone flags.
-                                if (projecttask.obvaza_deliverables != null && projecttask.obvaza_deliverables.Value != 1)
+                                if (projecttask.obvaza_deliverables != null && projecttask.obvaza_deliverables.Value != (int)deliverablemilestone.None)
                                 {
                                     newProjectTask.milestone = true;
                                 }
@@ -334,7 +332,7 @@ namespace OBVAZA.Project
 
                             }
 
-                            conditionExpression1 = new ConditionExpression();
+                            ConditionExpression conditionExpression1 = new ConditionExpression();
                             conditionExpression1.AttributeName = "obvaza_projectid";
                             conditionExpression1.Operator = ConditionOperator.Equal;
                             conditionExpression1.Values = new object[1] { ProjectId };
@@ -355,9 +353,9 @@ namespace OBVAZA.Project
                             queryExpression1.Orders = new OrderExpression[] { order1 };
 
                             BusinessEntityCollection retrieved1 = serviceWrapper.crmService.RetrieveMultiple(queryExpression1);
-                            foreach (BusinessEntity temp in retrieved1.BusinessEntities)
+                            foreach (BusinessEntity dependencyRecord in retrieved1.BusinessEntities)
                             {
-                                obvaza_q_projecttaskdependency taskdependency = (obvaza_q_projecttaskdependency)temp;
+                                obvaza_q_projecttaskdependency taskdependency = (obvaza_q_projecttaskdependency)dependencyRecord;
 
                                 DependentTask newDependentTask = new DependentTask();
 
@@ -427,7 +425,7 @@ namespace OBVAZA.Project
                             CreateXML2();
 
                             refresh.Visible = true;
-                            refresh.NavigateUrl = "Chart.aspx?id=" + ProjectId + "&orgname=" + this.orgname; ;
+                            refresh.NavigateUrl = "Chart.aspx?id=" + ProjectId + "&orgname=" + this.orgname;
 
                             openGantt.Visible = true;
                             openGantt.NavigateUrl = "GanttChart.aspx?id=" + ProjectId + "&orgname=" + this.orgname; 
@@ -474,8 +472,8 @@ namespace OBVAZA.Project
 
             public int CompareTo(object obj)
             {
-                TaskNoDependent temp = (TaskNoDependent)obj;
-                return startdate.CompareTo(temp.startdate);
+                TaskNoDependent other = (TaskNoDependent)obj;
+                return startdate.CompareTo(other.startdate);
             }
         }
 
@@ -620,9 +618,9 @@ namespace OBVAZA.Project
                 }
                 else
                 {
-                    DateTime temp_largecomparision = new DateTime();
+                    DateTime largecomparision = new DateTime();
 
-                    DateTime temp_smallcomparison = new DateTime();
+                    DateTime smallcomparison = new DateTime();
                     for (int i = 0; i < ProjectTaskList.Count; i++)
                     {
                         ProjectTask projecttask = (ProjectTask)ProjectTaskList[i];
@@ -634,8 +632,8 @@ namespace OBVAZA.Project
                         DateTime taskStartStartDate = DateTime.ParseExact(projecttask.startdate, this.format, CultureInfo.InvariantCulture);
                         if (i == 0)
                         {
-                            temp_largecomparision = taskEndDate;
-                            temp_smallcomparison = taskStartStartDate;
+                            largecomparision = taskEndDate;
+                            smallcomparison = taskStartStartDate;
                         }
                         if (projecttask.actualenddate != null)
                         {
@@ -645,9 +643,9 @@ namespace OBVAZA.Project
                                 taskEndDate = DateTime.ParseExact(projecttask.actualenddate, this.format, CultureInfo.InvariantCulture);
                             }
                         }
-                        if (taskEndDate.CompareTo(temp_largecomparision) > 0)
+                        if (taskEndDate.CompareTo(largecomparision) > 0)
                         {
-                            temp_largecomparision = taskEndDate;
+                            largecomparision = taskEndDate;
                         }
                         if (projecttask.actualstartdate != null)
                         {
@@ -657,9 +655,9 @@ namespace OBVAZA.Project
                                 taskStartStartDate = DateTime.ParseExact(projecttask.actualstartdate, this.format, CultureInfo.InvariantCulture);
                             }
                         }
-                        if (taskStartStartDate.CompareTo(temp_smallcomparison) < 0)
+                        if (taskStartStartDate.CompareTo(smallcomparison) < 0)
                         {
-                            temp_smallcomparison = taskStartStartDate;
+                            smallcomparison = taskStartStartDate;
                         }
 
 
@@ -668,11 +666,11 @@ namespace OBVAZA.Project
                     // would leave the default DateTime, but this method is only called when there
                     // is at least one task.
                     DateTime projectstart = DateTime.ParseExact(ProjectStartDate, this.format, CultureInfo.InvariantCulture);
-                    if (temp_smallcomparison.CompareTo(projectstart) < 0)
+                    if (smallcomparison.CompareTo(projectstart) < 0)
                     {
-                        ProjectStartDate = temp_smallcomparison.ToString(this.format, CultureInfo.InvariantCulture);
+                        ProjectStartDate = smallcomparison.ToString(this.format, CultureInfo.InvariantCulture);
                     }
-                    ProjectEndDate = temp_largecomparision.ToString(this.format, CultureInfo.InvariantCulture);
+                    ProjectEndDate = largecomparision.ToString(this.format, CultureInfo.InvariantCulture);
                 }
 
                 #endregion
@@ -720,15 +718,15 @@ namespace OBVAZA.Project
 
                 int index = 0;
                 int numberOfWeek = 0;
-                float numberOfWeek2 = 0;
+                float remainderDays = 0;
 
                 // Whole weeks between the Sunday-aligned start and the end date, rounded up. For
                 // example, 17 days gives 2 full weeks plus a remainder of 3, so the count becomes
                 // 3.
                 numberOfWeek = ts.Days / 7;
 
-                numberOfWeek2 = ts.Days % 7;
-                if (numberOfWeek2 != 0)
+                remainderDays = ts.Days % 7;
+                if (remainderDays != 0)
                 {
                     numberOfWeek++;
                 }
@@ -915,7 +913,7 @@ namespace OBVAZA.Project
 
                 // Hours and Cost columns, and the actual bars, appear only when the stage is 2. A
                 // missing stage falls back to 1, which hides them.
-                if (this.ProjectStage == 2)
+                if (this.ProjectStage == (int)projectstatus.Stage_2)
                 {
 
                     chartXml.Append("<dataColumn headerbgColor='4567aa' headerfontcolor='ffffff' valign='center' align='left' fontColor='000000' bgColor='4567aa' bgAlpha='25' headerText='Hours' >");
@@ -961,7 +959,7 @@ namespace OBVAZA.Project
                     ProjectTask projecttask = (ProjectTask)ProjectTaskList[i];
                     chartXml.Append("<task name='Planned " + XmlAttr(projecttask.taskname) + "' processId='" + projecttask.taskid + "' start='" + projecttask.startdate + "' end='" + projecttask.enddate + "' id='" + projecttask.taskid + "' color='4567aa' height='10' topPadding='10' animation='1'/>");
 
-                    if (this.ProjectStage == 2)
+                    if (this.ProjectStage == (int)projectstatus.Stage_2)
                     {
                         // The actual bar is drawn only for tasks that have job records and both
                         // actual dates, from the earliest job start and the latest job end or else
@@ -1051,15 +1049,15 @@ namespace OBVAZA.Project
                     {
                         // Type 1 and any unknown type join the start of the source task to the end
                         // of the target. Type 2 joins start to start, and type 3 joins end to end.
-                        if (taskDependency.type == 1)
+                        if (taskDependency.type == (int)dependencytype.FStart)
                         {
                             chartXml.Append("<connector fromTaskId='" + taskDependency.taskid + "' toTaskId='" + taskDependency.dependentid + "' color='4567aa' thickness='2'  fromTaskConnectStart='1' toTaskConnectStart='0'/>");
                         }
-                        else if (taskDependency.type == 2)
+                        else if (taskDependency.type == (int)dependencytype.SStart)
                         {
                             chartXml.Append("<connector fromTaskId='" + taskDependency.taskid + "' toTaskId='" + taskDependency.dependentid + "' color='4567aa' thickness='2'  fromTaskConnectStart='1' toTaskConnectStart='1'/>");
                         }
-                        else if (taskDependency.type == 3)
+                        else if (taskDependency.type == (int)dependencytype.FFinish)
                         {
                             chartXml.Append("<connector fromTaskId='" + taskDependency.taskid + "' toTaskId='" + taskDependency.dependentid + "' color='4567aa' thickness='2'  fromTaskConnectStart='0' toTaskConnectStart='0'/>");
                         }
@@ -1129,9 +1127,9 @@ namespace OBVAZA.Project
                 queryExpression.Criteria = filterExpression;
                 queryExpression.EntityName = EntityName.obvaza_q_projectbilling.ToString();
                 BusinessEntityCollection retrieved = serviceWrapper.crmService.RetrieveMultiple(queryExpression);
-                foreach (BusinessEntity temp in retrieved.BusinessEntities)
+                foreach (BusinessEntity billingRecord in retrieved.BusinessEntities)
                 {
-                    obvaza_q_projectbilling entity = (obvaza_q_projectbilling)temp;
+                    obvaza_q_projectbilling entity = (obvaza_q_projectbilling)billingRecord;
 
                 }
                
@@ -1174,9 +1172,9 @@ namespace OBVAZA.Project
                     queryExpression.EntityName = EntityName.obvaza_q_projectbilling.ToString();  
                     BusinessEntityCollection retrieved = serviceWrapper.crmService.RetrieveMultiple(queryExpression);
                     decimal total = 0;
-                    foreach (BusinessEntity temp in retrieved.BusinessEntities)
+                    foreach (BusinessEntity billingRecord in retrieved.BusinessEntities)
                     {
-                        obvaza_q_projectbilling entity = (obvaza_q_projectbilling)temp;
+                        obvaza_q_projectbilling entity = (obvaza_q_projectbilling)billingRecord;
                         if (entity.obvaza_totalamount != null)
                         {
                             total = total + entity.obvaza_totalamount.Value;
@@ -1227,9 +1225,9 @@ namespace OBVAZA.Project
                     queryExpression.EntityName = EntityName.obvaza_q_projectjob.ToString();
                     BusinessEntityCollection retrieved = serviceWrapper.crmService.RetrieveMultiple(queryExpression);
                     decimal expenseTotal = 0;
-                    foreach (BusinessEntity temp in retrieved.BusinessEntities)
+                    foreach (BusinessEntity jobRecord in retrieved.BusinessEntities)
                     {
-                        obvaza_q_projectjob jobEntity = (obvaza_q_projectjob)temp;
+                        obvaza_q_projectjob jobEntity = (obvaza_q_projectjob)jobRecord;
 
                         ConditionExpression conditionExpression2 = new ConditionExpression();
                         conditionExpression2.AttributeName = "obvaza_projectjobid";
@@ -1246,9 +1244,9 @@ namespace OBVAZA.Project
                         queryExpression2.Criteria = filterExpression2;
                         queryExpression2.EntityName = EntityName.obvaza_q_projectexpense.ToString();
                         BusinessEntityCollection retrieved2 = serviceWrapper.crmService.RetrieveMultiple(queryExpression2);
-                        foreach (BusinessEntity temp2 in retrieved2.BusinessEntities)
+                        foreach (BusinessEntity expenseRecord in retrieved2.BusinessEntities)
                         {
-                            obvaza_q_projectexpense expenseEntity = (obvaza_q_projectexpense)temp2;
+                            obvaza_q_projectexpense expenseEntity = (obvaza_q_projectexpense)expenseRecord;
                             if (expenseEntity.obvaza_expensecost != null)
                             {
                                 expenseTotal = expenseTotal + expenseEntity.obvaza_expensecost.Value;
@@ -1327,18 +1325,18 @@ namespace OBVAZA.Project
                         queryExpression2.EntityName = EntityName.obvaza_q_projectbilling.ToString();
                         BusinessEntityCollection retrieved2 = serviceWrapper.crmService.RetrieveMultiple(queryExpression2);
                         decimal total = 0;
-                        foreach (BusinessEntity temp in retrieved2.BusinessEntities)
+                        foreach (BusinessEntity billingRecord in retrieved2.BusinessEntities)
                         {
-                            obvaza_q_projectbilling entity = (obvaza_q_projectbilling)temp;
+                            obvaza_q_projectbilling entity = (obvaza_q_projectbilling)billingRecord;
                             if (entity.obvaza_totalamount != null)
                             {
                                 total = total + entity.obvaza_totalamount.Value;
                             }
                         }
 
-                        foreach (BusinessEntity temp2 in retrieved.BusinessEntities)
+                        foreach (BusinessEntity jobRecord in retrieved.BusinessEntities)
                         {
-                            obvaza_q_projectjob jobEntity = (obvaza_q_projectjob)temp2;
+                            obvaza_q_projectjob jobEntity = (obvaza_q_projectjob)jobRecord;
                             if (jobEntity.obvaza_starttime != null)
                             {
 
