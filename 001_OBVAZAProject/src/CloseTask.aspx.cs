@@ -199,8 +199,6 @@ namespace OBVAZA.Project
         {
             try
             {
-                obvaza_qprogressreport pr = new obvaza_qprogressreport();
-
                 if (txtSummary.Text == "")
                 {
                     ScriptManager.RegisterStartupScript(btnYes, btnYes.GetType(), "validmsg2", "alert('Enter summary of completed works.');", true);
@@ -313,9 +311,9 @@ namespace OBVAZA.Project
         /// </summary>
         private DateTime CalculateActualTime(BusinessEntityCollection colJobs, string time)
         {
-            DateTime dATETime = new DateTime();
-            bool firstTime = true;
-            bool firstTime2 = true;
+            DateTime actualTime = new DateTime();
+            bool firstStart = true;
+            bool firstEnd = true;
             foreach (BusinessEntity bEntity in colJobs.BusinessEntities)
             {
                 obvaza_q_projectjob job = (obvaza_q_projectjob)bEntity;
@@ -326,14 +324,14 @@ namespace OBVAZA.Project
                         // The first non-null value seeds the result. Without this, the default
                         // DateTime would always be earlier than any real start, so it would win
                         // the minimum.
-                        if (firstTime)
+                        if (firstStart)
                         {
-                            dATETime = job.obvaza_starttime.UserTime;
-                            firstTime = false;
+                            actualTime = job.obvaza_starttime.UserTime;
+                            firstStart = false;
                         }
-                        if (dATETime.CompareTo(job.obvaza_starttime.UserTime) > 0)
+                        if (actualTime.CompareTo(job.obvaza_starttime.UserTime) > 0)
                         {
-                            dATETime = job.obvaza_starttime.UserTime;
+                            actualTime = job.obvaza_starttime.UserTime;
                         }
                     }
                 }
@@ -343,19 +341,19 @@ namespace OBVAZA.Project
                     {
                         // The seed matters less for the maximum, but it keeps the result as a real
                         // end time rather than the default.
-                        if (firstTime2)
+                        if (firstEnd)
                         {
-                            dATETime = job.obvaza_endtime.UserTime;
-                            firstTime2 = false;
+                            actualTime = job.obvaza_endtime.UserTime;
+                            firstEnd = false;
                         }
-                        if (dATETime.CompareTo(job.obvaza_endtime.UserTime) < 0)
+                        if (actualTime.CompareTo(job.obvaza_endtime.UserTime) < 0)
                         {
-                            dATETime = job.obvaza_endtime.UserTime;
+                            actualTime = job.obvaza_endtime.UserTime;
                         }
                     }
                 }
             }
-            return dATETime;
+            return actualTime;
         }
 
         /// <summary>
@@ -376,10 +374,10 @@ namespace OBVAZA.Project
                 dt.Columns.Add(new DataColumn("Price", typeof(string)));
                 dt.Columns.Add(new DataColumn("JobId", typeof(string)));
 
-                ConditionExpression conUser = new ConditionExpression();
-                conUser.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectjob>(p => p.obvaza_projecttaskid);
-                conUser.Operator = ConditionOperator.Equal;
-                conUser.Values = new object[] { taskId };
+                ConditionExpression conTask = new ConditionExpression();
+                conTask.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectjob>(p => p.obvaza_projecttaskid);
+                conTask.Operator = ConditionOperator.Equal;
+                conTask.Values = new object[] { taskId };
 
                 ConditionExpression conStatus = new ConditionExpression();
                 conStatus.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectjob>(p => p.statuscode);
@@ -388,7 +386,7 @@ namespace OBVAZA.Project
 
 
                 FilterExpression filterComplete = new FilterExpression();
-                filterComplete.Conditions = new ConditionExpression[] { conUser, conStatus };
+                filterComplete.Conditions = new ConditionExpression[] { conTask, conStatus };
                 filterComplete.FilterOperator = LogicalOperator.And;
 
                 QueryExpression queryCompletedJobs = new QueryExpression();
@@ -398,7 +396,7 @@ namespace OBVAZA.Project
 
                 BusinessEntityCollection colJob = serviceWrapper.crmService.RetrieveMultiple(queryCompletedJobs);
 
-                bool flag_billNotcheck = false;
+                bool unbilledJobFound = false;
 
                 foreach (BusinessEntity be in colJob.BusinessEntities)
                 {
@@ -407,13 +405,13 @@ namespace OBVAZA.Project
                     {
                         cbeBill.ConfirmText = "There are items that have yet to be billed. Do you wish to close task?";
                         cbeBill.Enabled = true;
-                        flag_billNotcheck = true;
+                        unbilledJobFound = true;
                         // One unbilled job is enough to show the warning. The expense check would
                         // set the same text, so it is skipped.
                         break;
                     }
                 }
-                if (!flag_billNotcheck)
+                if (!unbilledJobFound)
                 {
                     CheckExpenses(colJob);
                 }
@@ -449,10 +447,10 @@ namespace OBVAZA.Project
                 {
                     obvaza_q_projectjob job = (obvaza_q_projectjob)be;
 
-                    ConditionExpression conUser = new ConditionExpression();
-                    conUser.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectexpense>(p => p.obvaza_projectjobid);
-                    conUser.Operator = ConditionOperator.Equal;
-                    conUser.Values = new object[] { job.obvaza_q_projectjobid.Value };
+                    ConditionExpression conJob = new ConditionExpression();
+                    conJob.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectexpense>(p => p.obvaza_projectjobid);
+                    conJob.Operator = ConditionOperator.Equal;
+                    conJob.Values = new object[] { job.obvaza_q_projectjobid.Value };
 
                     ConditionExpression conBill = new ConditionExpression();
                     conBill.AttributeName = CrmCommon.GetNameFor<obvaza_q_projectexpense>(p => p.obvaza_billed);
@@ -465,16 +463,16 @@ namespace OBVAZA.Project
                     conStatus.Operator = ConditionOperator.Equal;
                     conStatus.Values = new object[] { "Active" };
 
-                    FilterExpression filterGuid = new FilterExpression();
-                    filterGuid.Conditions = new ConditionExpression[] { conUser, conBill, conStatus };
-                    filterGuid.FilterOperator = LogicalOperator.And;
+                    FilterExpression filterExpense = new FilterExpression();
+                    filterExpense.Conditions = new ConditionExpression[] { conJob, conBill, conStatus };
+                    filterExpense.FilterOperator = LogicalOperator.And;
 
-                    QueryExpression queryUser = new QueryExpression();
-                    queryUser.ColumnSet = new AllColumns();
-                    queryUser.Criteria = filterGuid;
-                    queryUser.EntityName = EntityName.obvaza_q_projectexpense.ToString();
+                    QueryExpression queryExpense = new QueryExpression();
+                    queryExpense.ColumnSet = new AllColumns();
+                    queryExpense.Criteria = filterExpense;
+                    queryExpense.EntityName = EntityName.obvaza_q_projectexpense.ToString();
 
-                    BusinessEntityCollection colReturn = serviceWrapper.crmService.RetrieveMultiple(queryUser);
+                    BusinessEntityCollection colReturn = serviceWrapper.crmService.RetrieveMultiple(queryExpense);
 
                     if (colReturn.BusinessEntities.Length > 0)
                     {
