@@ -129,13 +129,13 @@ namespace OBVAZA.Project
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
                 foreach (obvaza_q_projecttask workTask in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_q_projecttaskRequest TaskRequest = new SetStateOBVAZA_q_projecttaskRequest();
-                    TaskRequest.OBVAZA_q_projecttaskState = CrmSdk.OBVAZA_q_projecttaskState.Inactive;
+                    SetStateOBVAZA_q_projecttaskRequest taskRequest = new SetStateOBVAZA_q_projecttaskRequest();
+                    taskRequest.OBVAZA_q_projecttaskState = CrmSdk.OBVAZA_q_projecttaskState.Inactive;
                     // Status 2 is paired with the Inactive state. The same value is used for every
                     // entity this page closes.
-                    TaskRequest.OBVAZA_q_projecttaskStatus = 2;
-                    TaskRequest.EntityId = workTask.obvaza_q_projecttaskid.Value;
-                    serviceWrapper.crmService.Execute(TaskRequest);
+                    taskRequest.OBVAZA_q_projecttaskStatus = 2;
+                    taskRequest.EntityId = workTask.obvaza_q_projecttaskid.Value;
+                    serviceWrapper.crmService.Execute(taskRequest);
                     // Jobs and risks are looked up by the task id, so they are reached only
                     // through tasks returned by this query.
                     DeactivateJobs(workTask.obvaza_q_projecttaskid.Value);
@@ -173,11 +173,11 @@ namespace OBVAZA.Project
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
                 foreach (obvaza_q_projecttaskdependency dependency in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_q_projecttaskdependencyRequest depedencyRequest = new SetStateOBVAZA_q_projecttaskdependencyRequest();
-                    depedencyRequest.OBVAZA_q_projecttaskdependencyState = CrmSdk.OBVAZA_q_projecttaskdependencyState.Inactive;
-                    depedencyRequest.OBVAZA_q_projecttaskdependencyStatus = 2;
-                    depedencyRequest.EntityId = dependency.obvaza_q_projecttaskdependencyid.Value;
-                    serviceWrapper.crmService.Execute(depedencyRequest);
+                    SetStateOBVAZA_q_projecttaskdependencyRequest dependencyRequest = new SetStateOBVAZA_q_projecttaskdependencyRequest();
+                    dependencyRequest.OBVAZA_q_projecttaskdependencyState = CrmSdk.OBVAZA_q_projecttaskdependencyState.Inactive;
+                    dependencyRequest.OBVAZA_q_projecttaskdependencyStatus = 2;
+                    dependencyRequest.EntityId = dependency.obvaza_q_projecttaskdependencyid.Value;
+                    serviceWrapper.crmService.Execute(dependencyRequest);
                 }
             }
             catch (SoapException sfe)
@@ -210,16 +210,16 @@ namespace OBVAZA.Project
                 query.Criteria = filter;
                 query.EntityName = CrmSdk.EntityName.obvaza_q_projectjob.ToString();
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
-                foreach (obvaza_q_projectjob Job in businessEntityCollection.BusinessEntities)
+                foreach (obvaza_q_projectjob job in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_q_projectjobRequest depedencyRequest = new SetStateOBVAZA_q_projectjobRequest();
-                    depedencyRequest.OBVAZA_q_projectjobState = CrmSdk.OBVAZA_q_projectjobState.Inactive;
-                    depedencyRequest.OBVAZA_q_projectjobStatus = 2;
-                    depedencyRequest.EntityId = Job.obvaza_q_projectjobid.Value;
-                    serviceWrapper.crmService.Execute(depedencyRequest);
+                    SetStateOBVAZA_q_projectjobRequest jobRequest = new SetStateOBVAZA_q_projectjobRequest();
+                    jobRequest.OBVAZA_q_projectjobState = CrmSdk.OBVAZA_q_projectjobState.Inactive;
+                    jobRequest.OBVAZA_q_projectjobStatus = 2;
+                    jobRequest.EntityId = job.obvaza_q_projectjobid.Value;
+                    serviceWrapper.crmService.Execute(jobRequest);
                     // Expenses hang off jobs, so they are closed here rather than from the
                     // project.
-                    DeactivateExpenses(Job.obvaza_q_projectjobid.Value);
+                    DeactivateExpenses(job.obvaza_q_projectjobid.Value);
                 }
             }
             catch (SoapException sfe)
@@ -251,13 +251,13 @@ namespace OBVAZA.Project
                 query.Criteria = filter;
                 query.EntityName = CrmSdk.EntityName.obvaza_q_projectexpense.ToString();
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
-                foreach (obvaza_q_projectexpense Expense in businessEntityCollection.BusinessEntities)
+                foreach (obvaza_q_projectexpense expense in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_q_projectexpenseRequest depedencyRequest = new SetStateOBVAZA_q_projectexpenseRequest();
-                    depedencyRequest.OBVAZA_q_projectexpenseState = CrmSdk.OBVAZA_q_projectexpenseState.Inactive;
-                    depedencyRequest.OBVAZA_q_projectexpenseStatus = 2;
-                    depedencyRequest.EntityId = Expense.obvaza_q_projectexpenseid.Value;
-                    serviceWrapper.crmService.Execute(depedencyRequest);
+                    SetStateOBVAZA_q_projectexpenseRequest expenseRequest = new SetStateOBVAZA_q_projectexpenseRequest();
+                    expenseRequest.OBVAZA_q_projectexpenseState = CrmSdk.OBVAZA_q_projectexpenseState.Inactive;
+                    expenseRequest.OBVAZA_q_projectexpenseStatus = 2;
+                    expenseRequest.EntityId = expense.obvaza_q_projectexpenseid.Value;
+                    serviceWrapper.crmService.Execute(expenseRequest);
                 }
             }
             catch (SoapException sfe)
@@ -289,13 +289,13 @@ namespace OBVAZA.Project
                 query.Criteria = filter;
                 query.EntityName = CrmSdk.EntityName.obvaza_q_projectbilling.ToString();
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
-                foreach (obvaza_q_projectbilling Billing in businessEntityCollection.BusinessEntities)
+                foreach (obvaza_q_projectbilling billing in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_q_projectbillingRequest depedencyRequest = new SetStateOBVAZA_q_projectbillingRequest();
-                    depedencyRequest.OBVAZA_q_projectbillingState = CrmSdk.OBVAZA_q_projectbillingState.Inactive;
-                    depedencyRequest.OBVAZA_q_projectbillingStatus = 2;
-                    depedencyRequest.EntityId = Billing.obvaza_q_projectbillingid.Value;
-                    serviceWrapper.crmService.Execute(depedencyRequest);
+                    SetStateOBVAZA_q_projectbillingRequest billingRequest = new SetStateOBVAZA_q_projectbillingRequest();
+                    billingRequest.OBVAZA_q_projectbillingState = CrmSdk.OBVAZA_q_projectbillingState.Inactive;
+                    billingRequest.OBVAZA_q_projectbillingStatus = 2;
+                    billingRequest.EntityId = billing.obvaza_q_projectbillingid.Value;
+                    serviceWrapper.crmService.Execute(billingRequest);
                 }
             }
             catch (SoapException sfe)
@@ -327,13 +327,13 @@ namespace OBVAZA.Project
                 query.Criteria = filter;
                 query.EntityName = CrmSdk.EntityName.obvaza_qprogressreport.ToString();
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
-                foreach (obvaza_qprogressreport PRogressReport in businessEntityCollection.BusinessEntities)
+                foreach (obvaza_qprogressreport progressReport in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_qprogressreportRequest depedencyRequest = new SetStateOBVAZA_qprogressreportRequest();
-                    depedencyRequest.OBVAZA_qprogressreportState = CrmSdk.OBVAZA_qprogressreportState.Inactive;
-                    depedencyRequest.OBVAZA_qprogressreportStatus = 2;
-                    depedencyRequest.EntityId = PRogressReport.obvaza_qprogressreportid.Value;
-                    serviceWrapper.crmService.Execute(depedencyRequest);
+                    SetStateOBVAZA_qprogressreportRequest reportRequest = new SetStateOBVAZA_qprogressreportRequest();
+                    reportRequest.OBVAZA_qprogressreportState = CrmSdk.OBVAZA_qprogressreportState.Inactive;
+                    reportRequest.OBVAZA_qprogressreportStatus = 2;
+                    reportRequest.EntityId = progressReport.obvaza_qprogressreportid.Value;
+                    serviceWrapper.crmService.Execute(reportRequest);
                 }
             }
             catch (SoapException sfe)
@@ -364,13 +364,13 @@ namespace OBVAZA.Project
                 query.Criteria = filter;
                 query.EntityName = CrmSdk.EntityName.obvaza_qprojectrisk.ToString();
                 BusinessEntityCollection businessEntityCollection = serviceWrapper.crmService.RetrieveMultiple(query);
-                foreach (obvaza_qprojectrisk Risk in businessEntityCollection.BusinessEntities)
+                foreach (obvaza_qprojectrisk risk in businessEntityCollection.BusinessEntities)
                 {
-                    SetStateOBVAZA_qprojectriskRequest depedencyRequest = new SetStateOBVAZA_qprojectriskRequest();
-                    depedencyRequest.OBVAZA_qprojectriskState = CrmSdk.OBVAZA_qprojectriskState.Inactive;
-                    depedencyRequest.OBVAZA_qprojectriskStatus = 2;
-                    depedencyRequest.EntityId = Risk.obvaza_qprojectriskid.Value;
-                    serviceWrapper.crmService.Execute(depedencyRequest);
+                    SetStateOBVAZA_qprojectriskRequest riskRequest = new SetStateOBVAZA_qprojectriskRequest();
+                    riskRequest.OBVAZA_qprojectriskState = CrmSdk.OBVAZA_qprojectriskState.Inactive;
+                    riskRequest.OBVAZA_qprojectriskStatus = 2;
+                    riskRequest.EntityId = risk.obvaza_qprojectriskid.Value;
+                    serviceWrapper.crmService.Execute(riskRequest);
                 }
             }
             catch (SoapException sfe)
@@ -412,13 +412,13 @@ namespace OBVAZA.Project
         {
             try
             {
-                SetStateOBVAZA_q_projectRequest SetStateRequest = new SetStateOBVAZA_q_projectRequest();
-                SetStateRequest.OBVAZA_q_projectState = CrmSdk.OBVAZA_q_projectState.Inactive;
-                SetStateRequest.OBVAZA_q_projectStatus = 2;
-                SetStateRequest.EntityId = ProjectId;
+                SetStateOBVAZA_q_projectRequest projectRequest = new SetStateOBVAZA_q_projectRequest();
+                projectRequest.OBVAZA_q_projectState = CrmSdk.OBVAZA_q_projectState.Inactive;
+                projectRequest.OBVAZA_q_projectStatus = 2;
+                projectRequest.EntityId = ProjectId;
                 // If this call throws, nothing below it runs: no related records change, the error
                 // is logged and rethrown, so the request fails instead of closing the window.
-                serviceWrapper.crmService.Execute(SetStateRequest);
+                serviceWrapper.crmService.Execute(projectRequest);
                 // Tasks come first because this call also reaches jobs, expenses and risks through
                 // each task.
                 DeactivateTasks(ProjectId);
