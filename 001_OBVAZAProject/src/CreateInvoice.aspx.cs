@@ -23,7 +23,7 @@ namespace OBVAZA.Project
         private decimal totalprice=0;
         private CrmWrapper serviceWrapper = null;
         private string orgname;
-        private int i;
+        private int step;
         private string invoiceId = "";
         public string orderno = "";
         public string caseno = "";
@@ -66,9 +66,9 @@ namespace OBVAZA.Project
         {
             try
             {
-                // i records the current step and is passed to the log when a SOAP error is caught,
+                // step records the current step and is passed to the log when a SOAP error is caught,
                 // to show how far the request got.
-                i = 11;
+                step = 11;
                 if (serviceWrapper == null)
                 {
                     serviceWrapper = new CrmWrapper(Request.QueryString["orgname"]);
@@ -85,7 +85,7 @@ namespace OBVAZA.Project
                 {
                     ids = Request.Form["txtValues"];
                 }
-                i = 1;
+                step = 1;
                 c.obvaza_qprojectsettings customSettings = JobHelper.GetCustomSettings(serviceWrapper);
 
                 // Nothing is written at all when there are no ids or no settings record. A null
@@ -93,7 +93,7 @@ namespace OBVAZA.Project
                 // below.
                 if (ids != "" && customSettings != null)
                 {
-                    i = 2;
+                    step = 2;
                     string[] invoices = ids.Split(",".ToCharArray());
 
                     StringBuilder XML = new StringBuilder();
@@ -102,7 +102,7 @@ namespace OBVAZA.Project
                     // render.
                     try
                     {
-                        i = 3;
+                        step = 3;
                         string cs = JobHelper.GetCurrencySymbol(serviceWrapper);
                         XML.Append("<CurrencySymbol><![CDATA[" + CData(cs) + "]]></CurrencySymbol>");
                     }
@@ -111,19 +111,19 @@ namespace OBVAZA.Project
                     }
 
                     XML.Append("<Invoices>");
-                    i = 5;
+                    step = 5;
                     foreach (string invId in invoices)
                     {
-                        StringBuilder XMLStuff = GetXMLForInvoice(invId);
-                        if (XMLStuff != null)
-                            XML.Append(XMLStuff.ToString());
+                        StringBuilder invoiceXml = GetXMLForInvoice(invId);
+                        if (invoiceXml != null)
+                            XML.Append(invoiceXml.ToString());
                     }
 
                     XML.Append("</Invoices>");
                     XML.Append("</Data>");
 
 
-                    i = 6;
+                    step = 6;
 
                     XslTransform xslTrans = null;
                     {
@@ -135,10 +135,10 @@ namespace OBVAZA.Project
                         else
                             xsltFile = Server.MapPath("~/" + customSettings.obvaza_crminvoicetemplate);
 
-                        i = 7;
+                        step = 7;
                         xslTrans = new XslTransform();
                         xslTrans.Load(xsltFile);
-                        i = 8;
+                        step = 8;
 
                         XmlDocument xd = new XmlDocument();
                         // Whitespace inside the CDATA values is kept so the template sees the text
@@ -153,17 +153,17 @@ namespace OBVAZA.Project
                         //convert this to old school Legacy Output display
                         if (legacyout.Length > 0)
                         {
-                            i = 10;
+                            step = 10;
 
                             //convert the result into a string 
-                            string s = stringWriter.ToString();
-                            s = s.Replace("</head>", "<SCRIPT LANGUAGE=\"javascript\"> function reSize() { for (var i = 0; i < window.frames.length ; i++) { var oBody = document.frames[i].document.body; var oFrame = document.frames[i]; document.getElementById(oFrame.name).style.height = oBody.scrollHeight + 1; /*(oBody.offsetHeight - oBody.clientHeight) + 1;*/ } } </SCRIPT></head>");
+                            string html = stringWriter.ToString();
+                            html = html.Replace("</head>", "<SCRIPT LANGUAGE=\"javascript\"> function reSize() { for (var i = 0; i < window.frames.length ; i++) { var oBody = document.frames[i].document.body; var oFrame = document.frames[i]; document.getElementById(oFrame.name).style.height = oBody.scrollHeight + 1; /*(oBody.offsetHeight - oBody.clientHeight) + 1;*/ } } </SCRIPT></head>");
                             //Mark the HTML output for MSIE 7 emulation
-                            i = 11;
+                            step = 11;
                             // The meta tag is inserted by plain text replacement, so it only
                             // applies when the output has a literal "<head>" tag.
-                            s = s.Replace("<head>", "<head><meta http-equiv=\"X-UA-Compatible\" content=\"IE=EmulateIE7\" />");
-                            Response.Write(s);
+                            html = html.Replace("<head>", "<head><meta http-equiv=\"X-UA-Compatible\" content=\"IE=EmulateIE7\" />");
+                            Response.Write(html);
 
                             //now write out the legacy content
                             Response.Write("<body onload=\"reSize()\">");
@@ -184,7 +184,7 @@ namespace OBVAZA.Project
             {
                 // A SOAP fault's Detail holds the CRM server's own error text, which ex.ToString()
                 // does not include.
-                JobHelper.AddLogItem("CreateInvoice:Page_Load= " + ex.Detail.InnerText + " =:= " + ex.ToString(), i, EventLogEntryType.Error);
+                JobHelper.AddLogItem("CreateInvoice:Page_Load= " + ex.Detail.InnerText + " =:= " + ex.ToString(), step, EventLogEntryType.Error);
             }
             catch (Exception ex)
             {
@@ -390,7 +390,7 @@ namespace OBVAZA.Project
             // decimal ToString, not "0.00", so the XSLT receives unformatted numbers.
             xml.Append("<InvoiceSubTotal>" + totalprice + "</InvoiceSubTotal>");
 
-            decimal percent = 0;
+            decimal invoiceTax = 0;
             // Both branches take a tax rate as a percentage of the discounted subtotal, rounded to
             // 2 places. For example, 180 at 10% gives 18, and the invoice total is 198. With the
             // customer's rate switched on, the customer's own obvaza_taxvalue, where it has one,
@@ -402,16 +402,16 @@ namespace OBVAZA.Project
                     cTax = (decimal)cs.obvaza_taxvalue.Value;
                 cTax = ProjectHelper.CustomerTaxValue(serviceWrapper, invoice.customerid.type, invoice.customerid.Value, cTax);
 
-                percent = Math.Round(totalprice * (cTax / 100), 2);
+                invoiceTax = Math.Round(totalprice * (cTax / 100), 2);
             }
             else
             {
                 if (cs.obvaza_taxvalue != null)
-                    percent = Math.Round(totalprice * ((decimal)cs.obvaza_taxvalue.Value / 100), 2);
+                    invoiceTax = Math.Round(totalprice * ((decimal)cs.obvaza_taxvalue.Value / 100), 2);
             }
 
-            xml.Append("<InvoiceTax>" + percent + "</InvoiceTax>");
-            xml.Append("<InvoiceTotal>" + (totalprice + percent) + "</InvoiceTotal>");
+            xml.Append("<InvoiceTax>" + invoiceTax + "</InvoiceTax>");
+            xml.Append("<InvoiceTotal>" + (totalprice + invoiceTax) + "</InvoiceTotal>");
             xml.Append("</Invoice>");
 
             return xml;
@@ -425,15 +425,15 @@ namespace OBVAZA.Project
         {
             try
             {
-                c.ConditionExpression _conditon1 = new c.ConditionExpression();
-                _conditon1.AttributeName = "invoiceid";
-                _conditon1.Operator = c.ConditionOperator.Equal;
-                _conditon1.Values = new string[] { invoiceId };
+                c.ConditionExpression _condition = new c.ConditionExpression();
+                _condition.AttributeName = "invoiceid";
+                _condition.Operator = c.ConditionOperator.Equal;
+                _condition.Values = new string[] { invoiceId };
 
 
                 c.FilterExpression _filter = new c.FilterExpression();
                 _filter.FilterOperator = c.LogicalOperator.And;
-                _filter.Conditions = new c.ConditionExpression[] { _conditon1 };
+                _filter.Conditions = new c.ConditionExpression[] { _condition };
 
                 c.QueryExpression _query = new c.QueryExpression();
                 _query.EntityName = c.EntityName.invoicedetail.ToString();
@@ -459,8 +459,7 @@ namespace OBVAZA.Project
                 qexp.EntityName = c.EntityName.obvaza_qprojectsettings.ToString();
                 qexp.ColumnSet = new c.AllColumns();
 
-                c.BusinessEntityCollection BEC = serviceWrapper.crmService.RetrieveMultiple(qexp);
-                return BEC;
+                return serviceWrapper.crmService.RetrieveMultiple(qexp);
             }
             catch
             {
