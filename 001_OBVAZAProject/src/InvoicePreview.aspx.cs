@@ -80,7 +80,7 @@ namespace OBVAZA.Project
         private string billingId;
         private string orgname;
 
-        int i;
+        int step;
         protected void Page_Load(object sender, EventArgs e)
         {
             
@@ -88,7 +88,7 @@ namespace OBVAZA.Project
             {
 
 
-                i = 11;
+                step = 11;
 
 
 
@@ -101,12 +101,12 @@ namespace OBVAZA.Project
                 }
 
 
-                i = 1;
+                step = 1;
                 // Retrieve Custom Settings
                 obvaza_qprojectsettings renretro_settings = JobHelper.GetCustomSettings(serviceWrapper);
                 if (projectId != "" && renretro_settings != null)
                 {
-                    i = 2;
+                    step = 2;
                     string[] billingIds = billingId.Split(",".ToCharArray());
                     StringBuilder sb = new StringBuilder();
                     sb.Append("<Data>");
@@ -115,7 +115,7 @@ namespace OBVAZA.Project
 
                     try
                     {
-                        i = 3;
+                        step = 3;
                         currencySymbol = JobHelper.GetCurrencySymbol(serviceWrapper);
                         sb.Append("<CurrencySymbol><![CDATA[" + CData(currencySymbol) + "]]></CurrencySymbol>");
                     }
@@ -124,7 +124,7 @@ namespace OBVAZA.Project
                     {
                     }
                     sb.Append("<Invoices>");
-                    i = 5;
+                    step = 5;
                     obvaza_q_project project = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projectId), new AllColumns());
 
                     sb.Append("<Invoice>");
@@ -201,9 +201,9 @@ namespace OBVAZA.Project
                         {
                             int hours = 0;
                             int mins = 0;
-                            double d = projectBilling.obvaza_noofhours.Value * 60;
-                            hours = (int)(Math.Round(d, 0)) / 60;
-                            mins = (int)(Math.Round(d, 0)) % 60;
+                            double minutes = projectBilling.obvaza_noofhours.Value * 60;
+                            hours = (int)(Math.Round(minutes, 0)) / 60;
+                            mins = (int)(Math.Round(minutes, 0)) % 60;
                             string strtime = hours.ToString("00") + ":" + mins.ToString("00");
                             sb.Append("<quantity><![CDATA[" + strtime + "]]></quantity>");
                         }
@@ -249,7 +249,7 @@ namespace OBVAZA.Project
                     sb.Append("</Invoices>");
                     sb.Append("</Data>");
 
-                    i = 6;
+                    step = 6;
                     XslTransform myXslTransform = null;
                     string strPath = string.Empty;
                     if (renretro_settings.obvaza_crminvoicetemplate == null || renretro_settings.obvaza_crminvoicetemplate == string.Empty)
@@ -260,10 +260,10 @@ namespace OBVAZA.Project
                     {
                         strPath = Server.MapPath("~/" + renretro_settings.obvaza_crminvoicetemplate);
                     }
-                    i = 7;
+                    step = 7;
                     myXslTransform = new XslTransform();
                     myXslTransform.Load(strPath);
-                    i = 8;
+                    step = 8;
                     XmlDocument myXmlDocument = new XmlDocument();
                     myXmlDocument.PreserveWhitespace = true;
 
@@ -271,19 +271,19 @@ namespace OBVAZA.Project
 
 
                     StringWriter sw = new StringWriter();
-                    myXslTransform.Transform((IXPathNavigable)myXmlDocument, null, (TextWriter)sw);
+                    myXslTransform.Transform(myXmlDocument, null, sw);
 
 
                     Response.BufferOutput = true;
                     if (legacyout.Length > 0)
                     {
-                        i = 10;
-                        string txtOut = sw.ToString();
+                        step = 10;
+                        string html = sw.ToString();
                         //Adding Scripting to the Head tag to facilitate resizing of the frames
-                        txtOut = txtOut.Replace("</head>", "<SCRIPT LANGUAGE=\"javascript\"> function reSize() { for (var i = 0; i < window.frames.length ; i++) { var oBody = document.frames[i].document.body; var oFrame = document.frames[i]; document.getElementById(oFrame.name).style.height = oBody.scrollHeight + 1; /*(oBody.offsetHeight - oBody.clientHeight) + 1;*/ } } </SCRIPT></head>");
-                        i = 11;
-                        txtOut = txtOut.Replace("<head>", "<head><meta http-equiv=\"X-UA-Compatible\" content=\"IE=EmulateIE7\" />");
-                        Response.Write(txtOut);
+                        html = html.Replace("</head>", "<SCRIPT LANGUAGE=\"javascript\"> function reSize() { for (var i = 0; i < window.frames.length ; i++) { var oBody = document.frames[i].document.body; var oFrame = document.frames[i]; document.getElementById(oFrame.name).style.height = oBody.scrollHeight + 1; /*(oBody.offsetHeight - oBody.clientHeight) + 1;*/ } } </SCRIPT></head>");
+                        step = 11;
+                        html = html.Replace("<head>", "<head><meta http-equiv=\"X-UA-Compatible\" content=\"IE=EmulateIE7\" />");
+                        Response.Write(html);
                         Response.Write("<body onload=\"reSize()\">");
                         Response.Write("<form id=\"Form1\" method=\"post\">");
                         Response.Write(legacyout.ToString());
@@ -296,13 +296,13 @@ namespace OBVAZA.Project
                     }
                 }
             }
-            catch (SoapException srrE)
+            catch (SoapException ex)
             {
-                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + (srrE.Detail == null ? srrE.Message : srrE.Detail.InnerText) + " =:= " + srrE.ToString(), i, EventLogEntryType.Error);
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + (ex.Detail == null ? ex.Message : ex.Detail.InnerText) + " =:= " + ex.ToString(), step, EventLogEntryType.Error);
             }
             catch (Exception ex)
             {
-                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), i, EventLogEntryType.Error);
+                JobHelper.AddLogItem(MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + MethodBase.GetCurrentMethod().Name + ex.ToString(), step, EventLogEntryType.Error);
             }
         }
 
@@ -312,9 +312,7 @@ namespace OBVAZA.Project
 
             try
             {
-                Guid im = new Guid(accountId);
-                account project = (account)serviceWrapper.crmService.Retrieve(EntityName.account.ToString(), im, new AllColumns());
-                return project;
+                return (account)serviceWrapper.crmService.Retrieve(EntityName.account.ToString(), new Guid(accountId), new AllColumns());
             }
             catch
             {
