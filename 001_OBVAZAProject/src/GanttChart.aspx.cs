@@ -223,7 +223,7 @@ namespace OBVAZA.Project
 					{
 						// A value outside 1 to 7 is treated later as a five-day week, Saturday and
 						// Sunday off.
-						DaysInWeek = (int)project.obvaza_daysinweek.Value;
+						DaysInWeek = project.obvaza_daysinweek.Value;
 					}
 					else
 					{
@@ -231,7 +231,7 @@ namespace OBVAZA.Project
 					}
 					if (project.obvaza_observebusinessclosuredays != null)
 					{
-						EnableBusinessClosure = (bool)project.obvaza_observebusinessclosuredays.Value;
+						EnableBusinessClosure = project.obvaza_observebusinessclosuredays.Value;
 					}
 					else
 					{
@@ -243,7 +243,7 @@ namespace OBVAZA.Project
 					}
 					if (project.obvaza_stage != null)
 					{
-						ProjectStage = (int)project.obvaza_stage.Value;
+						ProjectStage = project.obvaza_stage.Value;
 					}
 					else
 					{
@@ -283,7 +283,7 @@ namespace OBVAZA.Project
 							pTask.taskid = task.obvaza_q_projecttaskid.Value.ToString();
 							if (task.obvaza_duration != null)
 							{
-								pTask.duration = (int)task.obvaza_duration.Value;
+								pTask.duration = task.obvaza_duration.Value;
 							}
 							else
 							{
@@ -321,11 +321,11 @@ namespace OBVAZA.Project
 							// A deadline flag, a payment flag or any deliverable other than None
 							// each make the task a milestone. A task is added to MilestoneList at
 							// most once.
-							if (task.obvaza_deadlinemilestone != null && (bool)task.obvaza_deadlinemilestone.Value == true)
+							if (task.obvaza_deadlinemilestone != null && task.obvaza_deadlinemilestone.Value == true)
 							{
 								pTask.milestone = true;
 							}
-							if (task.obvaza_paymentmilestone != null && (bool)task.obvaza_paymentmilestone.Value == true)
+							if (task.obvaza_paymentmilestone != null && task.obvaza_paymentmilestone.Value == true)
 							{
 								pTask.milestone = true;
 							}
@@ -399,7 +399,7 @@ namespace OBVAZA.Project
 							}
 							if (dependency.obvaza_daysfromzero != null)
 							{
-								dTask.daysfromstart = (int)dependency.obvaza_daysfromzero.Value;
+								dTask.daysfromstart = dependency.obvaza_daysfromzero.Value;
 							}
 							else
 							{
@@ -407,7 +407,7 @@ namespace OBVAZA.Project
 							}
 							if (dependency.obvaza_lag != null)
 							{
-								dTask.lag = (int)dependency.obvaza_lag.Value;
+								dTask.lag = dependency.obvaza_lag.Value;
 							}
 							else
 							{
@@ -415,7 +415,7 @@ namespace OBVAZA.Project
 							}
 							if (dependency.obvaza_dependencytype != null)
 							{
-								dTask.type = (int)dependency.obvaza_dependencytype.Value;
+								dTask.type = dependency.obvaza_dependencytype.Value;
 							}
 							else
 							{
@@ -671,7 +671,7 @@ namespace OBVAZA.Project
 				}
 				xmlStr.Append("</categories>");
 				xmlStr.Append("<categories  bgColor='ffffff' fontColor='1288dd' fontSize='10' >");
-                var dout = new ArrayList();
+                var nonWorkingDays = new ArrayList();
 				for (int q = 0; q < days; q++)
 				{
 					string tmpDate = sdate.AddDays(q).ToString(format, CultureInfo.InvariantCulture);
@@ -706,13 +706,13 @@ namespace OBVAZA.Project
 						dayText = "S";
 					}
 					// DaysInWeek N makes the first N days from Monday working days. The rest are
-					// collected in dout and shaded. For example, 4 shades Friday to Sunday.
+					// collected in nonWorkingDays and shaded. For example, 4 shades Friday to Sunday.
 					if (DaysInWeek == 1)
 					{
 						if (date.DayOfWeek == DayOfWeek.Tuesday || date.DayOfWeek == DayOfWeek.Wednesday || date.DayOfWeek == DayOfWeek.Thursday
 							|| date.DayOfWeek == DayOfWeek.Friday || date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					else if (DaysInWeek == 2)
@@ -720,35 +720,35 @@ namespace OBVAZA.Project
 						if (date.DayOfWeek == DayOfWeek.Wednesday || date.DayOfWeek == DayOfWeek.Thursday
 							|| date.DayOfWeek == DayOfWeek.Friday || date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					else if (DaysInWeek == 3)
 					{
 						if (date.DayOfWeek == DayOfWeek.Thursday || date.DayOfWeek == DayOfWeek.Friday || date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					else if (DaysInWeek == 4)
 					{
 						if (date.DayOfWeek == DayOfWeek.Friday || date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					else if (DaysInWeek == 5)
 					{
 						if (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					else if (DaysInWeek == 6)
 					{
 						if (date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					else if (DaysInWeek == 7)
@@ -758,7 +758,7 @@ namespace OBVAZA.Project
 					{
 						if (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
 						{
-							dout.Add(date);
+							nonWorkingDays.Add(date);
 						}
 					}
 					xmlStr.Append("<category start='" + tmpDate + "' end='" + tmpDate + "' align='center' name='" + dayText + "'  isBold='1' />");
@@ -850,35 +850,35 @@ namespace OBVAZA.Project
 				}
 
 				xmlStr.Append("</tasks>");
-				if (dout.Count >0 ||  Closures.Count > 0)
+				if (nonWorkingDays.Count >0 ||  Closures.Count > 0)
 				{
 					xmlStr.Append("<trendlines>");
-					for (int x = 0; x < dout.Count; x++)
+					for (int x = 0; x < nonWorkingDays.Count; x++)
 					{
-                        var curdate = (DateTime)dout[x];
+                        var curdate = (DateTime)nonWorkingDays[x];
 						xmlStr.Append("<line start='" + curdate.ToString(format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='666666' isTrendZone='1' alpha='20' /> ");
 					}
-					bool flag = true;
+					bool addClosure = true;
 					// A closure day that is already shaded as a non-working day is skipped, so the
 					// same date is not drawn twice. The flag is reset for each closure.
 					for (int x = 0; x < Closures.Count; x++)
 					{
 						var curClosure = (OBVAZA.Project.ClosureDays)Closures[x];
                         DateTime closeDate = curClosure.closeDate;
-						for (int y = 0; y < dout.Count; y++)
+						for (int y = 0; y < nonWorkingDays.Count; y++)
 						{
-                            var curdate = (DateTime)dout[y];
+                            var curdate = (DateTime)nonWorkingDays[y];
 							if (curdate.Date.CompareTo(closeDate.Date) == 0)
 							{
-								flag = false;
+								addClosure = false;
 								break;
 							}
 						}
-						if (flag)
+						if (addClosure)
 						{
 							xmlStr.Append("<line start='" + closeDate.ToString(format, CultureInfo.InvariantCulture) + "' displayValue=' '  color='339933' isTrendZone='1' alpha='20' /> ");
 						}
-						flag = true;
+						addClosure = true;
 					}
 					xmlStr.Append("</trendlines>");
 				}
@@ -955,7 +955,7 @@ namespace OBVAZA.Project
 		/// Adds up expense costs per task across all of that task's jobs, one query per job, and
 		/// writes Currency plus a two-decimal total into cost.
 		/// </summary>
-		private void TaskCostjjj()
+		private void TaskCostOld()
 		{
 			try
 			{
@@ -1057,11 +1057,11 @@ namespace OBVAZA.Project
 						// Billing is looked up only when the task has at least one job.
 						BusinessEntityCollection billingCollection = serviceWrapper.crmService.RetrieveMultiple(query1);
 						var billingCost = new decimal(0);
-						foreach (obvaza_q_projectbilling job in billingCollection.BusinessEntities)
+						foreach (obvaza_q_projectbilling billing in billingCollection.BusinessEntities)
 						{
-							if (job.obvaza_totalamount != null)
+							if (billing.obvaza_totalamount != null)
 							{
-								billingCost = billingCost + job.obvaza_totalamount.Value;
+								billingCost = billingCost + billing.obvaza_totalamount.Value;
 							}
 						}
 
@@ -1111,8 +1111,8 @@ namespace OBVAZA.Project
 						myTask.actualenddate = end ? myTask.actualenddate : actualClosingEndDate.ToString(format, CultureInfo.InvariantCulture);
 						myTask.acutualduration = closetime;
 						// Reported time is taken as minutes. For example, 135 gives 2.25 hours.
-						double tt = (closetime / 60.0);
-						myTask.hours = Math.Round((decimal)tt, 2).ToString();
+						double hours = (closetime / 60.0);
+						myTask.hours = Math.Round((decimal)hours, 2).ToString();
 						myTask.jobs = true;
 					}
 					else
