@@ -64,26 +64,26 @@ namespace OBVAZA.Project
                         return;
                     }
 
-                    ConditionExpression contCondition = new ConditionExpression();
-                    contCondition.AttributeName = "obvaza_taskprojectid";
-                    contCondition.Operator = ConditionOperator.Equal;
-                    contCondition.Values = new object[] { ProjectId };
+                    ConditionExpression projectCondition = new ConditionExpression();
+                    projectCondition.AttributeName = "obvaza_taskprojectid";
+                    projectCondition.Operator = ConditionOperator.Equal;
+                    projectCondition.Values = new object[] { ProjectId };
 
                     FilterExpression filter = new FilterExpression();
-                    filter.Conditions = new ConditionExpression[] { contCondition };
+                    filter.Conditions = new ConditionExpression[] { projectCondition };
                     filter.FilterOperator = LogicalOperator.And;
 
                     QueryExpression query = new QueryExpression();
-                    ColumnSet SetPrCols = new ColumnSet();
-                    SetPrCols.Attributes = new string[] { "obvaza_q_projecttaskid" };
-                    query.ColumnSet = SetPrCols;
+                    ColumnSet taskCols = new ColumnSet();
+                    taskCols.Attributes = new string[] { "obvaza_q_projecttaskid" };
+                    query.ColumnSet = taskCols;
                     query.Criteria = filter;
                     query.EntityName = EntityName.obvaza_q_projecttask.ToString();
 
                     // Only the task ids are fetched, because here the only question is whether at
                     // least one task exists.
-                    BusinessEntityCollection tmBusEntities = serviceWrapper.crmService.RetrieveMultiple(query);                    
-                    if (tmBusEntities.BusinessEntities.Length > 0)
+                    BusinessEntityCollection tasks = serviceWrapper.crmService.RetrieveMultiple(query);                    
+                    if (tasks.BusinessEntities.Length > 0)
                     {
                         pnlCancel.Visible = false;
                         pnlImplement.Visible = true;                        
@@ -122,11 +122,11 @@ namespace OBVAZA.Project
 
                 // A new entity holding only the id and stage is sent, so Update changes just
                 // obvaza_stage and leaves the other fields of the project as they are.
-                obvaza_q_project pr = new obvaza_q_project();
-                pr.obvaza_q_projectid = project.obvaza_q_projectid; 
-                pr.obvaza_stage = new Picklist();
-                pr.obvaza_stage.Value = (int)ProjectState.Implementation;
-                serviceWrapper.crmService.Update(pr);
+                obvaza_q_project projectUpdate = new obvaza_q_project();
+                projectUpdate.obvaza_q_projectid = project.obvaza_q_projectid; 
+                projectUpdate.obvaza_stage = new Picklist();
+                projectUpdate.obvaza_stage.Value = (int)ProjectState.Implementation;
+                serviceWrapper.crmService.Update(projectUpdate);
 
 
                 #region Activates project tasks
