@@ -55,21 +55,21 @@ namespace OBVAZA.Project
                         obvaza_q_project project = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(ProjectId), new AllColumns());
 
                         // Build query expressions and filters
-                        ConditionExpression job_condition = new ConditionExpression();
-                        job_condition.AttributeName = "obvaza_taskprojectid";
-                        job_condition.Operator = ConditionOperator.Equal;
+                        ConditionExpression task_condition = new ConditionExpression();
+                        task_condition.AttributeName = "obvaza_taskprojectid";
+                        task_condition.Operator = ConditionOperator.Equal;
                         // Tasks are matched on the project's own id, taken from the retrieved
                         // record.
-                        job_condition.Values = new object[] { project.obvaza_q_projectid.Value };
-                        FilterExpression job_filter = new FilterExpression()
+                        task_condition.Values = new object[] { project.obvaza_q_projectid.Value };
+                        FilterExpression task_filter = new FilterExpression()
                         {
-                            Conditions = new ConditionExpression[] { job_condition },
+                            Conditions = new ConditionExpression[] { task_condition },
                             FilterOperator = LogicalOperator.And
                         };
-                        QueryExpression jobQuery = new QueryExpression()
+                        QueryExpression taskQuery = new QueryExpression()
                         {
                             ColumnSet = new AllColumns(),
-                            Criteria = job_filter,
+                            Criteria = task_filter,
                             EntityName = EntityName.obvaza_q_projecttask.ToString()
                         };
 
@@ -90,54 +90,54 @@ namespace OBVAZA.Project
                         datatable.Columns.Add(new DataColumn("link", typeof(string)));
 
                         // Retrieve the tasks in the project
-                        BusinessEntityCollection tasks = serviceWrapper.crmService.RetrieveMultiple(jobQuery);
+                        BusinessEntityCollection tasks = serviceWrapper.crmService.RetrieveMultiple(taskQuery);
 
                         // Loop through every task found
                         foreach (obvaza_q_projecttask task in tasks.BusinessEntities)
                         {
                             // Build query expressions and filters
-                            ConditionExpression expense_condition = new ConditionExpression();
-                            expense_condition.AttributeName = "obvaza_projecttaskid";
-                            expense_condition.Operator = ConditionOperator.Equal;
-                            expense_condition.Values = new object[] { task.obvaza_q_projecttaskid.Value };
-                            FilterExpression expense_filter = new FilterExpression()
+                            ConditionExpression job_condition = new ConditionExpression();
+                            job_condition.AttributeName = "obvaza_projecttaskid";
+                            job_condition.Operator = ConditionOperator.Equal;
+                            job_condition.Values = new object[] { task.obvaza_q_projecttaskid.Value };
+                            FilterExpression job_filter = new FilterExpression()
                             {
-                                Conditions = new ConditionExpression[] { expense_condition },
+                                Conditions = new ConditionExpression[] { job_condition },
                                 FilterOperator = LogicalOperator.And
                             };
-                            QueryExpression expenseQuery = new QueryExpression()
+                            QueryExpression jobQuery = new QueryExpression()
                             {
                                 ColumnSet = new AllColumns(),
-                                Criteria = expense_filter,
+                                Criteria = job_filter,
                                 EntityName = EntityName.obvaza_q_projectjob.ToString()
                             };
 
-                            BusinessEntityCollection expenses = serviceWrapper.crmService.RetrieveMultiple(expenseQuery);
+                            BusinessEntityCollection jobs = serviceWrapper.crmService.RetrieveMultiple(jobQuery);
 
                             // Loop through every job found
-                            foreach (obvaza_q_projectjob job in expenses.BusinessEntities)
+                            foreach (obvaza_q_projectjob job in jobs.BusinessEntities)
                             {
 
-                                ConditionExpression expensedetail_condition = new ConditionExpression();
-                                expensedetail_condition.AttributeName = "obvaza_projectjobid";
-                                expensedetail_condition.Operator = ConditionOperator.Equal;
-                                expensedetail_condition.Values = new object[] { job.obvaza_q_projectjobid.Value };
-                                FilterExpression expensedetail_filter = new FilterExpression()
+                                ConditionExpression expense_condition = new ConditionExpression();
+                                expense_condition.AttributeName = "obvaza_projectjobid";
+                                expense_condition.Operator = ConditionOperator.Equal;
+                                expense_condition.Values = new object[] { job.obvaza_q_projectjobid.Value };
+                                FilterExpression expense_filter = new FilterExpression()
                                 {
-                                    Conditions = new ConditionExpression[] { expensedetail_condition },
+                                    Conditions = new ConditionExpression[] { expense_condition },
                                     FilterOperator = LogicalOperator.And
                                 };
-                                QueryExpression expensedetailQuery = new QueryExpression()
+                                QueryExpression expenseQuery = new QueryExpression()
                                 {
                                     ColumnSet = new AllColumns(),
-                                    Criteria = expensedetail_filter,
+                                    Criteria = expense_filter,
                                     EntityName = EntityName.obvaza_q_projectexpense.ToString()
                                 };
 
-                                BusinessEntityCollection expensesdetail = serviceWrapper.crmService.RetrieveMultiple(expensedetailQuery);
+                                BusinessEntityCollection expenses = serviceWrapper.crmService.RetrieveMultiple(expenseQuery);
 
                                 // Loop through every expense found
-                                foreach (obvaza_q_projectexpense expense in expensesdetail.BusinessEntities)
+                                foreach (obvaza_q_projectexpense expense in expenses.BusinessEntities)
                                 {
                                     DataRow drow = datatable.NewRow();
 
@@ -236,18 +236,18 @@ namespace OBVAZA.Project
                                     // no notes, the expense row is added at the end without note
                                     // fields. With one note, the link sits on the expense row
                                     // itself. With several notes, the first note shares the
-                                    // expense row and the later notes get rows of their own. x is
+                                    // expense row and the later notes get rows of their own. notePosition is
                                     // the 1-based position of the current note, which tells the
                                     // first, middle and last cases apart.
-                                    int x = 0;
+                                    int notePosition = 0;
                                     // Loop through every note found
                                     foreach (annotation note in expensenotes.BusinessEntities)
                                     {
-                                        x++;
+                                        notePosition++;
                                         
                                         // Every note after the first gets its own row before its
                                         // fields are set. Get the note id and denote note title
-                                        if (x > 1)
+                                        if (notePosition > 1)
                                         {
                                             drow = datatable.NewRow();
                                         }
@@ -262,13 +262,13 @@ namespace OBVAZA.Project
                                         // first note is added here on the expense row, which keeps
                                         // that row's cost data. Middle notes get a fresh row whose
                                         // data cells are set to empty strings.
-                                        if (expensenotes.BusinessEntities.Length != x)
+                                        if (expensenotes.BusinessEntities.Length != notePosition)
                                         {
                                             // A note after the first must not carry the expense's
                                             // Resource, Cost or Total again. If it did,
                                             // gvExpenses_RowDataBound would add that Total to the
                                             // grand total once per note.
-                                            if (x != 1)
+                                            if (notePosition != 1)
                                             {
                                                 drow["Resource"] = "";
                                                 drow["Job"] = "";
@@ -463,7 +463,7 @@ namespace OBVAZA.Project
         }
         protected void gvTask_RowDeleting(object sender, GridViewDeleteEventArgs e)
         {
-            int index = System.Convert.ToInt32(e.RowIndex);
+            int index = e.RowIndex;
             DeleteRow(index);
         }
         /// <summary>
