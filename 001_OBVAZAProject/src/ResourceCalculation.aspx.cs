@@ -23,7 +23,6 @@ namespace OBVAZA.Project
                 {
                     serviceWrapper = new CrmWrapper(Request.QueryString["orgname"]);
                     ProjectId = new Guid(Request.QueryString["id"]);
-                    string orgName = Request.QueryString["orgname"];
                 }
 
                 if (!Page.IsPostBack)
@@ -34,15 +33,13 @@ namespace OBVAZA.Project
                     tskByProject.Operator = ConditionOperator.Equal;
                     tskByProject.Values = new object[] { ProjectId };
 
-                    ConditionExpression conditionFilter = new ConditionExpression();
-                    FilterExpression tasks = new FilterExpression();
-                    tasks.Conditions = new ConditionExpression[] { tskByProject };
-                    tasks.FilterOperator = LogicalOperator.And;
+                    FilterExpression taskFilter = new FilterExpression();
+                    taskFilter.Conditions = new ConditionExpression[] { tskByProject };
+                    taskFilter.FilterOperator = LogicalOperator.And;
 
                     QueryExpression rtvTasks = new QueryExpression();
-                    ColumnSet coloum = new ColumnSet();
                     rtvTasks.ColumnSet = new AllColumns();
-                    rtvTasks.Criteria = tasks;
+                    rtvTasks.Criteria = taskFilter;
                     rtvTasks.EntityName = EntityName.obvaza_q_projecttask.ToString();
 
                     BusinessEntityCollection tasksInProject = serviceWrapper.crmService.RetrieveMultiple(rtvTasks);
@@ -112,7 +109,7 @@ namespace OBVAZA.Project
                             {
                                 float totalActualday =0;
                                 totalActualday =(totalMins / 60f / hoursperday);
-                                percentageoverprojecteddays= (((float)totalActualday) / totalProjectedDays)* 100;
+                                percentageoverprojecteddays= (totalActualday / totalProjectedDays)* 100;
                             }
                         }
                     }
@@ -121,8 +118,8 @@ namespace OBVAZA.Project
                    
                     setProjectEntity.obvaza_calculateddays = new CrmNumber();
                     setProjectEntity.obvaza_calculateddays.Value = totalHours;
-                    double  caldays = totalHours / 60.00;
-                    string calDisplay = (Math.Round((decimal)caldays, 2)).ToString() + " hours";
+                    double  calHours = totalHours / 60.00;
+                    string calDisplay = (Math.Round((decimal)calHours, 2)).ToString() + " hours";
 
                     setProjectEntity.obvaza_calculateddaysdisplay = calDisplay;
                     setProjectEntity.obvaza_budget = new CrmMoney();
@@ -140,9 +137,9 @@ namespace OBVAZA.Project
                 JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + se.Detail.InnerText + " =:= " + se.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
                 throw;
             }
-            catch (Exception er)
+            catch (Exception ex)
             {
-                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + er.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
                 throw;
             }         
         }
@@ -152,22 +149,22 @@ namespace OBVAZA.Project
             try
             {
                 decimal costTotal = 0;
-                ConditionExpression billingtypecondition = new ConditionExpression();
-                billingtypecondition.AttributeName = "obvaza_projecttaskid";
-                billingtypecondition.Operator = ConditionOperator.Equal;
-                billingtypecondition.Values = new object[] { projecttaskId };
+                ConditionExpression taskCondition = new ConditionExpression();
+                taskCondition.AttributeName = "obvaza_projecttaskid";
+                taskCondition.Operator = ConditionOperator.Equal;
+                taskCondition.Values = new object[] { projecttaskId };
 
                 FilterExpression filterexp = new FilterExpression();
-                filterexp.Conditions = new ConditionExpression[] { billingtypecondition };
+                filterexp.Conditions = new ConditionExpression[] { taskCondition };
                 filterexp.FilterOperator = LogicalOperator.And;
 
-                QueryExpression querytask = new QueryExpression();
-                querytask.ColumnSet = new AllColumns();
-                querytask.Criteria = filterexp;
-                querytask.EntityName = EntityName.obvaza_q_projectbilling.ToString();
-                BusinessEntityCollection Billingtask = serviceWrapper.crmService.RetrieveMultiple(querytask);
+                QueryExpression billingQuery = new QueryExpression();
+                billingQuery.ColumnSet = new AllColumns();
+                billingQuery.Criteria = filterexp;
+                billingQuery.EntityName = EntityName.obvaza_q_projectbilling.ToString();
+                BusinessEntityCollection billings = serviceWrapper.crmService.RetrieveMultiple(billingQuery);
 
-                foreach (obvaza_q_projectbilling pb in Billingtask.BusinessEntities)
+                foreach (obvaza_q_projectbilling pb in billings.BusinessEntities)
                 {
                     if (pb.obvaza_totalamount != null)
                     {
@@ -176,14 +173,14 @@ namespace OBVAZA.Project
                 }
                 return costTotal;
             }
-            catch (SoapException es)
+            catch (SoapException se)
             {
-                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + es.Detail.InnerText + " =:= " + es.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + se.Detail.InnerText + " =:= " + se.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
                 throw;
             }
-            catch (Exception Er)
+            catch (Exception ex)
             {
-                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + Er.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
+                JobHelper.AddLogItem(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + ex.ToString(), 0, System.Diagnostics.EventLogEntryType.Error);
                 throw;
             }
         }
