@@ -173,7 +173,6 @@ namespace OBVAZA.Project
                 {
                     serviceWrapper = new CrmWrapper(Request.QueryString["orgname"]);
                     this.ProjectId = Request.QueryString["id"];
-                    string orgname = Request.QueryString["orgname"];
                 }
 
                 if (!Page.IsPostBack)
@@ -183,23 +182,21 @@ namespace OBVAZA.Project
 
                     this.renretroProjectDate.DateFormat = this.format;
 
-                    ColumnSet columns = new ColumnSet();
-                    columns.Attributes = new string[] { "obvaza_stage", "obvaza_startdate", "obvaza_observebusinessclosuredays", "obvaza_daysinweek" };
-                    obvaza_q_project enginnerreportEntity = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(this.ProjectId), new AllColumns());
+                    obvaza_q_project project = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(this.ProjectId), new AllColumns());
 
-                    DateTime dte = enginnerreportEntity.obvaza_startdate.UserTime;
+                    DateTime dte = project.obvaza_startdate.UserTime;
                     if (dte.CompareTo(DateTime.Now) < 0)
                     {
                         this.renretroProjectDate.SelectedDateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);
                     }
                     else
                     {
-                        this.renretroProjectDate.SelectedDateTime = enginnerreportEntity.obvaza_startdate.UserTime;
+                        this.renretroProjectDate.SelectedDateTime = project.obvaza_startdate.UserTime;
                     }
 
-                    if (enginnerreportEntity.obvaza_daysinweek != null)
+                    if (project.obvaza_daysinweek != null)
                     {
-                        this.DaysInWeek = enginnerreportEntity.obvaza_daysinweek.Value;
+                        this.DaysInWeek = project.obvaza_daysinweek.Value;
                     }
                     else
                     {
@@ -207,9 +204,9 @@ namespace OBVAZA.Project
                     }
 
 
-                    if (enginnerreportEntity.obvaza_stage != null)
+                    if (project.obvaza_stage != null)
                     {
-                        if (enginnerreportEntity.obvaza_stage.Value == 1)
+                        if (project.obvaza_stage.Value == 1)
                         {
                             this.pnlNoReschedule.Visible = false;
                             this.pnDisplay.Visible = true;
@@ -227,19 +224,19 @@ namespace OBVAZA.Project
                         this.pnDisplay.Visible = true;
                     }
 
-                    if (enginnerreportEntity.obvaza_observebusinessclosuredays != null)
+                    if (project.obvaza_observebusinessclosuredays != null)
                     {
-                        this.chkObserve.Checked = enginnerreportEntity.obvaza_observebusinessclosuredays.Value;
+                        this.chkObserve.Checked = project.obvaza_observebusinessclosuredays.Value;
                     }
                     else
                     {
                         this.chkObserve.Checked = false;
                     }
 
-                    if (enginnerreportEntity.obvaza_daysinweek != null)
+                    if (project.obvaza_daysinweek != null)
                     {
-                        this.txtDays.Text = enginnerreportEntity.obvaza_daysinweek.Value.ToString();
-                        this.DaysInWeek = enginnerreportEntity.obvaza_daysinweek.Value;
+                        this.txtDays.Text = project.obvaza_daysinweek.Value.ToString();
+                        this.DaysInWeek = project.obvaza_daysinweek.Value;
                     }
                     else
                     {
@@ -249,32 +246,31 @@ namespace OBVAZA.Project
 
                     // Get the fixed date dependencies of the project and the start dates of their tasks
 
-                    ConditionExpression conditionMay = new ConditionExpression();
-                    conditionMay.AttributeName = "obvaza_projectid";
-                    conditionMay.Operator = ConditionOperator.Equal;
-                    conditionMay.Values = new object[] { this.ProjectId };
-                    ConditionExpression conditionMay1 = new ConditionExpression();
-                    conditionMay1.AttributeName = "obvaza_dependencytype";
-                    conditionMay1.Operator = ConditionOperator.Equal;
-                    conditionMay1.Values = new object[] { 5 };
-                    FilterExpression filterMay = new FilterExpression();
-                    filterMay.Conditions = new ConditionExpression[] { conditionMay, conditionMay1 };
-                    filterMay.FilterOperator = LogicalOperator.And;
+                    ConditionExpression projectCondition = new ConditionExpression();
+                    projectCondition.AttributeName = "obvaza_projectid";
+                    projectCondition.Operator = ConditionOperator.Equal;
+                    projectCondition.Values = new object[] { this.ProjectId };
+                    ConditionExpression fixedDateCondition = new ConditionExpression();
+                    fixedDateCondition.AttributeName = "obvaza_dependencytype";
+                    fixedDateCondition.Operator = ConditionOperator.Equal;
+                    fixedDateCondition.Values = new object[] { (int)obvaza_q_projecttaskdependency_obvaza_dependencytype.StartonSpecificDate };
+                    FilterExpression fixedDateFilter = new FilterExpression();
+                    fixedDateFilter.Conditions = new ConditionExpression[] { projectCondition, fixedDateCondition };
+                    fixedDateFilter.FilterOperator = LogicalOperator.And;
 
-                    QueryExpression queryMay = new QueryExpression();
-                    queryMay.ColumnSet = new AllColumns();
-                    queryMay.Criteria = filterMay;
-                    queryMay.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
+                    QueryExpression fixedDateQuery = new QueryExpression();
+                    fixedDateQuery.ColumnSet = new AllColumns();
+                    fixedDateQuery.Criteria = fixedDateFilter;
+                    fixedDateQuery.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
 
-                    BusinessEntityCollection produceMay = serviceWrapper.crmService.RetrieveMultiple(queryMay);
+                    BusinessEntityCollection fixedDateDependencies = serviceWrapper.crmService.RetrieveMultiple(fixedDateQuery);
 
-                    foreach (obvaza_q_projecttaskdependency item in produceMay.BusinessEntities)
+                    foreach (obvaza_q_projecttaskdependency dependency in fixedDateDependencies.BusinessEntities)
                     {
-                        obvaza_q_projecttaskdependency description = (obvaza_q_projecttaskdependency)item;
                         DependentTaskDate dependentItem = new DependentTaskDate();
                         ColumnSet column = new ColumnSet();
                         column.Attributes = new string[] { "obvaza_taskstartdate", "obvaza_name" };
-                        obvaza_q_projecttask taskvalue = (obvaza_q_projecttask)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttask.ToString(), description.obvaza_projecttaskid.Value, column);
+                        obvaza_q_projecttask taskvalue = (obvaza_q_projecttask)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttask.ToString(), dependency.obvaza_projecttaskid.Value, column);
                         dependentItem.taskid = taskvalue.obvaza_q_projecttaskid.Value.ToString();
                         dependentItem.taskname = taskvalue.obvaza_name;
                         dependentItem.dte = taskvalue.obvaza_taskstartdate.UserTime;
@@ -311,7 +307,6 @@ namespace OBVAZA.Project
                 for (int i = 0; i < this.FixDate.Count; i++)
                 {
                     DependentTaskDate value = (DependentTaskDate)this.FixDate[i];
-                    DateTime valuecomapre = new DateTime(value.dte.Year, value.dte.Month, value.dte.Day, 0, 0, 0);
 
                     if (this.renretroProjectDate.SelectedDateTime.CompareTo(value.dte) > 0)
                     {
@@ -381,22 +376,21 @@ namespace OBVAZA.Project
                 query.ColumnSet = new AllColumns();
                 query.Criteria = filter;
                 query.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
-                BusinessEntityCollection produce = serviceWrapper.crmService.RetrieveMultiple(query);
+                BusinessEntityCollection dependencies = serviceWrapper.crmService.RetrieveMultiple(query);
 
-                foreach (obvaza_q_projecttaskdependency item in produce.BusinessEntities)
+                foreach (obvaza_q_projecttaskdependency dependency in dependencies.BusinessEntities)
                 {
-                    obvaza_q_projecttaskdependency description = (obvaza_q_projecttaskdependency)item;
                     obvaza_q_projecttaskdependency update = new obvaza_q_projecttaskdependency();
-                    update.obvaza_q_projecttaskdependencyid = description.obvaza_q_projecttaskdependencyid;
+                    update.obvaza_q_projecttaskdependencyid = dependency.obvaza_q_projecttaskdependencyid;
                     int lag = 0;
-                    if (description.obvaza_lag != null)
+                    if (dependency.obvaza_lag != null)
                     {
-                        lag = description.obvaza_lag.Value;
+                        lag = dependency.obvaza_lag.Value;
                     }
 
-                    DateTime dats = this.ProjectStartDate.AddDays(lag);
+                    DateTime taskDate = this.ProjectStartDate.AddDays(lag);
 
-                    update.obvaza_taskdate = new CrmDateTime(dats);
+                    update.obvaza_taskdate = new CrmDateTime(taskDate);
                     serviceWrapper.crmService.Update(update);
                 }
             }
@@ -430,40 +424,39 @@ namespace OBVAZA.Project
                 queryProject.Criteria = filterProject;
                 queryProject.EntityName = EntityName.obvaza_q_projecttask.ToString();
 
-                BusinessEntityCollection produceProject = serviceWrapper.crmService.RetrieveMultiple(queryProject);
+                BusinessEntityCollection tasks = serviceWrapper.crmService.RetrieveMultiple(queryProject);
 
-                foreach (obvaza_q_projecttask item in produceProject.BusinessEntities)
+                foreach (obvaza_q_projecttask task in tasks.BusinessEntities)
                 {
-                    obvaza_q_projecttask descriptionProject = (obvaza_q_projecttask)item;
                     ProjectTask projectTask = new ProjectTask();
-                    projectTask.taskid = descriptionProject.obvaza_q_projecttaskid.Value.ToString();
-                    if (descriptionProject.obvaza_duration != null)
+                    projectTask.taskid = task.obvaza_q_projecttaskid.Value.ToString();
+                    if (task.obvaza_duration != null)
                     {
-                        projectTask.duration = descriptionProject.obvaza_duration.Value;
+                        projectTask.duration = task.obvaza_duration.Value;
                     }
                     else
                     {
                         projectTask.duration = 1;
                     }
-                    if (descriptionProject.obvaza_deadlinemilestone != null)
+                    if (task.obvaza_deadlinemilestone != null)
                     {
-                        projectTask.deadlinemilestone = descriptionProject.obvaza_deadlinemilestone.Value;
+                        projectTask.deadlinemilestone = task.obvaza_deadlinemilestone.Value;
                     }
                     else
                     {
                         projectTask.deadlinemilestone = false;
                     }
-                    if (descriptionProject.obvaza_paymentmilestone != null)
+                    if (task.obvaza_paymentmilestone != null)
                     {
-                        projectTask.paymentmilestone = descriptionProject.obvaza_paymentmilestone.Value;
+                        projectTask.paymentmilestone = task.obvaza_paymentmilestone.Value;
                     }
                     else
                     {
                         projectTask.paymentmilestone = false;
                     }
-                    if (descriptionProject.obvaza_deliverables != null)
+                    if (task.obvaza_deliverables != null)
                     {
-                        projectTask.deliverable = descriptionProject.obvaza_deliverables.Value;
+                        projectTask.deliverable = task.obvaza_deliverables.Value;
                     }
                     else
                     {
@@ -485,46 +478,45 @@ namespace OBVAZA.Project
                 query.ColumnSet = new AllColumns();
                 query.Criteria = filter;
                 query.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
-                BusinessEntityCollection produce = serviceWrapper.crmService.RetrieveMultiple(query);
+                BusinessEntityCollection dependencies = serviceWrapper.crmService.RetrieveMultiple(query);
 
-                foreach (obvaza_q_projecttaskdependency item in produce.BusinessEntities)
+                foreach (obvaza_q_projecttaskdependency dependency in dependencies.BusinessEntities)
                 {
-                    obvaza_q_projecttaskdependency description = (obvaza_q_projecttaskdependency)item;
                     DependentTask dependentTask = new DependentTask();
-                    dependentTask.taskid = description.obvaza_projecttaskid.Value.ToString();
-                    if (description.obvaza_dependenttaskid != null)
+                    dependentTask.taskid = dependency.obvaza_projecttaskid.Value.ToString();
+                    if (dependency.obvaza_dependenttaskid != null)
                     {
-                        dependentTask.dependentid = description.obvaza_dependenttaskid.Value.ToString();
+                        dependentTask.dependentid = dependency.obvaza_dependenttaskid.Value.ToString();
                     }
                     else
                     {
                         dependentTask.dependentid = "";
                     }
-                    dependentTask.projectdependencytaskid = description.obvaza_q_projecttaskdependencyid.Value.ToString();
-                    if (description.obvaza_taskdate != null)
+                    dependentTask.projectdependencytaskid = dependency.obvaza_q_projecttaskdependencyid.Value.ToString();
+                    if (dependency.obvaza_taskdate != null)
                     {
-                        dependentTask.taskdate = description.obvaza_taskdate.UserTime;
+                        dependentTask.taskdate = dependency.obvaza_taskdate.UserTime;
                     }
-                    if (description.obvaza_daysfromzero != null)
+                    if (dependency.obvaza_daysfromzero != null)
                     {
-                        dependentTask.daysfromstart = description.obvaza_daysfromzero.Value;
+                        dependentTask.daysfromstart = dependency.obvaza_daysfromzero.Value;
                     }
                     else
                     {
                         dependentTask.daysfromstart = 0;
                     }
-                    if (description.obvaza_lag != null)
+                    if (dependency.obvaza_lag != null)
                     {
-                        dependentTask.lag = description.obvaza_lag.Value;
+                        dependentTask.lag = dependency.obvaza_lag.Value;
                     }
                     else
                     {
                         dependentTask.lag = 0;
                     }
 
-                    if (description.obvaza_dependencytype != null)
+                    if (dependency.obvaza_dependencytype != null)
                     {
-                        dependentTask.type = description.obvaza_dependencytype.Value;
+                        dependentTask.type = dependency.obvaza_dependencytype.Value;
                     }
                     else
                     {
@@ -576,14 +568,14 @@ namespace OBVAZA.Project
                             newstart = false;
                             break;
                         }
-                        else if (itemDependent.taskid == item.taskid && itemDependent.type == 5)
+                        else if (itemDependent.taskid == item.taskid && itemDependent.type == (int)obvaza_q_projecttaskdependency_obvaza_dependencytype.StartonSpecificDate)
                         {
 
                             taskschedule.startdate = itemDependent.taskdate;
 
                             taskschedule.taskid = item.taskid;
                             taskschedule.projecttaskdependencyid = itemDependent.projectdependencytaskid;
-                            taskschedule.dependenttype = 5;
+                            taskschedule.dependenttype = (int)obvaza_q_projecttaskdependency_obvaza_dependencytype.StartonSpecificDate;
 
                             item.startdate = itemDependent.taskdate.ToString(format, CultureInfo.InvariantCulture);
                             this.ProjectTaskList[j] = item;
@@ -679,18 +671,18 @@ namespace OBVAZA.Project
                 {
 
                     DependentTask item = (DependentTask)this.TaskDependencyList[i];
-                    ProjectTask param = new ProjectTask();
-                    param.daysfromstart = 0;
+                    ProjectTask projectTask = new ProjectTask();
+                    projectTask.daysfromstart = 0;
                     if (item.dependentid == taskId)
                     {
 
                         int durationvalue = 0;
                         for (int j = 0; j < this.ProjectTaskList.Count; j++)
                         {
-                            param = (ProjectTask)this.ProjectTaskList[j];
-                            if (param.taskid == taskId)
+                            projectTask = (ProjectTask)this.ProjectTaskList[j];
+                            if (projectTask.taskid == taskId)
                             {
-                                durationvalue = param.duration;
+                                durationvalue = projectTask.duration;
                                 break;
                             }
                         }
@@ -810,15 +802,15 @@ namespace OBVAZA.Project
 
             DateTime projectStart = this.ProjectStartDate.AddDays(lastvalue);
 
-            if (type == 1)
+            if (type == (int)obvaza_q_projecttaskdependency_obvaza_dependencytype.FinishtoStart)
             {
                 daysfromstart += lag + duration;
             }
-            else if (type == 2)
+            else if (type == (int)obvaza_q_projecttaskdependency_obvaza_dependencytype.StarttoStart)
             {
                 daysfromstart += lag;
             }
-            else if (type == 3)
+            else if (type == (int)obvaza_q_projecttaskdependency_obvaza_dependencytype.FinishtoFinish)
             {
 
                 int minusvalue = 0;
@@ -856,10 +848,10 @@ namespace OBVAZA.Project
                     DependentTask item = (DependentTask)this.TaskDependencyList[i];
 
                     obvaza_q_projecttaskdependency retrieve = (obvaza_q_projecttaskdependency)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttaskdependency.ToString(), new Guid(item.projectdependencytaskid), new AllColumns());
-                    obvaza_q_projecttaskdependency upfate = new obvaza_q_projecttaskdependency();
-                    upfate.obvaza_q_projecttaskdependencyid = retrieve.obvaza_q_projecttaskdependencyid;
-                    upfate.obvaza_daysfromzero = new CrmNumber(Convert.ToInt32(item.daysfromstart));
-                    this.serviceWrapper.crmService.Update(upfate);
+                    obvaza_q_projecttaskdependency update = new obvaza_q_projecttaskdependency();
+                    update.obvaza_q_projecttaskdependencyid = retrieve.obvaza_q_projecttaskdependencyid;
+                    update.obvaza_daysfromzero = new CrmNumber(item.daysfromstart);
+                    this.serviceWrapper.crmService.Update(update);
                 }
 
                 for (int i = 0; i < this.ProjectTaskList.Count; i++)
@@ -867,11 +859,11 @@ namespace OBVAZA.Project
                     ProjectTask item = (ProjectTask)this.ProjectTaskList[i];
 
                     obvaza_q_projecttask retrieve = (obvaza_q_projecttask)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttask.ToString(), new Guid(item.taskid), new AllColumns());
-                    obvaza_q_projecttask upfate = new obvaza_q_projecttask();
-                    upfate.obvaza_q_projecttaskid = retrieve.obvaza_q_projecttaskid;
-                    upfate.obvaza_taskstartdate = new CrmDateTime(DateTime.ParseExact(item.startdate, format, CultureInfo.InvariantCulture));
-                    upfate.obvaza_taskenddate = new CrmDateTime(DateTime.ParseExact(item.enddate, format, CultureInfo.InvariantCulture));
-                    this.serviceWrapper.crmService.Update(upfate);
+                    obvaza_q_projecttask update = new obvaza_q_projecttask();
+                    update.obvaza_q_projecttaskid = retrieve.obvaza_q_projecttaskid;
+                    update.obvaza_taskstartdate = new CrmDateTime(DateTime.ParseExact(item.startdate, format, CultureInfo.InvariantCulture));
+                    update.obvaza_taskenddate = new CrmDateTime(DateTime.ParseExact(item.enddate, format, CultureInfo.InvariantCulture));
+                    this.serviceWrapper.crmService.Update(update);
                 }
 
             }
