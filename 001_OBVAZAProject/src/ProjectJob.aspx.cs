@@ -638,25 +638,25 @@ namespace OBVAZA.Project
             // Editing is allowed unless the job has status 3.
             try
             {
-                ConditionExpression condition_ConditionData_3 = new ConditionExpression();
-                condition_ConditionData_3.AttributeName = "obvaza_projectjobid";
-                condition_ConditionData_3.Operator = ConditionOperator.Equal;
-                condition_ConditionData_3.Values = new object[] { new Guid(this.ProjectJobId) };
+                ConditionExpression condition_job = new ConditionExpression();
+                condition_job.AttributeName = "obvaza_projectjobid";
+                condition_job.Operator = ConditionOperator.Equal;
+                condition_job.Values = new object[] { new Guid(this.ProjectJobId) };
 
-                FilterExpression filter_1_2 = new FilterExpression();
-                filter_1_2.Conditions = new ConditionExpression[] { condition_ConditionData_3 };
-                filter_1_2.FilterOperator = LogicalOperator.And;
+                FilterExpression filter_job = new FilterExpression();
+                filter_job.Conditions = new ConditionExpression[] { condition_job };
+                filter_job.FilterOperator = LogicalOperator.And;
 
                 QueryExpression query = new QueryExpression();
                 query.ColumnSet = new AllColumns();
-                query.Criteria = filter_1_2;
+                query.Criteria = filter_job;
                 query.EntityName = EntityName.obvaza_qprogressreport.ToString();
                 BusinessEntityCollection entities = serviceWrapper.crmService.RetrieveMultiple(query);
 
                 //get status of task
-                ColumnSet attributes_proj = new ColumnSet();
-                attributes_proj.Attributes = new string[] { "statuscode" };
-                obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_proj);
+                ColumnSet attributes_job = new ColumnSet();
+                attributes_job.Attributes = new string[] { "statuscode" };
+                obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_job);
                 if (job.statuscode.Value == 3)
                 {
                     this.ddlRiskSchedule.Enabled = false;
@@ -842,9 +842,9 @@ namespace OBVAZA.Project
             PnlAddJob.Visible = false;
             btnNewJob.Enabled = true;
             btnCost.Enabled = true;
-            ColumnSet attributes_proj = new ColumnSet();
-            attributes_proj.Attributes = new string[] { "statuscode" };
-            obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_proj);
+            ColumnSet attributes_job = new ColumnSet();
+            attributes_job.Attributes = new string[] { "statuscode" };
+            obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_job);
             // Close Job is re-enabled only while the job is not complete (status 3). This check is
             // repeated in the other handlers that return to the start panel.
             if (job.statuscode.Value == 3)
@@ -1026,23 +1026,23 @@ namespace OBVAZA.Project
                     BusinessEntityCollection jobs = serviceWrapper.crmService.RetrieveMultiple(jobquery);
                     int actualhours = 0;
                     int countCompleteJobs = 0;
-                    foreach (obvaza_q_projectjob job1 in jobs.BusinessEntities)
+                    foreach (obvaza_q_projectjob taskJob in jobs.BusinessEntities)
                     {
                         //does task have a report duration. need this check if theres one jobs.
-                        if (job1.obvaza_reportedtime != null)
+                        if (taskJob.obvaza_reportedtime != null)
                         {
-                            actualhours = actualhours + job1.obvaza_reportedtime.Value;
+                            actualhours = actualhours + taskJob.obvaza_reportedtime.Value;
                         }
-                        if (job1.statuscode.Value == 3)
+                        if (taskJob.statuscode.Value == 3)
                         {
                             ++countCompleteJobs;
                         }
                     }
-                    ColumnSet attributes_proj1 = new ColumnSet();
+                    ColumnSet attributes_proj = new ColumnSet();
                     {
-                        attributes_proj1.Attributes = new string[] { "obvaza_hoursinday" };
+                        attributes_proj.Attributes = new string[] { "obvaza_hoursinday" };
                     }
-                    obvaza_q_project proj = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projId), attributes_proj1);
+                    obvaza_q_project proj = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projId), attributes_proj);
                     if (task.obvaza_noofdays != null && proj.obvaza_hoursinday != null)
                     {
                         double days = task.obvaza_noofdays.Value;
@@ -1129,10 +1129,10 @@ namespace OBVAZA.Project
                     long leftover = 0;
                     // The duration is computed the same way as in Page_Load. For example, 2 days
                     // and 90 minutes (2970 minutes) reads "2 days, 1 hours, 30 mins".
-                    long days1 = System.Math.DivRem((long)duration.TotalMinutes, 1440, out leftover);
+                    long durationDays = System.Math.DivRem((long)duration.TotalMinutes, 1440, out leftover);
                     long hours = System.Math.DivRem(leftover, 60, out leftover);
                     long mins = (long)leftover;
-                    this.lblDuration.Text = days1 + " days, " + hours + " hours, " + mins + " mins";
+                    this.lblDuration.Text = durationDays + " days, " + hours + " hours, " + mins + " mins";
                     btnCancel.Visible = false;
                     btnComplete.Visible = false;
                     txtSubject.ReadOnly = true;
@@ -1230,11 +1230,11 @@ namespace OBVAZA.Project
                             TextBox txtActivity = (TextBox)gvTask.Rows[counter].FindControl("txtActivity");
                             TextBox txtDuration = (TextBox)gvTask.Rows[counter].FindControl("txtDuration");
                             Label lblSAId = (Label)gvTask.Rows[counter].FindControl("lblSAId");
-                            Label lbl1 = (Label)gvTask.Rows[counter].FindControl("lblDate");
-                            Label lbl2 = (Label)gvTask.Rows[counter].FindControl("lblEndDate");
+                            Label lblDate = (Label)gvTask.Rows[counter].FindControl("lblDate");
+                            Label lblEndDate = (Label)gvTask.Rows[counter].FindControl("lblEndDate");
                             Label lblProjectJobId = (Label)gvTask.Rows[counter].FindControl("lblProjectJobId");
-                            renretroDateTime userCreatedwithTimeTabStart = (renretroDateTime)gvTask.Rows[counter].FindControl("renretroStartDate");
-                            renretroDateTime userCreatedwithTimeTabEnd = (renretroDateTime)gvTask.Rows[counter].FindControl("renretroEndDate");
+                            renretroDateTime startDate = (renretroDateTime)gvTask.Rows[counter].FindControl("renretroStartDate");
+                            renretroDateTime endDate = (renretroDateTime)gvTask.Rows[counter].FindControl("renretroEndDate");
                             // Only rows with neither a job id nor an appointment id create
                             // records. Rows that already carry ids are skipped, but they still
                             // advance counter, so the grid row index stays aligned with the table
@@ -1264,8 +1264,8 @@ namespace OBVAZA.Project
                                 }
                                 job.obvaza_projecttaskid = new Lookup();
                                 job.obvaza_projecttaskid.Value = ProjectTaskId;
-                                job.obvaza_starttime = new CrmDateTime(userCreatedwithTimeTabStart.SelectedDateTime);
-                                job.obvaza_endtime = new CrmDateTime(userCreatedwithTimeTabEnd.SelectedDateTime);
+                                job.obvaza_starttime = new CrmDateTime(startDate.SelectedDateTime);
+                                job.obvaza_endtime = new CrmDateTime(endDate.SelectedDateTime);
                                 // The activity name is cut to 100 characters. The appointment
                                 // subject below applies the same limit.
                                 if (txtActivity.Text.Length > 100)
@@ -1296,8 +1296,8 @@ namespace OBVAZA.Project
                                 }
                                 serviceappointment.serviceid = new Lookup();
                                 serviceappointment.serviceid.Value = new Guid(serviceId);
-                                serviceappointment.scheduledstart = new CrmDateTime(userCreatedwithTimeTabStart.SelectedDateTime);
-                                serviceappointment.scheduledend = new CrmDateTime(userCreatedwithTimeTabEnd.SelectedDateTime);
+                                serviceappointment.scheduledstart = new CrmDateTime(startDate.SelectedDateTime);
+                                serviceappointment.scheduledend = new CrmDateTime(endDate.SelectedDateTime);
                                 serviceappointment.statuscode = new Status();
                                 // The appointment is created with status 2 and then moved to
                                 // Scheduled with status 4 by SetState. The status is changed
@@ -1327,11 +1327,11 @@ namespace OBVAZA.Project
                                     // added.
                                     if (this.txtContact1.Value != "")
                                     {
-                                        activityparty activityParty1 = new activityparty();
-                                        activityParty1.partyid = new Lookup();
-                                        activityParty1.partyid.Value = new Guid(this.txtContact1.Value);
-                                        activityParty1.partyid.type = EntityName.contact.ToString();
-                                        serviceappointment.customers = new activityparty[] { activityParty1 };
+                                        activityparty customerParty = new activityparty();
+                                        customerParty.partyid = new Lookup();
+                                        customerParty.partyid.Value = new Guid(this.txtContact1.Value);
+                                        customerParty.partyid.type = EntityName.contact.ToString();
+                                        serviceappointment.customers = new activityparty[] { customerParty };
                                     }
                                 }
 
@@ -1381,9 +1381,9 @@ namespace OBVAZA.Project
                         //get all the jobs for the task
                         BusinessEntityCollection jobs = serviceWrapper.crmService.RetrieveMultiple(jobquery);
                         int countCompleteJobs = 0;
-                        foreach (obvaza_q_projectjob job1 in jobs.BusinessEntities)
+                        foreach (obvaza_q_projectjob taskJob in jobs.BusinessEntities)
                         {
-                            if (job1.statuscode.Value == 3)
+                            if (taskJob.statuscode.Value == 3)
                             {
                                 ++countCompleteJobs;
                             }
@@ -1396,11 +1396,11 @@ namespace OBVAZA.Project
 
                 }
                 //Check if done
-                ColumnSet attributes_proj = new ColumnSet();
+                ColumnSet attributes_currentJob = new ColumnSet();
                 {
-                    attributes_proj.Attributes = new string[] { "statuscode" };
+                    attributes_currentJob.Attributes = new string[] { "statuscode" };
                 }
-                obvaza_q_projectjob currentJob = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_proj);
+                obvaza_q_projectjob currentJob = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_currentJob);
                 if (currentJob.statuscode.Value == 3)
                 {
                     btnCloseJob.Enabled = false;
@@ -1523,24 +1523,24 @@ namespace OBVAZA.Project
                     }
                     else
                     {
-                        System.Data.DataTable dt1 = new System.Data.DataTable();
-                        dt1.Columns.Add(new System.Data.DataColumn("Activity", typeof(System.String)));
-                        dt1.Columns.Add(new System.Data.DataColumn("Duration", typeof(System.String)));
-                        dt1.Columns.Add(new System.Data.DataColumn("StartDate", typeof(System.String)));
-                        dt1.Columns.Add(new System.Data.DataColumn("EndDate", typeof(System.String)));
-                        dt1.Columns.Add(new System.Data.DataColumn("SAId", typeof(System.String)));
-                        dt1.Columns.Add(new System.Data.DataColumn("ProjectJobId", typeof(System.String)));
-                        System.Data.DataRow dr1 = dt1.NewRow();
-                        dr1["Duration"] = string.Empty;
-                        dr1["Activity"] = string.Empty;
-                        dr1["StartDate"] = string.Empty;
-                        dr1["EndDate"] = string.Empty;
-                        dr1["SAId"] = string.Empty;
-                        dr1["ProjectJobId"] = string.Empty;
-                        dt1.Rows.Add(dr1);
-                        gvTask.DataSource = dt1;
+                        System.Data.DataTable newTable = new System.Data.DataTable();
+                        newTable.Columns.Add(new System.Data.DataColumn("Activity", typeof(System.String)));
+                        newTable.Columns.Add(new System.Data.DataColumn("Duration", typeof(System.String)));
+                        newTable.Columns.Add(new System.Data.DataColumn("StartDate", typeof(System.String)));
+                        newTable.Columns.Add(new System.Data.DataColumn("EndDate", typeof(System.String)));
+                        newTable.Columns.Add(new System.Data.DataColumn("SAId", typeof(System.String)));
+                        newTable.Columns.Add(new System.Data.DataColumn("ProjectJobId", typeof(System.String)));
+                        System.Data.DataRow newRow = newTable.NewRow();
+                        newRow["Duration"] = string.Empty;
+                        newRow["Activity"] = string.Empty;
+                        newRow["StartDate"] = string.Empty;
+                        newRow["EndDate"] = string.Empty;
+                        newRow["SAId"] = string.Empty;
+                        newRow["ProjectJobId"] = string.Empty;
+                        newTable.Rows.Add(newRow);
+                        gvTask.DataSource = newTable;
                         gvTask.DataBind();
-                        this.ViewState["TaskScheduleTable"] = dt1;
+                        this.ViewState["TaskScheduleTable"] = newTable;
                         // SetData is used when the grid holds just the first blank row. It applies
                         // the default times to every row whose date labels are empty.
                         SetData();
@@ -1665,9 +1665,9 @@ namespace OBVAZA.Project
                                 if (ProjectenddateTime != "")
                                 {
                                     string[] ProEndTimes = ProjectenddateTime.Split(new Char[] { ':' });
-                                    string ProHour1 = ProEndTimes[0];
-                                    string ProMin1 = ProEndTimes[1];
-                                    EndDateTime = new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(ProHour1), int.Parse(ProMin1), 0);
+                                    string ProEndHour = ProEndTimes[0];
+                                    string ProEndMin = ProEndTimes[1];
+                                    EndDateTime = new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(ProEndHour), int.Parse(ProEndMin), 0);
                                     EndDateTime = EndDateTime.AddDays(1);
                                 }
                                 enddatetime.SelectedDateTime = EndDateTime;
@@ -1783,27 +1783,27 @@ namespace OBVAZA.Project
                         if (ProjectenddateTime != "")
                         {
                             string[] ProEndTimes = ProjectenddateTime.Split(new Char[] { ':' });
-                            string ProHour1 = ProEndTimes[0];
-                            string ProMin1 = ProEndTimes[1].ToLower();
-                            if (ProMin1.Contains("am"))
+                            string ProEndHour = ProEndTimes[0];
+                            string ProEndMin = ProEndTimes[1].ToLower();
+                            if (ProEndMin.Contains("am"))
                             {
-                                ProMin1 = ProMin1.Replace("am", "");
-                                if (int.Parse(ProHour1) == 12)
+                                ProEndMin = ProEndMin.Replace("am", "");
+                                if (int.Parse(ProEndHour) == 12)
                                 {
-                                    ProHour1 = "0";
+                                    ProEndHour = "0";
                                 }
 
                             }
-                            else if (ProMin1.Contains("pm"))
+                            else if (ProEndMin.Contains("pm"))
                             {
-                                ProMin1 = ProMin1.Replace("pm", "");
-                                if (int.Parse(ProHour1) < 12)
+                                ProEndMin = ProEndMin.Replace("pm", "");
+                                if (int.Parse(ProEndHour) < 12)
                                 {
-                                    int hour24 = 12 + int.Parse(ProHour1);
-                                    ProHour1 = hour24.ToString();
+                                    int hour24 = 12 + int.Parse(ProEndHour);
+                                    ProEndHour = hour24.ToString();
                                 }
                             }
-                            EndDateTime = new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(ProHour1), int.Parse(ProMin1), 0);
+                            EndDateTime = new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(ProEndHour), int.Parse(ProEndMin), 0);
                             EndDateTime = EndDateTime.AddDays(1);
 
                         }
@@ -1857,9 +1857,9 @@ namespace OBVAZA.Project
         /// <param name="e"></param>
         protected void btnCancelCost_Click(object sender, EventArgs e)
         {
-            ColumnSet attributes_proj = new ColumnSet();
-            attributes_proj.Attributes = new string[] { "statuscode" };
-            obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_proj);
+            ColumnSet attributes_job = new ColumnSet();
+            attributes_job.Attributes = new string[] { "statuscode" };
+            obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_job);
             if (job.statuscode.Value == 3)
             {
                 btnCloseJob.Enabled = false;
@@ -2010,19 +2010,19 @@ namespace OBVAZA.Project
                             // The file is added by updating the note just created. Only the
                             // annotation id and the document fields are sent, so the note text is
                             // left as created.
-                            annotation note1 = new annotation();
-                            note1.annotationid = new Key();
+                            annotation fileNote = new annotation();
+                            fileNote.annotationid = new Key();
                             // The buffer is sized to the posted length, and the bytes are sent to
                             // CRM as base64 text.
                             byte[] byteArray = new byte[UploadFile.PostedFile.ContentLength];
                             UploadFile.PostedFile.InputStream.Read(byteArray, 0, UploadFile.PostedFile.ContentLength);
 
-                            note1.annotationid.Value = noteId;
-                            note1.documentbody = System.Convert.ToBase64String(byteArray);
-                            note1.filename = UploadFile.FileName;
-                            note1.mimetype = UploadFile.PostedFile.ContentType;
-                            note1.filesize = new CrmNumber(UploadFile.PostedFile.ContentLength);
-                            serviceWrapper.crmService.Update(note1);
+                            fileNote.annotationid.Value = noteId;
+                            fileNote.documentbody = System.Convert.ToBase64String(byteArray);
+                            fileNote.filename = UploadFile.FileName;
+                            fileNote.mimetype = UploadFile.PostedFile.ContentType;
+                            fileNote.filesize = new CrmNumber(UploadFile.PostedFile.ContentLength);
+                            serviceWrapper.crmService.Update(fileNote);
                         }
                     }
 
@@ -2034,8 +2034,6 @@ namespace OBVAZA.Project
                     this.txtNotes.Text = "";
 
                     //Close the cost panel
-                    ColumnSet attributes_proj = new ColumnSet();
-                    attributes_proj.Attributes = new string[] { "statuscode" };
                     // All columns are fetched, but only statuscode is read here.
                     obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), new AllColumns());
                     if (job.statuscode.Value == 3)
@@ -2106,19 +2104,19 @@ namespace OBVAZA.Project
         {
             try
             {
-                ConditionExpression condition_caseTitle = new ConditionExpression();
-                condition_caseTitle.AttributeName = "obvaza_projectjobid";
-                condition_caseTitle.Operator = ConditionOperator.Equal;
-                condition_caseTitle.Values = new object[] { this.ProjectJobId };
+                ConditionExpression condition_job = new ConditionExpression();
+                condition_job.AttributeName = "obvaza_projectjobid";
+                condition_job.Operator = ConditionOperator.Equal;
+                condition_job.Values = new object[] { this.ProjectJobId };
 
-                FilterExpression filter_1 = new FilterExpression();
-                filter_1.Conditions = new ConditionExpression[] { condition_caseTitle };
-                filter_1.FilterOperator = LogicalOperator.And;
+                FilterExpression filter_job = new FilterExpression();
+                filter_job.Conditions = new ConditionExpression[] { condition_job };
+                filter_job.FilterOperator = LogicalOperator.And;
 
-                QueryExpression query_caseWithTitleQuery = new QueryExpression();
-                query_caseWithTitleQuery.ColumnSet = new AllColumns();
-                query_caseWithTitleQuery.Criteria = filter_1;
-                query_caseWithTitleQuery.EntityName = EntityName.obvaza_q_projectexpense.ToString();
+                QueryExpression query_expenses = new QueryExpression();
+                query_expenses.ColumnSet = new AllColumns();
+                query_expenses.Criteria = filter_job;
+                query_expenses.EntityName = EntityName.obvaza_q_projectexpense.ToString();
 
                 //Specify the Order expression
                 OrderExpression order = new OrderExpression();
@@ -2126,58 +2124,57 @@ namespace OBVAZA.Project
                 // grid.
                 order.AttributeName = "createdon";
                 order.OrderType = OrderType.Ascending;
-                query_caseWithTitleQuery.Orders = new OrderExpression[] { order };
+                query_expenses.Orders = new OrderExpression[] { order };
 
-                BusinessEntityCollection entities_incidentCollection = serviceWrapper.crmService.RetrieveMultiple(query_caseWithTitleQuery);
+                BusinessEntityCollection entities_expenses = serviceWrapper.crmService.RetrieveMultiple(query_expenses);
 
 
-                System.Data.DataTable dt1 = new System.Data.DataTable();
-                dt1.Columns.Add(new System.Data.DataColumn("Qty", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("Description", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("Cost", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("Total", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("JobId", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("link", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("NoteId", typeof(System.String)));
-                dt1.Columns.Add(new System.Data.DataColumn("title", typeof(System.String)));
-                if (entities_incidentCollection.BusinessEntities.Length > 0)
+                System.Data.DataTable expenseTable = new System.Data.DataTable();
+                expenseTable.Columns.Add(new System.Data.DataColumn("Qty", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("Description", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("Cost", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("Total", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("JobId", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("link", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("NoteId", typeof(System.String)));
+                expenseTable.Columns.Add(new System.Data.DataColumn("title", typeof(System.String)));
+                if (entities_expenses.BusinessEntities.Length > 0)
                 {
-                    foreach (obvaza_q_projectexpense expense in entities_incidentCollection.BusinessEntities)
+                    foreach (obvaza_q_projectexpense expense in entities_expenses.BusinessEntities)
                     {
-                        System.Data.DataRow dr1 = dt1.NewRow();
+                        System.Data.DataRow expenseRow = expenseTable.NewRow();
                         string qty = "";
                         if (expense.obvaza_expensetype.Value == 1)
                         {
                             // obvaza_quantity holds hours for this type. It is turned into minutes,
-                            // rounded to whole minutes, and shown as hours and minutes: minutes
-                            // holds the hour part and hours holds the minute part. For example,
+                            // rounded to whole minutes, and shown as hours and minutes. For example,
                             // 1.5 gives 90, shown as "01:30".
-                            double mins = Math.Round(expense.obvaza_quantity.Value * 60, 0);
-                            int minutes = (int)mins / 60;
-                            int hours = (int)mins % 60;
-                            qty = minutes.ToString("00") + ":" + hours.ToString("00");
+                            double totalMinutes = Math.Round(expense.obvaza_quantity.Value * 60, 0);
+                            int hours = (int)totalMinutes / 60;
+                            int minutes = (int)totalMinutes % 60;
+                            qty = hours.ToString("00") + ":" + minutes.ToString("00");
                         }
                         else
                         {
                             qty = expense.obvaza_quantity.formattedvalue;
                         }
-                        dr1["Qty"] = qty;
-                        dr1["Description"] = expense.obvaza_name;
-                        dr1["Cost"] = expense.obvaza_expensecost.Value.ToString("0.00");
-                        dr1["Total"] = expense.obvaza_total.Value.ToString("0.00");
+                        expenseRow["Qty"] = qty;
+                        expenseRow["Description"] = expense.obvaza_name;
+                        expenseRow["Cost"] = expense.obvaza_expensecost.Value.ToString("0.00");
+                        expenseRow["Total"] = expense.obvaza_total.Value.ToString("0.00");
                         // The JobId column carries the expense id. btnDelete_Click reads it back
                         // through lblJobId to know which record to delete.
-                        dr1["JobId"] = expense.obvaza_q_projectexpenseid.Value.ToString();
-                        dt1.Rows.Add(dr1);
+                        expenseRow["JobId"] = expense.obvaza_q_projectexpenseid.Value.ToString();
+                        expenseTable.Rows.Add(expenseRow);
                     }
-                    gvExpenses.DataSource = dt1;
+                    gvExpenses.DataSource = expenseTable;
                     gvExpenses.DataBind();
                     // The delete button is shown only when there are rows to select.
                     btnDelete.Visible = true;
                 }
                 else
                 {
-                    gvExpenses.DataSource = dt1;
+                    gvExpenses.DataSource = expenseTable;
                     gvExpenses.DataBind();
                     btnDelete.Visible = false;
                 }
@@ -2205,10 +2202,10 @@ namespace OBVAZA.Project
             {
                 for (int i = 0; i < gvExpenses.Rows.Count; i++)
                 {
-                    CheckBox myControl1 = (CheckBox)gvExpenses.Rows[i].FindControl("cbSelect");
+                    CheckBox cbSelect = (CheckBox)gvExpenses.Rows[i].FindControl("cbSelect");
                     // Every checked row is deleted in turn. A failure stops the loop, leaving the
                     // earlier deletes done and the grid not reloaded.
-                    if (myControl1.Checked == true)
+                    if (cbSelect.Checked == true)
                     {
                         Label lbl = new Label();
                         lbl.Text = ((Label)gvExpenses.Rows[i].FindControl("lblJobId")).Text;
