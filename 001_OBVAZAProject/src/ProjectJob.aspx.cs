@@ -321,7 +321,7 @@ namespace OBVAZA.Project
                 // and orgname are available to every event handler.
                 if (serviceWrapper == null)
                 {
-                    serviceWrapper = new CrmWrapper((string)Request.QueryString["orgname"]);
+                    serviceWrapper = new CrmWrapper(Request.QueryString["orgname"]);
                     ProjectJobId = Request.QueryString["id"];
                     orgname = Request.QueryString["orgname"];
                 }
@@ -436,9 +436,7 @@ namespace OBVAZA.Project
                         serviceappointment sa = (serviceappointment)entities_create.BusinessEntities[0];
                         int resourcehours = sa.scheduleddurationminutes.Value;
 
-                        Guid saID = sa.activityid.Value;
-
-                        saId = saID.ToString();
+                        saId = sa.activityid.Value.ToString();
 
                         long LeftOver = 0;
                         // Scheduled minutes are split into days, hours and minutes. For example,
@@ -446,7 +444,7 @@ namespace OBVAZA.Project
                         // over, so the label reads "1 days, 1 hours, 0 mins".
                         long days = System.Math.DivRem(resourcehours, 1440, out LeftOver);
                         long hours = System.Math.DivRem(LeftOver, 60, out LeftOver);
-                        long mins = (long)LeftOver;
+                        long mins = LeftOver;
                         this.lblDuration.Text = days + " days, " + hours + " hours, " + mins + " mins";
 
                         // The appointment's schedule strings are parsed with the server's current
@@ -1053,7 +1051,7 @@ namespace OBVAZA.Project
                         // hours in a day are present. Otherwise the task's existing progress is
                         // left untouched, because the field is not sent.
                         float progresshours = actualhours / 60f / hoursinday;
-                        float progress = (float)progresshours / (float)days * 100;
+                        float progress = progresshours / (float)days * 100;
                         taskToUpdate.obvaza_progress = new CrmFloat(progress);
                     }
                     taskToUpdate.obvaza_actualhours = new CrmNumber(actualhours);
@@ -1131,7 +1129,7 @@ namespace OBVAZA.Project
                     // and 90 minutes (2970 minutes) reads "2 days, 1 hours, 30 mins".
                     long durationDays = System.Math.DivRem((long)duration.TotalMinutes, 1440, out leftover);
                     long hours = System.Math.DivRem(leftover, 60, out leftover);
-                    long mins = (long)leftover;
+                    long mins = leftover;
                     this.lblDuration.Text = durationDays + " days, " + hours + " hours, " + mins + " mins";
                     btnCancel.Visible = false;
                     btnComplete.Visible = false;
@@ -2207,9 +2205,7 @@ namespace OBVAZA.Project
                     // earlier deletes done and the grid not reloaded.
                     if (cbSelect.Checked == true)
                     {
-                        Label lbl = new Label();
-                        lbl.Text = ((Label)gvExpenses.Rows[i].FindControl("lblJobId")).Text;
-                        serviceWrapper.crmService.Delete(EntityName.obvaza_q_projectexpense.ToString(), new Guid(lbl.Text));
+                        serviceWrapper.crmService.Delete(EntityName.obvaza_q_projectexpense.ToString(), new Guid(((Label)gvExpenses.Rows[i].FindControl("lblJobId")).Text));
                     }
                 }
                 LoadExpenses();
@@ -2337,8 +2333,7 @@ namespace OBVAZA.Project
         {
             // e.RowIndex is the grid row clicked. It matches the table position because the grid
             // is always bound from the ViewState table.
-            int rowID = Convert.ToInt32(e.RowIndex);
-            DeleteRow(rowID);
+            DeleteRow(e.RowIndex);
         }
         #endregion
     }
