@@ -208,9 +208,9 @@ namespace OBVAZA.Project
                     cols.Attributes = new string[] { "obvaza_taskprojectid", "obvaza_name", "obvaza_instructions", "obvaza_taskstartdate", "obvaza_taskenddate", "statuscode" };
                     obvaza_q_projecttask taskdetails = (obvaza_q_projecttask)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttask.ToString(), ProjectTaskId, cols);
 
-                    ColumnSet cols1 = new ColumnSet();
-                    cols1.Attributes = new string[] { "obvaza_stage", "obvaza_serviceid", "obvaza_startdate", "obvaza_name" };
-                    obvaza_q_project projectdetails = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), taskdetails.obvaza_taskprojectid.Value, cols1);
+                    ColumnSet projectCols = new ColumnSet();
+                    projectCols.Attributes = new string[] { "obvaza_stage", "obvaza_serviceid", "obvaza_startdate", "obvaza_name" };
+                    obvaza_q_project projectdetails = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), taskdetails.obvaza_taskprojectid.Value, projectCols);
                     serviceId = projectdetails.obvaza_serviceid.Value.ToString();
                     projId = projectdetails.obvaza_q_projectid.Value.ToString();
                     ProjectStartDate = projectdetails.obvaza_startdate.UserTime;
@@ -301,12 +301,12 @@ namespace OBVAZA.Project
             {
                 if (txtUser2.Value != "")
                 {
-                    string Resrc1 = "";
+                    string resourceId = "";
                     if (txtUser1.Value != "")
                     {
-                        Resrc1 = txtUser1.Value;
+                        resourceId = txtUser1.Value;
                     }
-                    if (Resrc1 != "")
+                    if (resourceId != "")
                     {
                         txtUser.Attributes.Add("onMouseOver", "this.style.cursor='hand'");
                     }
@@ -314,12 +314,12 @@ namespace OBVAZA.Project
                 txtUser2.Value = "";
                 if (txtEquipment2.Value != "")
                 {
-                    string Resrc1 = "";
+                    string resourceId = "";
                     if (txtEquipment1.Value != "")
                     {
-                        Resrc1 = txtEquipment1.Value;
+                        resourceId = txtEquipment1.Value;
                     }
-                    if (Resrc1 != "")
+                    if (resourceId != "")
                     {
                         txtEquipment.Attributes.Add("onMouseOver", "this.style.cursor='hand'");
                     }
@@ -327,12 +327,12 @@ namespace OBVAZA.Project
                 txtEquipment2.Value = "";
                 if (txtContact2.Value != "")
                 {
-                    string Resrc1 = "";
+                    string resourceId = "";
                     if (txtContact1.Value != "")
                     {
-                        Resrc1 = txtContact1.Value;
+                        resourceId = txtContact1.Value;
                     }
-                    if (Resrc1 != "")
+                    if (resourceId != "")
                     {
                         txtContact.Attributes.Add("onMouseOver", "this.style.cursor='hand'");
                     }
@@ -399,18 +399,18 @@ namespace OBVAZA.Project
                                 txtContact1.Value = projectjob.obvaza_contactid.Value.ToString();
                                 ddlResource.SelectedValue = "contact";
                             }
-                            ConditionExpression condition2 = new ConditionExpression();
-                            condition2.AttributeName = "regardingobjectid";
-                            condition2.Operator = ConditionOperator.Equal;
-                            condition2.Values = new object[] { projectjob.obvaza_q_projectjobid.Value };
-                            FilterExpression filters2 = new FilterExpression();
-                            filters2.Conditions = new ConditionExpression[] { condition2 };
-                            filters2.FilterOperator = LogicalOperator.And;
-                            QueryExpression queryExpression2 = new QueryExpression();
-                            queryExpression2.ColumnSet = new AllColumns();
-                            queryExpression2.Criteria = filters2;
-                            queryExpression2.EntityName = EntityName.serviceappointment.ToString();
-                            BusinessEntityCollection projectjobs2 = serviceWrapper.crmService.RetrieveMultiple(queryExpression2);
+                            ConditionExpression appointmentCondition = new ConditionExpression();
+                            appointmentCondition.AttributeName = "regardingobjectid";
+                            appointmentCondition.Operator = ConditionOperator.Equal;
+                            appointmentCondition.Values = new object[] { projectjob.obvaza_q_projectjobid.Value };
+                            FilterExpression appointmentFilters = new FilterExpression();
+                            appointmentFilters.Conditions = new ConditionExpression[] { appointmentCondition };
+                            appointmentFilters.FilterOperator = LogicalOperator.And;
+                            QueryExpression appointmentQuery = new QueryExpression();
+                            appointmentQuery.ColumnSet = new AllColumns();
+                            appointmentQuery.Criteria = appointmentFilters;
+                            appointmentQuery.EntityName = EntityName.serviceappointment.ToString();
+                            BusinessEntityCollection appointments = serviceWrapper.crmService.RetrieveMultiple(appointmentQuery);
                             
                             DataRow row = table.NewRow();
                             row["ProjectJobId"] = projectjob.obvaza_q_projectjobid.Value.ToString();
@@ -418,9 +418,9 @@ namespace OBVAZA.Project
                             {
                                 row["Activity"] = projectjob.obvaza_name;
                             }
-                            if (projectjobs2.BusinessEntities.Length > 0)
+                            if (appointments.BusinessEntities.Length > 0)
                             {
-                                serviceappointment serviceapp = (serviceappointment)projectjobs2.BusinessEntities[0];
+                                serviceappointment serviceapp = (serviceappointment)appointments.BusinessEntities[0];
                                 int duration = (int)serviceapp.scheduleddurationminutes.Value / 1440;
                                 row["Duration"] = duration.ToString();
                                 row["StartDate"] = serviceapp.scheduledstart.Value;
@@ -588,39 +588,39 @@ namespace OBVAZA.Project
                                     appointment.scheduledend = new CrmDateTime(renretroEndDate.SelectedDateTime);
                                     appointment.statuscode = new Status();
                                     appointment.statuscode.Value = 2;
-                                    activityparty _party = new activityparty();
-                                    _party.partyid = new Lookup();
+                                    activityparty resourceParty = new activityparty();
+                                    resourceParty.partyid = new Lookup();
                                     if (txtEquipment1.Value != "")
                                     {
-                                        _party.partyid.Value = new Guid(txtEquipment1.Value);
-                                        _party.partyid.type = EntityName.equipment.ToString();
-                                        appointment.resources = new activityparty[] { _party };
+                                        resourceParty.partyid.Value = new Guid(txtEquipment1.Value);
+                                        resourceParty.partyid.type = EntityName.equipment.ToString();
+                                        appointment.resources = new activityparty[] { resourceParty };
                                         appointment.ownerid = new Owner();
                                         appointment.ownerid.Value = new Guid(txtUser1.Value);
                                         appointment.ownerid.type = EntityName.systemuser.ToString();
                                     }
                                     else
                                     {
-                                        _party.partyid.Value = new Guid(txtUser1.Value);
-                                        _party.partyid.type = EntityName.systemuser.ToString();
-                                        appointment.resources = new activityparty[] { _party };
+                                        resourceParty.partyid.Value = new Guid(txtUser1.Value);
+                                        resourceParty.partyid.type = EntityName.systemuser.ToString();
+                                        appointment.resources = new activityparty[] { resourceParty };
                                         appointment.ownerid = new Owner();
                                         appointment.ownerid.Value = new Guid(txtUser1.Value);
                                         appointment.ownerid.type = EntityName.systemuser.ToString();
                                         if (txtContact1.Value != "")
                                         {
-                                            activityparty _party1 = new activityparty();
-                                            _party1.partyid = new Lookup();
-                                            _party1.partyid.Value = new Guid(txtContact1.Value);
-                                            _party1.partyid.type = EntityName.contact.ToString();
-                                            appointment.customers = new activityparty[] { _party1 };
+                                            activityparty customerParty = new activityparty();
+                                            customerParty.partyid = new Lookup();
+                                            customerParty.partyid.Value = new Guid(txtContact1.Value);
+                                            customerParty.partyid.type = EntityName.contact.ToString();
+                                            appointment.customers = new activityparty[] { customerParty };
                                         }
                                     }
-                                    Guid taskid = serviceWrapper.crmService.Create(appointment);
+                                    Guid appointmentId = serviceWrapper.crmService.Create(appointment);
                                     SetStateServiceAppointmentRequest state = new SetStateServiceAppointmentRequest();
                                     state.ServiceAppointmentState = ServiceAppointmentState.Scheduled;
                                     state.ServiceAppointmentStatus = 4;
-                                    state.EntityId = taskid;
+                                    state.EntityId = appointmentId;
                                     SetStateServiceAppointmentResponse stateresponse = (SetStateServiceAppointmentResponse)serviceWrapper.crmService.Execute(state);
 
                                     activitycount = activitycount + 1;
@@ -628,14 +628,14 @@ namespace OBVAZA.Project
                                 j++;
                             }
 
-                            obvaza_q_projecttask taskdetails1 = (obvaza_q_projecttask)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttask.ToString(), ProjectTaskId, new AllColumns());
+                            obvaza_q_projecttask taskdetails = (obvaza_q_projecttask)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projecttask.ToString(), ProjectTaskId, new AllColumns());
 
                             obvaza_q_projecttask updatetask = new obvaza_q_projecttask();
-                            updatetask.obvaza_q_projecttaskid = taskdetails1.obvaza_q_projecttaskid;
+                            updatetask.obvaza_q_projecttaskid = taskdetails.obvaza_q_projecttaskid;
                             updatetask.obvaza_tasktocomplete = new CrmNumber();
-                            if (taskdetails1.obvaza_tasktocomplete != null)
+                            if (taskdetails.obvaza_tasktocomplete != null)
                             {
-                                updatetask.obvaza_tasktocomplete.Value = taskdetails1.obvaza_tasktocomplete.Value + activitycount;
+                                updatetask.obvaza_tasktocomplete.Value = taskdetails.obvaza_tasktocomplete.Value + activitycount;
                             }
                             else
                             {
@@ -652,7 +652,7 @@ namespace OBVAZA.Project
                             ConditionExpression condition = new ConditionExpression();
                             condition.AttributeName = "obvaza_projecttaskid";
                             condition.Operator = ConditionOperator.Equal;
-                            condition.Values = new object[] { taskdetails1.obvaza_q_projecttaskid.Value };
+                            condition.Values = new object[] { taskdetails.obvaza_q_projecttaskid.Value };
                             queryAllJobs.Criteria.Conditions = new ConditionExpression[] { condition };
                             BusinessEntityCollection allJobs = serviceWrapper.crmService.RetrieveMultiple(queryAllJobs);
                             int totalcomplete = 0;
@@ -716,8 +716,8 @@ namespace OBVAZA.Project
 
                 for (int i = 0; i < gvTask.Rows.Count; i++)
                 {
-                    Label lblProjectJobId1 = (Label)gvTask.Rows[i].FindControl("lblProjectJobId");
-                    Label lblSAId1 = (Label)gvTask.Rows[i].FindControl("lblSAId");
+                    Label lblProjectJobId = (Label)gvTask.Rows[i].FindControl("lblProjectJobId");
+                    Label lblSAId = (Label)gvTask.Rows[i].FindControl("lblSAId");
                     if (i != index)
                     {
                         TextBox txtActivity = (TextBox)gvTask.Rows[i].FindControl("txtActivity");
@@ -734,15 +734,15 @@ namespace OBVAZA.Project
                         drrow["Activity"] = txtActivity.Text;
                         drrow["StartDate"] = renretroStartDate.SelectedDateTime.ToString();
                         drrow["EndDate"] = renretroEndDate.SelectedDateTime.ToString();
-                        drrow["SAId"] = lblSAId1.Text;
-                        drrow["ProjectJobId"] = lblProjectJobId1.Text;
+                        drrow["SAId"] = lblSAId.Text;
+                        drrow["ProjectJobId"] = lblProjectJobId.Text;
                         table.Rows.Add(drrow);
                     }
                     else
                     {
                         DeleteJobSchedule scheduleToDelete;
-                        scheduleToDelete.projectJobId = lblProjectJobId1.Text;
-                        scheduleToDelete.saId = lblSAId1.Text;
+                        scheduleToDelete.projectJobId = lblProjectJobId.Text;
+                        scheduleToDelete.saId = lblSAId.Text;
                         DeleteLink.Add(scheduleToDelete);
                     }
                 }
@@ -919,9 +919,9 @@ namespace OBVAZA.Project
             try
             {
                 //get project dates
-                ColumnSet cols1 = new ColumnSet();
-                cols1.Attributes = new string[] { "obvaza_starttime", "obvaza_endtime" };
-                obvaza_q_project projectdetails = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projId), cols1);
+                ColumnSet projectCols = new ColumnSet();
+                projectCols.Attributes = new string[] { "obvaza_starttime", "obvaza_endtime" };
+                obvaza_q_project projectdetails = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projId), projectCols);
                 string starttime = "";
                 string endtime = "";
                 if (projectdetails.obvaza_starttime != null)
@@ -984,8 +984,8 @@ namespace OBVAZA.Project
                                         minute = minute.Replace("pm", "");
                                         if (int.Parse(hour) < 12)
                                         {
-                                            int tempHr = 12 + int.Parse(hour);
-                                            hour = tempHr.ToString();
+                                            int hour24 = 12 + int.Parse(hour);
+                                            hour = hour24.ToString();
                                         }
                                     }
                                     defaultstarttime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(hour), int.Parse(minute), 0);
@@ -1018,8 +1018,8 @@ namespace OBVAZA.Project
                                         minute = minute.Replace("pm", "");
                                         if (int.Parse(hour) < 12)
                                         {
-                                            int tempHr = 12 + int.Parse(hour);
-                                            hour = tempHr.ToString();
+                                            int hour24 = 12 + int.Parse(hour);
+                                            hour = hour24.ToString();
                                         }
                                     }
                                     defaultendtime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(hour), int.Parse(minute), 0);
@@ -1046,9 +1046,9 @@ namespace OBVAZA.Project
         private void SetData()
         {
             //get project dates
-            ColumnSet cols1 = new ColumnSet();
-            cols1.Attributes = new string[] { "obvaza_starttime", "obvaza_endtime" };
-            obvaza_q_project projectdetails = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projId), cols1);
+            ColumnSet projectCols = new ColumnSet();
+            projectCols.Attributes = new string[] { "obvaza_starttime", "obvaza_endtime" };
+            obvaza_q_project projectdetails = (obvaza_q_project)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_project.ToString(), new Guid(projId), projectCols);
             string starttime = "";
             string endtime = "";
             if (projectdetails.obvaza_starttime != null)
@@ -1096,8 +1096,8 @@ namespace OBVAZA.Project
                             minute = minute.Replace("pm", "");
                             if (int.Parse(hour) < 12)
                             {
-                                int tempHr = 12 + int.Parse(hour);
-                                hour = tempHr.ToString();
+                                int hour24 = 12 + int.Parse(hour);
+                                hour = hour24.ToString();
                             }
                         }
                         defaultstarttime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(hour), int.Parse(minute), 0);
@@ -1132,8 +1132,8 @@ namespace OBVAZA.Project
                             minute = minute.Replace("pm", "");
                             if (int.Parse(hour) < 12)
                             {
-                                int tempHr = 12 + int.Parse(hour);
-                                hour = tempHr.ToString();
+                                int hour24 = 12 + int.Parse(hour);
+                                hour = hour24.ToString();
                             }
                         }
                         defaultendtime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(hour), int.Parse(minute), 0);
