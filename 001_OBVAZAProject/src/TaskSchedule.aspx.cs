@@ -421,7 +421,7 @@ namespace OBVAZA.Project
                             if (appointments.BusinessEntities.Length > 0)
                             {
                                 serviceappointment serviceapp = (serviceappointment)appointments.BusinessEntities[0];
-                                int duration = (int)serviceapp.scheduleddurationminutes.Value / 1440;
+                                int duration = serviceapp.scheduleddurationminutes.Value / 1440;
                                 row["Duration"] = duration.ToString();
                                 row["StartDate"] = serviceapp.scheduledstart.Value;
                                 row["EndDate"] = serviceapp.scheduledend.Value;
@@ -433,7 +433,7 @@ namespace OBVAZA.Project
                     }
                     gvTask.DataSource = table;
                     gvTask.DataBind();
-                    this.ViewState["TaskScheduleTable"] = (DataTable)table;
+                    this.ViewState["TaskScheduleTable"] = table;
                     for (int i = 0; i < gvTask.Rows.Count; i++)
                     {
                         Label lblDate = (Label)gvTask.Rows[i].FindControl("lblDate");
@@ -746,7 +746,7 @@ namespace OBVAZA.Project
                         DeleteLink.Add(scheduleToDelete);
                     }
                 }
-                this.ViewState["TaskScheduleTable"] = (DataTable)table;
+                this.ViewState["TaskScheduleTable"] = table;
                 gvTask.DataSource = table;
                 gvTask.DataBind();
                 for (int i = 0; i < gvTask.Rows.Count; i++)
@@ -789,8 +789,7 @@ namespace OBVAZA.Project
         #region gvTask_RowDeleting Event
         protected void gvTask_RowDeleting(object sender, GridViewDeleteEventArgs e)
         {
-            int index1 = Convert.ToInt32(e.RowIndex);
-            DeleteRow(index1);
+            DeleteRow(e.RowIndex);
         }
         #endregion
         #region ButtonAdd_Click Event
@@ -875,7 +874,7 @@ namespace OBVAZA.Project
                         table.Rows.Add(drrow);
                         gvTask.DataSource = table;
                         gvTask.DataBind();
-                        this.ViewState["TaskScheduleTable"] = (DataTable)table;
+                        this.ViewState["TaskScheduleTable"] = table;
                         SetData();
                     }
                 }
@@ -899,7 +898,7 @@ namespace OBVAZA.Project
                     table.Rows.Add(drrow);
                     gvTask.DataSource = table;
                     gvTask.DataBind();
-                    this.ViewState["TaskScheduleTable"] = (DataTable)table;
+                    this.ViewState["TaskScheduleTable"] = table;
                     SetData();
                 }
 
