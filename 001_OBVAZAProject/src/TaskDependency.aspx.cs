@@ -439,18 +439,18 @@ namespace OBVAZA.Project
                 conditionDependent.Operator = ConditionOperator.Equal;
                 conditionDependent.Values = new object[] { ProjectId };
 
-                FilterExpression filter2 = new FilterExpression();
-                filter2.Conditions = new ConditionExpression[] { conditionDependent };
-                filter2.FilterOperator = LogicalOperator.And;
+                FilterExpression dependencyFilter = new FilterExpression();
+                dependencyFilter.Conditions = new ConditionExpression[] { conditionDependent };
+                dependencyFilter.FilterOperator = LogicalOperator.And;
 
-                QueryExpression query2 = new QueryExpression();
-                query2.ColumnSet = new AllColumns();
-                query2.Criteria = filter2;
-                query2.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
+                QueryExpression dependencyQuery = new QueryExpression();
+                dependencyQuery.ColumnSet = new AllColumns();
+                dependencyQuery.Criteria = dependencyFilter;
+                dependencyQuery.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
 
-                BusinessEntityCollection results2 = serviceWrapper.crmService.RetrieveMultiple(query2);
+                BusinessEntityCollection dependencyResults = serviceWrapper.crmService.RetrieveMultiple(dependencyQuery);
 
-                foreach (BusinessEntity be in results2.BusinessEntities)
+                foreach (BusinessEntity be in dependencyResults.BusinessEntities)
                 {
                     obvaza_q_projecttaskdependency dependency = (obvaza_q_projecttaskdependency)be;
 
@@ -949,18 +949,18 @@ namespace OBVAZA.Project
                         new Guid(ptask.taskid),
                         new AllColumns());
 
-                    obvaza_q_projecttask tempt = new obvaza_q_projecttask();
-                    tempt.obvaza_q_projecttaskid = temptask.obvaza_q_projecttaskid;
-                    tempt.obvaza_taskstartdate = new CrmDateTime(DateTime.ParseExact(ptask.startdate, format, CultureInfo.InvariantCulture));
-                    tempt.obvaza_taskenddate = new CrmDateTime(DateTime.ParseExact(ptask.enddate, format, CultureInfo.InvariantCulture));
+                    obvaza_q_projecttask taskUpdate = new obvaza_q_projecttask();
+                    taskUpdate.obvaza_q_projecttaskid = temptask.obvaza_q_projecttaskid;
+                    taskUpdate.obvaza_taskstartdate = new CrmDateTime(DateTime.ParseExact(ptask.startdate, format, CultureInfo.InvariantCulture));
+                    taskUpdate.obvaza_taskenddate = new CrmDateTime(DateTime.ParseExact(ptask.enddate, format, CultureInfo.InvariantCulture));
 
-                    serviceWrapper.crmService.Update(tempt);
+                    serviceWrapper.crmService.Update(taskUpdate);
                 }
 
-                obvaza_q_projecttask t = new obvaza_q_projecttask();
-                t.obvaza_q_projecttaskid = new Key(ProjectTaskId);
-                t.obvaza_numberofdepedencies = new CrmNumber(numberOfDependent);
-                serviceWrapper.crmService.Update(t);
+                obvaza_q_projecttask currentTask = new obvaza_q_projecttask();
+                currentTask.obvaza_q_projecttaskid = new Key(ProjectTaskId);
+                currentTask.obvaza_numberofdepedencies = new CrmNumber(numberOfDependent);
+                serviceWrapper.crmService.Update(currentTask);
             }
             catch (System.Web.Services.Protocols.SoapException soapEx)
             {
@@ -989,13 +989,13 @@ namespace OBVAZA.Project
                 condition.Operator = ConditionOperator.Equal;
                 condition.Values = new object[] { ProjectId };
 
-                ConditionExpression condition2 = new ConditionExpression();
-                condition2.AttributeName = "obvaza_projecttaskid";
-                condition2.Operator = ConditionOperator.Equal;
-                condition2.Values = new object[] { ProjectTaskId };
+                ConditionExpression taskIdCondition = new ConditionExpression();
+                taskIdCondition.AttributeName = "obvaza_projecttaskid";
+                taskIdCondition.Operator = ConditionOperator.Equal;
+                taskIdCondition.Values = new object[] { ProjectTaskId };
 
                 FilterExpression filter = new FilterExpression();
-                filter.Conditions = new ConditionExpression[] { condition, condition2 };
+                filter.Conditions = new ConditionExpression[] { condition, taskIdCondition };
                 filter.FilterOperator = LogicalOperator.And;
 
                 QueryExpression query = new QueryExpression();
@@ -1003,10 +1003,10 @@ namespace OBVAZA.Project
                 query.Criteria = filter;
                 query.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
 
-                OrderExpression o = new OrderExpression();
-                o.AttributeName = "createdon";
-                o.OrderType = OrderType.Ascending;
-                query.Orders = new OrderExpression[] { o };
+                OrderExpression order = new OrderExpression();
+                order.AttributeName = "createdon";
+                order.OrderType = OrderType.Ascending;
+                query.Orders = new OrderExpression[] { order };
 
                 BusinessEntityCollection results = serviceWrapper.crmService.RetrieveMultiple(query);
                 #endregion
@@ -1024,16 +1024,16 @@ namespace OBVAZA.Project
                 taskcondition.Operator = ConditionOperator.Equal;
                 taskcondition.Values = new object[] { ProjectId };
 
-                FilterExpression filter2 = new FilterExpression();
-                filter2.Conditions = new ConditionExpression[] { taskcondition };
-                filter2.FilterOperator = LogicalOperator.And;
+                FilterExpression taskfilter = new FilterExpression();
+                taskfilter.Conditions = new ConditionExpression[] { taskcondition };
+                taskfilter.FilterOperator = LogicalOperator.And;
 
-                QueryExpression query2 = new QueryExpression();
-                query2.ColumnSet = new AllColumns();
-                query2.Criteria = filter2;
-                query2.EntityName = EntityName.obvaza_q_projecttask.ToString();
+                QueryExpression taskquery = new QueryExpression();
+                taskquery.ColumnSet = new AllColumns();
+                taskquery.Criteria = taskfilter;
+                taskquery.EntityName = EntityName.obvaza_q_projecttask.ToString();
 
-                BusinessEntityCollection resultstask = serviceWrapper.crmService.RetrieveMultiple(query2);
+                BusinessEntityCollection resultstask = serviceWrapper.crmService.RetrieveMultiple(taskquery);
                 #endregion
 
                 #region Type
@@ -1073,10 +1073,10 @@ namespace OBVAZA.Project
                         }
 
 
-                        int l = 0;
+                        int lag = 0;
                         if (task.obvaza_lag != null)
                         {
-                            l = task.obvaza_lag.Value;
+                            lag = task.obvaza_lag.Value;
                             drow["Lag"] = task.obvaza_lag.Value;
                         }
                         else
@@ -1099,7 +1099,7 @@ namespace OBVAZA.Project
                         {
                             DateTime dt = task.obvaza_taskdate.UserTime;
 
-                            dt = dt.AddDays(-l);
+                            dt = dt.AddDays(-lag);
 
                             drow["Date"] = dt.ToString(format);
                         }
@@ -1462,16 +1462,16 @@ namespace OBVAZA.Project
                                                 tdependency.obvaza_lag = new CrmNumber();
 
 
-                                                int tempnum = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
+                                                int lagDays = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
                                                 if (lag.Text != "")
                                                 {
-                                                    tdependency.obvaza_lag.Value = tempnum;
+                                                    tdependency.obvaza_lag.Value = lagDays;
                                                 }
                                                 else
                                                 {
                                                     tdependency.obvaza_lag.Value = 0;
                                                 }
-                                                DateTime newdate = renretroDate.SelectedDateTime.AddDays(tempnum);
+                                                DateTime newdate = renretroDate.SelectedDateTime.AddDays(lagDays);
                                                 tdependency.obvaza_taskdate = new CrmDateTime(newdate);
                                             }
                                             #endregion
@@ -1482,16 +1482,16 @@ namespace OBVAZA.Project
                                                 tdependency.obvaza_lag = new CrmNumber();
 
 
-                                                int tempnum = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
+                                                int lagDays = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
                                                 if (lag.Text != "")
                                                 {
-                                                    tdependency.obvaza_lag.Value = tempnum;
+                                                    tdependency.obvaza_lag.Value = lagDays;
                                                 }
                                                 else
                                                 {
                                                     tdependency.obvaza_lag.Value = 0;
                                                 }
-                                                DateTime newdate = this.ProjectStartDate.AddDays(tempnum);
+                                                DateTime newdate = this.ProjectStartDate.AddDays(lagDays);
                                                 tdependency.obvaza_taskdate = new CrmDateTime(newdate);
                                             }
                                             #endregion
@@ -1558,17 +1558,17 @@ namespace OBVAZA.Project
                                             {
                                                 tdependency.obvaza_taskdate = new CrmDateTime(renretroDate.SelectedDateTime);
 
-                                                int tempnum = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
+                                                int lagDays = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
                                                 if (lag.Text != "")
                                                 {
-                                                    tdependency.obvaza_lag.Value = tempnum;
+                                                    tdependency.obvaza_lag.Value = lagDays;
                                                 }
                                                 else
                                                 {
                                                     tdependency.obvaza_lag.Value = 0;
                                                 }
 
-                                                DateTime newdate = renretroDate.SelectedDateTime.AddDays(tempnum);
+                                                DateTime newdate = renretroDate.SelectedDateTime.AddDays(lagDays);
                                                 tdependency.obvaza_taskdate = new CrmDateTime(newdate);
                                             }
                                             #endregion
@@ -1578,17 +1578,17 @@ namespace OBVAZA.Project
                                             {
                                                 tdependency.obvaza_lag = new CrmNumber();
 
-                                                int tempnum = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
+                                                int lagDays = (lag.Text != "") ? Convert.ToInt32(lag.Text) : 0;
                                                 if (lag.Text != "")
                                                 {
-                                                    tdependency.obvaza_lag.Value = tempnum;
+                                                    tdependency.obvaza_lag.Value = lagDays;
                                                 }
                                                 else
                                                 {
                                                     tdependency.obvaza_lag.Value = 0;
                                                 }
 
-                                                DateTime newdate = this.ProjectStartDate.AddDays(tempnum);
+                                                DateTime newdate = this.ProjectStartDate.AddDays(lagDays);
                                                 tdependency.obvaza_taskdate = new CrmDateTime(newdate);
                                             }
                                             #endregion
@@ -1682,21 +1682,21 @@ namespace OBVAZA.Project
                 }
 
                 #region Query for the project task dependecies
-                ConditionExpression condition2 = new ConditionExpression();
-                condition2.AttributeName = "obvaza_projectid";
-                condition2.Operator = ConditionOperator.Equal;
-                condition2.Values = new object[] { ProjectId };
+                ConditionExpression dependencyCondition = new ConditionExpression();
+                dependencyCondition.AttributeName = "obvaza_projectid";
+                dependencyCondition.Operator = ConditionOperator.Equal;
+                dependencyCondition.Values = new object[] { ProjectId };
 
-                FilterExpression filter2 = new FilterExpression();
-                filter2.Conditions = new ConditionExpression[] { condition2 };
-                filter2.FilterOperator = LogicalOperator.And;
+                FilterExpression dependencyFilter = new FilterExpression();
+                dependencyFilter.Conditions = new ConditionExpression[] { dependencyCondition };
+                dependencyFilter.FilterOperator = LogicalOperator.And;
 
-                QueryExpression query2 = new QueryExpression();
-                query2.ColumnSet = new AllColumns();
-                query2.Criteria = filter2;
-                query2.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
+                QueryExpression dependencyQuery = new QueryExpression();
+                dependencyQuery.ColumnSet = new AllColumns();
+                dependencyQuery.Criteria = dependencyFilter;
+                dependencyQuery.EntityName = EntityName.obvaza_q_projecttaskdependency.ToString();
 
-                BusinessEntityCollection results2 = serviceWrapper.crmService.RetrieveMultiple(query2);
+                BusinessEntityCollection dependencyResults = serviceWrapper.crmService.RetrieveMultiple(dependencyQuery);
                #endregion
 
                 bool foundProjectTask = false;        // task is dependent upon 
@@ -1710,7 +1710,7 @@ namespace OBVAZA.Project
                 #region conditions
 
                 #region if this project task dependend upon any other task
-                foreach (BusinessEntity be in results2.BusinessEntities)
+                foreach (BusinessEntity be in dependencyResults.BusinessEntities)
                 {
                     obvaza_q_projecttaskdependency dependency = (obvaza_q_projecttaskdependency)be;
 
@@ -1726,7 +1726,7 @@ namespace OBVAZA.Project
                 if (!foundProjectTask)
                 {
                     #region find if any task is dependent upon this task
-                    foreach (BusinessEntity be in results2.BusinessEntities)
+                    foreach (BusinessEntity be in dependencyResults.BusinessEntities)
                     {
                         obvaza_q_projecttaskdependency dependency = (obvaza_q_projecttaskdependency)be;
 
@@ -1773,9 +1773,9 @@ namespace OBVAZA.Project
 
                             for (int x = 0; x < dependentTaskList.Count; x++)
                             {
-                                string s = dependentTaskList[x].ToString();
+                                string dependentTaskId = dependentTaskList[x].ToString();
 
-                                if (s == crmTask.TaskId)
+                                if (dependentTaskId == crmTask.TaskId)
                                 {
 
                                     notdependToThisTask = false;
@@ -1809,7 +1809,7 @@ namespace OBVAZA.Project
                     {
                         TaskToDisplay crmTask = (TaskToDisplay)tempList[i];
 
-                        foreach (BusinessEntity be in results2.BusinessEntities)
+                        foreach (BusinessEntity be in dependencyResults.BusinessEntities)
                         {
                             obvaza_q_projecttaskdependency dependency = (obvaza_q_projecttaskdependency)be;
 
@@ -2049,18 +2049,18 @@ namespace OBVAZA.Project
                 {
                     #region Project Id
 
-                    ConditionExpression condition2 = new ConditionExpression();
-                    condition2.AttributeName = "obvaza_taskprojectid";
-                    condition2.Operator = ConditionOperator.Equal;
-                    condition2.Values = new object[] { ProjectId };
+                    ConditionExpression condition = new ConditionExpression();
+                    condition.AttributeName = "obvaza_taskprojectid";
+                    condition.Operator = ConditionOperator.Equal;
+                    condition.Values = new object[] { ProjectId };
 
-                    FilterExpression filter2 = new FilterExpression();
-                    filter2.Conditions = new ConditionExpression[] { condition2 };
-                    filter2.FilterOperator = LogicalOperator.And;
+                    FilterExpression filter = new FilterExpression();
+                    filter.Conditions = new ConditionExpression[] { condition };
+                    filter.FilterOperator = LogicalOperator.And;
 
                     QueryExpression query = new QueryExpression();
                     query.ColumnSet = new AllColumns();
-                    query.Criteria = filter2;
+                    query.Criteria = filter;
                     query.EntityName = EntityName.obvaza_q_projecttask.ToString();
 
                     serviceWrapper.crmService.RetrieveMultiple(query);
