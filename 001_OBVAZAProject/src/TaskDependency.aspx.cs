@@ -16,9 +16,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Web.Services;
 using AjaxControlToolkit;
-using System.Diagnostics;
-using System.Reflection;
-using BRIVELIX.WebServiceWrapper;
 using System.Globalization;
 
 namespace OBVAZA.Project
@@ -927,7 +924,7 @@ namespace OBVAZA.Project
 
                     obvaza_q_projecttaskdependency ptask = new obvaza_q_projecttaskdependency();
                     ptask.obvaza_q_projecttaskdependencyid = temptask.obvaza_q_projecttaskdependencyid;
-                    ptask.obvaza_daysfromzero = new CrmNumber(Convert.ToInt32(task.daysfromstart));
+                    ptask.obvaza_daysfromzero = new CrmNumber(task.daysfromstart);
                     serviceWrapper.crmService.Update(ptask);
 
                     if (task.taskid == ProjectTaskId.ToString())
@@ -2346,8 +2343,7 @@ namespace OBVAZA.Project
         /// <param name="e"></param>
         protected void gvTask_RowDeleting(object sender, GridViewDeleteEventArgs e)
         {
-            int index = Convert.ToInt32(e.RowIndex);
-            DeleteRow(index);
+            DeleteRow(e.RowIndex);
         }
 
         /// <summary>
