@@ -52,7 +52,7 @@ namespace OBVAZA.Project
 
                 // Status 3 is treated as a state where takeover is not offered, so the user is
                 // redirected instead.
-                if (job.statuscode.Value != 3)
+                if (job.statuscode.Value != (int)ProjectJobStatus.Completed)
                 {
                     // Owner and caller are compared as Guid strings; both come from Guid.ToString,
                     // so casing matches.

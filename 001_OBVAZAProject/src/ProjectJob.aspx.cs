@@ -351,7 +351,7 @@ namespace OBVAZA.Project
                     this.txtProjectName.Value = task.obvaza_taskprojectid.name;
                     // A closed task locks the risk inputs and also the New Job and Cost buttons,
                     // whatever the job's own status.
-                    if (task.statuscode.Value == 3) // If the task is closed.....
+                    if (task.statuscode.Value == (int)ProjectStatus.Closed) // If the task is closed.....
                     {
                         txtRiskDescription.ReadOnly = true;
                         ddlImpactQuality.Enabled = false;
@@ -365,7 +365,7 @@ namespace OBVAZA.Project
                         btnCost.Enabled = false;
                     }
                     //If the job is completed.......
-                    if (job.statuscode.Value == 3)
+                    if (job.statuscode.Value == (int)ProjectJobStatus.Completed)
                     {
                         pnlSA.Visible = false;
                         pnlStart.Visible = true;
@@ -655,7 +655,7 @@ namespace OBVAZA.Project
                 ColumnSet attributes_job = new ColumnSet();
                 attributes_job.Attributes = new string[] { "statuscode" };
                 obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_job);
-                if (job.statuscode.Value == 3)
+                if (job.statuscode.Value == (int)ProjectJobStatus.Completed)
                 {
                     this.ddlRiskSchedule.Enabled = false;
                     this.ddlRiskBudget.Enabled = false;
@@ -845,7 +845,7 @@ namespace OBVAZA.Project
             obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_job);
             // Close Job is re-enabled only while the job is not complete (status 3). This check is
             // repeated in the other handlers that return to the start panel.
-            if (job.statuscode.Value == 3)
+            if (job.statuscode.Value == (int)ProjectJobStatus.Completed)
             {
                 btnCloseJob.Enabled = false;
             }
@@ -962,7 +962,7 @@ namespace OBVAZA.Project
                     SetStateOBVAZA_q_projectjobRequest setJobState = new SetStateOBVAZA_q_projectjobRequest
                         {
                             OBVAZA_q_projectjobState = OBVAZA_q_projectjobState.Active,
-                            OBVAZA_q_projectjobStatus = 3,
+                            OBVAZA_q_projectjobStatus = (int)ProjectJobStatus.Completed,
                             EntityId = crmJob.obvaza_q_projectjobid.Value
                         };
                     // The job is set to status 3 before the task totals below are computed. That
@@ -1031,7 +1031,7 @@ namespace OBVAZA.Project
                         {
                             actualhours = actualhours + taskJob.obvaza_reportedtime.Value;
                         }
-                        if (taskJob.statuscode.Value == 3)
+                        if (taskJob.statuscode.Value == (int)ProjectJobStatus.Completed)
                         {
                             ++countCompleteJobs;
                         }
@@ -1381,7 +1381,7 @@ namespace OBVAZA.Project
                         int countCompleteJobs = 0;
                         foreach (obvaza_q_projectjob taskJob in jobs.BusinessEntities)
                         {
-                            if (taskJob.statuscode.Value == 3)
+                            if (taskJob.statuscode.Value == (int)ProjectJobStatus.Completed)
                             {
                                 ++countCompleteJobs;
                             }
@@ -1399,7 +1399,7 @@ namespace OBVAZA.Project
                     attributes_currentJob.Attributes = new string[] { "statuscode" };
                 }
                 obvaza_q_projectjob currentJob = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_currentJob);
-                if (currentJob.statuscode.Value == 3)
+                if (currentJob.statuscode.Value == (int)ProjectJobStatus.Completed)
                 {
                     btnCloseJob.Enabled = false;
                 }
@@ -1858,7 +1858,7 @@ namespace OBVAZA.Project
             ColumnSet attributes_job = new ColumnSet();
             attributes_job.Attributes = new string[] { "statuscode" };
             obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), attributes_job);
-            if (job.statuscode.Value == 3)
+            if (job.statuscode.Value == (int)ProjectJobStatus.Completed)
             {
                 btnCloseJob.Enabled = false;
             }
@@ -2034,7 +2034,7 @@ namespace OBVAZA.Project
                     //Close the cost panel
                     // All columns are fetched, but only statuscode is read here.
                     obvaza_q_projectjob job = (obvaza_q_projectjob)serviceWrapper.crmService.Retrieve(EntityName.obvaza_q_projectjob.ToString(), new Guid(ProjectJobId), new AllColumns());
-                    if (job.statuscode.Value == 3)
+                    if (job.statuscode.Value == (int)ProjectJobStatus.Completed)
                     {
                         btnCloseJob.Enabled = false;
                         this.pnlSA.Visible = false;

@@ -341,7 +341,7 @@ namespace OBVAZA.Project
                     }
 
                     // check deliverables
-                    if (task.obvaza_deliverables != null && task.obvaza_deliverables.Value != 1)
+                    if (task.obvaza_deliverables != null && task.obvaza_deliverables.Value != (int)deliverablemilestone.None)
                     {
                         txtDuration.Text = "1";
                         txtDuration.Enabled = false;
@@ -423,7 +423,7 @@ namespace OBVAZA.Project
                     }
                     else
                     {
-                        ptask.deliverable = 1;
+                        ptask.deliverable = (int)deliverablemilestone.None;
                     }
 
                     ProjectTaskList.Add(ptask);

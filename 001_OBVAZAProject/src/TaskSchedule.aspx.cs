@@ -215,7 +215,7 @@ namespace OBVAZA.Project
                     projId = projectdetails.obvaza_q_projectid.Value.ToString();
                     ProjectStartDate = projectdetails.obvaza_startdate.UserTime;
                     txtProjectName.Value = projectdetails.obvaza_name;
-                    if (taskdetails.statuscode.Value == 3)
+                    if (taskdetails.statuscode.Value == (int)ProjectStatus.Closed)
                     {
                         pnlNoAdd.Visible = false;
                         pnlUser.Visible = false;
@@ -383,7 +383,7 @@ namespace OBVAZA.Project
                     foreach (obvaza_q_projectjob projectjob in projectjobs.BusinessEntities)
                     {
                         #region get all schedule
-                        if (projectjob.statuscode.Value != 3)
+                        if (projectjob.statuscode.Value != (int)ProjectJobStatus.Completed)
                         {
                             txtUser.Value = projectjob.ownerid.name;
                             txtUser1.Value = projectjob.ownerid.Value.ToString();
@@ -658,7 +658,7 @@ namespace OBVAZA.Project
                             int totalcomplete = 0;
                             foreach (obvaza_q_projectjob projectjob in allJobs.BusinessEntities)
                             {
-                                if (projectjob.statuscode.Value == 3)
+                                if (projectjob.statuscode.Value == (int)ProjectJobStatus.Completed)
                                 {
                                     totalcomplete = totalcomplete + 1;
                                 }
