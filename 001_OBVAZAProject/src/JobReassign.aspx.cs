@@ -136,9 +136,7 @@ namespace OBVAZA.Project
                 {
                     // With several matching appointments only the first returned is reassigned; no
                     // ordering is set on the query.
-                    serviceappointment tasks = (serviceappointment)businessEntityCollRes.BusinessEntities[0];
-
-                    return tasks;
+                    return (serviceappointment)businessEntityCollRes.BusinessEntities[0];
                 }
             }
             catch (System.Web.Services.Protocols.SoapException ex)
@@ -165,10 +163,7 @@ namespace OBVAZA.Project
             {
                 WhoAmIRequest whoAmIReq = new WhoAmIRequest();
                 WhoAmIResponse whoAmIRes = (WhoAmIResponse)serviceWrapper.crmService.Execute(whoAmIReq);
-                // The new instance is overwritten on the next line; only the returned value is
-                // used.
-                serviceappointment servActivity = new serviceappointment();
-                servActivity = GetServiceActivity();
+                serviceappointment servActivity = GetServiceActivity();
                 if (servActivity != null)
                 {
                     TargetOwnedServiceAppointment activityTarget = new TargetOwnedServiceAppointment();
