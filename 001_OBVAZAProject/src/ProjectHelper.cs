@@ -24,7 +24,7 @@ namespace OBVAZA.Project
         {
             try
             {
-                ArrayList a = new ArrayList();
+                ArrayList closures = new ArrayList();
 
                 WhoAmIRequest wUserRequest = new WhoAmIRequest();
                 WhoAmIResponse wUserResponse =
@@ -52,7 +52,7 @@ namespace OBVAZA.Project
 
                         closure.closeDate = closeDate;
                         closure.name = cr.name;
-                        a.Add(closure);
+                        closures.Add(closure);
 
                         for (int i = 1; i < noOfDays; i++)
                         {
@@ -61,14 +61,14 @@ namespace OBVAZA.Project
                             Nextclosure.closeDate = closeDate;
 
                             Nextclosure.name = cr.name;
-                            a.Add(Nextclosure);
+                            closures.Add(Nextclosure);
 
                         }
                     }
                 }
 
 
-                return a;
+                return closures;
 
             }
             catch (System.Web.Services.Protocols.SoapException e)
@@ -115,7 +115,7 @@ namespace OBVAZA.Project
                         IsClosed = true;
                     }
                 }
-                if (((int)DaysInWeek == 1))
+                if ((DaysInWeek == 1))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Tuesday) || (d.DayOfWeek == DayOfWeek.Wednesday) || (d.DayOfWeek == DayOfWeek.Thursday) || (d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -127,7 +127,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 2))
+                else if ((DaysInWeek == 2))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Wednesday) || (d.DayOfWeek == DayOfWeek.Thursday) || (d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -140,7 +140,7 @@ namespace OBVAZA.Project
                     }
                     
                 }
-                else if (((int)DaysInWeek == 3))
+                else if ((DaysInWeek == 3))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Thursday) || (d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -152,7 +152,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 4))
+                else if ((DaysInWeek == 4))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -164,7 +164,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 5))
+                else if ((DaysInWeek == 5))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -176,7 +176,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 6) )
+                else if ((DaysInWeek == 6) )
                 {
                     if ((d.DayOfWeek == DayOfWeek.Sunday))
                     {
@@ -188,7 +188,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if ((((int)DaysInWeek == 7)))
+                else if (((DaysInWeek == 7)))
                 {
                 }
                 else if (d.DayOfWeek == DayOfWeek.Saturday || (d.DayOfWeek == DayOfWeek.Sunday))
@@ -232,7 +232,7 @@ namespace OBVAZA.Project
                         break;
                     }
                 }
-                if (((int)DaysInWeek == 1))
+                if ((DaysInWeek == 1))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Tuesday) || (d.DayOfWeek == DayOfWeek.Wednesday) || (d.DayOfWeek == DayOfWeek.Thursday) || (d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -244,7 +244,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 2))
+                else if ((DaysInWeek == 2))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Wednesday) || (d.DayOfWeek == DayOfWeek.Thursday) || (d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -257,7 +257,7 @@ namespace OBVAZA.Project
                     }
 
                 }
-                else if (((int)DaysInWeek == 3))
+                else if ((DaysInWeek == 3))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Thursday) || (d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -269,7 +269,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 4))
+                else if ((DaysInWeek == 4))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Friday) || (d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -281,7 +281,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 5))
+                else if ((DaysInWeek == 5))
                 {
                     if (((d.DayOfWeek == DayOfWeek.Saturday) || (d.DayOfWeek == DayOfWeek.Sunday)))
                     {
@@ -293,7 +293,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if (((int)DaysInWeek == 6))
+                else if ((DaysInWeek == 6))
                 {
                     if ((d.DayOfWeek == DayOfWeek.Sunday))
                     {
@@ -305,7 +305,7 @@ namespace OBVAZA.Project
                         }
                     }
                 }
-                else if ((((int)DaysInWeek == 7)))
+                else if (((DaysInWeek == 7)))
                 {
                 }
                 else if (d.DayOfWeek == DayOfWeek.Saturday || (d.DayOfWeek == DayOfWeek.Sunday))
