@@ -598,12 +598,12 @@ namespace OBVAZA.Project
                         BRIVELIX.WebServiceWrapper.CrmSdk.QueryExpression query = new BRIVELIX.WebServiceWrapper.CrmSdk.QueryExpression();
                         query.EntityName = "uomschedule";
                         query.ColumnSet = new BRIVELIX.WebServiceWrapper.CrmSdk.AllColumns();
-                        BRIVELIX.WebServiceWrapper.CrmSdk.BusinessEntityCollection be = serviceWrapper.crmService.RetrieveMultiple(query);
+                        BRIVELIX.WebServiceWrapper.CrmSdk.BusinessEntityCollection unitGroups = serviceWrapper.crmService.RetrieveMultiple(query);
 
                         dtpUnitGroup.ClearSelection();
                         dtpUnitGroup.Items.Clear();
 
-                        foreach (BRIVELIX.WebServiceWrapper.CrmSdk.uomschedule uomSchedule in be.BusinessEntities)
+                        foreach (BRIVELIX.WebServiceWrapper.CrmSdk.uomschedule uomSchedule in unitGroups.BusinessEntities)
                         {
                             dtpUnitGroup.Items.Add(new ListItem(uomSchedule.name, uomSchedule.uomscheduleid.Value.ToString()));
                         }
@@ -812,16 +812,16 @@ namespace OBVAZA.Project
 
                 if (tblMYOBAU.Visible)
                 {
-                    BRIVELIX.WebServiceWrapper.CrmSdk.obvaza_qprojectsettings settingsDR = JobHelper.GetCustomSettings(serviceWrapper);
+                    BRIVELIX.WebServiceWrapper.CrmSdk.obvaza_qprojectsettings settings = JobHelper.GetCustomSettings(serviceWrapper);
                     BRIVELIX.WebServiceWrapper.CrmSdk.QueryExpression query = new BRIVELIX.WebServiceWrapper.CrmSdk.QueryExpression();
                     query.EntityName = "uomschedule";
                     query.ColumnSet = new BRIVELIX.WebServiceWrapper.CrmSdk.AllColumns();
-                    BRIVELIX.WebServiceWrapper.CrmSdk.BusinessEntityCollection be = serviceWrapper.crmService.RetrieveMultiple(query);
+                    BRIVELIX.WebServiceWrapper.CrmSdk.BusinessEntityCollection unitGroups = serviceWrapper.crmService.RetrieveMultiple(query);
 
                     dtpUnitGroup.ClearSelection();
                     dtpUnitGroup.Items.Clear();
 
-                    foreach (BRIVELIX.WebServiceWrapper.CrmSdk.uomschedule uomSchedule in be.BusinessEntities)
+                    foreach (BRIVELIX.WebServiceWrapper.CrmSdk.uomschedule uomSchedule in unitGroups.BusinessEntities)
                     {
                         dtpUnitGroup.Items.Add(new ListItem(uomSchedule.name, uomSchedule.uomscheduleid.Value.ToString()));
                     }
@@ -830,12 +830,12 @@ namespace OBVAZA.Project
                         dtpUnitGroup.ClearSelection();
                         dtpUnitGroup.Items[0].Selected = true;
                     }
-                    if (settingsDR.obvaza_unitgroupid != null)
+                    if (settings.obvaza_unitgroupid != null)
                     {
                         dtpUnitGroup.ClearSelection();
                         foreach (ListItem item in dtpUnitGroup.Items)
                         {
-                            if (new Guid(item.Value) == settingsDR.obvaza_unitgroupid.Value)
+                            if (new Guid(item.Value) == settings.obvaza_unitgroupid.Value)
                             {
                                 item.Selected = true;
                                 break;
@@ -843,10 +843,10 @@ namespace OBVAZA.Project
                         }
                     }
                     
-                    if (settingsDR.obvaza_defaultunitid != null)
+                    if (settings.obvaza_defaultunitid != null)
                     {
 
-                        dtpUnitGroup_SelectedIndexChanged(settingsDR.obvaza_defaultunitid.Value, null);
+                        dtpUnitGroup_SelectedIndexChanged(settings.obvaza_defaultunitid.Value, null);
                     }
                     else
                     {
@@ -854,9 +854,9 @@ namespace OBVAZA.Project
                     }
 
 
-                    if (settingsDR.obvaza_productdecimalplaces != null)
+                    if (settings.obvaza_productdecimalplaces != null)
                     {
-                        TextBox1.Text = settingsDR.obvaza_productdecimalplaces.Value.ToString();
+                        TextBox1.Text = settings.obvaza_productdecimalplaces.Value.ToString();
                     }
 
                 }
@@ -888,13 +888,13 @@ namespace OBVAZA.Project
                 conditionExpression.Values = new object[] { dtpUnitGroup.SelectedItem.Value };
                 query.Criteria.Conditions = new BRIVELIX.WebServiceWrapper.CrmSdk.ConditionExpression[] { conditionExpression };
 
-                BRIVELIX.WebServiceWrapper.CrmSdk.BusinessEntityCollection be = serviceWrapper.crmService.RetrieveMultiple(query);
+                BRIVELIX.WebServiceWrapper.CrmSdk.BusinessEntityCollection units = serviceWrapper.crmService.RetrieveMultiple(query);
 
 
                 drpDefaultUnit.ClearSelection();
                 drpDefaultUnit.Items.Clear();
 
-                foreach (BRIVELIX.WebServiceWrapper.CrmSdk.uom  uom in be.BusinessEntities)
+                foreach (BRIVELIX.WebServiceWrapper.CrmSdk.uom  uom in units.BusinessEntities)
                 {
                     drpDefaultUnit.Items.Add(new ListItem(uom.name, uom.uomid.Value.ToString()));
                 }
@@ -904,14 +904,14 @@ namespace OBVAZA.Project
                     drpDefaultUnit.Items[0].Selected = true;
 
                 }
-                BRIVELIX.WebServiceWrapper.CrmSdk.obvaza_qprojectsettings settingsDR = JobHelper.GetCustomSettings(serviceWrapper);
-                if(settingsDR.obvaza_defaultunitid != null && sender!= null && sender.GetType() == typeof(Guid))
+                BRIVELIX.WebServiceWrapper.CrmSdk.obvaza_qprojectsettings settings = JobHelper.GetCustomSettings(serviceWrapper);
+                if(settings.obvaza_defaultunitid != null && sender!= null && sender.GetType() == typeof(Guid))
                 {
                     drpDefaultUnit.ClearSelection();
                     foreach (ListItem item in drpDefaultUnit.Items)
                     {
                         
-                        if (new Guid(item.Value) == settingsDR.obvaza_defaultunitid.Value)
+                        if (new Guid(item.Value) == settings.obvaza_defaultunitid.Value)
                         {
                             item.Selected = true;
                             break;
